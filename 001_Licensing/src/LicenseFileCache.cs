@@ -1,0 +1,20 @@
+using App.Text;
+
+namespace Licensing;
+
+internal static partial class LicenseFileCache
+{
+    /// <summary>
+    /// Resolved once per process, so the data folder is fixed at first use even if the roaming
+    /// profile path changes later.
+    /// </summary>
+    private static readonly string DataDirectory = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), StringTable.GetString25());
+    /// <summary>
+    /// Lazy caches the first answer, so a session file created or deleted afterwards is not seen;
+    /// any I/O failure counts as no file.
+    /// </summary>
+    private static readonly Lazy<bool> SessionFileExists = new(() =>
+    {
+        try { return System.IO.File.Exists(System.IO.Path.Combine(DataDirectory, StringTable.GetString98())); } catch { return false; }
+    });
+}

@@ -1,0 +1,9 @@
+namespace Reporting2
+{
+    /// <summary>
+    /// A static class with no members in this file.
+    /// </summary>
+    public static class TaskGate
+    {
+    }
+}

@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.Json.Nodes;
+using App.Strings;
+
+namespace App.Speech;
+
+internal sealed class ChatHistory
+{
+    private readonly string _filePath;
+
+    private readonly JsonArray _messages;
+
+    private readonly string _sessionId;
+
+    private DateTime? _lastSaved;
+
+    private const int MaxSessions = 12;
+
+    private const int MaxMessages = 200;
+
+    public string GetSessionId()
+    {
+        return _sessionId;
+    }
+
+    public DateTime? GetLastSavedTime()
+    {
+        return _lastSaved;
+    }
+
+    private void SetLastSavedTime(DateTime? value)
+    {
+        _lastSaved = value;
+    }
+
+    public static string HistoryFolder()
+    {
+        return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), StringTable.GetString287(), StringTable.fxo());
+    }
+
+    private static string SafeFileName(string name)
+    {
+        StringBuilder stringBuilder = new StringBuilder();
+        string text = name;
+        foreach (char c in text)
+        {
+            // Each invalid file-name character becomes '_'. For example, "a/b:c" becomes "a_b_c".
+            stringBuilder.Append(Path.GetInvalidFileNameChars().Contains(c) ? '_' : c);
+        }
+
+        string text2 = stringBuilder.ToString().Trim();
+        // The name is cut to 80 characters before the extension is added, so the suffix is never
+        // lost.
+        if (text2.Length > 80)
+        {
+            text2 = text2.Substring(0, 80);
+        }
+
+        // A name that is empty after trimming falls back to a default name, so the result always
+        // has a usable stem.
+        return ((text2.Length == 0) ? StringTable.fsg() : text2) + StringTable.fxp();
+    }
+
+    public void Clear()
+    {
+        // Memory is cleared even if deleting the file fails; a failed delete is ignored, so an old
+        // file may come back on the next load.
+        _messages.Clear();
+        try
+        {
+            if (File.Exists(_filePath))
+            {
+                File.Delete(_filePath);
+            }
+        }
+        catch
+        {
+        }
+    }
+
+    public bool HasMessages()
+    {
+        return _messages.Count > 0;
+    }
+}

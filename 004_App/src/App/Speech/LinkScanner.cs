@@ -1,0 +1,229 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB;
+using App.Strings;
+using Embedded;
+
+namespace App.Speech
+{
+    internal static partial class LinkScanner
+    {
+        /// <summary>
+        /// True only when a filter is set, the positioning is ProjectBasePoint and the path holds
+        /// the link path token, matched case-insensitively.
+        /// </summary>
+        private static bool LooksRooted(LinkOptions o, string path)
+        {
+            return o.HasFilter && o.Status == LinkPositioning.ProjectBasePoint && path.Contains(StringTable.GetLinkPathToken(), StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Only a ProjectBasePoint link whose path holds the token gets the rooted warning. Every
+        /// other case gets the same StringTable.GetString113 value.
+        /// </summary>
+        private static string DescribeSource(LinkPositioning t, string path)
+        {
+            if (t != LinkPositioning.ProjectBasePoint) return StringTable.GetString113();
+            if (!path.Contains(StringTable.GetLinkPathToken(), StringComparison.OrdinalIgnoreCase)) return StringTable.GetString113();
+            return StringTable.GetRootedLinkWarning();
+        }
+
+        /// <summary>
+        /// ProjectBasePoint and any value not listed here fall through to ImportPlacement.Site.
+        /// </summary>
+        private static ImportPlacement PlacementOf(LinkPositioning t)
+        {
+            switch (t)
+            {
+                case LinkPositioning.CenterToCenter: return ImportPlacement.Centered;
+                case LinkPositioning.SharedCoordinates: return ImportPlacement.Shared;
+                case LinkPositioning.InternalOrigin: return ImportPlacement.Origin;
+                default: return ImportPlacement.Site;
+            }
+        }
+
+        /// <summary>
+        /// Paths are normalized and kept in a case-insensitive set, so two links that differ only
+        /// by case or spelling of the path count once.
+        /// </summary>
+        public static HashSet<string> GetExternalLinkPaths(Document doc)
+		{
+		    var paths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+		    foreach (RevitLinkType type in new FilteredElementCollector(doc).OfClass(typeof(RevitLinkType)).Cast<RevitLinkType>())
+		    {
+		        // A link type that throws is skipped quietly, so one bad link never stops the scan
+		        // of the rest.
+		        try
+		        {
+		            if (!type.IsExternalFileReference()) continue;
+		            string path = ModelPathUtils.ConvertModelPathToUserVisiblePath(type.GetExternalFileReference().GetPath());
+		            // Empty user-visible paths are left out of the set.
+		            if (path.Length > 0) paths.Add(Normalize(path));
+		        }
+		        catch { }
+		    }
+		    return paths;
+		}
+
+        /// <summary>Danh sách link trực tiếp của project.</summary>
+        public static List<LinkInfo> GetLinkInfos(Document doc)
+        {
+            var list = new List<LinkInfo>();
+            foreach (RevitLinkType type in new FilteredElementCollector(doc).OfClass(typeof(RevitLinkType)).Cast<RevitLinkType>())
+            {
+                var info = new LinkInfo
+                {
+                    Name = type.Name,
+                    ElementId = type.Id.Value
+                };
+                try
+                {
+                    if (type.IsExternalFileReference())
+                    {
+                        ExternalFileReference efr = type.GetExternalFileReference();
+                        info.Path = ModelPathUtils.ConvertModelPathToUserVisiblePath(efr.GetPath());
+                        info.Status = Friendly(efr.GetLinkedFileStatus());
+                    }
+                    else
+                    {
+                        // A type with no external file reference gets no path, only the unresolved
+                        // status.
+                        info.Status = StringTable.GetUnresolvedStatus();
+                    }
+                    info.Attachment = type.AttachmentType == AttachmentType.Overlay
+                        ? StringTable.GetOverlayLabel()
+                        : StringTable.GetAttachmentLabel();
+                }
+                catch (Exception ex)
+                {
+                    info.Error = ex.Message;
+                }
+                list.Add(info);
+            }
+            // Sorting ignores case, so names that differ only by case keep their collector order
+            // relative to each other.
+            return list.OrderBy(x => x.Name, StringComparer.OrdinalIgnoreCase).ToList();
+        }
+
+        private static string DocName(Document doc)
+        {
+            // A null path, or any exception reading it, falls back to StringTable.GetString113.
+            try { return doc.PathName ?? StringTable.GetString113(); } catch { return StringTable.GetString113(); }
+        }
+
+        private static bool SamePath(string a, string b)
+        {
+            return PathUtil.SamePath(a, b);
+        }
+
+        private static string Normalize(string p)
+        {
+            return PathUtil.Normalize(p);
+        }
+
+        /// <summary>
+        /// Starts with ProjectBasePoint positioning and empty, non-null lists. The setters accept
+        /// null, so callers that replace a list must not pass null if later code walks it.
+        /// </summary>
+        public sealed class LinkOptions
+        {
+            private bool isEnabled;
+
+            private string filter;
+
+            private bool hasFilter;
+
+            private List<string> excludedNames;
+
+            private List<ElementId> elementIds;
+
+            public StreamVerb Scope
+            {
+                get;
+                set;
+            }
+
+            public LinkPositioning Status
+            {
+                get;
+                set;
+            }
+
+            public SiteMatchMode Placement
+            {
+                get;
+                set;
+            }
+
+            public bool IsEnabled
+            {
+                get
+                {
+                    return this.isEnabled;
+                }
+                set
+                {
+                    this.isEnabled = value;
+                }
+            }
+
+            public string Filter
+            {
+                get
+                {
+                    return this.filter;
+                }
+                set
+                {
+                    this.filter = value;
+                }
+            }
+
+            public bool HasFilter
+            {
+                get
+                {
+                    return this.hasFilter;
+                }
+                set
+                {
+                    this.hasFilter = value;
+                }
+            }
+
+            public List<string> ExcludedNameList
+            {
+                get
+                {
+                    return this.excludedNames;
+                }
+                set
+                {
+                    this.excludedNames = value;
+                }
+            }
+
+            public List<ElementId> ElementIdList
+            {
+                get
+                {
+                    return this.elementIds;
+                }
+                set
+                {
+                    this.elementIds = value;
+                }
+            }
+
+            public LinkOptions()
+            {
+                this.Status = LinkPositioning.ProjectBasePoint;
+                // The filter starts as StringTable.GetString113, not null.
+                this.filter = StringTable.GetString113();
+                this.excludedNames = new List<string>();
+                this.elementIds = new List<ElementId>();
+            }
+        }
+    }
+}

@@ -1,0 +1,84 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace App.Speech;
+
+internal sealed partial class ProgressDialog : IDisposable
+{
+    private static readonly Color Border = ColorTranslator.FromHtml("#323B69");
+    private static readonly Color FillStart = ColorTranslator.FromHtml("#322AD3");
+    private static readonly Color FillEnd = ColorTranslator.FromHtml("#66ABEA");
+    private static readonly Color Navy = ColorTranslator.FromHtml("#1A2340");
+    private static readonly Color Muted = ColorTranslator.FromHtml("#5A6376");
+
+    private readonly Form _window;
+    private readonly Label _subtitle;
+    private readonly Label _element;
+    private readonly Label _counts;
+    private readonly Label _percent;
+    private double _completedElements;
+    private double _totalElements;
+    private readonly Panel _track;
+    private readonly Panel _fill;
+    private DateTime _lastRefresh;
+
+    public bool CancelRequested { get; private set; }
+
+    private void OnClosing(object? sender, FormClosingEventArgs e)
+    {
+        // Only a user close is turned into a cancel request; closes from code still go through.
+        if (e.CloseReason == CloseReason.UserClosing)
+        {
+            CancelRequested = true;
+            // Keeps the window open so the running job can see CancelRequested and stop on its
+            // own.
+            e.Cancel = true;
+        }
+    }
+
+    /// <summary>
+    /// Starts a step that spans totalElements units beginning at completedElements; the bar jumps
+    /// there and repaints at once.
+    /// </summary>
+    public void Begin(string currentCategory, string percentLabel, double completedElements, double totalElements)
+    {
+        _subtitle.Text = currentCategory;
+        _element.Text = percentLabel;
+        _counts.Text = string.Empty;
+        _completedElements = completedElements;
+        _totalElements = totalElements;
+        ApplyPercent(completedElements);
+        Refresh(force: true);
+    }
+
+    public void SetStatus(string status)
+    {
+        _counts.Text = status;
+        Refresh(force: false);
+    }
+
+    public void Report(string status, double fraction)
+    {
+        _counts.Text = status;
+        // Maps the step's fraction into overall progress: with completed 40, total 20 and fraction
+        // 0.5, the bar shows 50. Out-of-range fractions are clamped to 0..1.
+        ApplyPercent(_completedElements + _totalElements * Math.Clamp(fraction, 0, 1));
+        Refresh(force: false);
+    }
+
+    /// <summary>
+    /// Swallows any error from hiding or disposing so teardown never throws.
+    /// </summary>
+    public void Dispose()
+    {
+        try
+        {
+            _window.Hide();
+            _window.Dispose();
+        }
+        catch
+        {
+        }
+    }
+}

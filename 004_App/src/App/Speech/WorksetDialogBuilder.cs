@@ -1,0 +1,222 @@
+namespace App.Speech;
+
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Architecture;
+using Autodesk.Revit.DB.Structure;
+using Autodesk.Revit.UI;
+using Autodesk.Revit.UI.Events;
+using System.Drawing;
+using System.Windows.Forms;
+using StringTable = App.Strings.StringTable;
+
+internal static partial class WorksetDialogBuilder
+{
+
+    public const string WorksetsName = "Worksets";
+
+    private sealed partial class WorksetDialogControls
+    {
+        public double Scale;
+
+        public System.Windows.Forms.ComboBox ItemCombo;
+        public System.Windows.Forms.Label ItemLabel;
+        public System.Windows.Forms.CheckedListBox ItemList;
+        public System.Windows.Forms.TextBox NameBox;
+        public System.Windows.Forms.TextBox ValueBox;
+
+        /// <summary>
+        /// Converts a layout length in logical units to pixels using the dialog scale; for example,
+        /// 14.0 at Scale 1.5 gives 21.
+        /// </summary>
+        internal int ToPixels(double value)
+        {
+            return (int)System.Math.Round(value * Scale);
+        }
+
+        internal System.Windows.Forms.Label CreateHeading(string text)
+        {
+            return new System.Windows.Forms.Label
+            {
+                Text = text,
+                AutoSize = true,
+                UseMnemonic = false,
+                ForeColor = ThemeColors.LinkColor,
+                Font = new System.Drawing.Font(StringTable.GetString317(), 10.5f, System.Drawing.FontStyle.Bold),
+                Margin = new System.Windows.Forms.Padding(0, ToPixels(14.0), 0, ToPixels(5.0))
+            };
+        }
+
+        internal System.Windows.Forms.Label CreateCaption(string text)
+        {
+            return new System.Windows.Forms.Label
+            {
+                Text = text,
+                AutoSize = true,
+                UseMnemonic = false,
+                ForeColor = ThemeColors.AccentBackColor,
+                Margin = new System.Windows.Forms.Padding(0, ToPixels(5.0), 0, ToPixels(2.0))
+            };
+        }
+
+        internal System.Windows.Forms.Label CreateIndentedLabel(int indent)
+        {
+            // Shrinks the wrap width by the indent so the indented text stays inside the 620-unit
+            // column; for example, indent 20 gives a maximum width of 600 units.
+            return new System.Windows.Forms.Label
+            {
+                AutoSize = true,
+                MaximumSize = new System.Drawing.Size(ToPixels(620 - indent), 0),
+                UseMnemonic = false,
+                ForeColor = ThemeColors.AccentBackColor,
+                Margin = new System.Windows.Forms.Padding(ToPixels(indent), ToPixels(4.0), 0, ToPixels(2.0))
+            };
+        }
+
+        internal System.Windows.Forms.ComboBox CreateDropDown()
+        {
+            return new System.Windows.Forms.ComboBox
+            {
+                DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList,
+                Width = ToPixels(620.0),
+                FlatStyle = System.Windows.Forms.FlatStyle.Flat,
+                BackColor = ThemeColors.PrimaryBackColor,
+                ForeColor = ThemeColors.AccentTextColor,
+                IntegralHeight = false,
+                DropDownHeight = ToPixels(300.0),
+                Margin = new System.Windows.Forms.Padding(0, 0, 0, ToPixels(4.0))
+            };
+        }
+
+        internal System.Windows.Forms.TextBox CreateTextBox(string text, int width)
+        {
+            var textBox = new System.Windows.Forms.TextBox { Text = text, Width = ToPixels(width) };
+            textBox.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+            textBox.BackColor = ThemeColors.SecondaryTextColor;
+            textBox.ForeColor = ThemeColors.AccentTextColor;
+            textBox.Margin = new System.Windows.Forms.Padding(0, 0, 0, ToPixels(4.0));
+            return textBox;
+        }
+
+        public System.Windows.Forms.Label FirstLabel;
+        public System.Windows.Forms.Label SecondLabel;
+        public System.Windows.Forms.Label ThirdLabel;
+        public System.Windows.Forms.Label FourthLabel;
+        public System.Windows.Forms.Label FifthLabel;
+        public System.Windows.Forms.TextBox SixthBox;
+        public System.Windows.Forms.Label SixthLabel;
+        public System.Windows.Forms.ComboBox OptionCombo;
+        public System.Windows.Forms.Label OptionLabel;
+        public System.Windows.Forms.Label StatusLabel;
+        public System.Windows.Forms.Label HeadingLabel;
+        public System.Windows.Forms.Label DetailLabel;
+        public System.Windows.Forms.Label NoteLabel;
+        public System.Func<string, System.Collections.Generic.List<string>> LoadItems;
+        public System.Collections.Generic.List<System.ValueTuple<int, string>> Entries;
+        public System.Windows.Forms.Form OwnerForm;
+        public System.EventHandler ChangedHandler;
+
+        /// <summary>
+        /// Shows only the controls of the checked mode. The status and heading texts follow a fixed
+        /// priority, and the note is cleared so a message from an earlier mode does not linger.
+        /// </summary>
+        internal void UpdateVisibility()
+        {
+            bool selectByCategory = bln.Checked;
+            bool selectByFamily = blo.Checked;
+            bool selectByParameter = blp.Checked;
+            bool selectBySource = blq.Checked;
+            System.Windows.Forms.Control[] categoryControls = { FirstLabel, ItemCombo, SecondLabel, ItemList, ThirdLabel, NameBox, FourthLabel, ValueBox, blm, ItemLabel };
+            foreach (System.Windows.Forms.Control control in categoryControls)
+                control.Visible = selectByCategory;
+            System.Windows.Forms.Control[] familyControls = { FifthLabel, SixthBox, SixthLabel };
+            foreach (System.Windows.Forms.Control control in familyControls)
+                control.Visible = selectByFamily;
+            System.Windows.Forms.Control[] parameterControls = { bly, blz };
+            foreach (System.Windows.Forms.Control control in parameterControls)
+                control.Visible = selectByParameter;
+            System.Windows.Forms.Control[] sourceControls = { bma, OptionCombo, OptionLabel };
+            foreach (System.Windows.Forms.Control control in sourceControls)
+                control.Visible = selectBySource;
+            // Parameter mode wins over source mode; any other mode gets the default status text.
+            StatusLabel.Text = selectByParameter ? StringTable.knp() : selectBySource ? StringTable.kno() : StringTable.GetString213();
+            HeadingLabel.Text = selectByCategory ? StringTable.knt() : selectByFamily ? StringTable.kns() : selectByParameter ? StringTable.knr() : StringTable.knq();
+            DetailLabel.Text = selectByParameter ? StringTable.knv() : StringTable.knu();
+            NoteLabel.Text = StringTable.GetString113();    // clear stale status on any mode change
+            bmq();
+        }
+
+        internal void RefreshItems(object sender, System.EventArgs e)
+        {
+            // The list is cleared even when no item is chosen, so it never shows items from an
+            // earlier selection.
+            ItemList.Items.Clear();
+            if (ItemCombo.SelectedIndex >= 0)
+            {
+                foreach (string item in LoadItems(ItemCombo.Text))
+                    ItemList.Items.Add(item);
+            }
+
+            bmq();
+        }
+
+        internal void OnItemCheck(object sender, System.Windows.Forms.ItemCheckEventArgs e)
+        {
+            // ItemCheck fires before the checked state changes, so the follow-up is posted to run
+            // after the new state is in place.
+            ItemList.BeginInvoke(new System.Action(bmq));
+        }
+
+        internal void HandleRefresh(object sender, System.EventArgs e) { bmq(); }
+        internal void HandleToggle(object sender, System.EventArgs e) { bmq(); }
+        internal void HandleChange(object sender, System.EventArgs e) { bmq(); }
+        internal void HandleSectionToggle(object sender, System.EventArgs e) { UpdateVisibility(); }
+        internal void HandleCheckEnable(object sender, System.EventArgs e) { OptionCombo.Enabled = bma.Checked; }
+
+        internal void HandleEnableToggle(object sender, System.EventArgs e)
+        {
+            bmi.Enabled = bmj.Checked;
+            // Unchecking the enabling box also clears the dependent box, so a disabled option
+            // cannot stay selected.
+            if (!bmj.Checked) bmi.Checked = false;
+            NoteLabel.Text = StringTable.GetString113();
+        }
+
+        /// <summary>
+        /// Builds a one-column stack with a fixed pixel width and one auto-sized row per control,
+        /// in argument order.
+        /// </summary>
+        internal System.Windows.Forms.TableLayoutPanel CreateStack(int width, params System.Windows.Forms.Control[] controls)
+        {
+            var tableLayoutPanel = new System.Windows.Forms.TableLayoutPanel
+            {
+                ColumnCount = 1,
+                AutoSize = true,
+                AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink,
+                Dock = System.Windows.Forms.DockStyle.Top,
+                BackColor = System.Drawing.Color.Transparent,
+                Margin = new System.Windows.Forms.Padding(0)
+            };
+            tableLayoutPanel.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, (float)ToPixels(width)));
+            tableLayoutPanel.RowCount = controls.Length;
+            for (int i = 0; i < controls.Length; i++)
+            {
+                tableLayoutPanel.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.AutoSize));
+                tableLayoutPanel.Controls.Add(controls[i], 0, i);
+            }
+
+            return tableLayoutPanel;
+        }
+
+        internal void ShowStatus(string text)
+        {
+            NoteLabel.ForeColor = ThemeColors.DisabledColor;
+            NoteLabel.Text = text;
+        }
+
+        internal void HandleCancel(object sender, System.EventArgs e)
+        {
+            OwnerForm.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            OwnerForm.Close();
+        }
+    }
+}

@@ -1,0 +1,375 @@
+#nullable enable
+
+using Application = Autodesk.Revit.ApplicationServices.Application;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json;
+using System.Windows.Forms;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+
+namespace DuplicateScan
+{
+	internal static partial class ElementExporter
+	{
+		/// <summary>
+		/// Revit stores lengths in internal feet; one foot is exactly 304.8 mm. The grid and level
+		/// conversions below use the literal 304.8 rather than this constant.
+		/// </summary>
+		private const double
+		MillimetresPerFoot = 304.8;
+
+		/// <summary>
+		/// Lists loaded links as (link instance id, linked document title), sorted by title
+		/// ignoring case. Unloaded links return no document and are left out, and a link that
+		/// throws is skipped, so the list can be empty.
+		/// </summary>
+		public static List<(long id, string title)> GetLinkedDocuments(Document doc)
+		{
+			List<(long, string)> list = new List<(long, string)>();
+			foreach (RevitLinkInstance item in new FilteredElementCollector(doc).OfClass(typeof(RevitLinkInstance)).Cast<RevitLinkInstance>())
+			{
+				try
+				{
+					Document linkDocument = item.GetLinkDocument();
+					if (linkDocument != null)
+					{
+						list.Add((item.Id.Value, linkDocument.Title));
+					}
+				}
+				catch
+				{
+				}
+			}
+			return list.OrderBy<(long id, string title), string>(((long id, string title) x) => x.title, StringComparer.OrdinalIgnoreCase).ToList();
+		}
+
+		/// <summary>
+		/// The host model's own rows come first. Only when they are empty and the mode is not
+		/// AllLinks does this fall back to the link chosen in the options. A missing link or
+		/// unloaded document returns the empty result still marked as from a link. Exceptions
+		/// become an error message on the result rather than being thrown.
+		/// </summary>
+		public static HostTypes.ProcessResult BuildExportReport(Document doc, ExportOptions options, string reportName, [System.Runtime.InteropServices.Optional] Action<string, double>? progress)
+		{
+			HostTypes.ProcessResult result = BuildHostReport(doc, options, reportName);
+			if (result.GetRows().Length > 0 || options.GetMode() == HostTypes.ExportMode.AllLinks)
+			{
+				return result;
+			}
+			result.SetFromLink(true);
+			try
+			{
+				RevitLinkInstance? link = doc.GetElement(options.GetTargetId()) as RevitLinkInstance;
+				if (link == null)
+				{
+					return result;
+				}
+				Document linkDocument = link.GetLinkDocument();
+				if (linkDocument == null)
+				{
+					return result;
+				}
+				Transform totalTransform = link.GetTotalTransform();
+				// Modes not listed here leave the result empty.
+				switch (options.GetMode())
+				{
+				case HostTypes.ExportMode.VisibleGrids:
+					ExportLinkedGrids(doc, linkDocument, totalTransform, options, result, progress);
+					break;
+				case HostTypes.ExportMode.VisibleLevels:
+					ExportLinkedLevels(doc, linkDocument, totalTransform, options, result, progress);
+					break;
+				case HostTypes.ExportMode.All:
+					ExportAll(doc, options, result, progress);
+					break;
+				}
+			}
+			catch (Exception ex)
+			{
+				result.SetError(ex.Message);
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Turns grids and levels into rows in millimetres, after applying the given transform so
+		/// linked coordinates land in host space. Example: a grid end at 10 ft becomes 3048 mm.
+		/// Elements that throw are skipped silently.
+		/// </summary>
+		private static List<HostTypes.ExportRow> CollectGridsAndLevels(Document doc, Transform transform, Dictionary<long, int> hosted)
+		{
+			List<HostTypes.ExportRow> list = new List<HostTypes.ExportRow>();
+			foreach (Grid item in new FilteredElementCollector(doc).OfClass(typeof(Grid)).WhereElementIsNotElementType()
+				.Cast<Grid>())
+			{
+				try
+				{
+					Curve curve = item.Curve;
+					XYZ start = transform.OfPoint(curve.GetEndPoint(0));
+					XYZ end = transform.OfPoint(curve.GetEndPoint(1));
+					HostTypes.ExportRow row = new HostTypes.ExportRow();
+					row.SetKind(HostTypes.RowKind.Grid);
+					row.SetName(item.Name);
+					row.SetId(item.Id.Value);
+					row.SetPinned(item.Pinned);
+					// Arcs are only flagged; just the two end points are recorded, not the curve's
+					// midpoint or radius.
+					row.SetIsArc(curve is Arc);
+					row.SetStartX(start.X * 304.8);
+					row.SetStartY(start.Y * 304.8);
+					row.SetEndX(end.X * 304.8);
+					row.SetEndY(end.Y * 304.8);
+					list.Add(row);
+				}
+				catch
+				{
+				}
+			}
+			foreach (Level item2 in new FilteredElementCollector(doc).OfClass(typeof(Level)).WhereElementIsNotElementType()
+				.Cast<Level>())
+			{
+				try
+				{
+					// Only Z is needed, so a point at the origin carries the elevation through the
+					// transform. This picks up the link's vertical offset.
+					double z = transform.OfPoint(new XYZ(0.0, 0.0, item2.Elevation)).Z;
+					HostTypes.ExportRow row = new HostTypes.ExportRow();
+					row.SetKind(HostTypes.RowKind.Level);
+					row.SetName(item2.Name);
+					row.SetId(item2.Id.Value);
+					row.SetPinned(item2.Pinned);
+					row.SetElevation(z * 304.8);
+					// A null map or a level with nothing on it both give zero.
+					row.SetHostedCount((hosted != null && hosted.TryGetValue(item2.Id.Value, out var value)) ? value : 0);
+					list.Add(row);
+				}
+				catch
+				{
+				}
+			}
+			return list;
+		}
+
+		/// <summary>
+		/// Counts non-type elements per level id. LevelId is used first; the two built-in
+		/// parameters below are fallbacks for elements whose LevelId is invalid. Levels themselves
+		/// are not counted.
+		/// </summary>
+		private static Dictionary<long, int> CountHostedByLevel(Document doc)
+		{
+			Dictionary<long, int> dict = new Dictionary<long, int>();
+			foreach (Element item in new FilteredElementCollector(doc).WhereElementIsNotElementType())
+			{
+				try
+				{
+					if (item is Level)
+					{
+						continue;
+					}
+					ElementId levelId = item.LevelId;
+					if (levelId != null && !(levelId == ElementId.InvalidElementId))
+					{
+						CountLevel(levelId, dict);
+						continue;
+					}
+					Parameter param = item.get_Parameter((BuiltInParameter)(-1001352)) ?? item.get_Parameter((BuiltInParameter)(-1002062));
+					if (param != null && param.StorageType == StorageType.ElementId)
+					{
+						CountLevel(param.AsElementId(), dict);
+					}
+				}
+				catch
+				{
+				}
+			}
+			return dict;
+		}
+
+		/// <summary>
+		/// Returns the horizontal vector from the point to its projection on the infinite line
+		/// through start and end; Z is always 0. Example: start (0,0), end (10,0), point (3,4)
+		/// gives (0,-4). A degenerate line (squared length below 1e-18) falls back to the vector to
+		/// start.
+		/// </summary>
+		private static XYZ PerpendicularOffset(XYZ start, XYZ end, XYZ point)
+		{
+			double num = end.X - start.X;
+			double num2 = end.Y - start.Y;
+			double num3 = num * num + num2 * num2;
+			if (num3 < 1E-18)
+			{
+				return new XYZ(start.X - point.X, start.Y - point.Y, 0.0);
+			}
+			double num4 = ((point.X - start.X) * num + (point.Y - start.Y) * num2) / num3;
+			return new XYZ(start.X + num4 * num - point.X, start.Y + num4 * num2 - point.Y, 0.0);
+		}
+
+		/// <summary>
+		/// Direction in degrees folded into [0, 180), so opposite directions compare equal.
+		/// Example: from (0,0) to (-1,-1) gives -135, folded to 45.
+		/// </summary>
+		private static double LineAngle(XYZ start, XYZ end)
+		{
+			double num = Math.Atan2(end.Y - start.Y, end.X - start.X) * 180.0 / Math.PI;
+			while (num < 0.0)
+			{
+				num += 180.0;
+			}
+			while (num >= 180.0)
+			{
+				num -= 180.0;
+			}
+			return num;
+		}
+
+		/// <summary>
+		/// Uses the same level test as CountHostedByLevel. Elements whose Z can't be found are
+		/// dropped. ParameterValue is 0 when no writable offset parameter exists.
+		/// </summary>
+		private static List<ElementEntry> CollectHostedElements(Document doc, ElementId levelId)
+		{
+			List<ElementEntry> list = new List<ElementEntry>();
+			foreach (Element item in new FilteredElementCollector(doc).WhereElementIsNotElementType())
+			{
+				try
+				{
+					if (item is Level)
+					{
+						continue;
+					}
+					ElementId itemLevelId = item.LevelId;
+					bool flag = itemLevelId != null && !(itemLevelId == ElementId.InvalidElementId) && itemLevelId == levelId;
+					if (!flag)
+					{
+						Parameter levelParam = item.get_Parameter((BuiltInParameter)(-1001352)) ?? item.get_Parameter((BuiltInParameter)(-1002062));
+						flag = levelParam != null && levelParam.StorageType == StorageType.ElementId && levelParam.AsElementId() == levelId;
+					}
+					if (!flag)
+					{
+						continue;
+					}
+					double? zValue = GetElementZ(doc, item.Id);
+					if (zValue.HasValue)
+					{
+						Parameter? param = GetOffsetParameter(item);
+						list.Add(new ElementEntry
+						{
+							ElementId = item.Id,
+							ElevationParameter = param,
+							ParameterValue = (param?.AsDouble() ?? 0.0),
+							Offset = zValue.Value
+						});
+					}
+				}
+				catch
+				{
+				}
+			}
+			return list;
+		}
+
+		private static Parameter? GetOffsetParameter(Element element)
+		{
+			// Picks candidate offset parameters by element class, checking Wall, Floor, Ceiling
+			// and RoofBase in order, with a two-parameter fallback for everything else.
+			BuiltInParameter[] candidates = (!(element is Wall)) ? ((!(element is Floor)) ? ((!(element is Ceiling)) ? ((!(element is RoofBase)) ? new BuiltInParameter[2]
+			{
+				(BuiltInParameter)(-1001360),
+				(BuiltInParameter)(-1001364)
+			} : new BuiltInParameter[1] { (BuiltInParameter)(-1001701) }) : new BuiltInParameter[1] { (BuiltInParameter)(-1002300) }) : new BuiltInParameter[1] { (BuiltInParameter)(-1001951) }) : new BuiltInParameter[1] { (BuiltInParameter)(-1001108) };
+			for (int i = 0; i < candidates.Length; i++)
+			{
+				BuiltInParameter builtInParameter = candidates[i];
+				try
+				{
+					Parameter param = element.get_Parameter(builtInParameter);
+					// Only a writable double parameter qualifies; the first match in candidate
+					// order wins.
+					if (param != null && !param.IsReadOnly && param.StorageType == StorageType.Double)
+					{
+						return param;
+					}
+				}
+				catch
+				{
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Invalid or null ids are ignored; an id seen for the first time starts at 1.
+		/// </summary>
+		private static void CountLevel(ElementId levelId, Dictionary<long, int> counts)
+		{
+			if (levelId == null || levelId == ElementId.InvalidElementId)
+			{
+				return;
+			}
+			counts[levelId.Value] = counts.TryGetValue(levelId.Value, out var value) ? (value + 1) : 1;
+		}
+
+		/// <summary>
+		/// Mutable options. By default targetId is invalid, factor is 1 and the exclusion set is
+		/// empty. The getters hand back the live set, not a copy.
+		/// </summary>
+		public sealed class ExportOptions
+		{
+			public HostTypes.ExportMode GetMode()
+			{
+				return mode;
+			}
+
+			public void SetMode(HostTypes.ExportMode value)
+			{
+				mode = value;
+			}
+			public ElementId GetTargetId()
+			{
+				return targetId;
+			}
+			public void SetTargetId(ElementId value)
+			{
+				targetId = value;
+			}
+			public double GetFactor()
+			{
+				return factor;
+			}
+			public void SetFactor(double value)
+			{
+				factor = value;
+			}
+			public HashSet<long> GetExcludedIds()
+			{
+				return excludedIds;
+			}
+			public void SetExcludedIds(HashSet<long> value)
+			{
+				excludedIds = value;
+			}
+
+			private HostTypes.ExportMode
+			mode;
+			private ElementId
+			targetId = ElementId.InvalidElementId;
+			private double
+			factor = 1.0;
+			private HashSet<long>
+			excludedIds = new HashSet<long>();
+		}
+
+		private sealed class ElementEntry
+		{
+			public ElementId ElementId = ElementId.InvalidElementId;
+
+			public Parameter? ElevationParameter;
+
+			public double ParameterValue;
+
+			public double Offset;
+		}
+	}
+}

@@ -1,0 +1,372 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using App.Speech;
+using App.Strings;
+using Embedded;
+
+namespace DuplicateScan
+{
+    internal static partial class FileListing
+    {
+        public const string LinksLabel = "Links";
+
+        private static string Describe(FileEntry entry)
+        {
+            // Title is always shown; kind and note are appended only when non-empty, each after
+            // its own separator.
+            string text = entry.Title();
+            if (entry.Kind().Length > 0)
+                text = string.Concat(text, StringTable.GetString3206(), entry.Kind());
+            if (entry.Note().Length > 0)
+                text = string.Concat(text, StringTable.GetString114(), entry.Note());
+            return text;
+        }
+
+        public static List<string> ListFiles(string folder, bool recursive)
+        {
+            try
+            {
+                // Results are sorted case-insensitively so the list order matches the one AddPaths
+                // keeps.
+                return Directory.GetFiles(folder, StringTable.GetString1476(),
+                        recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly)
+                    .Where(DelegateCache.NonEmptyFilter ??= DelegateCache.Instance.IsNotBlank)
+                    .OrderBy(DelegateCache.IdentityMapper ??= DelegateCache.Instance.Identity, StringComparer.OrdinalIgnoreCase)
+                    .ToList();
+            }
+            catch
+            {
+                // Any I/O or access error (missing folder, denied subfolder) yields an empty list
+                // instead of an exception.
+                return new List<string>();
+            }
+        }
+
+        private static string NormalizePath(string path)
+        {
+            return TextUtil.NormalizePath(path);
+        }
+
+        private sealed class DelegateCache
+        {
+            public static Func<int, bool> CheckAllFilter;
+            public static Func<int, bool> CheckNoneFilter;
+            public static Func<string, bool> NonEmptyFilter;
+            public static Func<string, string> IdentityMapper;
+            public static readonly DelegateCache Instance = new DelegateCache();
+
+            internal bool AlwaysTrue(int index) => true;
+
+            internal bool AlwaysFalse(int index) => false;
+
+            internal bool IsNotBlank(string path) => !TextUtil.IsBlank(path);
+
+            internal string Identity(string path) => path;
+        }
+
+        private sealed partial class ImportDialog
+        {
+            public double Scale;
+            public CheckedListBox FileChecklist;
+            public List<string> Paths;
+            public HashSet<string> UniquePaths;
+            public Label ModeLabel;
+            public string FolderPath;
+            public ComboBox LevelCombo;
+            public Label LevelDetailLabel;
+            public Label HintLabel;
+            public Label HeaderLabel;
+            public CheckedListBox LevelChecklist;
+            public Label CountLabel;
+            public List<Control> LeftControls;
+            public List<Control> RightControls;
+            public Label TitleLabel;
+            public Label SubtitleLabel;
+            public Label SectionLabel;
+            public Label FileSectionLabel;
+            public Label LevelSectionLabel;
+            public Label OptionLabel;
+            public Label StatusLabel;
+            public Form OwnerForm;
+            public Func<int, bool> SelectionFilter;
+            public EventHandler SelectionChanged;
+
+            /// <summary>
+            /// Converts a design-time pixel value to the current scale, e.g. 14 at Scale 1.5 gives
+            /// 21.
+            /// </summary>
+            internal int ScaleValue(double value) => (int)Math.Round(value * Scale);
+
+            internal Label CreateHeading(string text)
+            {
+                return new Label
+                {
+                    Text = text,
+                    AutoSize = true,
+                    UseMnemonic = false,
+                    ForeColor = ThemeColors.LinkColor,
+                    Font = new Font(StringTable.GetString317(), 10.5f, FontStyle.Bold),
+                    Margin = new Padding(0, ScaleValue(14), 0, ScaleValue(5))
+                };
+            }
+
+            internal Label CreateCaption(string text)
+            {
+                return new Label
+                {
+                    Text = text,
+                    AutoSize = true,
+                    UseMnemonic = false,
+                    ForeColor = ThemeColors.AccentBackColor,
+                    Margin = new Padding(0, ScaleValue(5), 0, ScaleValue(2))
+                };
+            }
+
+            internal Label CreateWrappedLabel(int indent)
+            {
+                return new Label
+                {
+                    AutoSize = true,
+                    MaximumSize = new Size(ScaleValue(656 - indent), 0),
+                    UseMnemonic = false,
+                    ForeColor = ThemeColors.AccentBackColor,
+                    Margin = new Padding(ScaleValue(indent), ScaleValue(4), 0, ScaleValue(2))
+                };
+            }
+
+            internal void RefreshLevelDetail()
+            {
+                // With no selection the index is -1; clamping to 0 falls back to the first level
+                // option instead of throwing.
+                var status = LevelOptions[Math.Max(0, LevelCombo.SelectedIndex)];
+                LevelDetailLabel.ForeColor = ThemeColors.AccentBackColor;
+                LevelDetailLabel.Text = LinkStatusText.Describe(status);
+            }
+
+            internal void BrowseFolder(object sender, EventArgs e)
+            {
+                using (var dialog = new FolderBrowserDialog { Description = StringTable.GetString3960() })
+                {
+                    if (dialog.ShowDialog(OwnerForm) != DialogResult.OK)
+                        return;
+                    FolderPath = dialog.SelectedPath;
+                    // New folder contents are merged into the existing list rather than replacing
+                    // it; RefreshFolderFiles is the one that clears first.
+                    AddPaths(ListFiles(FolderPath, IncludeSubfoldersCheck.Checked));
+                    RefreshFiles();
+                }
+            }
+
+            internal void BrowseFiles(object sender, EventArgs e)
+            {
+                using (var dialog = new OpenFileDialog { Filter = StringTable.GetString3961(), Multiselect = true, CheckFileExists = true })
+                {
+                    if (dialog.ShowDialog(OwnerForm) != DialogResult.OK)
+                        return;
+                    AddPaths(dialog.FileNames);
+                    RefreshFiles();
+                }
+            }
+
+            internal void ClearFolder(object sender, EventArgs e)
+            {
+                Paths.Clear();
+                FolderPath = string.Empty;
+                RefreshFiles();
+            }
+
+            internal void RefreshFolderFiles(object sender, EventArgs e)
+            {
+                // Without a chosen folder there is nothing to rescan, so the current list is left
+                // as is.
+                if (FolderPath.Length == 0)
+                    return;
+                Paths.Clear();
+                AddPaths(ListFiles(FolderPath, IncludeSubfoldersCheck.Checked));
+                RefreshFiles();
+            }
+
+            internal void AddPaths(IEnumerable<string> paths)
+            {
+                foreach (var path in paths)
+                {
+                    var entry = new PathEntry { Path = path };
+                    // Blank paths are skipped, and a path already present under normalization is
+                    // not added again.
+                    if (!TextUtil.IsBlank(entry.Path) && !Paths.Any(entry.MatchesPath))
+                        Paths.Add(entry.Path);
+                }
+                // Resorting keeps Paths in the same order as the checklist, which OnConfirmClicked
+                // relies on when mapping checked indices back to paths.
+                Paths.Sort(StringComparer.OrdinalIgnoreCase);
+            }
+
+            internal void ApplyItemFilter(Func<int, bool> filter)
+            {
+                for (int i = 0; i < LevelChecklist.Items.Count; i++)
+                    LevelChecklist.SetItemChecked(i, filter(i));
+            }
+
+            internal void CheckAll(object sender, EventArgs e)
+            {
+                ApplyItemFilter(DelegateCache.CheckAllFilter ??= DelegateCache.Instance.AlwaysTrue);
+            }
+
+            internal void UncheckAll(object sender, EventArgs e)
+            {
+                ApplyItemFilter(DelegateCache.CheckNoneFilter ??= DelegateCache.Instance.AlwaysFalse);
+            }
+
+            internal void CheckBySelection(object sender, EventArgs e)
+            {
+                // The instance method is bound once and kept in SelectionFilter for later calls.
+                ApplyItemFilter(SelectionFilter ??= IsSelectableAt);
+            }
+
+            internal bool IsSelectableAt(int index)
+            {
+                // Items whose kind equals this string table entry are left unchecked by
+                // selection-based checking.
+                return LevelItems[index].Kind() != StringTable.GetString1295();
+            }
+
+            internal void OnLevelChanged(object sender, EventArgs e)
+            {
+                RefreshLevelDetail();
+            }
+
+            internal void ResetSelection(object sender, EventArgs e)
+            {
+                Reset();
+            }
+
+            internal void OnOptionToggled(object sender, EventArgs e)
+            {
+                // The dialog option only has meaning with auto-open on, so it is disabled and
+                // cleared together with it.
+                ShowDialogCheck.Enabled = AutoOpenCheck.Checked;
+                if (!AutoOpenCheck.Checked)
+                    ShowDialogCheck.Checked = false;
+                StatusLabel.Text = string.Empty;
+            }
+
+            internal TableLayoutPanel CreateColumn(int width, params Control[] cs)
+            {
+                var t = new TableLayoutPanel
+                {
+                    ColumnCount = 1,
+                    AutoSize = true,
+                    AutoSizeMode = AutoSizeMode.GrowAndShrink,
+                    Dock = DockStyle.Top,
+                    BackColor = Color.Transparent,
+                    Margin = new Padding(0)
+                };
+                // A single fixed-width column; each control gets its own auto-sized row in order.
+                t.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, ScaleValue(width)));
+                t.RowCount = cs.Length;
+                for (int i = 0; i < cs.Length; i++)
+                {
+                    t.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+                    t.Controls.Add(cs[i], 0, i);
+                }
+                return t;
+            }
+
+            internal FlowLayoutPanel CreateRow(params Control[] cs)
+            {
+                var p = new FlowLayoutPanel
+                {
+                    FlowDirection = FlowDirection.LeftToRight,
+                    AutoSize = true,
+                    AutoSizeMode = AutoSizeMode.GrowAndShrink,
+                    WrapContents = false,
+                    BackColor = Color.Transparent,
+                    Margin = new Padding(0, 0, 0, ScaleValue(6))
+                };
+                p.Controls.AddRange(cs);
+                return p;
+            }
+
+            internal void ShowError(string message)
+            {
+                StatusLabel.ForeColor = ThemeColors.DisabledColor;
+                StatusLabel.Text = message;
+            }
+
+            internal void OnConfirmClicked(object sender, EventArgs e)
+            {
+                bool useFiles = FileModeCheck.Checked;
+                var files = new List<string>();
+                var ids = new List<long>();
+                if (useFiles)
+                {
+                    // The bound on Paths.Count guards against the checklist having more items than
+                    // the path list.
+                    for (int i = 0; i < FileChecklist.Items.Count && i < Paths.Count; i++)
+                    {
+                        if (FileChecklist.GetItemChecked(i))
+                            files.Add(Paths[i]);
+                    }
+                    // In file mode at least one file must be checked; the dialog stays open with
+                    // an error otherwise.
+                    if (files.Count == 0)
+                    {
+                        ShowError(StringTable.GetString3962());
+                        return;
+                    }
+                }
+                else
+                {
+                    for (int i = 0; i < LevelChecklist.Items.Count; i++)
+                    {
+                        if (LevelChecklist.GetItemChecked(i))
+                            ids.Add(LevelItems[i].ElementId());
+                    }
+                    // In level mode at least one level must be checked.
+                    if (ids.Count == 0)
+                    {
+                        ShowError(StringTable.GetString3963());
+                        return;
+                    }
+                }
+
+                var settings = new LinkSettings();
+                settings.Scope = useFiles ? LinkScope.Files : LinkScope.Levels;
+                settings.Status = LevelOptions[Math.Max(0, LevelCombo.SelectedIndex)];
+                settings.Placement = PlacementCheck.Checked ? LinkPlacement.Shared : LinkPlacement.Origin;
+                settings.IsEnabled = EnabledCheck.Checked;
+                settings.Filter = FolderPath;
+                settings.Files = files;
+                settings.Ids = ids;
+                settings.AutoOpen = AutoOpenCheck.Checked;
+                // Repeats the auto-open condition so ShowDialog can never be true while AutoOpen
+                // is false.
+                settings.ShowDialog = ShowDialogCheck.Checked && AutoOpenCheck.Checked;
+                Result = settings;
+                OwnerForm.DialogResult = DialogResult.OK;
+                OwnerForm.Close();
+            }
+
+            internal void OnCancelClicked(object sender, EventArgs e)
+            {
+                OwnerForm.DialogResult = DialogResult.Cancel;
+                OwnerForm.Close();
+            }
+        }
+
+        private sealed class PathEntry
+        {
+            public string Path;
+
+            internal bool MatchesPath(string other)
+            {
+                // Both sides are normalized, so paths that differ only in form compare equal.
+                return NormalizePath(other) == NormalizePath(Path);
+            }
+        }
+    }
+}
