@@ -14,6 +14,12 @@ public sealed class LicenseApiException : Exception
     private readonly int _httpStatus;
     private readonly string _errorCode;
 
+    public LicenseApiException(int httpStatus, string errorCode, string message) : base(message)
+    {
+        _httpStatus = httpStatus;
+        _errorCode = errorCode;
+    }
+
     public int GetStatusCode() => _httpStatus;
     public string GetDetail() => _errorCode;
 }

@@ -9,6 +9,10 @@ public static partial class DialogHandlers
     {
         public Form dialog = null!;
 
+        public LicenseStatus status = null!;
+
+        public SavedLogin savedLogin = null!;
+
         internal void OnCloseClick(object sender, EventArgs e)
         {
             dialog.Close();

@@ -74,6 +74,33 @@ public static partial class InputDialog
             }
         }
 
+        /// <summary>
+        /// Runs a step with the wait cursor; a refusal from the service or any other failure is
+        /// shown in the status line instead of escaping to the dialog.
+        /// </summary>
+        internal void RunAction(Action action)
+        {
+            ownerForm.Cursor = Cursors.WaitCursor;
+            try
+            {
+                action();
+            }
+            catch (Exception ex)
+            {
+                statusLabel.ForeColor = FormTheme.DangerColor;
+                statusLabel.Text = ex.Message;
+            }
+            finally
+            {
+                ownerForm.Cursor = Cursors.Default;
+            }
+        }
+
+        internal void ReturnToInput()
+        {
+            SetEditMode(false);
+        }
+
         internal void OnCancelEdit(object sender, EventArgs e)
         {
             SetEditMode(false);

@@ -17,4 +17,12 @@ internal static partial class LicenseFileCache
     {
         try { return System.IO.File.Exists(System.IO.Path.Combine(DataDirectory, StringTable.GetString98())); } catch { return false; }
     });
+
+    /// <summary>
+    /// Removes a cached file from the data folder; a missing file or a failed delete is ignored.
+    /// </summary>
+    public static void Delete(string fileName)
+    {
+        try { System.IO.File.Delete(System.IO.Path.Combine(DataDirectory, fileName)); } catch (Exception) { }
+    }
 }

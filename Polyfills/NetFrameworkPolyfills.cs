@@ -1,0 +1,51 @@
+// BCL members that the code calls and net48 lacks, written over what net48 has.
+using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using System.Security.Cryptography;
+
+internal static class NetFrameworkPolyfills
+{
+    private static readonly ConditionalWeakTable<ProcessStartInfo, ArgumentCollection> Arguments = new();
+
+    extension(SHA256)
+    {
+        public static byte[] HashData(byte[] source)
+        {
+            using var sha = SHA256.Create();
+            return sha.ComputeHash(source);
+        }
+    }
+
+    extension(RandomNumberGenerator)
+    {
+        public static byte[] GetBytes(int count)
+        {
+            var bytes = new byte[count];
+            using var rng = RandomNumberGenerator.Create();
+            rng.GetBytes(bytes);
+            return bytes;
+        }
+    }
+
+    extension(Math)
+    {
+        public static double Clamp(double value, double min, double max) => value < min ? min : value > max ? max : value;
+        public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
+    }
+
+    extension(ProcessStartInfo info)
+    {
+        /// <summary>Arguments added one by one; each change is written, quoted, into Arguments.</summary>
+        public Collection<string> ArgumentList => Arguments.GetValue(info, i => new ArgumentCollection(i));
+    }
+
+    private sealed class ArgumentCollection(ProcessStartInfo info) : Collection<string>
+    {
+        protected override void InsertItem(int index, string item)
+        {
+            base.InsertItem(index, item);
+            info.Arguments = string.Join(" ", this.Select(a => a.Length > 0 && a.IndexOfAny([' ', '\t', '"']) < 0 ? a : "\"" + a.Replace("\"", "\\\"") + "\""));
+        }
+    }
+}
