@@ -3,7 +3,7 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Text.Json;
 
-namespace Licensing;
+namespace AlriLin.Licensing;
 
 public static partial class LicenseApiClient
 {

@@ -3,7 +3,7 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using App.Text;
 
-namespace Licensing;
+namespace AlriLin.Licensing;
 
 /// <summary>Exceção com código HTTP e erro do Worker.</summary>
 public sealed class LicenseApiException : Exception

@@ -1,7 +1,7 @@
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 
-namespace Licensing;
+namespace AlriLin.Licensing;
 
 public static partial class DataProtector
 {

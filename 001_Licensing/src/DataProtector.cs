@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 
-namespace Licensing;
+namespace AlriLin.Licensing;
 
 /// <summary>Helpers de proteção minimal (DPAPI).</summary>
 public static partial class DataProtector

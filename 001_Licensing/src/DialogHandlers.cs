@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 
-namespace Licensing;
+namespace AlriLin.Licensing;
 
 public static partial class DialogHandlers
 {

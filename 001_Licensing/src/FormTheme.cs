@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using App.Text;
 
-namespace Licensing;
+namespace AlriLin.Licensing;
 
 /// <summary>
 /// Shared style helpers for the license dialogs.

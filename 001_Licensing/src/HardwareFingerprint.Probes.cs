@@ -1,7 +1,7 @@
 using System.Runtime.InteropServices;
 using System.Text;
 
-namespace Licensing;
+namespace AlriLin.Licensing;
 
 public static partial class HardwareIdentifiers
 {

@@ -4,7 +4,7 @@ using System.Text;
 using App.Text;
 using Microsoft.Win32.SafeHandles;
 
-namespace Licensing;
+namespace AlriLin.Licensing;
 
 /// <summary>
 /// Cria um fingerprint estável da máquina. Nunca expõe dados de hardware diretamente:

@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using App.Text;
 
-namespace Licensing;
+namespace AlriLin.Licensing;
 
 public static partial class InputDialog
 {

@@ -3,7 +3,7 @@ using System.Text;
 using System.Text.Json;
 using App.Text;
 
-namespace Licensing;
+namespace AlriLin.Licensing;
 
 /// <summary>Claims decodificadas de um token do worker (campos curtos).</summary>
 public sealed class SessionClaims

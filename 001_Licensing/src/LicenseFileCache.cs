@@ -1,6 +1,6 @@
 using App.Text;
 
-namespace Licensing;
+namespace AlriLin.Licensing;
 
 internal static partial class LicenseFileCache
 {

@@ -1,6 +1,6 @@
 using App.Text;
 
-namespace Licensing;
+namespace AlriLin.Licensing;
 
 public sealed class LicenseStatus
 {

@@ -2,7 +2,7 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using App.Text;
 
-namespace Licensing;
+namespace AlriLin.Licensing;
 
 public sealed class SavedLogin
 {

@@ -5,7 +5,7 @@ using System.Drawing.Drawing2D;
 using App.Text;
 using WfControl = System.Windows.Forms.Control;
 
-namespace Licensing;
+namespace AlriLin.Licensing;
 
 /// <summary>Mini helpers de UI (WinForms).</summary>
 public static class WindowStyler

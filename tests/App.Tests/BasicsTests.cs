@@ -1,6 +1,6 @@
 using AlriLin.Speech;
 using App.Async;
-using Licensing;
+using AlriLin.Licensing;
 
 namespace App.Tests;
 
