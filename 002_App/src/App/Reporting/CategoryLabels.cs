@@ -121,7 +121,7 @@ namespace App.Reporting
         /// Comparison is ordinal and case-sensitive, so "naming" is not a member; keep this set in
         /// step with CategoryOrder when adding a category.
         /// </summary>
-        public static readonly System.Collections.Generic.IReadOnlySet<string> KnownCategories = new System.Collections.Generic.HashSet<string>(System.StringComparer.Ordinal)
+        public static readonly System.Collections.Generic.ISet<string> KnownCategories = new System.Collections.Generic.HashSet<string>(System.StringComparer.Ordinal)
         {
             FileAndPerformance, Naming, LevelsAndGrids, Coordinates, WorksetsLinksAndImports, ViewsAndSheets, FamiliesAndContent, DataAndCleanup,
         };
