@@ -48,4 +48,49 @@ internal static class NetFrameworkPolyfills
             info.Arguments = string.Join(" ", this.Select(a => a.Length > 0 && a.IndexOfAny([' ', '\t', '"']) < 0 ? a : "\"" + a.Replace("\"", "\\\"") + "\""));
         }
     }
+
+    // 002 HtmlReport/AssetReport/App.Reporting
+    extension(char)
+    {
+        public static bool IsAsciiDigit(char c) => c >= '0' && c <= '9';
+    }
+
+    extension(string text)
+    {
+        public bool Contains(string value, StringComparison comparisonType) => text.IndexOf(value, comparisonType) >= 0;
+    }
+
+    extension<TSource>(IEnumerable<TSource> source)
+    {
+        /// <summary>The first element with the largest key; default for an empty sequence.</summary>
+        public TSource MaxBy<TKey>(Func<TSource, TKey> keySelector)
+        {
+            var comparer = Comparer<TKey>.Default;
+            using var e = source.GetEnumerator();
+            if (!e.MoveNext()) return default;
+            TSource best = e.Current;
+            TKey bestKey = keySelector(best);
+            while (e.MoveNext())
+            {
+                TKey key = keySelector(e.Current);
+                if (comparer.Compare(key, bestKey) > 0) { best = e.Current; bestKey = key; }
+            }
+            return best;
+        }
+    }
+
+    public static void Deconstruct<TKey, TValue>(this KeyValuePair<TKey, TValue> pair, out TKey key, out TValue value)
+    {
+        key = pair.Key;
+        value = pair.Value;
+    }
+
+    extension(System.Buffers.Binary.BinaryPrimitives)
+    {
+        public static float ReadSingleLittleEndian(ReadOnlySpan<byte> source) =>
+            BitConverter.ToSingle(BitConverter.GetBytes(System.Buffers.Binary.BinaryPrimitives.ReadInt32LittleEndian(source)), 0);
+
+        public static double ReadDoubleLittleEndian(ReadOnlySpan<byte> source) =>
+            BitConverter.Int64BitsToDouble(System.Buffers.Binary.BinaryPrimitives.ReadInt64LittleEndian(source));
+    }
 }

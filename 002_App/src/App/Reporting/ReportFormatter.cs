@@ -137,7 +137,7 @@ public static class ReportFormatter
     {
         // Falls back to the raw value when the lookup or its description is null, so a name is
         // always produced.
-        return CheckRecord.GetName(value)?.GetDescription() ?? value;
+        return CategoryLabels.Find(value)?.GetDescription() ?? value;
     }
 
     private static string FormatDecimal(double value)
