@@ -15,7 +15,7 @@ internal static partial class LicenseFileCache
     /// </summary>
     private static readonly Lazy<bool> SessionFileExists = new(() =>
     {
-        try { return System.IO.File.Exists(System.IO.Path.Combine(DataDirectory, StringTable.GetString98())); } catch { return false; }
+        try { return System.IO.File.Exists(System.IO.Path.Combine(DataDirectory, StringTable.GetString71())); } catch { return false; }
     });
 
     /// <summary>

@@ -34,7 +34,6 @@ public static class StringTable
     public static string GetString95() => nameof(GetString95);
     public static string GetString96() => nameof(GetString96);
     public static string GetString97() => nameof(GetString97);
-    public static string GetString98() => nameof(GetString98);
     public static string GetString99() => nameof(GetString99);
     public static string GetString101() => nameof(GetString101);
     public static string GetString102() => nameof(GetString102);
