@@ -31,7 +31,7 @@ internal sealed class FormTheme
         form.AutoScaleMode = AutoScaleMode.None;
         // Scale never drops below 1.0, so on displays under 96 DPI sizes stay at their design
         // values rather than shrinking; at 144 DPI the factor is 1.5.
-        dpiScale = Math.Max(1.0, form.DeviceDpi / 96.0);
+        dpiScale = Math.Max(1.0, form.DeviceDpiOrDefault() / 96.0);
         form.Font = CreateFont(9.5);
         form.ForeColor = TextColor;
         form.BackColor = Color.White;
