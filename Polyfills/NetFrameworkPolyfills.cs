@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
+using System.Text;
 
 internal static class NetFrameworkPolyfills
 {
@@ -47,5 +48,41 @@ internal static class NetFrameworkPolyfills
             base.InsertItem(index, item);
             info.Arguments = string.Join(" ", this.Select(a => a.Length > 0 && a.IndexOfAny([' ', '\t', '"']) < 0 ? a : "\"" + a.Replace("\"", "\\\"") + "\""));
         }
+    }
+
+    // 002 Reporting/Reporting2
+    extension(Encoding)
+    {
+        /// <summary>ISO-8859-1: each byte is one character.</summary>
+        public static Encoding Latin1 => Encoding.GetEncoding(28591);
+    }
+
+    extension(char)
+    {
+        public static bool IsAsciiDigit(char c) => c >= '0' && c <= '9';
+    }
+
+    extension(string text)
+    {
+        public bool StartsWith(char value) => text.Length > 0 && text[0] == value;
+    }
+
+    extension<TKey, TValue>(Dictionary<TKey, TValue> dictionary)
+    {
+        public TValue GetValueOrDefault(TKey key) => dictionary.TryGetValue(key, out TValue value) ? value : default;
+    }
+
+    extension(StringBuilder builder)
+    {
+        public StringBuilder Append(ref AppendInterpolatedStringHandler handler) => builder;
+    }
+
+    /// <summary>StringBuilder.AppendInterpolatedStringHandler, which net48 lacks: each part goes straight into the builder.</summary>
+    internal readonly struct AppendInterpolatedStringHandler
+    {
+        private readonly StringBuilder builder;
+        public AppendInterpolatedStringHandler(int literalLength, int formattedCount, StringBuilder builder) => this.builder = builder;
+        public void AppendLiteral(string value) => builder.Append(value);
+        public void AppendFormatted<T>(T value) => builder.Append(value);
     }
 }

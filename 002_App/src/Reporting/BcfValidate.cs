@@ -53,6 +53,10 @@ public sealed partial class ScanOptions
     private bool checkPairing = true;
     private bool inspectLinks = true;
     private System.Collections.Generic.List<string> excludedNames;
+    /// <summary>The folder scanned when none is configured, and the age thresholds in days.</summary>
+    private FolderSettings source;
+    private Thresholds thresholds;
+    private static FolderSettings CreateDefaultSource() => new FolderSettings();
     /// <summary>
     /// By default, a warning is raised at 14 and an alert at 30. Pairing and link checks are on,
     /// and the exclusion list starts empty, not null.
@@ -109,6 +113,13 @@ public sealed partial class FileRecord
     public string Note { get => note; set => note = value; }
     [JsonIgnore]
     public bool NeedsAttention { get => (int)GetSizeSeverity() >= 2 || (int)GetAgeSeverity() >= 2 || Deadline == Resources.StringDecoder.GetString475(); }
+    /// <summary>
+    /// 0 below the warning level, 1 from it, 2 from the alert level; a level of 0 is unset and
+    /// never fires. Size goes by the file's own MB levels, age by the default 14 and 30 days.
+    /// </summary>
+    public int GetSizeSeverity() => Severity(SizeMb, WarnMb, AlertMb);
+    public int GetAgeSeverity() => Severity(Days, 14d, 30d);
+    private static int Severity(double value, double warn, double alert) => alert > 0 && value >= alert ? 2 : warn > 0 && value >= warn ? 1 : 0;
 }
 
 public sealed class MissingFileRecord
@@ -140,6 +151,10 @@ public sealed partial class ScanSummary
 {
     private System.DateTime scanDate;
     private System.Collections.Generic.List<string> findingList;
+    private readonly System.Collections.Generic.List<FileRecord> records = new();
+    private readonly System.Collections.Generic.List<MissingFileRecord> missingRecords = new();
+    public System.Collections.Generic.List<FileRecord> GetRecords() => records;
+    public System.Collections.Generic.List<MissingFileRecord> GetMissingRecords() => missingRecords;
     [JsonPropertyName("total")]
     public int Total { get => GetRecords().Count; }
     [JsonPropertyName("findings")]

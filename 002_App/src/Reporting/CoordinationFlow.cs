@@ -312,6 +312,8 @@ public sealed partial class ProjectSettings
 
     public void SetRecipients(List<string> value) => recipients = value;
 
+    public SmtpSettings GetSmtpSettings() => smtpSettings;
+
     string smtpSecret = string.Empty;
 
     string senderName = string.Empty;
@@ -323,6 +325,8 @@ public sealed partial class ProjectSettings
     bool autoSend;
 
     List<string> recipients = [];
+
+    SmtpSettings smtpSettings = new();
 
     [System.Text.Json.Serialization.JsonIgnore]
     public bool IsConfigured => GetSmtpSettings().IsConfigured && SmtpSecret.Length > 0;

@@ -10,9 +10,10 @@ namespace Reporting
 
         public string? Category { get; set; }
 
-        /// <summary>
-        /// Items and Entries are declared in the other part of this partial class.
-        /// </summary>
+        public List<string> Items { get; set; } = new List<string>();
+
+        public List<string> Entries { get; set; } = new List<string>();
+
         public int ItemCount => Items.Count;
 
         public bool IsEmpty => Entries.Count == 0;

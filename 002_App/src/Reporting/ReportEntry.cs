@@ -20,9 +20,10 @@ namespace Reporting
 
         public string? Summary { get; set; }
 
-        /// <summary>
-        /// Rows and HandledRows are declared in the other part of this partial class.
-        /// </summary>
+        public List<string> Rows { get; set; } = new List<string>();
+
+        public int HandledRows { get; set; }
+
         public int RowCount => Rows.Count;
 
         /// <summary>

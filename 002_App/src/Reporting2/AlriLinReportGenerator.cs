@@ -338,11 +338,13 @@ fill('apprSel',APPROVERS.map(function(d){return d.name;}).sort(),showApprover);"
 
         public List<string> Drawings { get; set; }
 
+        public List<string> PendingDrawings { get; set; }
+
         public string Owner { get; set; }
 
         public int DrawingCount
         {
-            get { return ListedDrawings.Count; }
+            get { return Drawings.Count; }
         }
 
         public int PendingCount

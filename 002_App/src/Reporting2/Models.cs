@@ -32,6 +32,7 @@ public sealed partial class WorkspaceSettings
     private bool findDupes = true;
     [JsonPropertyName("write_grant")] public string WriteGrant { get => writeGrant; set => writeGrant = value; }
     private string writeGrant = StringDecoder.GetString18();
+    private ReviewFlags reviewFlags;
     /// <summary>
     /// A null grant counts as empty, so this is true only for a non-empty value.
     /// </summary>
@@ -127,6 +128,9 @@ public sealed class WorkflowEntry
     public System.Nullable<DateTime> GetCompletedAt() => completedAt;
     public void SetCompletedAt(System.Nullable<DateTime> value) => completedAt = value;
     private System.Nullable<DateTime> completedAt;
+    /// <summary>The files under this workflow.</summary>
+    public List<string> dfo() => files;
+    private List<string> files = new List<string>();
     /// <summary>
     /// Shows the sequence when it is non-empty and falls back to the id otherwise; that can itself
     /// be null.

@@ -138,6 +138,12 @@ public sealed partial class ProjectSummary
     [JsonPropertyName("total")]
     public int TotalCount => djy().Count;
 
+    /// <summary>All items of the project, and those still waiting on a review.</summary>
+    private List<string> items = [];
+    private List<string> pendingItems = [];
+    public List<string> djy() => items;
+    public List<string> djz() => pendingItems;
+
     [JsonPropertyName("void")]
     public int VoidCount { get; }
 

@@ -54,6 +54,12 @@ public sealed partial class OverlapSummary
     /// </summary>
     [JsonIgnore]
     public bool HasHeavyOverlap => (int)dgn() >= 2;
+
+    /// <summary>The workflow the overlap was found in, and how many workflows hold the files.</summary>
+    private WorkflowEntry workflow = new WorkflowEntry();
+    private int overlapCount;
+    public object dgm() => workflow;
+    public int dgn() => overlapCount;
 }
 
 public sealed partial class FolderGroup
@@ -67,6 +73,9 @@ public sealed partial class FolderGroup
     /// </summary>
     [JsonPropertyName("n")]
     public int ItemCount => dgx().Count;
+
+    private List<string> items = [];
+    public List<string> dgx() => items;
 
     /// <summary>
     /// Get-only with no initializer, so deserializing leaves it false and it is written as whatever
@@ -127,6 +136,9 @@ public sealed partial class RejectedGroup
 
     [JsonPropertyName("n")]
     public int ItemCount => dhq().Count;
+
+    private List<string> items = [];
+    public List<string> dhq() => items;
 
     [JsonPropertyName("rejected")]
     public int Rejected { get; }

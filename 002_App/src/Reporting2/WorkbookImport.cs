@@ -12,7 +12,7 @@ public static partial class WorkbookImport
 
     private static WorkbookReader.Sheet PickSheet(string path)
     {
-        var names = WorkbookReader.ReadCellTexts(path);
+        var names = WorkbookReader.ReadSheetNames(path);
         // A sheet whose name contains the marker text, matched case-insensitively, wins outright,
         // and the first one found is used.
         var named = names.FirstOrDefault(n => n.Contains(StringDecoder.GetString915(), StringComparison.OrdinalIgnoreCase));
@@ -38,6 +38,23 @@ public static partial class WorkbookImport
         return WorkbookReader.ReadSheet(path, names.FirstOrDefault(), 0);
     }
 
+    /// <summary>
+    /// Header cell positions by column name: a cell that is one of a column's aliases is filed
+    /// under that column, any other under its own trimmed text. The first cell of a name wins.
+    /// </summary>
+    private static Dictionary<string, int> HeaderIndex(string[] row)
+    {
+        var index = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+        for (int i = 0; i < row.Length; i++)
+        {
+            var text = (row[i] ?? string.Empty).Trim();
+            var name = columnAliases.FirstOrDefault(c => c.Item2.Contains(text, StringComparer.OrdinalIgnoreCase)).Item1 ?? text;
+            if (text.Length > 0 && !index.ContainsKey(name)) index[name] = i;
+        }
+
+        return index;
+    }
+
     private static string Cell(string[] row, Dictionary<string, int> columns, string column)
     {
         // A column that is missing, or a row shorter than its index, yields empty text instead of
@@ -53,6 +70,8 @@ public static partial class WorkbookImport
     public sealed partial class SheetResult
     {
         public string? SheetName { get; init; }
+
+        public List<DrawingEntry> Items { get; } = new List<DrawingEntry>();
 
         public bool HasItems => Items.Count > 0;
     }
