@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
+using System.Text;
 
 internal static class NetFrameworkPolyfills
 {
@@ -49,7 +50,13 @@ internal static class NetFrameworkPolyfills
         }
     }
 
-    // 002 HtmlReport/AssetReport/App.Reporting
+    // 002 HtmlReport/AssetReport/App.Reporting, 002 Reporting/Reporting2
+    extension(Encoding)
+    {
+        /// <summary>ISO-8859-1: each byte is one character.</summary>
+        public static Encoding Latin1 => Encoding.GetEncoding(28591);
+    }
+
     extension(char)
     {
         public static bool IsAsciiDigit(char c) => c >= '0' && c <= '9';
@@ -58,6 +65,7 @@ internal static class NetFrameworkPolyfills
     extension(string text)
     {
         public bool Contains(string value, StringComparison comparisonType) => text.IndexOf(value, comparisonType) >= 0;
+        public bool StartsWith(char value) => text.Length > 0 && text[0] == value;
     }
 
     extension<TSource>(IEnumerable<TSource> source)
@@ -92,5 +100,24 @@ internal static class NetFrameworkPolyfills
 
         public static double ReadDoubleLittleEndian(ReadOnlySpan<byte> source) =>
             BitConverter.Int64BitsToDouble(System.Buffers.Binary.BinaryPrimitives.ReadInt64LittleEndian(source));
+    }
+
+    extension<TKey, TValue>(Dictionary<TKey, TValue> dictionary)
+    {
+        public TValue GetValueOrDefault(TKey key) => dictionary.TryGetValue(key, out TValue value) ? value : default;
+    }
+
+    extension(StringBuilder builder)
+    {
+        public StringBuilder Append(ref AppendInterpolatedStringHandler handler) => builder;
+    }
+
+    /// <summary>StringBuilder.AppendInterpolatedStringHandler, which net48 lacks: each part goes straight into the builder.</summary>
+    internal readonly struct AppendInterpolatedStringHandler
+    {
+        private readonly StringBuilder builder;
+        public AppendInterpolatedStringHandler(int literalLength, int formattedCount, StringBuilder builder) => this.builder = builder;
+        public void AppendLiteral(string value) => builder.Append(value);
+        public void AppendFormatted<T>(T value) => builder.Append(value);
     }
 }
