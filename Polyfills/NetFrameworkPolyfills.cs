@@ -34,6 +34,11 @@ internal static class NetFrameworkPolyfills
         public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
     }
 
+    extension(nint)
+    {
+        public static nint Zero => 0;
+    }
+
     extension(ProcessStartInfo info)
     {
         /// <summary>Arguments added one by one; each change is written, quoted, into Arguments.</summary>

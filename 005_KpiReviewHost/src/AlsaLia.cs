@@ -438,7 +438,7 @@ using System.Reflection;
 /// <summary>
 /// Constants and helpers for launching the review UI in a browser window.
 /// </summary>
-internal static class AppConstants
+internal static partial class AppConstants
 {
     public const string AppSlug = "forma-kpi-review";
 
