@@ -79,7 +79,7 @@ public sealed partial class LocalReviewServer
             }
             lastFile = path;
             var report = GetReportPath();
-            File.WriteAllText(report, DashboardTemplate.Render(sheet), Encoding.UTF8);
+            File.WriteAllText(report, DashboardTemplate.Render(sheet, Path.GetFileName(path)));
             lastReport = report;
             await WriteJson(context, new WorkbookExportResult { File = report, Sheet = sheet.SheetName });
         }

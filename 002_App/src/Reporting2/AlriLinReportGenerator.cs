@@ -23,7 +23,7 @@ namespace Reporting2
     /// fill function picks the first name and draws it straight away. An empty name list leaves the
     /// picker disabled instead of showing a blank panel.
     /// </summary>
-    public static class DashboardTemplate
+    public static partial class DashboardTemplate
     {
         private const int BAR_ROW_LIMIT = 200;
 

@@ -10,8 +10,8 @@ namespace Reporting2;
 public sealed class ReviewerStats
 {
     /// <summary>
-    /// The samples sit behind methods, so they are left out of the JSON. The setter keeps the
-    /// caller's list rather than a copy.
+    /// The samples go to the JSON as "hours", which the dashboard script reads. The setter keeps
+    /// the caller's list rather than a copy.
     /// </summary>
     private List<double> _samples = [];
 
@@ -27,6 +27,9 @@ public sealed class ReviewerStats
     public double Minimum { get; set; }
     [JsonPropertyName("max")]
     public double Maximum { get; set; }
+
+    [JsonPropertyName("hours")]
+    public List<double> Hours => _samples;
 
     public List<double> GetSamples() => _samples;
     public void SetSamples(List<double> value) => _samples = value;

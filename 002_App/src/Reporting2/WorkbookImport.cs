@@ -8,7 +8,8 @@ namespace Reporting2;
 
 public static partial class WorkbookImport
 {
-    private static readonly (string, string[])[] columnAliases;
+    // No header variants are known, so a header cell names its column by the column's own text.
+    private static readonly (string, string[])[] columnAliases = [];
 
     private static WorkbookReader.Sheet PickSheet(string path)
     {

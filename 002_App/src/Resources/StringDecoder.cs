@@ -421,6 +421,15 @@ public static class StringDecoder
     public static string GetString2406() => nameof(GetString2406);
     public static string GetString2407() => nameof(GetString2407);
     public static string GetString2413() => nameof(GetString2413);
+    public static string GetString2414() => nameof(GetString2414);
+    public static string GetString2415() => nameof(GetString2415);
+    public static string GetString2416() => nameof(GetString2416);
+    public static string GetString2417() => nameof(GetString2417);
+    public static string GetString2418() => nameof(GetString2418);
+    public static string GetString2419() => nameof(GetString2419);
+    public static string GetString2420() => nameof(GetString2420);
+    public static string GetString2421() => nameof(GetString2421);
+    public static string GetString2422() => nameof(GetString2422);
     public static string GetString2437() => nameof(GetString2437);
     public static string GetString2445() => nameof(GetString2445);
     public static string GetString2449() => nameof(GetString2449);
