@@ -24,7 +24,7 @@ public static class StringDecoder
     public static string GetSettingsFileName() => nameof(GetSettingsFileName);
     public static string GetString15() => nameof(GetString15);
     public static string GetString17() => nameof(GetString17);
-    public static string GetString18() => nameof(GetString18);
+    public static string GetString18() => string.Empty;
     public static string GetString19() => nameof(GetString19);
     public static string GetString20() => nameof(GetString20);
     public static string GetString21() => nameof(GetString21);
