@@ -1,7 +1,5 @@
 using System.IO;
 using System.Net;
-using System.Text;
-using System.Text.Json;
 using App.Strings;
 using Reporting2;
 
