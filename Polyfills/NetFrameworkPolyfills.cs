@@ -50,6 +50,11 @@ internal static class NetFrameworkPolyfills
         }
     }
 
+    extension(nint)
+    {
+        public static nint Zero => 0;
+    }
+
     // 002 HtmlReport/AssetReport/App.Reporting, 002 Reporting/Reporting2
     extension(Encoding)
     {
