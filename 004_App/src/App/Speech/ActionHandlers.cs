@@ -42,7 +42,7 @@ internal static partial class ActionHandlers
         {
             // Reports a cancel request from the progress relay. If there is no progress relay, it
             // returns false.
-            return Progress?.CancelRequested() ?? false;
+            return Progress?.CancelRequested ?? false;
         }
     }
 }

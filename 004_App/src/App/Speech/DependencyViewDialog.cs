@@ -158,18 +158,18 @@ internal static partial class DependencyViewDialog
             // produce.
             if (!LegendsCheck.Checked && !DetailsCheck.Checked) { ShowMessage(StringTable.GetNoActionText()); return; }
             ExportOptions options = new();
-            options.IncludeSheets(SheetsCheck.Checked);
-            options.IncludeViews(ViewsCheck.Checked);
+            options.IncludeSheets = SheetsCheck.Checked;
+            options.IncludeViews = ViewsCheck.Checked;
             // When every item is checked, an empty list is passed instead of the full one. For
             // example, 5 of 5 checked gives an empty list, while 3 of 5 gives those 3 names.
-            options.IncludeSheets(selectedItems.Count != DependencyList.Items.Count ? selectedItems : new List<string>());
-            options.ExcludedNames(ExcludeCheck.Checked);
-            options.IncludeSchedules(SchedulesCheck.Checked);
-            options.IncludeLegends(LegendsCheck.Checked);
-            options.IncludeDetails(DetailsCheck.Checked);
+            options.ExcludedNames = selectedItems.Count != DependencyList.Items.Count ? selectedItems : new List<string>();
+            options.AutoFit = ExcludeCheck.Checked;
+            options.IncludeSchedules = SchedulesCheck.Checked;
+            options.IncludeLegends = LegendsCheck.Checked;
+            options.IncludeDetails = DetailsCheck.Checked;
             // Templates counts only together with legends, matching the rule enforced in
             // OnDependencyToggled.
-            options.IncludeTemplates(TemplatesCheck.Checked && LegendsCheck.Checked);
+            options.IncludeTemplates = TemplatesCheck.Checked && LegendsCheck.Checked;
             // Result has to be set before DialogResult is set to OK and the form is closed, so
             // that the caller reading the result after OK sees the options.
             Result = options;

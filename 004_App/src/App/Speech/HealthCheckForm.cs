@@ -720,13 +720,130 @@ internal sealed partial class HealthCheckForm : Form
         SwitchConfiguration();
     }
 
+    private readonly CheckBox _modeToggle;
+    private readonly CheckBox _flag01;
+    private readonly CheckBox _flag02;
+    private readonly CheckBox _flag03;
+    private readonly CheckBox _flag04;
+    private readonly CheckBox _flag05;
+    private readonly List<ModelSnapshot> _models = new();
+    private readonly List<CheckBox> _modelToggles = new();
+    private readonly Dictionary<string, CheckBox> _parameterToggles = new();
+    private readonly SettingsStorage _store = new();
+
+    /// <summary>Grid rows as levels; a row whose elevation does not parse is left out and its name reported.</summary>
+    private List<LevelEntry> ReadLevels(out List<string> errors)
+    {
+        var levels = new List<LevelEntry>();
+        errors = new List<string>();
+        foreach (DataGridViewRow row in _levelGrid.Rows)
+        {
+            if (row.IsNewRow) continue;
+            string name = Convert.ToString(row.Cells[0].Value)?.Trim() ?? StringTable.GetString113();
+            if (double.TryParse(Convert.ToString(row.Cells[1].Value), NumberStyles.Float, CultureInfo.InvariantCulture, out double elevation))
+                levels.Add(new LevelEntry { Name = name, Elevation = elevation });
+            else
+                errors.Add(name);
+        }
+        return levels;
+    }
+
+    private void ShowLevels(List<LevelEntry> levels)
+    {
+        _levelGrid.Rows.Clear();
+        foreach (var level in levels)
+            _levelGrid.Rows.Add(level.Name, FormatNumber(level.Elevation));
+    }
+
+    private string UnitName()
+        => _choicePicker1.SelectedIndex >= 0 && _choicePicker1.SelectedIndex < _choices.Length ? _choices[_choicePicker1.SelectedIndex].Item1 : StringTable.GetString113();
+
+    private void ApplySettings(CheckSettings settings)
+    {
+        _folderPath.Text = settings.FolderPath;
+        _modeToggle.Checked = settings.Mode == StringTable.GetString419();
+        foreach (var toggle in _parameterToggles)
+            toggle.Value.Checked = settings.Parameters != null && settings.Parameters.TryGetValue(toggle.Key, out bool on) && on;
+        TextBox[] texts = [_text01, _text02, _text03, _text04, _text05, _text06, _text07, _text08, _text09, _text10, _text11, _text12,
+            _text13, _text14, _text15, _text16, _text17, _text18, _text19, _text20, _text21, _text22, _text23, _text24];
+        string[] values = [settings.Text01, settings.Text02, settings.Text03, settings.Text04, settings.Text05, settings.Text06,
+            settings.Text07, settings.Text08, settings.Text09, settings.Text10, settings.Text11, settings.Text12, settings.Text13,
+            settings.Text14, settings.Text15, settings.Text16, settings.Text17, settings.Text18, settings.Text19, settings.Text20,
+            settings.Text21, settings.Text22, settings.Text23, settings.Text24];
+        for (int i = 0; i < texts.Length; i++) texts[i].Text = values[i] ?? StringTable.GetString113();
+        _number01.Text = FormatNumber(settings.Number01);
+        _number02.Text = FormatNumber(settings.Number02);
+        _number03.Text = FormatNumber(settings.Number03);
+        _number04.Text = FormatNumber(settings.Number04);
+        _number05.Text = FormatNumber(settings.Number05);
+        _number06.Text = FormatNumber(settings.Number06);
+        _flag01.Checked = settings.Flag01;
+        _flag02.Checked = settings.Flag02;
+        _flag03.Checked = settings.Flag03;
+        _flag04.Checked = settings.Flag04;
+        _flag05.Checked = settings.Flag05;
+        int unit = Array.FindIndex(_choices, choice => choice.Item1 == settings.Units);
+        if (unit >= 0 && unit < _choicePicker1.Items.Count) _choicePicker1.SelectedIndex = unit;
+        ShowLevels(settings.Levels ?? new List<LevelEntry>());
+        ShowPoint(settings.PointA, _pointAX, _pointAY, _pointAZ);
+        ShowPoint(settings.PointB, _pointBX, _pointBY, _pointBZ);
+    }
+
+    /// <summary>Fills the grid with the levels of the chosen model, lowest first, in millimetres.</summary>
+    private void ImportLevelsFromModel()
+    {
+        if (_modelPicker.SelectedIndex < 0) return;
+        var doc = _models[_modelPicker.SelectedIndex].Document;
+        ShowLevels(new Autodesk.Revit.DB.FilteredElementCollector(doc).OfClass(typeof(Autodesk.Revit.DB.Level)).Cast<Autodesk.Revit.DB.Level>()
+            .Select(level => new LevelEntry { Name = level.Name, Elevation = level.Elevation * 304.8 })
+            .OrderBy(level => level.Elevation).ToList());
+    }
+
     private sealed partial class ComboHolder
     {
         public ComboBox comboBox;
+        public HealthCheckForm owner;
+
+        internal void OnDrawItem(object sender, DrawItemEventArgs e)
+        {
+            e.DrawBackground();
+            if (e.Index >= 0)
+                TextRenderer.DrawText(e.Graphics, Convert.ToString(comboBox.Items[e.Index]), owner._font ?? comboBox.Font, e.Bounds,
+                    comboBox.ForeColor, TextFormatFlags.VerticalCenter | TextFormatFlags.Left);
+        }
     }
 
     private sealed partial class WarningCollector
     {
         public List<string> messages;
+        public HealthCheckForm owner;
+
+        public bool IsChecked(ParameterEntry entry) => owner._parameterToggles.TryGetValue(entry.Key, out var toggle) && toggle.Checked;
+
+        /// <summary>Reads a number within [min, max]; otherwise the label is reported and min is used.</summary>
+        public double ReadNumber(TextBox field, string label, double min, double max)
+        {
+            if (double.TryParse(field.Text.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out double value) && value >= min && value <= max)
+                return value;
+            messages.Add(label);
+            return min;
+        }
+
+        /// <summary>Three empty fields give no point; a point with a field that does not parse is reported.</summary>
+        public CoordinateTriple ReadPoint(TextBox x, TextBox y, TextBox z, string label)
+        {
+            if (x.Text.Trim().Length == 0 && y.Text.Trim().Length == 0 && z.Text.Trim().Length == 0) return null;
+            double[] v = new double[3];
+            TextBox[] fields = [x, y, z];
+            for (int i = 0; i < 3; i++)
+            {
+                if (!double.TryParse(fields[i].Text.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out v[i]))
+                {
+                    messages.Add(label);
+                    return null;
+                }
+            }
+            return new CoordinateTriple { X = v[0], Y = v[1], Z = v[2] };
+        }
     }
 }

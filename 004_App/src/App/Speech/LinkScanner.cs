@@ -114,12 +114,12 @@ namespace App.Speech
 
         private static bool SamePath(string a, string b)
         {
-            return PathUtil.SamePath(a, b);
+            return Reporting2.PathUtil.SamePath(a, b);
         }
 
         private static string Normalize(string p)
         {
-            return PathUtil.Normalize(p);
+            return Reporting2.PathUtil.NormalizePath(p);
         }
 
         /// <summary>

@@ -732,6 +732,8 @@ namespace App.Speech
 
         private int count;
 
+        private __nfee3752ce848d561fd572a45 ari;
+
         public Dictionary<string, (string name, double ft)> ValueCache => valueCache;
 
         public __nfee3752ce848d561fd572a45 Handler()

@@ -1,0 +1,24 @@
+namespace Embedded;
+
+/// <summary>An open connector: category, owning element, level and position in millimetres.</summary>
+internal sealed class ConnectorRecord
+{
+    private string _categoryName;
+    private long _elementId;
+    private string _levelName;
+    private double _x;
+    private double _y;
+    private double _z;
+
+    public void SetCategoryName(string value) => _categoryName = value;
+
+    public void SetElementId(long value) => _elementId = value;
+
+    public void SetLevelName(string value) => _levelName = value;
+
+    public void SetX(double value) => _x = value;
+
+    public void SetY(double value) => _y = value;
+
+    public void SetZ(double value) => _z = value;
+}

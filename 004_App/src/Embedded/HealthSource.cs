@@ -1,0 +1,6 @@
+namespace Embedded;
+
+/// <summary>Where a health record comes from.</summary>
+internal enum HealthSource
+{
+}

@@ -1,0 +1,11 @@
+namespace Embedded;
+
+/// <summary>A parameter to check, by key, with the value given for it (null or empty when unanswered).</summary>
+internal sealed class ParameterEntry(string key, string value)
+{
+    public string Key => key;
+
+    public string GetValue() => value;
+
+    public bool HasAnswer() => !string.IsNullOrEmpty(value);
+}

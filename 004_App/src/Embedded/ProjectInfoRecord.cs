@@ -1,0 +1,12 @@
+namespace Embedded;
+
+/// <summary>One project-information row: a field label and its shown value.</summary>
+internal sealed class ProjectInfoRecord
+{
+    private string _label;
+    private string _value;
+
+    public void SetLabel(string value) => _label = value;
+
+    public void SetValue(string value) => _value = value;
+}

@@ -1,0 +1,6 @@
+namespace Embedded;
+
+/// <summary>Where a link is placed relative to the host's site.</summary>
+internal enum SiteMatchMode
+{
+}

@@ -1,0 +1,18 @@
+namespace Embedded;
+
+/// <summary>A user workset: name, open state, owner and the number of elements on it.</summary>
+internal sealed class WorksetRecord
+{
+    private string _name;
+    private bool _isOpen;
+    private string _owner;
+    private int _elementCount;
+
+    public void SetName(string value) => _name = value;
+
+    public void SetIsOpen(bool value) => _isOpen = value;
+
+    public void SetOwner(string value) => _owner = value;
+
+    public void SetElementCount(int value) => _elementCount = value;
+}

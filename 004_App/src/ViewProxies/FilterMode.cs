@@ -1,0 +1,5 @@
+namespace ViewProxies;
+
+internal enum FilterMode
+{
+}
