@@ -62,6 +62,18 @@ internal static partial class LogWriter
         AppendText(source, stringBuilder.ToString());
     }
 
+    /// <summary>The log file of one source, beside the main log file; the folder is made when missing.</summary>
+    private static string LogPathFor(string source)
+    {
+        string main = LogFilePath();
+        Directory.CreateDirectory(Path.GetDirectoryName(main));
+        return string.IsNullOrEmpty(source) ? main : Path.Combine(Path.GetDirectoryName(main), source + Path.GetExtension(main));
+    }
+
+    private static string Timestamp() => DateTime.Now.ToString("s", System.Globalization.CultureInfo.InvariantCulture);
+
+    private static string Truncate(string text, int maxLength) => text == null || text.Length <= maxLength ? text : text.Substring(0, maxLength);
+
     public static void LogError(string source, string message)
     {
         // The message is cut to 400 characters so one huge error cannot bloat the log.

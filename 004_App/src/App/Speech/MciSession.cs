@@ -16,6 +16,23 @@ namespace App.Speech
 
         public string? FilePath { get; private set; }
 
+        /// <summary>Sends one MCI command; a non-zero result is thrown with winmm's text for it.</summary>
+        private void SendCommand(string command)
+        {
+            int result = MciSendString(command, null, 0, IntPtr.Zero);
+            if (result != 0)
+            {
+                throw new InvalidOperationException(MmResults.GetErrorText(result));
+            }
+        }
+
+        public void Close()
+        {
+            opened = false;
+            SendCommand(StringTable.MciStopCommand() + alias);
+            SendCommand(StringTable.MciCloseCommand() + alias);
+        }
+
         /// <summary>
         /// Idempotent: a second call on an opened session does nothing.
         /// </summary>

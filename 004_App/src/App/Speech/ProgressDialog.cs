@@ -25,6 +25,23 @@ internal sealed partial class ProgressDialog : IDisposable
 
     public bool CancelRequested { get; private set; }
 
+    /// <summary>Sets the bar and the percent label to value (0..100).</summary>
+    private void ApplyPercent(double value)
+    {
+        double percent = Math.Clamp(value, 0, 100);
+        _fill.Width = (int)Math.Round(_track.ClientSize.Width * percent / 100);
+        _percent.Text = (percent / 100).ToString("P0", System.Globalization.CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>Repaints and pumps messages at most every 100 ms unless forced, so the job stays fast.</summary>
+    private void Refresh(bool force)
+    {
+        if (!force && (DateTime.UtcNow - _lastRefresh).TotalMilliseconds < 100) return;
+        _lastRefresh = DateTime.UtcNow;
+        _window.Refresh();
+        Application.DoEvents();
+    }
+
     private void OnClosing(object? sender, FormClosingEventArgs e)
     {
         // Only a user close is turned into a cancel request; closes from code still go through.
