@@ -66,6 +66,8 @@ internal static class NetFrameworkPolyfills
     {
         public bool Contains(string value, StringComparison comparisonType) => text.IndexOf(value, comparisonType) >= 0;
         public bool StartsWith(char value) => text.Length > 0 && text[0] == value;
+        public bool EndsWith(char value) => text.Length > 0 && text[text.Length - 1] == value;
+        public string[] Split(char separator, StringSplitOptions options) => text.Split([separator], options);
     }
 
     extension<TSource>(IEnumerable<TSource> source)
@@ -105,6 +107,18 @@ internal static class NetFrameworkPolyfills
     extension<TKey, TValue>(Dictionary<TKey, TValue> dictionary)
     {
         public TValue GetValueOrDefault(TKey key) => dictionary.TryGetValue(key, out TValue value) ? value : default;
+        public bool TryAdd(TKey key, TValue value)
+        {
+            if (dictionary.ContainsKey(key)) return false;
+            dictionary.Add(key, value);
+            return true;
+        }
+    }
+
+    extension(System.Windows.Forms.FolderBrowserDialog dialog)
+    {
+        /// <summary>net48's folder dialog always shows its description inside the dialog, never as the title.</summary>
+        public bool UseDescriptionForTitle { get => false; set { } }
     }
 
     extension(StringBuilder builder)

@@ -33,6 +33,8 @@ internal static partial class ActionHandlers
 
     private sealed partial class PredicateCache
     {
+        public ProgressDialog Progress;
+
         internal bool MatchesRecord(ParameterEntry entry)
         {
             return Validator.IsValid(entry.GetValue());

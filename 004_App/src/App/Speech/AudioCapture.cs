@@ -325,6 +325,10 @@ internal sealed partial class AudioCapture : IDisposable
         Transcribe(pcm);
     }
 
+    // Turning a clip into text is the speech issue's job (22); until then it is declared so the
+    // capture loop compiles.
+    private void Transcribe(byte[] pcm) => throw new NotImplementedException();
+
     private void AppendSamples(byte[] bytes, int n)
     {
         for (int i = 0; i < n; i++) _samples.Add(bytes[i]);

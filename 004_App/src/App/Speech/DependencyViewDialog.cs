@@ -40,6 +40,16 @@ internal static partial class DependencyViewDialog
         public Label DetailLabel;
         public Label MessageLabel;
         public Form OwnerForm;
+        public CheckBox SheetsCheck;
+        public CheckBox ViewsCheck;
+        public CheckBox SchedulesCheck;
+        public CheckBox ExcludeCheck;
+        public CheckBox LegendsCheck;
+        public CheckBox DetailsCheck;
+        public CheckBox TemplatesCheck;
+        public ExportOptions Result;
+
+        internal void UpdateStatus() => RefreshState();
 
         internal int ScaleValue(double value)
         {

@@ -106,6 +106,8 @@ namespace App.Speech
             return list.OrderBy(x => x.Name, StringComparer.OrdinalIgnoreCase).ToList();
         }
 
+        private static string Friendly(LinkedFileStatus status) => status.ToString();
+
         private static string DocName(Document doc)
         {
             // A null path, or any exception reading it, falls back to StringTable.GetString113.

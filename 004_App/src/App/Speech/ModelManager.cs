@@ -38,6 +38,9 @@ namespace App.Speech
         private static readonly HttpClient http;
         private static readonly SemaphoreSlim downloadLock;
         private static Process? serverProcess;
+
+        // Starting and serving the local speech process is the speech issue's job (22).
+        private static Task RunServerAsync() => throw new NotImplementedException();
         private static StreamWriter? serverInput;
         private static StreamReader? serverOutput;
         private static readonly SemaphoreSlim serverLock;

@@ -37,6 +37,8 @@ internal sealed partial class ModelSnapshot
     /// </summary>
     public string DisplayName => BaseName + _suffix;
 
+    public string BaseName => NormalizeTitle(_title);
+
     /// <summary>
     /// Strips cleanup text, keeps what precedes the first separator and the first colon, then trims
     /// suffix and trailing patterns.

@@ -19,6 +19,10 @@ internal static partial class ModelSurveyDialog
         public Label DetailLabel;
         public Label MessageLabel;
         public Form OwnerForm;
+        public CheckBox OptionCheck;
+        public CheckBox DetailCheck;
+        public CheckBox ParentCheck;
+        public CheckBox DependentCheck;
 
         internal int ScaleValue(double value)
         {

@@ -56,6 +56,21 @@ namespace App.Speech
             return 0;
         }
 
+        /// <summary>
+        /// Removes every occurrence of the search text (ignoring case) from the name and trims the
+        /// rest, so "Room Copy" with search "copy" becomes "Room".
+        /// </summary>
+        private static string ReplaceSearchText(string name, string search)
+            => System.Text.RegularExpressions.Regex.Replace(name, System.Text.RegularExpressions.Regex.Escape(search), string.Empty, System.Text.RegularExpressions.RegexOptions.IgnoreCase).Trim();
+
+        // The tool runner and the spatial query are the bridge's and the assistant's jobs (issues 20
+        // and 21); until then they are declared so the tools that call them compile.
+        internal static JsonNode ExecuteTool(UIApplication uiApp, string name, JsonObject args) => throw new NotImplementedException();
+
+        private static JsonNode QueryElementsInVolume(UIApplication uiApp, JsonObject args, Solid solid, string label) => throw new NotImplementedException();
+
+        private static SpatialSolidSource ResolveSpatialSource(UIApplication uiApp, JsonObject args) => throw new NotImplementedException();
+
         private static TaskDialogResult ConfirmDialog(TaskDialog dialog)
         {
             return TaskDialogResult.Yes;

@@ -39,6 +39,16 @@ internal static partial class SheetSelectionDialog
         public LinkLabel SelectNoneLink;
         public Label MessageLabel;
         public Form OwnerForm;
+        public CheckBox HiddenCheck;
+        public CheckBox LinksCheck;
+        public CheckBox SelectedOnlyCheck;
+        public CheckBox TitlesCheck;
+        public CheckBox RevisionsCheck;
+        public CheckBox SortByNameCheck;
+        public CheckBox LegendCheck;
+        public ExportOptions2 Result;
+
+        internal void UpdateStatus() => RefreshState();
 
         internal int ScaleValue(double value)
         {

@@ -12,6 +12,12 @@ namespace App.Speech
         private const uint PlayFlags = 0x00020003;
 
         private static string? currentAlias;
+
+        // Opening a file under an alias and playing it to the end are the speech issue's job (22);
+        // until then they are declared so Play compiles.
+        private static (string, int)? Prepare(string path, string? what) => throw new NotImplementedException();
+
+        private static Task PlayToEndAsync(string path, (string, int) session) => throw new NotImplementedException();
         private static readonly object sync = new object();
 
         [DllImport("winmm.dll", EntryPoint = "mciSendString", CharSet = CharSet.Unicode)]

@@ -7,6 +7,8 @@ internal sealed partial class StateHolder
     /// </summary>
     private bool _isDirty;
 
+    private ViewProxies.ViewState _state;
+
     public ViewProxies.ViewState GetState() => _state;
     public void SetState(ViewProxies.ViewState value) => _state = value;
 

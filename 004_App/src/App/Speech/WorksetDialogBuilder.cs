@@ -114,6 +114,19 @@ internal static partial class WorksetDialogBuilder
         public System.Collections.Generic.List<System.ValueTuple<int, string>> Entries;
         public System.Windows.Forms.Form OwnerForm;
         public System.EventHandler ChangedHandler;
+        public System.Windows.Forms.RadioButton bln;
+        public System.Windows.Forms.RadioButton blo;
+        public System.Windows.Forms.RadioButton blp;
+        public System.Windows.Forms.RadioButton blq;
+        public System.Windows.Forms.Control blm;
+        public System.Windows.Forms.Control bly;
+        public System.Windows.Forms.Control blz;
+        public System.Windows.Forms.CheckBox bma;
+        public System.Windows.Forms.CheckBox bmi;
+        public System.Windows.Forms.CheckBox bmj;
+
+        /// <summary>Follows every change of the choices: a message about the earlier state is cleared.</summary>
+        internal void bmq() => NoteLabel.Text = StringTable.GetString113();
 
         /// <summary>
         /// Shows only the controls of the checked mode. The status and heading texts follow a fixed
