@@ -18,6 +18,9 @@ namespace DuplicateScan
             public TextBox SecondTextBox;
             public TextBox ThirdTextBox;
             public Label EnabledStateLabel;
+            public Label FirstHeading;
+            public CheckBox ShowFirstCheckBox;
+            public CheckBox EnableThirdCheckBox;
             public Label StatusLabel;
             public int ModeIndex;
             public TextBox FirstValueBox;

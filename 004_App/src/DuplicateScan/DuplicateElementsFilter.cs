@@ -18,6 +18,9 @@ namespace DuplicateScan
             public Label SummaryLabel;
             public Label StatusLabel;
             public TextBox FilterTextBox;
+            public CheckBox MainOptionCheckBox;
+            public CheckBox DependentOptionCheckBox;
+            public CheckBox SummaryModeCheckBox;
             public Form OwnerForm;
 
             /// <summary>
@@ -65,7 +68,7 @@ namespace DuplicateScan
             /// </summary>
             internal void HandleItemCheck(object sender, ItemCheckEventArgs e)
             {
-                ItemList.BeginInvoke(new Action(() => UpdateSelectionSummary()));
+                ItemList.BeginInvoke(new Action(() => RefreshSummary()));
             }
 
             /// <summary>
@@ -78,7 +81,7 @@ namespace DuplicateScan
                 {
                     ItemList.SetItemChecked(index, true);
                 }
-                UpdateSelectionSummary();
+                RefreshSummary();
             }
 
             internal void UncheckAllItems()
@@ -87,7 +90,7 @@ namespace DuplicateScan
                 {
                     ItemList.SetItemChecked(index, false);
                 }
-                UpdateSelectionSummary();
+                RefreshSummary();
             }
 
             /// <summary>

@@ -335,12 +335,12 @@ namespace DuplicateScan
                 }
 
                 var settings = new LinkSettings();
-                settings.Scope = useFiles ? LinkScope.Files : LinkScope.Levels;
+                settings.Scope = useFiles ? StreamVerb.Load : StreamVerb.Unload;
                 settings.Status = LevelOptions[Math.Max(0, LevelCombo.SelectedIndex)];
-                settings.Placement = PlacementCheck.Checked ? LinkPlacement.Shared : LinkPlacement.Origin;
+                settings.Placement = PlacementCheck.Checked ? SiteMatchMode.Shared : SiteMatchMode.Origin;
                 settings.IsEnabled = EnabledCheck.Checked;
                 settings.Filter = FolderPath;
-                settings.Files = files;
+                settings.Names = files;
                 settings.Ids = ids;
                 settings.AutoOpen = AutoOpenCheck.Checked;
                 // Repeats the auto-open condition so ShowDialog can never be true while AutoOpen

@@ -217,6 +217,7 @@ public class Floor : Element { }
 public class Ceiling : Element { }
 public class RoofBase : Element { }
 public class CurveElement : Element { }
+public class Group : Element { }
 
 public class SpatialElement : Element { }
 
