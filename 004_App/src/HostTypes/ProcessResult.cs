@@ -9,8 +9,6 @@ internal sealed class ProcessResult
 
     public ExportRow[] GetRows() => _rows;
 
-    public void SetRows(ExportRow[] value) => _rows = value;
-
     public void SetFromLink(bool value) => _fromLink = value;
 
     public void SetError(string value) => _error = value;
