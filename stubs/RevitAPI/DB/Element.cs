@@ -42,7 +42,6 @@ public class ParameterSet : IEnumerable<Parameter>
     private readonly Element _owner;
     private readonly List<Parameter> _list = new List<Parameter>();
     internal ParameterSet(Element owner) { _owner = owner; }
-    public int Size => _list.Count;
     public bool Insert(Parameter parameter)
     {
         parameter.Element = _owner;

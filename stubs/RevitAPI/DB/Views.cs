@@ -137,7 +137,6 @@ public class Dimension : Element
 public class ReferenceArray : IEnumerable<Reference>
 {
     private readonly List<Reference> _list = new List<Reference>();
-    public int Size => _list.Count;
     public void Append(Reference reference) => _list.Add(reference);
     public IEnumerator<Reference> GetEnumerator() => _list.GetEnumerator();
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();

@@ -50,7 +50,6 @@ namespace Autodesk.Revit.UI
     public class ElementSet : IEnumerable<Element>
     {
         private readonly List<Element> _list = new List<Element>();
-        public int Size => _list.Count;
         public bool Insert(Element element) { if (_list.Contains(element)) return false; _list.Add(element); return true; }
         public IEnumerator<Element> GetEnumerator() => _list.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
@@ -150,7 +149,6 @@ namespace Autodesk.Revit.UI
         public string Name { get; }
         public string ItemText { get; set; }
         public string ToolTip { get; set; }
-        public bool Enabled { get; set; } = true;
     }
 
     public class PushButton : RibbonItem
