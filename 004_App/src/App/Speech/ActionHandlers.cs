@@ -33,6 +33,8 @@ internal static partial class ActionHandlers
 
     private sealed partial class PredicateCache
     {
+        public ProgressDialog Progress;
+
         internal bool MatchesRecord(ParameterEntry entry)
         {
             return Validator.IsValid(entry.GetValue());
@@ -42,7 +44,7 @@ internal static partial class ActionHandlers
         {
             // Reports a cancel request from the progress relay. If there is no progress relay, it
             // returns false.
-            return Progress?.CancelRequested() ?? false;
+            return Progress?.CancelRequested ?? false;
         }
     }
 }

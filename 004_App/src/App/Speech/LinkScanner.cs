@@ -106,6 +106,8 @@ namespace App.Speech
             return list.OrderBy(x => x.Name, StringComparer.OrdinalIgnoreCase).ToList();
         }
 
+        private static string Friendly(LinkedFileStatus status) => status.ToString();
+
         private static string DocName(Document doc)
         {
             // A null path, or any exception reading it, falls back to StringTable.GetString113.
@@ -114,12 +116,12 @@ namespace App.Speech
 
         private static bool SamePath(string a, string b)
         {
-            return PathUtil.SamePath(a, b);
+            return Reporting2.PathUtil.SamePath(a, b);
         }
 
         private static string Normalize(string p)
         {
-            return PathUtil.Normalize(p);
+            return Reporting2.PathUtil.NormalizePath(p);
         }
 
         /// <summary>
