@@ -139,8 +139,10 @@ namespace Autodesk.Revit.UI
         }
         public string AssemblyName { get; }
         public string ClassName { get; }
-        public System.Windows.Media.ImageSource LargeImage { get; set; }
-        public System.Windows.Media.ImageSource Image { get; set; }
+        // Images are held as objects, so the class loads where WPF (PresentationCore) is missing.
+        private object _largeImage, _image;
+        public System.Windows.Media.ImageSource LargeImage { get => (System.Windows.Media.ImageSource)_largeImage; set => _largeImage = value; }
+        public System.Windows.Media.ImageSource Image { get => (System.Windows.Media.ImageSource)_image; set => _image = value; }
     }
 
     public abstract class RibbonItem
@@ -155,12 +157,14 @@ namespace Autodesk.Revit.UI
     {
         internal PushButton(PushButtonData data) : base(data)
         {
-            AssemblyName = data.AssemblyName; ClassName = data.ClassName; LargeImage = data.LargeImage; Image = data.Image;
+            AssemblyName = data.AssemblyName; ClassName = data.ClassName;
         }
         public string AssemblyName { get; }
         public string ClassName { get; }
-        public System.Windows.Media.ImageSource LargeImage { get; set; }
-        public System.Windows.Media.ImageSource Image { get; set; }
+        // Images are held as objects, so the class loads where WPF (PresentationCore) is missing.
+        private object _largeImage, _image;
+        public System.Windows.Media.ImageSource LargeImage { get => (System.Windows.Media.ImageSource)_largeImage; set => _largeImage = value; }
+        public System.Windows.Media.ImageSource Image { get => (System.Windows.Media.ImageSource)_image; set => _image = value; }
     }
 
     public interface IExternalEventHandler
