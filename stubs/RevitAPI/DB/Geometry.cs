@@ -163,6 +163,7 @@ public class Solid : GeometryObject
     public double SurfaceArea => 2 * (Dx * Dy + Dy * Dz + Dx * Dz);
     public FaceArray Faces => new FaceArray(new[] { Dx * Dy, Dx * Dy, Dy * Dz, Dy * Dz, Dx * Dz, Dx * Dz }.Select(a => new Face(a)));
     public EdgeArray Edges => new EdgeArray(new[] { Dx, Dx, Dx, Dx, Dy, Dy, Dy, Dy, Dz, Dz, Dz, Dz }.Select(l => new Edge(l)));
+    public BoundingBoxXYZ GetBoundingBox() => new BoundingBoxXYZ { Min = Min, Max = Max };
 }
 
 public class Face : GeometryObject

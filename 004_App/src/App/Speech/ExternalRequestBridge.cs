@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using System.Net;
+using System.Text;
 using System.Text.Json.Nodes;
 using App.Strings;
 using Autodesk.Revit.UI;
@@ -58,6 +59,119 @@ internal static class ExternalRequestBridge
         {
             _hookedApp = app;
             app.Idling += App_Idling;
+        }
+        if (_listener is null)
+        {
+            StartListener();
+        }
+    }
+
+    /// <summary>
+    /// Listens on loopback only, on Port or, while another process holds it, on the next free port
+    /// after it. The port file tells local clients the port and this session's token.
+    /// </summary>
+    private static void StartListener()
+    {
+        for (int port = Port; port < Port + 20; port++)
+        {
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            try
+            {
+                listener.Start();
+            }
+            catch (Exception ex) when (ex is HttpListenerException || ex is System.Net.Sockets.SocketException)
+            {
+                listener.Close();
+                continue;
+            }
+            _listener = listener;
+            _connectionToken = Guid.NewGuid().ToString("N");
+            Directory.CreateDirectory(Path.GetDirectoryName(GetPortFilePath()));
+            File.WriteAllText(GetPortFilePath(), new JsonObject { ["port"] = port, ["token"] = _connectionToken }.ToJsonString());
+            _ = Task.Run(() => AcceptRequests(listener));
+            return;
+        }
+    }
+
+    private static async Task AcceptRequests(HttpListener listener)
+    {
+        while (listener.IsListening)
+        {
+            HttpListenerContext context;
+            try
+            {
+                context = await listener.GetContextAsync();
+            }
+            catch
+            {
+                // Reset stopped the listener.
+                return;
+            }
+            _ = Task.Run(() => HandleRequest(context));
+        }
+    }
+
+    /// <summary>
+    /// One tool call: a POST of {"name": tool, "arguments": {...}} with the header
+    /// "Authorization: Bearer token". The answer is {"result": ...}, or {"error": message} with 401
+    /// for a missing or wrong token, 404 for an unknown tool, 504 when the host did not run it in
+    /// time and 500 when it failed.
+    /// </summary>
+    private static async Task HandleRequest(HttpListenerContext context)
+    {
+        int status;
+        JsonObject answer;
+        try
+        {
+            if (context.Request.Headers["Authorization"] != "Bearer " + _connectionToken)
+            {
+                (status, answer) = (401, new JsonObject { ["error"] = "Missing or wrong token." });
+            }
+            else
+            {
+                string body;
+                using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                {
+                    body = await reader.ReadToEndAsync();
+                }
+                var request = JsonNode.Parse(body).AsObject();
+                var tool = (string)request["name"];
+                if (tool is null || RevitHelpers.GetToolStatusCode(tool) != 0)
+                {
+                    (status, answer) = (404, new JsonObject { ["error"] = "Unknown tool: " + tool });
+                }
+                else
+                {
+                    var arguments = request["arguments"] as JsonObject ?? new JsonObject();
+                    var call = EnqueueRequest(tool, arguments);
+                    if (await Task.WhenAny(call, Task.Delay(RequestTimeoutMilliseconds)) != call)
+                    {
+                        (status, answer) = (504, new JsonObject { ["error"] = "The host did not run the tool in time." });
+                    }
+                    else
+                    {
+                        (status, answer) = (200, new JsonObject { ["result"] = await call });
+                    }
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            (status, answer) = (500, new JsonObject { ["error"] = ex.Message });
+        }
+        try
+        {
+            var bytes = Encoding.UTF8.GetBytes(answer.ToJsonString());
+            context.Response.StatusCode = status;
+            context.Response.ContentType = "application/json";
+            context.Response.ContentLength64 = bytes.Length;
+            await context.Response.OutputStream.WriteAsync(bytes, 0, bytes.Length);
+            context.Response.Close();
+        }
+        catch
+        {
+            // The client went away.
         }
     }
 

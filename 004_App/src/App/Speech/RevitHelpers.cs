@@ -31,10 +31,25 @@ namespace App.Speech
         private const BuiltInParameter RoomBaseOffsetParameter = (BuiltInParameter)(-1006925);
         private const LinkLoadResultType LoadedLinkResult = (LinkLoadResultType)1;
 
-        private static readonly ToolDefinition[] ToolDefinitions;
+        private static readonly ToolDefinition[] ToolDefinitions =
+        {
+            new ToolDefinition(StringTable.NearbyToolName(), StringTable.SpatialToolGroup(), new JsonObject
+            {
+                [StringTable.ElementIdsKey()] = "array",
+                [StringTable.UseSelectionKey()] = "boolean",
+                [StringTable.RadiusKey()] = "number",
+                [StringTable.CategoryKey()] = "string"
+            }, QueryElementsNearby, IsEnabled: true),
+            new ToolDefinition(StringTable.SpaceToolName(), StringTable.SpatialToolGroup(), new JsonObject
+            {
+                [StringTable.SpaceKey()] = "string",
+                [StringTable.RadiusKey()] = "number",
+                [StringTable.CategoryKey()] = "string"
+            }, QueryElementsInSpace, IsEnabled: true)
+        };
         private static readonly BuiltInParameter[] SearchParameters;
         private static readonly (BuiltInParameter, BuiltInParameter[])[] ParameterFallbacks;
-        private static readonly Dictionary<long, string> TypeNameCache;
+        private static readonly Dictionary<long, string> TypeNameCache = new Dictionary<long, string>();
         private static readonly (string[], double)[] UnitAliases;
         private static readonly Dictionary<int, double> ScaleFactors;
         private static readonly double[] Tolerances;
@@ -63,13 +78,94 @@ namespace App.Speech
         private static string ReplaceSearchText(string name, string search)
             => System.Text.RegularExpressions.Regex.Replace(name, System.Text.RegularExpressions.Regex.Escape(search), string.Empty, System.Text.RegularExpressions.RegexOptions.IgnoreCase).Trim();
 
-        // The tool runner and the spatial query are the bridge's and the assistant's jobs (issues 20
-        // and 21); until then they are declared so the tools that call them compile.
-        internal static JsonNode ExecuteTool(UIApplication uiApp, string name, JsonObject args) => throw new NotImplementedException();
+        /// <summary>
+        /// Runs the enabled tool of that name (matched as GetToolStatusCode matches it) with the
+        /// arguments; an unknown or disabled tool throws.
+        /// </summary>
+        internal static JsonNode ExecuteTool(UIApplication uiApp, string name, JsonObject args)
+        {
+            if (GetToolStatusCode(name) != 0)
+            {
+                throw new ArgumentException(StringTable.UnknownToolPrefix() + name + StringTable.UnknownToolSuffix());
+            }
+            return ToolDefinitions.First(t => t.Name.Equals(name, StringComparison.OrdinalIgnoreCase)).Handler(uiApp, args ?? new JsonObject());
+        }
 
-        private static JsonNode QueryElementsInVolume(UIApplication uiApp, JsonObject args, Solid solid, string label) => throw new NotImplementedException();
+        /// <summary>
+        /// Lists the host's model elements inside the volume, nearest to its centre first, at most
+        /// MaxResults of them; the count is of all found. Without a solid (the nearby query) the
+        /// volume is the box around the given elements, and those elements are left out. The radius
+        /// grows the box on every side; radius and distances are in millimetres. Rooms and spaces
+        /// are not listed.
+        /// </summary>
+        private static JsonNode QueryElementsInVolume(UIApplication uiApp, JsonObject args, Solid solid, string label)
+        {
+            var doc = GetActiveDocument(uiApp);
+            double margin = MillimetersToFeet(ReadLong(args, StringTable.RadiusKey()));
+            var sourceIds = solid == null ? ResolveElementIds(uiApp, args) : new List<ElementId>();
+            var corners = solid != null
+                ? GetCorners(solid.GetBoundingBox(), null)
+                : sourceIds.Select(id => doc.GetElement(id)?.get_BoundingBox(null)).Where(b => b != null).SelectMany(b => GetCorners(b, null));
+            var box = BuildBoundingBox(corners, margin);
+            Category category = null;
+            var categoryName = ((string)args[StringTable.CategoryKey()])?.Trim();
+            if (!string.IsNullOrEmpty(categoryName))
+            {
+                category = FindCategory(doc, categoryName) ?? throw new ArgumentException(StringTable.UnknownCategoryPrefix() + categoryName + StringTable.UnknownCategorySuffix());
+            }
+            var centre = (box.Min + box.Max) / 2d;
+            var found = CollectElementsInVolume(doc, solid, box, category)
+                .Where(e => e.Category != null && !(e is SpatialElement) && !sourceIds.Contains(e.Id))
+                .Select(e => (element: e, distance: (GetElementCenter(e) ?? centre).DistanceTo(centre)))
+                .OrderBy(f => f.distance)
+                .ToList();
+            var items = new JsonArray();
+            foreach (var (element, distance) in found.Take(MaxResults))
+            {
+                items.Add(new JsonObject
+                {
+                    [StringTable.IdKey()] = element.Id.Value,
+                    [StringTable.CategoryKey()] = element.Category.Name,
+                    [StringTable.TypeKey()] = GetTypeName(doc, element),
+                    [StringTable.LevelKey()] = GetLevelName(doc, element),
+                    [StringTable.DistanceKey()] = (long)Math.Round(distance * MillimetersPerFoot)
+                });
+            }
+            var result = new JsonObject { [StringTable.CountKey()] = found.Count, [StringTable.ElementsKey()] = items };
+            if (label != null)
+            {
+                result[StringTable.SpaceKey()] = label;
+            }
+            return result;
+        }
 
-        private static SpatialSolidSource ResolveSpatialSource(UIApplication uiApp, JsonObject args) => throw new NotImplementedException();
+        /// <summary>
+        /// The first room, placed or not, that RoomMatches the search: the host's rooms first, then
+        /// those of each loaded link, with the link's transform into host coordinates.
+        /// </summary>
+        private static SpatialSolidSource ResolveSpatialSource(UIApplication uiApp, JsonObject args)
+        {
+            var host = GetActiveDocument(uiApp);
+            var search = ((string)args[StringTable.SpaceKey()])?.Trim();
+            if (!string.IsNullOrEmpty(search))
+            {
+                var room = GetAllRoomElements(host).FirstOrDefault(r => RoomMatches(r, search));
+                if (room != null)
+                {
+                    return new SpatialSolidSource(room, host, Transform.Identity, StringTable.HostSourceLabel());
+                }
+                foreach (var link in new FilteredElementCollector(host).OfClass(typeof(RevitLinkInstance)).Cast<RevitLinkInstance>())
+                {
+                    var linkDoc = link.GetLinkDocument();
+                    room = linkDoc == null ? null : GetAllRoomElements(linkDoc).FirstOrDefault(r => RoomMatches(r, search));
+                    if (room != null)
+                    {
+                        return new SpatialSolidSource(room, linkDoc, link.GetTotalTransform(), GetLinkTitle(link));
+                    }
+                }
+            }
+            throw new ArgumentException(StringTable.SpatialPrefix() + search + StringTable.SpaceNotFoundSuffix());
+        }
 
         private static TaskDialogResult ConfirmDialog(TaskDialog dialog)
         {

@@ -53,6 +53,7 @@ public static class StringTable
     public static string CompositeKeySuffix() => nameof(CompositeKeySuffix);
     public static string ConduitsLabel() => nameof(ConduitsLabel);
     public static string ConnRescuePickPrompt() => nameof(ConnRescuePickPrompt);
+    public static string CountKey() => nameof(CountKey);
     public static string Create3DViewTransaction() => nameof(Create3DViewTransaction);
     public static string DefaultHeader() => nameof(DefaultHeader);
     public static string DefaultLengthUnit() => nameof(DefaultLengthUnit);
@@ -62,8 +63,10 @@ public static class StringTable
     public static string DescriptionParameterName() => nameof(DescriptionParameterName);
     public static string DialogError() => nameof(DialogError);
     public static string DirectMatchLabel() => nameof(DirectMatchLabel);
+    public static string DistanceKey() => nameof(DistanceKey);
     public static string DuctsLabel() => nameof(DuctsLabel);
     public static string ElementIdsKey() => nameof(ElementIdsKey);
+    public static string ElementsKey() => nameof(ElementsKey);
     public static string EmptySelectionMessage() => nameof(EmptySelectionMessage);
     public static string EscapeSource1() => nameof(EscapeSource1);
     public static string EscapeSource2() => nameof(EscapeSource2);
@@ -324,7 +327,9 @@ public static class StringTable
     public static string GetWorkingText() => nameof(GetWorkingText);
     public static string HostModelTitle() => nameof(HostModelTitle);
     public static string HostSourceLabel() => nameof(HostSourceLabel);
+    public static string IdKey() => nameof(IdKey);
     public static string KilobytesSuffix() => nameof(KilobytesSuffix);
+    public static string LevelKey() => nameof(LevelKey);
     public static string LinkKey() => nameof(LinkKey);
     public static string LinkNotFoundPrefix() => nameof(LinkNotFoundPrefix);
     public static string LinkNotFoundSuffix() => nameof(LinkNotFoundSuffix);
@@ -340,6 +345,7 @@ public static class StringTable
     public static string MonoLabel() => nameof(MonoLabel);
     public static string Mp3Extension() => ".mp3";
     public static string Mp3Signature() => nameof(Mp3Signature);
+    public static string NearbyToolName() => nameof(NearbyToolName);
     public static string NearestMatchLabel() => nameof(NearestMatchLabel);
     public static string No3DViewTypeMessage() => nameof(No3DViewTypeMessage);
     public static string NoActiveDocumentMessage() => nameof(NoActiveDocumentMessage);
@@ -361,6 +367,7 @@ public static class StringTable
     public static string PipesLabel() => nameof(PipesLabel);
     public static string PrimaryModeLabel() => nameof(PrimaryModeLabel);
     public static string PrimaryParameterName() => nameof(PrimaryParameterName);
+    public static string RadiusKey() => nameof(RadiusKey);
     public static string ReportExtension() => nameof(ReportExtension);
     public static string RequiredAssetName1() => nameof(RequiredAssetName1);
     public static string RequiredAssetName2() => nameof(RequiredAssetName2);
@@ -388,7 +395,11 @@ public static class StringTable
     public static string SectionLabel() => nameof(SectionLabel);
     public static string SelectionScopeLabel() => nameof(SelectionScopeLabel);
     public static string ServerQuitCommand() => nameof(ServerQuitCommand);
+    public static string SpaceKey() => nameof(SpaceKey);
+    public static string SpaceNotFoundSuffix() => nameof(SpaceNotFoundSuffix);
+    public static string SpaceToolName() => nameof(SpaceToolName);
     public static string SpatialPrefix() => nameof(SpatialPrefix);
+    public static string SpatialToolGroup() => nameof(SpatialToolGroup);
     public static string ThreeDViewLabel() => nameof(ThreeDViewLabel);
     public static string TitleCleanupPattern() => nameof(TitleCleanupPattern);
     public static string TitleSeparator() => nameof(TitleSeparator);
@@ -397,10 +408,13 @@ public static class StringTable
     public static string TraysLabel() => nameof(TraysLabel);
     public static string TruncationMarker() => nameof(TruncationMarker);
     public static string TypeFilterKey() => nameof(TypeFilterKey);
+    public static string TypeKey() => nameof(TypeKey);
     public static string TypeSeparator() => nameof(TypeSeparator);
     public static string UnknownCategoryPrefix() => nameof(UnknownCategoryPrefix);
     public static string UnknownCategorySuffix() => nameof(UnknownCategorySuffix);
     public static string UnknownScopeSuffix() => nameof(UnknownScopeSuffix);
+    public static string UnknownToolPrefix() => nameof(UnknownToolPrefix);
+    public static string UnknownToolSuffix() => nameof(UnknownToolSuffix);
     public static string UntitledModel() => nameof(UntitledModel);
     public static string UntitledTitle() => nameof(UntitledTitle);
     public static string UseSelectionKey() => nameof(UseSelectionKey);
