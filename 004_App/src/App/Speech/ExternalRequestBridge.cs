@@ -72,6 +72,7 @@ internal static class ExternalRequestBridge
     /// </summary>
     private static void StartListener()
     {
+        _connectionToken = Guid.NewGuid().ToString("N");
         for (int port = Port; port < Port + 20; port++)
         {
             var listener = new HttpListener();
@@ -86,7 +87,6 @@ internal static class ExternalRequestBridge
                 continue;
             }
             _listener = listener;
-            _connectionToken = Guid.NewGuid().ToString("N");
             Directory.CreateDirectory(Path.GetDirectoryName(GetPortFilePath()));
             File.WriteAllText(GetPortFilePath(), new JsonObject { ["port"] = port, ["token"] = _connectionToken }.ToJsonString());
             _ = Task.Run(() => AcceptRequests(listener));
