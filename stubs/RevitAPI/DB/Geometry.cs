@@ -16,6 +16,7 @@ public class XYZ
     public double GetLength() => Math.Sqrt(X * X + Y * Y + Z * Z);
     public double DistanceTo(XYZ p) => (this - p).GetLength();
     public double DotProduct(XYZ p) => X * p.X + Y * p.Y + Z * p.Z;
+    public XYZ CrossProduct(XYZ p) => new XYZ(Y * p.Z - Z * p.Y, Z * p.X - X * p.Z, X * p.Y - Y * p.X);
     public XYZ Normalize() { double l = GetLength(); return l == 0 ? Zero : this / l; }
     public static XYZ operator +(XYZ a, XYZ b) => new XYZ(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
     public static XYZ operator -(XYZ a, XYZ b) => new XYZ(a.X - b.X, a.Y - b.Y, a.Z - b.Z);

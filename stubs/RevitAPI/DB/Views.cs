@@ -61,6 +61,47 @@ public class View3D : View
     }
 }
 
+/// <summary>A section view: its crop box holds the cut plane (the box's XY plane) and the far clip (Min.Z).</summary>
+public class ViewSection : View
+{
+    /// <summary>
+    /// Creates a section of the given section view family type inside the open transaction. The box's
+    /// transform places the view (BasisX right, BasisY up, BasisZ toward the viewer); the host names it
+    /// "Section N" with the first number no view uses.
+    /// </summary>
+    public static ViewSection CreateSection(Document document, ElementId viewFamilyTypeId, BoundingBoxXYZ sectionBox)
+    {
+        if (document.GetElement(viewFamilyTypeId) is not ViewFamilyType type || type.ViewFamily != ViewFamily.Section)
+            throw new ArgumentException("The view family type is not a section view type.");
+        if (sectionBox.Min.X >= sectionBox.Max.X || sectionBox.Min.Y >= sectionBox.Max.Y || sectionBox.Min.Z >= sectionBox.Max.Z)
+            throw new ArgumentException("The section box is empty.");
+        var names = new HashSet<string>(document.Elements.OfType<View>().Select(v => v.Name), StringComparer.OrdinalIgnoreCase);
+        int n = 1;
+        while (names.Contains($"Section {n}")) n++;
+        var view = (ViewSection)document.Create(new ViewSection
+        {
+            Name = $"Section {n}", ViewType = ViewType.Section, TypeId = viewFamilyTypeId, CropBox = sectionBox, CropBoxActive = true
+        });
+        Transform t = sectionBox.Transform;
+        XYZ size = sectionBox.Max - sectionBox.Min;
+        document.Modify(FormattableString.Invariant(
+            $"{view.Id} cut through ({t.Origin.X:0.###}, {t.Origin.Y:0.###}, {t.Origin.Z:0.###}) along ({t.BasisX.X:0.###}, {t.BasisX.Y:0.###}, {t.BasisX.Z:0.###}), {size.X:0.###} x {size.Y:0.###} ft, depth {size.Z:0.###} ft"), null);
+        return view;
+    }
+
+    /// <summary>A rename inside a transaction is a change of the model.</summary>
+    public override string Name
+    {
+        get => base.Name;
+        set
+        {
+            string old = base.Name;
+            Document?.Modify($"{Id} renamed '{old}' -> '{value}'", () => base.Name = old);
+            base.Name = value;
+        }
+    }
+}
+
 public class ViewFamilyType : ElementType
 {
     public ViewFamily ViewFamily { get; set; }

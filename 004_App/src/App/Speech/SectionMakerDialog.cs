@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.Windows.Forms;
 using App.Strings;
 
@@ -12,6 +13,51 @@ internal static class SectionMakerDialog
 {
     public const string SectionMakerCaption = "Section Maker";
 
+    /// <summary>
+    /// What the dialog was confirmed with: the index of the chosen section type in the list it was
+    /// shown, the name the sections get (each followed by a number) and the depth in millimetres.
+    /// </summary>
+    public sealed record SectionSettings(int TypeIndex, string Name, double DepthMillimeters);
+
+    /// <summary>
+    /// Shows the dialog for the picked elements, offering the section type names; returns what it was
+    /// confirmed with, or null when it is cancelled or closed.
+    /// </summary>
+    public static SectionSettings Show(IWin32Window owner, IList<string> typeNames, int elementCount)
+    {
+        using var form = new Form
+        {
+            Text = SectionMakerCaption, FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterParent,
+            MinimizeBox = false, MaximizeBox = false, ShowInTaskbar = false, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink,
+            BackColor = ThemeColors.AccentTextColor,
+        };
+        using var graphics = form.CreateGraphics();
+        var dialog = new SectionMakerForm { ScaleFactor = graphics.DpiX / 96.0, OwnerForm = form };
+        dialog.SectionCombo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = dialog.ScaleValue(320) };
+        dialog.SectionCombo.Items.AddRange(typeNames.Cast<object>().ToArray());
+        if (typeNames.Count > 0) dialog.SectionCombo.SelectedIndex = 0;
+        dialog.NameBox = new TextBox { Text = StringTable.SectionLabel(), Width = dialog.ScaleValue(320) };
+        dialog.ValueBox = new TextBox { Text = "1000", Width = dialog.ScaleValue(120) };
+        dialog.MessageLabel = dialog.CreateBodyLabel($"{elementCount} element(s) picked: one section along each.");
+        var ok = ButtonFactory.CreateButton(DialogResult.OK.ToString(), true, dialog.ScaleValue);
+        ok.Click += dialog.OnConfirm;
+        var cancel = ButtonFactory.CreateButton(DialogResult.Cancel.ToString(), false, dialog.ScaleValue);
+        cancel.Click += dialog.OnCancel;
+        var buttons = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Margin = new Padding(0, dialog.ScaleValue(10), 0, 0) };
+        buttons.Controls.AddRange([ok, cancel]);
+        var stack = new FlowLayoutPanel { AutoSize = true, FlowDirection = FlowDirection.TopDown, WrapContents = false, Padding = new Padding(dialog.ScaleValue(12)) };
+        stack.Controls.AddRange([
+            dialog.CreateHeadingLabel("Section type"), dialog.SectionCombo,
+            dialog.CreateHeadingLabel("Name"), dialog.CreateBodyLabel("Each section is named with this text and a number."), dialog.NameBox,
+            dialog.CreateHeadingLabel("Depth (mm)"), dialog.CreateBodyLabel("How far behind the cut along the element the section sees."), dialog.ValueBox,
+            dialog.MessageLabel, buttons]);
+        form.Controls.Add(stack);
+        form.AcceptButton = ok;
+        form.CancelButton = cancel;
+        form.ShowDialog(owner);
+        return dialog.Result;
+    }
+
     private sealed class SectionMakerForm
     {
         public double ScaleFactor;
@@ -21,6 +67,7 @@ internal static class SectionMakerDialog
         public TextBox NameBox;
         public TextBox ValueBox;
         public Form OwnerForm;
+        public SectionSettings Result;
 
         internal int ScaleValue(double value)
         {
@@ -67,6 +114,23 @@ internal static class SectionMakerDialog
             // the text, so this color stays until something changes it.
             MessageLabel.ForeColor = ThemeColors.DisabledColor;
             MessageLabel.Text = message;
+        }
+
+        internal void OnConfirm(object? sender, EventArgs e)
+        {
+            SelectedIndex = SectionCombo.SelectedIndex;
+            // The dialog stays open with a message until a type is chosen, a name given and the
+            // depth reads as a number above zero.
+            if (SelectedIndex < 0) { ShowMessage("The model has no section view type to choose."); return; }
+            if (string.IsNullOrWhiteSpace(NameBox.Text)) { ShowMessage("Enter the name the sections get."); return; }
+            if (!double.TryParse(ValueBox.Text, NumberStyles.Float, CultureInfo.CurrentCulture, out double depth) || depth <= 0)
+            {
+                ShowMessage("Enter the depth in millimetres, above zero.");
+                return;
+            }
+            Result = new SectionSettings(SelectedIndex, NameBox.Text.Trim(), depth);
+            OwnerForm.DialogResult = DialogResult.OK;
+            OwnerForm.Close();
         }
 
         internal void OnCancel(object? sender, EventArgs e)
