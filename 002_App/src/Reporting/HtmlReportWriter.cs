@@ -6,7 +6,7 @@ using System.Text;
 
 namespace Reporting;
 
-public static class HtmlReportWriter {
+public static partial class HtmlReportWriter {
 	/// <summary>
 	/// Upper limit on rows in a rendered table.
 	/// </summary>

@@ -68,6 +68,29 @@ namespace DuplicateScan
             internal string Identity(string path) => path;
         }
 
+        /// <summary>
+        /// Shows the links dialog: the project's links (entries) to unload on one side, model files
+        /// to link on the other. Files whose path is in linkedPaths are listed unchecked. Returns
+        /// the chosen settings, or null when the dialog is cancelled.
+        /// </summary>
+        public static LinkSettings Show(IWin32Window owner, List<FileEntry> entries, HashSet<string> linkedPaths)
+        {
+            using var form = new Form
+            {
+                Text = LinksLabel, FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterParent,
+                MinimizeBox = false, MaximizeBox = false, ShowInTaskbar = false, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink,
+                BackColor = ThemeColors.PrimaryTextColor,
+            };
+            using var graphics = form.CreateGraphics();
+            var dialog = new ImportDialog
+            {
+                Scale = graphics.DpiX / 96.0, OwnerForm = form, Paths = new List<string>(), UniquePaths = linkedPaths,
+                FolderPath = string.Empty, LevelItems = entries, LevelOptions = (LinkPositioning[])Enum.GetValues(typeof(LinkPositioning)),
+            };
+            dialog.Build();
+            return form.ShowDialog(owner) == DialogResult.OK ? dialog.Result : null;
+        }
+
         private sealed partial class ImportDialog
         {
             public double Scale;
@@ -355,6 +378,113 @@ namespace DuplicateScan
             {
                 OwnerForm.DialogResult = DialogResult.Cancel;
                 OwnerForm.Close();
+            }
+
+            public CheckBox FileModeCheck;
+            public CheckBox IncludeSubfoldersCheck;
+            public CheckBox PlacementCheck;
+            public CheckBox EnabledCheck;
+            public CheckBox AutoOpenCheck;
+            public CheckBox ShowDialogCheck;
+            public List<FileEntry> LevelItems;
+            public LinkPositioning[] LevelOptions;
+            public LinkSettings Result;
+
+            /// <summary>
+            /// Lists Paths in the file checklist in the same order; a file already linked
+            /// (UniquePaths) starts unchecked, every other one checked.
+            /// </summary>
+            internal void RefreshFiles()
+            {
+                FileChecklist.Items.Clear();
+                foreach (var path in Paths)
+                    FileChecklist.Items.Add(path, !UniquePaths.Contains(NormalizePath(path)));
+                CountLabel.Text = Paths.Count.ToString();
+                StatusLabel.Text = string.Empty;
+            }
+
+            /// <summary>Puts the options back to the settings' defaults and checks the links by selection.</summary>
+            internal void Reset()
+            {
+                var defaults = new LinkSettings();
+                LevelCombo.SelectedIndex = Array.IndexOf(LevelOptions, defaults.Status);
+                PlacementCheck.Checked = defaults.Placement == SiteMatchMode.Shared;
+                EnabledCheck.Checked = defaults.IsEnabled;
+                AutoOpenCheck.Checked = defaults.AutoOpen;
+                ShowDialogCheck.Checked = defaults.ShowDialog;
+                CheckBySelection(this, EventArgs.Empty);
+                StatusLabel.Text = string.Empty;
+            }
+
+            /// <summary>Only the side of the checked mode can be used: files to link, or the links.</summary>
+            internal void OnModeChanged(object sender, EventArgs e)
+            {
+                foreach (var control in LeftControls)
+                    control.Enabled = FileModeCheck.Checked;
+                foreach (var control in RightControls)
+                    control.Enabled = !FileModeCheck.Checked;
+                StatusLabel.Text = string.Empty;
+            }
+
+            internal Button CreateButton(string text, bool primary, EventHandler click)
+            {
+                var button = ButtonFactory.CreateButton(text, primary, ScaleValue);
+                button.Click += click;
+                return button;
+            }
+
+            internal CheckBox CreateCheck(string text, EventHandler changed)
+            {
+                var check = new CheckBox { Text = text, AutoSize = true, UseMnemonic = false, ForeColor = ThemeColors.LinkColor };
+                check.CheckedChanged += changed;
+                return check;
+            }
+
+            /// <summary>Makes the controls, fills the lists and lays them out on OwnerForm.</summary>
+            internal void Build()
+            {
+                TitleLabel = CreateHeading(LinksLabel);
+                FileSectionLabel = CreateCaption(nameof(Paths));
+                LevelSectionLabel = CreateCaption(LinksLabel);
+                OptionLabel = CreateCaption(nameof(LinkSettings));
+                CountLabel = CreateCaption(string.Empty);
+                LevelDetailLabel = CreateWrappedLabel(0);
+                StatusLabel = CreateWrappedLabel(0);
+                FileModeCheck = CreateCheck(nameof(FileModeCheck), OnModeChanged);
+                IncludeSubfoldersCheck = CreateCheck(nameof(IncludeSubfoldersCheck), RefreshFolderFiles);
+                PlacementCheck = CreateCheck(nameof(LinkSettings.Placement), OnOptionToggled);
+                EnabledCheck = CreateCheck(nameof(LinkSettings.IsEnabled), OnOptionToggled);
+                AutoOpenCheck = CreateCheck(nameof(LinkSettings.AutoOpen), OnOptionToggled);
+                ShowDialogCheck = CreateCheck(nameof(LinkSettings.ShowDialog), OnOptionToggled);
+                FileChecklist = new CheckedListBox { CheckOnClick = true, Width = ScaleValue(380), Height = ScaleValue(120), HorizontalScrollbar = true };
+                LevelChecklist = new CheckedListBox { CheckOnClick = true, Width = ScaleValue(380), Height = ScaleValue(120), HorizontalScrollbar = true };
+                foreach (var entry in LevelItems)
+                    LevelChecklist.Items.Add(Describe(entry));
+                LevelCombo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = ScaleValue(380) };
+                foreach (var option in LevelOptions)
+                    LevelCombo.Items.Add(option);
+                LevelCombo.SelectedIndexChanged += OnLevelChanged;
+
+                var fileButtons = CreateRow(CreateButton(nameof(BrowseFolder), false, BrowseFolder), CreateButton(nameof(BrowseFiles), false, BrowseFiles),
+                    CreateButton(nameof(ClearFolder), false, ClearFolder));
+                var linkButtons = CreateRow(CreateButton(nameof(CheckAll), false, CheckAll), CreateButton(nameof(UncheckAll), false, UncheckAll),
+                    CreateButton(nameof(CheckBySelection), false, CheckBySelection));
+                var ok = CreateButton(DialogResult.OK.ToString(), true, OnConfirmClicked);
+                var cancel = CreateButton(DialogResult.Cancel.ToString(), false, OnCancelClicked);
+                LeftControls = new List<Control> { fileButtons, IncludeSubfoldersCheck, FileChecklist };
+                RightControls = new List<Control> { LevelChecklist, linkButtons };
+
+                var page = CreateColumn(400, TitleLabel, FileSectionLabel, FileModeCheck, fileButtons, IncludeSubfoldersCheck, FileChecklist, CountLabel,
+                    LevelSectionLabel, LevelChecklist, linkButtons, OptionLabel, LevelCombo, LevelDetailLabel,
+                    CreateRow(PlacementCheck, EnabledCheck, AutoOpenCheck, ShowDialogCheck), StatusLabel,
+                    CreateRow(ok, cancel, CreateButton(nameof(Reset), false, ResetSelection)));
+                page.Dock = DockStyle.None;
+                page.Padding = new Padding(ScaleValue(12));
+                OwnerForm.Controls.Add(page);
+                OwnerForm.AcceptButton = ok;
+                OwnerForm.CancelButton = cancel;
+                Reset();
+                OnModeChanged(this, EventArgs.Empty);
             }
         }
 

@@ -11,6 +11,13 @@ public class RevitLinkInstance : Element
     public Document GetLinkDocument() => LinkDocument;
     public Transform GetTotalTransform() => TotalTransform;
     public bool IsHidden(View view) => HiddenInViews.Contains(view.Id);
+
+    /// <summary>Places one instance of a link type; the stand-in reads no linked file, so it holds no linked document.</summary>
+    public static RevitLinkInstance Create(Document document, ElementId revitLinkTypeId, ImportPlacement placement)
+    {
+        Element type = document.GetElement(revitLinkTypeId) as RevitLinkType ?? throw new ArgumentException("The id is not a link type.", nameof(revitLinkTypeId));
+        return (RevitLinkInstance)document.Create(new RevitLinkInstance { Name = $"{type.Name} : {placement}", TypeId = type.Id, Category = type.Category });
+    }
 }
 
 public class RevitLinkType : ElementType
@@ -19,6 +26,41 @@ public class RevitLinkType : ElementType
     public AttachmentType AttachmentType { get; set; }
     public bool IsExternalFileReference() => ExternalFileReference != null;
     public ExternalFileReference GetExternalFileReference() => ExternalFileReference;
+
+    /// <summary>Adds a link type for the file; it is loaded when the file exists, else not found.</summary>
+    public static LinkLoadResult Create(Document document, ModelPath path, RevitLinkOptions options)
+    {
+        bool found = File.Exists(path.Path);
+        var type = new RevitLinkType { Name = System.IO.Path.GetFileName(path.Path), ExternalFileReference = new ExternalFileReference(path.Path, found ? LinkedFileStatus.Loaded : LinkedFileStatus.NotFound) };
+        document.Create(type);
+        return new LinkLoadResult { ElementId = type.Id, LoadResult = found ? (LinkLoadResultType)1 : 0 };
+    }
+
+    /// <summary>Unloads the link: its reference turns Unloaded and its instances drop their linked document.</summary>
+    public void Unload(ISaveSharedCoordinatesCallback callback)
+    {
+        ExternalFileReference before = ExternalFileReference;
+        var instances = Document.Elements.OfType<RevitLinkInstance>().Where(i => i.TypeId == Id).Select(i => (Instance: i, i.LinkDocument)).ToList();
+        Document.Modify($"unloaded {Id} '{Name}'", () =>
+        {
+            ExternalFileReference = before;
+            foreach (var (instance, linked) in instances) instance.LinkDocument = linked;
+        });
+        ExternalFileReference = new ExternalFileReference(ModelPathUtils.ConvertModelPathToUserVisiblePath(before.GetPath()), LinkedFileStatus.Unloaded);
+        foreach (var (instance, _) in instances) instance.LinkDocument = null;
+    }
+}
+
+/// <summary>How a new link's path is stored.</summary>
+public class RevitLinkOptions
+{
+    public RevitLinkOptions(bool isRelative) { IsRelative = isRelative; }
+    public bool IsRelative { get; }
+}
+
+/// <summary>Asked what to do with changed shared coordinates when a link is unloaded.</summary>
+public interface ISaveSharedCoordinatesCallback
+{
 }
 
 public class ExternalFileReference
@@ -39,11 +81,13 @@ public class ModelPath
 public static class ModelPathUtils
 {
     public static string ConvertModelPathToUserVisiblePath(ModelPath path) => path.Path;
+    public static ModelPath ConvertUserVisiblePathToModelPath(string path) => new ModelPath(path);
 }
 
 public class LinkLoadResult
 {
     public LinkLoadResultType LoadResult { get; set; }
+    public ElementId ElementId { get; set; }
 }
 
 public class WorksetId

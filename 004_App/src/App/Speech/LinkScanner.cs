@@ -108,6 +108,67 @@ namespace App.Speech
 
         private static string Friendly(LinkedFileStatus status) => status.ToString();
 
+        /// <summary>
+        /// Carries out the dialog's choice inside the caller's transaction and returns how many
+        /// links it changed. With Scope Load each file becomes a new link (a link type and one
+        /// instance placed by PlacementOf(Status)); any other scope unloads each chosen link type
+        /// that is loaded. Every file or link gets one row with its state afterwards; Error holds
+        /// why it failed, or the rooted-path warning.
+        /// </summary>
+        public static int Apply(Document doc, LinkOptions o, IEnumerable<string> files, List<LinkInfo> rows)
+        {
+            int changed = 0;
+            if (o.Scope == StreamVerb.Load)
+            {
+                foreach (string file in files)
+                {
+                    var info = new LinkInfo { Name = System.IO.Path.GetFileName(file), Path = file };
+                    try
+                    {
+                        LinkLoadResult result = RevitLinkType.Create(doc, ModelPathUtils.ConvertUserVisiblePathToModelPath(file), new RevitLinkOptions(false));
+                        RevitLinkInstance.Create(doc, result.ElementId, PlacementOf(o.Status));
+                        info.ElementId = result.ElementId.Value;
+                        info.Status = Friendly(((RevitLinkType)doc.GetElement(result.ElementId)).GetExternalFileReference().GetLinkedFileStatus());
+                        if (LooksRooted(o, file)) info.Error = DescribeSource(o.Status, file);
+                        changed++;
+                    }
+                    catch (Exception ex)
+                    {
+                        info.Error = ex.Message;
+                    }
+                    rows.Add(info);
+                }
+                return changed;
+            }
+
+            foreach (ElementId id in o.ElementIdList)
+            {
+                // An id that is no longer a link type is passed over.
+                if (!(doc.GetElement(id) is RevitLinkType type)) continue;
+                var info = new LinkInfo { Name = type.Name, ElementId = id.Value, Status = StringTable.GetUnresolvedStatus() };
+                try
+                {
+                    if (type.IsExternalFileReference())
+                    {
+                        info.Path = ModelPathUtils.ConvertModelPathToUserVisiblePath(type.GetExternalFileReference().GetPath());
+                        // Only a loaded link is unloaded; any other keeps its state.
+                        if (type.GetExternalFileReference().GetLinkedFileStatus() == LinkedFileStatus.Loaded)
+                        {
+                            type.Unload(null);
+                            changed++;
+                        }
+                        info.Status = Friendly(type.GetExternalFileReference().GetLinkedFileStatus());
+                    }
+                }
+                catch (Exception ex)
+                {
+                    info.Error = ex.Message;
+                }
+                rows.Add(info);
+            }
+            return changed;
+        }
+
         private static string DocName(Document doc)
         {
             // A null path, or any exception reading it, falls back to StringTable.GetString113.

@@ -1,9 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
+using App.Speech;
 using App.Strings;
+using DuplicateScan;
 using Embedded;
 
 namespace AlriLin.Revit.Links
@@ -12,6 +17,58 @@ namespace AlriLin.Revit.Links
     public partial class LinksCommand : IExternalCommand
     {
         public const string ToolId = "links";
+
+        /// <summary>
+        /// Lists the model's links in the links dialog, then links the chosen files or unloads the
+        /// chosen links in one transaction, saves the report to the file chosen in the save dialog
+        /// (none when it is cancelled) and tells how many links were loaded or unloaded.
+        /// </summary>
+        public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+        {
+            Document doc = commandData.Application.ActiveUIDocument.Document;
+            var entries = LinkScanner.GetLinkInfos(doc)
+                .Select(l => new FileEntry(l.Name, l.Status ?? string.Empty, l.Error ?? l.Path ?? string.Empty, l.ElementId)).ToList();
+            LinkSettings settings = FileListing.Show(null, entries, LinkScanner.GetExternalLinkPaths(doc));
+            if (settings == null) return Result.Cancelled;
+
+            var options = new LinkScanner.LinkOptions
+            {
+                Scope = settings.Scope,
+                Status = settings.Status,
+                Placement = settings.Placement,
+                IsEnabled = settings.IsEnabled,
+                Filter = settings.Filter,
+                HasFilter = !TextUtil.IsBlank(settings.Filter),
+                ElementIdList = settings.Ids.Select(id => new ElementId(id)).ToList()
+            };
+            var rows = new List<LinkInfo>();
+            int changed;
+            using (var transaction = new Transaction(doc, FileListing.LinksLabel))
+            {
+                transaction.Start();
+                changed = LinkScanner.Apply(doc, options, settings.Names, rows);
+                transaction.Commit();
+            }
+
+            string verb = Verb(options.Scope);
+            List<LinkInfo> links = LinkScanner.GetLinkInfos(doc);
+            string path = SavePath(null, Safe(doc.Title) + ".html", "HTML|*.html");
+            if (path != null)
+            {
+                string title = options.Scope == StreamVerb.Load ? string.Concat(verb, " - ", LinkStatusText.Describe(options.Status)) : verb;
+                File.WriteAllText(path, Reporting.HtmlReportWriter.Render(FileListing.LinksLabel, doc.Title, LogoBase64(),
+                    new[] { (links.Count, FileListing.LinksLabel), (changed, verb) },
+                    new[]
+                    {
+                        (title, new[] { nameof(LinkInfo.Name), nameof(LinkInfo.Status), nameof(LinkInfo.Path), nameof(LinkInfo.Error) },
+                            rows.Select(r => new[] { r.Name, r.Status, r.Path, r.Error })),
+                        (FileListing.LinksLabel, new[] { nameof(LinkInfo.Name), nameof(LinkInfo.Status), nameof(LinkInfo.Path), nameof(LinkInfo.Attachment) },
+                            links.Select(l => new[] { l.Name, l.Status, l.Path, l.Error ?? l.Attachment }))
+                    }));
+            }
+            TaskDialog.Show(FileListing.LinksLabel, string.Concat(changed, " ", verb));
+            return Result.Succeeded;
+        }
 
         /// <summary>
         /// Any verb other than Load is reported with the unloaded wording.
