@@ -69,8 +69,8 @@ namespace DuplicateScan
         }
 
         /// <summary>
-        /// Shows the links dialog: the project's links (entries) to unload on one side, model files
-        /// to link on the other. Files whose path is in linkedPaths are listed unchecked. Returns
+        /// Shows the links dialog: model files to link, then the project's links (entries) to
+        /// unload. Files whose path is in linkedPaths are listed unchecked. Returns
         /// the chosen settings, or null when the dialog is cancelled.
         /// </summary>
         public static LinkSettings Show(IWin32Window owner, List<FileEntry> entries, HashSet<string> linkedPaths)
