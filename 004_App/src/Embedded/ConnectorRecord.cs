@@ -12,13 +12,25 @@ internal sealed class ConnectorRecord
 
     public void SetCategoryName(string value) => _categoryName = value;
 
+    public string GetCategoryName() => _categoryName;
+
     public void SetElementId(long value) => _elementId = value;
+
+    public long GetElementId() => _elementId;
 
     public void SetLevelName(string value) => _levelName = value;
 
+    public string GetLevelName() => _levelName;
+
     public void SetX(double value) => _x = value;
+
+    public double GetX() => _x;
 
     public void SetY(double value) => _y = value;
 
+    public double GetY() => _y;
+
     public void SetZ(double value) => _z = value;
+
+    public double GetZ() => _z;
 }

@@ -2,6 +2,6 @@ namespace Embedded;
 
 internal static class ParameterCatalog
 {
-    /// <summary>The parameters the health check can require, each shown as a toggle.</summary>
-    public static readonly List<ParameterEntry> All = new();
+    /// <summary>The health checks the form can switch on and off: check id and label.</summary>
+    public static readonly List<ParameterEntry> All = App.Speech.ModelChecks.RuleEntries();
 }

@@ -8,5 +8,9 @@ internal sealed class ProjectInfoRecord
 
     public void SetLabel(string value) => _label = value;
 
+    public string GetLabel() => _label;
+
     public void SetValue(string value) => _value = value;
+
+    public string GetValue() => _value;
 }

@@ -10,9 +10,15 @@ internal sealed class WorksetRecord
 
     public void SetName(string value) => _name = value;
 
+    public string GetName() => _name;
+
     public void SetIsOpen(bool value) => _isOpen = value;
 
     public void SetOwner(string value) => _owner = value;
 
+    public string GetOwner() => _owner;
+
     public void SetElementCount(int value) => _elementCount = value;
+
+    public int GetElementCount() => _elementCount;
 }

@@ -7,7 +7,7 @@ namespace App.Reporting {
     /// Static assets shared by the HTML report: the stylesheet, the page script and the score ring
     /// colour bands.
     /// </summary>
-    public static class ReportAssets {
+    public static partial class ReportAssets {
         private const int EmbedLogoMaxBytes = 300;
 
         // Dark theme stylesheet for the self-contained HTML report.

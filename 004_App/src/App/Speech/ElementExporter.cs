@@ -22,6 +22,29 @@ internal static class ElementExporter
     private static readonly BuiltInCategory[] scanCategories;
     private static readonly BuiltInCategory[] connectorCategories;
 
+    /// <summary>Open ends are looked for on the MEP runs: ducts, pipes, their flexible kinds, cable trays and conduits.</summary>
+    static ElementExporter()
+    {
+        connectorCategories =
+        [
+            BuiltInCategory.OST_DuctCurves, BuiltInCategory.OST_FlexDuctCurves, BuiltInCategory.OST_PipeCurves,
+            BuiltInCategory.OST_FlexPipeCurves, BuiltInCategory.OST_CableTray, BuiltInCategory.OST_Conduit,
+        ];
+    }
+
+    /// <summary>
+    /// Reads the document's project information (with the user running the export), its open
+    /// connectors and its user worksets into a new sink.
+    /// </summary>
+    public static ExportSink Export(Document doc, string user, string userDetail)
+    {
+        var session = new ExportSink();
+        AddProjectInfoChecks(doc, session, user, userDetail);
+        AddOpenConnectors(doc, session);
+        AddWorksets(doc, session);
+        return session;
+    }
+
     // ------------------------------------------------------------------
     // Project Information: one row per field, plus user, document path,
     // file size and worksharing state.

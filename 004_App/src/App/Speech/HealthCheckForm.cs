@@ -762,8 +762,10 @@ internal sealed partial class HealthCheckForm : Form
     {
         _folderPath.Text = settings.FolderPath;
         _modeToggle.Checked = settings.Mode == StringTable.GetString419();
+        // A check the configuration holds no switch for shows its default.
+        var config = settings.ToCheckConfig();
         foreach (var toggle in _parameterToggles)
-            toggle.Value.Checked = settings.Parameters != null && settings.Parameters.TryGetValue(toggle.Key, out bool on) && on;
+            toggle.Value.Checked = config.IsRuleEnabled(toggle.Key);
         TextBox[] texts = [_text01, _text02, _text03, _text04, _text05, _text06, _text07, _text08, _text09, _text10, _text11, _text12,
             _text13, _text14, _text15, _text16, _text17, _text18, _text19, _text20, _text21, _text22, _text23, _text24];
         string[] values = [settings.Text01, settings.Text02, settings.Text03, settings.Text04, settings.Text05, settings.Text06,
@@ -784,19 +786,21 @@ internal sealed partial class HealthCheckForm : Form
         _flag05.Checked = settings.Flag05;
         int unit = Array.FindIndex(_choices, choice => choice.Item1 == settings.Units);
         if (unit >= 0 && unit < _choicePicker1.Items.Count) _choicePicker1.SelectedIndex = unit;
+        int model = _models.FindIndex(m => m.Title == settings.ModelTitle);
+        if (model >= 0) _modelPicker.SelectedIndex = model;
         ShowLevels(settings.Levels ?? new List<LevelEntry>());
         ShowPoint(settings.PointA, _pointAX, _pointAY, _pointAZ);
         ShowPoint(settings.PointB, _pointBX, _pointBY, _pointBZ);
     }
 
-    /// <summary>Fills the grid with the levels of the chosen model, lowest first, in millimetres.</summary>
+    /// <summary>
+    /// Fills the grid with the levels of the chosen model, lowest first, in millimetres from the
+    /// chosen elevation base, as the levels check measures them.
+    /// </summary>
     private void ImportLevelsFromModel()
     {
         if (_modelPicker.SelectedIndex < 0) return;
-        var doc = _models[_modelPicker.SelectedIndex].Document;
-        ShowLevels(new Autodesk.Revit.DB.FilteredElementCollector(doc).OfClass(typeof(Autodesk.Revit.DB.Level)).Cast<Autodesk.Revit.DB.Level>()
-            .Select(level => new LevelEntry { Name = level.Name, Elevation = level.Elevation * 304.8 })
-            .OrderBy(level => level.Elevation).ToList());
+        ShowLevels(ModelChecks.LevelsOf(_models[_modelPicker.SelectedIndex].Document, UnitName()));
     }
 
     private sealed partial class ComboHolder

@@ -6,7 +6,7 @@ using Autodesk.Revit.DB;
 
 namespace App.Speech;
 
-internal static class ModelChecks
+internal static partial class ModelChecks
 {
     private const double FeetToMm = 304.8;
     private static readonly HashSet<ViewType> PlacementViewTypes;

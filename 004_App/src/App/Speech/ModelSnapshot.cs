@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 using App.Strings;
 using Autodesk.Revit.DB;
@@ -38,6 +39,30 @@ internal sealed partial class ModelSnapshot
     public string DisplayName => BaseName + _suffix;
 
     public string BaseName => NormalizeTitle(_title);
+
+    /// <summary>
+    /// The open model first, then each loaded linked model once with the instances that place it.
+    /// Models whose names normalize alike get a running number, so each display name is distinct.
+    /// </summary>
+    public static List<ModelSnapshot> Collect(Document document)
+    {
+        var models = new List<ModelSnapshot> { new ModelSnapshot(document, document.Title, true) };
+        foreach (RevitLinkInstance instance in new FilteredElementCollector(document).OfClass(typeof(RevitLinkInstance)))
+        {
+            Document linked = instance.GetLinkDocument();
+            if (linked == null) continue;
+            ModelSnapshot model = models.Find(m => m.Document == linked);
+            if (model == null)
+            {
+                model = new ModelSnapshot(linked, linked.Title, false);
+                int same = models.Count(m => m.BaseName == model.BaseName);
+                if (same > 0) model._suffix = " (" + (same + 1) + ")";
+                models.Add(model);
+            }
+            model.LinkInstances.Add(instance);
+        }
+        return models;
+    }
 
     /// <summary>
     /// Strips cleanup text, keeps what precedes the first separator and the first colon, then trims

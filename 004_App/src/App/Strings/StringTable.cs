@@ -245,7 +245,7 @@ public static class StringTable
     public static string GetString2704() => nameof(GetString2704);
     public static string GetString2908() => nameof(GetString2908);
     public static string GetString2992() => nameof(GetString2992);
-    public static string GetString3074() => nameof(GetString3074);
+    public static string GetString3074() => string.Empty;
     public static string GetString3075() => nameof(GetString3075);
     public static string GetString3076() => nameof(GetString3076);
     public static string GetString3077() => nameof(GetString3077);
