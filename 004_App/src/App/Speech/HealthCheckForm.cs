@@ -755,6 +755,7 @@ internal sealed partial class HealthCheckForm : Form
             _levelGrid.Rows.Add(level.Name, FormatNumber(level.Elevation));
     }
 
+    /// <summary>The elevation base chosen: the kind ModelChecks.ElevationIn measures levels from.</summary>
     private string UnitName()
         => _choicePicker1.SelectedIndex >= 0 && _choicePicker1.SelectedIndex < _choices.Length ? _choices[_choicePicker1.SelectedIndex].Item1 : StringTable.GetString113();
 
