@@ -98,5 +98,78 @@ namespace Reporting
         /// </summary>
         private static void AppendFact(string label, string value, StringBuilder builder) =>
             builder.Append($"<div class=\"fact\">{label}<b>{value}</b></div>");
+
+        /// <summary>
+        /// The duplicate-elements report: one section per category, one table row per element of
+        /// each group, the kept element as a green chip, the ones to delete (or deleted) red, and the
+        /// ones held back orange with their reason. The copy-all button holds the ids still to delete.
+        /// </summary>
+        internal static string BuildDuplicateReport(string title, string modelTitle, string scope, string logoBase64,
+            IList<HostTypes.ExportRoot> groups, bool deleted)
+        {
+            var items = groups.SelectMany(g => g.Items).ToList();
+            int kept = items.Count(i => i.Keep);
+            int blocked = items.Count(i => !i.Keep && !string.IsNullOrEmpty(i.Reason));
+            int go = items.Count - kept - blocked;
+            string goLabel = deleted ? "Deleted" : "To delete";
+            string logo = string.IsNullOrEmpty(logoBase64) ? "" : "data:image/png;base64," + logoBase64;
+
+            var sb = new StringBuilder();
+            sb.Append($"<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>{H(title)} - {H(modelTitle)}</title>")
+              .Append($"<style>{css}</style><script>{scriptJs}</script></head><body>");
+            if (logo.Length > 0) sb.Append($"<div class=\"wm\" style=\"background-image:url('{logo}')\"></div>");
+            sb.Append("<div class=\"page\"><header><div class=\"logo\">");
+            if (logo.Length > 0) sb.Append($"<img src=\"{logo}\" alt=\"\">");
+            sb.Append($"<div><div class=\"logo-text\">{H(title)}</div><div class=\"logo-sub\">{H(modelTitle)}</div></div></div>")
+              .Append($"<div class=\"header-right\"><span class=\"badge-type\">{(deleted ? "Deleted" : "Report")}</span>")
+              .Append($"<span class=\"header-date\">{DateTime.Now.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture)}</span></div></header>");
+
+            sb.Append($"<div class=\"hero\"><div><h1>{H(modelTitle)}</h1><p>{H(scope)}</p>")
+              .Append($"<div class=\"total{(groups.Count == 0 ? " clean" : "")}\"><b>{H(groups.Count)}</b><span>groups of duplicates</span></div>")
+              .Append(groups.Count == 0
+                  ? "<div class=\"verdict good\">No duplicate elements were found.</div>"
+                  : $"<div class=\"verdict {(deleted ? "good" : "warn")}\">{H(go)} {(deleted ? "duplicates were deleted" : "duplicates can be deleted")}, {H(blocked)} held back. In each group the host model's element with the lowest id is kept.</div>")
+              .Append("</div><div class=\"kpi-row\">");
+            foreach (var (value, label) in new[] { (groups.Count, "Groups"), (kept, "Kept"), (go, goLabel), (blocked, "Held back") })
+                sb.Append($"<div class=\"kpi\"><div class=\"kpi-val\">{H(value)}</div><div class=\"kpi-label\">{label}</div></div>");
+            sb.Append("</div></div><div class=\"content\"><div class=\"facts\">");
+            AppendFact("Model", H(modelTitle), sb);
+            AppendFact("Scope", H(scope), sb);
+            AppendFact("Elements in groups", H(items.Count), sb);
+            sb.Append("</div><div class=\"section-title\">Duplicates by category</div>");
+
+            int section = 0;
+            foreach (var category in groups.GroupBy(g => g.CategoryName))
+            {
+                var goIds = category.SelectMany(g => g.Items).Where(i => !i.Keep && string.IsNullOrEmpty(i.Reason)).Select(i => i.Id).ToList();
+                int duplicates = category.Sum(g => g.Items.Count - 1);
+                Sec(sb, "c" + section++, "tag", H(category.Key), duplicates, H(category.Count() + " groups"), body =>
+                {
+                    body.Append("<table class=\"dt\"><thead><tr><th>Family / type</th><th>Level</th><th class=\"td-num\">X, Y, Z (mm)</th>")
+                        .Append("<th>Element</th><th>Source</th><th>Action</th></tr></thead><tbody>");
+                    foreach (var group in category.Take(RowLimit))
+                    {
+                        for (int i = 0; i < group.Items.Count; i++)
+                        {
+                            var item = group.Items[i];
+                            body.Append("<tr>");
+                            if (i == 0)
+                            {
+                                string rows = $" rowspan=\"{group.Items.Count}\"";
+                                body.Append($"<td class=\"td-name\"{rows}>{H(group.FamilyName)} : {H(group.TypeName)}</td><td class=\"td-extra\"{rows}>{H(group.LevelName)}</td>")
+                                    .Append($"<td class=\"td-num\"{rows}>{string.Join(", ", new[] { group.X, group.Y, group.Z }.Select(v => v.ToString("0", CultureInfo.InvariantCulture)))}</td>");
+                            }
+                            bool held = !item.Keep && !string.IsNullOrEmpty(item.Reason);
+                            body.Append("<td>");
+                            IdChip(body, item.Id, item.Keep ? "id-keep" : held ? "id-block" : "id-go");
+                            body.Append($"</td><td class=\"td-extra\">{H(item.Source)}</td><td>{(item.Keep ? "Keep" : held ? H(item.Reason) : goLabel)}</td></tr>");
+                        }
+                    }
+                    body.Append("</tbody></table>");
+                }, deleted ? null : goIds);
+            }
+            sb.Append($"</div><footer>{H(title)} &middot; {H(modelTitle)}</footer></div><div class=\"toast\" id=\"toast\"></div></body></html>");
+            return sb.ToString();
+        }
     }
 }

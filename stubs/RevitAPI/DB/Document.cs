@@ -71,6 +71,16 @@ public class Document
         return element;
     }
 
+    /// <summary>Deletes an element inside the open transaction and returns the ids deleted.</summary>
+    public ICollection<ElementId> Delete(ElementId elementId)
+    {
+        Transaction transaction = RequireTransaction();
+        Element element = GetElement(elementId) ?? throw new ArgumentException("The element does not exist in the document.", nameof(elementId));
+        _elements.Remove(elementId.Value);
+        transaction.Record($"deleted {element.GetType().Name} {element.Id} '{element.Name}'", () => _elements[elementId.Value] = element);
+        return new List<ElementId> { elementId };
+    }
+
     private Transaction RequireTransaction() =>
         OpenTransaction ?? throw new InvalidOperationException("Attempt to modify the model outside of a transaction.");
 
