@@ -5,6 +5,8 @@ using LicenseServer;
 
 namespace App.Tests;
 
+// Tests that open WinForms dialogs share one collection: Application.OpenForms is process-wide.
+[Collection("WinForms dialogs")]
 public class LicensingTests
 {
     private static RefusingServer StartStandIn()
