@@ -11,8 +11,7 @@ namespace Reporting
     public static class HtmlReportWriter2
     {
         /// <summary>
-        /// Upper bound on rows for a table. Nothing shown here reads it, so changing it affects
-        /// only code elsewhere that uses it.
+        /// Upper bound on the groups listed in one section's table of the duplicate report.
         /// </summary>
         private const int RowLimit = 600;
 
