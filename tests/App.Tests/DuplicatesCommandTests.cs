@@ -10,7 +10,6 @@ using DuplicateScan;
 namespace App.Tests;
 
 // The duplicates command through Execute, and the scan rules it rests on, on a stand-in document.
-[Collection("WinForms dialogs")]
 public class DuplicatesCommandTests
 {
     private static readonly Category Walls = new Category((BuiltInCategory)(-2000011), "Walls") { AllowsBoundParameters = true };

@@ -5,8 +5,6 @@ using LicenseServer;
 
 namespace App.Tests;
 
-// Tests that open WinForms dialogs share one collection: Application.OpenForms is process-wide.
-[Collection("WinForms dialogs")]
 public class LicensingTests
 {
     private static RefusingServer StartStandIn()
