@@ -59,6 +59,7 @@ internal static class ModelFile
             case "level": element.LevelId = new ElementId(v.GetInt64()); return;
             case "type": element.TypeId = new ElementId(v.GetInt64()); return;
             case "point": element.Location = new LocationPoint(Point(v)); return;
+            case "curve" when element is Grid grid: grid.Curve = Line.CreateBound(Point(v[0]), Point(v[1])); return;
             case "curve": element.Location = new LocationCurve(Line.CreateBound(Point(v[0]), Point(v[1]))); return;
             case "box": element.BoundingBox = new BoundingBoxXYZ { Min = Point(v[0]), Max = Point(v[1]) }; return;
             case "solid": element.Geometry.Add(new Solid(Point(v[0]), Point(v[1]))); return;
