@@ -42,6 +42,7 @@ public class AddInApplication : IExternalApplication
         {
             buttons.Add((PushButton)panel.AddItem(new PushButtonData(command.ToolId, command.ToolId, assemblyPath, command.ClassName)));
         }
+        VoiceAssistant.AssistantCommand.Button = buttons.Find(b => b.Name == VoiceAssistant.AssistantCommand.ToolId);
 
         application.Idling += HookBridge;
 
@@ -53,6 +54,7 @@ public class AddInApplication : IExternalApplication
     public Result OnShutdown(UIControlledApplication application)
     {
         application.Idling -= HookBridge;
+        VoiceAssistant.AssistantCommand.CloseBadge();
         ExternalRequestBridge.Detach();
         return Result.Succeeded;
     }

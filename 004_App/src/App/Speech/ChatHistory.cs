@@ -85,4 +85,49 @@ internal sealed class ChatHistory
     {
         return _messages.Count > 0;
     }
+
+    /// <summary>
+    /// Opens the history kept under the session's name (the document's title) with the messages
+    /// saved for it before; a file that cannot be read starts an empty history.
+    /// </summary>
+    public ChatHistory(string sessionId)
+    {
+        _sessionId = sessionId;
+        _filePath = Path.Combine(HistoryFolder(), SafeFileName(sessionId ?? string.Empty));
+        try
+        {
+            _messages = File.Exists(_filePath) ? JsonNode.Parse(File.ReadAllText(_filePath)).AsArray() : new JsonArray();
+        }
+        catch
+        {
+            _messages = new JsonArray();
+        }
+    }
+
+    /// <summary>The messages in the order they were added.</summary>
+    public IEnumerable<JsonNode> GetMessages()
+    {
+        return _messages;
+    }
+
+    /// <summary>
+    /// Keeps the message and saves the history: only its last MaxMessages messages are kept, and
+    /// only the MaxSessions most recently saved histories stay in the folder.
+    /// </summary>
+    public void Add(JsonNode message)
+    {
+        _messages.Add(message);
+        while (_messages.Count > MaxMessages)
+        {
+            _messages.RemoveAt(0);
+        }
+
+        Directory.CreateDirectory(HistoryFolder());
+        File.WriteAllText(_filePath, _messages.ToJsonString());
+        SetLastSavedTime(DateTime.Now);
+        foreach (FileInfo old in new DirectoryInfo(HistoryFolder()).GetFiles("*" + StringTable.fxp()).OrderByDescending(f => f.LastWriteTimeUtc).Skip(MaxSessions))
+        {
+            old.Delete();
+        }
+    }
 }

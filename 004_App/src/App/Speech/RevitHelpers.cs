@@ -92,6 +92,28 @@ namespace App.Speech
         }
 
         /// <summary>
+        /// The enabled tools that are not hidden, as a chat service takes them: a function named as
+        /// the tool, described by its group, whose parameters are the tool's arguments and their types.
+        /// </summary>
+        internal static JsonArray GetToolSchemas()
+        {
+            return new JsonArray(ToolDefinitions.Where(t => t.IsEnabled && !t.IsHidden).Select(t => (JsonNode)new JsonObject
+            {
+                ["type"] = "function",
+                ["function"] = new JsonObject
+                {
+                    ["name"] = t.Name,
+                    ["description"] = t.Group,
+                    ["parameters"] = new JsonObject
+                    {
+                        ["type"] = "object",
+                        ["properties"] = new JsonObject(t.Arguments.Select(a => new KeyValuePair<string, JsonNode>(a.Key, new JsonObject { ["type"] = a.Value.DeepClone() })))
+                    }
+                }
+            }).ToArray());
+        }
+
+        /// <summary>
         /// Lists the host's model elements inside the volume, nearest to its centre first, at most
         /// MaxResults of them; the count is of all found. Without a solid (the nearby query) the
         /// volume is the box around the given elements, and those elements are left out. The radius

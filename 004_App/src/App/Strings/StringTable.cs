@@ -6,6 +6,7 @@ namespace App.Strings;
 public static class StringTable
 {
     public static string AreaParameterName() => nameof(AreaParameterName);
+    public static string AssistantSender() => nameof(AssistantSender);
     public static string AudioContentType3() => nameof(AudioContentType3);
     public static string AudioContentType2A() => nameof(AudioContentType2A);
     public static string AudioContentType2B() => nameof(AudioContentType2B);
@@ -46,6 +47,9 @@ public static class StringTable
     public static string CeilingPlanLabel() => nameof(CeilingPlanLabel);
     public static string CellKeyFormat() => nameof(CellKeyFormat);
     public static string ChannelsSuffix() => nameof(ChannelsSuffix);
+    public static string ChatModel() => nameof(ChatModel);
+    public static string ChatServiceUrl() => nameof(ChatServiceUrl);
+    public static string ChatServiceUrlVariable() => nameof(ChatServiceUrlVariable);
     public static string ClosingMark() => nameof(ClosingMark);
     public static string CodeParameterName() => nameof(CodeParameterName);
     public static string ColourPrefix() => nameof(ColourPrefix);
@@ -325,9 +329,13 @@ public static class StringTable
     public static string GetViewsSelectedText() => nameof(GetViewsSelectedText);
     public static string GetWarningText() => nameof(GetWarningText);
     public static string GetWorkingText() => nameof(GetWorkingText);
+    public static string GreetingText() => nameof(GreetingText);
+    public static string HandsFreeText() => nameof(HandsFreeText);
     public static string HostModelTitle() => nameof(HostModelTitle);
     public static string HostSourceLabel() => nameof(HostSourceLabel);
     public static string IdKey() => nameof(IdKey);
+    public static string KeyFileName() => nameof(KeyFileName);
+    public static string KeyPrompt() => nameof(KeyPrompt);
     public static string KilobytesSuffix() => nameof(KilobytesSuffix);
     public static string LevelKey() => nameof(LevelKey);
     public static string LinkKey() => nameof(LinkKey);
@@ -340,6 +348,8 @@ public static class StringTable
     public static string MciPrepareCommand() => nameof(MciPrepareCommand);
     public static string MciStartCommand() => nameof(MciStartCommand);
     public static string MciStopCommand() => nameof(MciStopCommand);
+    public static string MicButtonText() => nameof(MicButtonText);
+    public static string MissingKeyMessage() => nameof(MissingKeyMessage);
     public static string ModelFileName() => nameof(ModelFileName);
     public static string ModelFolderName() => nameof(ModelFolderName);
     public static string MonoLabel() => nameof(MonoLabel);
@@ -347,6 +357,7 @@ public static class StringTable
     public static string Mp3Signature() => nameof(Mp3Signature);
     public static string NearbyToolName() => nameof(NearbyToolName);
     public static string NearestMatchLabel() => nameof(NearestMatchLabel);
+    public static string NewConversationText() => nameof(NewConversationText);
     public static string No3DViewTypeMessage() => nameof(No3DViewTypeMessage);
     public static string NoActiveDocumentMessage() => nameof(NoActiveDocumentMessage);
     public static string NoBoundingBoxSuffix() => nameof(NoBoundingBoxSuffix);
@@ -368,6 +379,7 @@ public static class StringTable
     public static string PrimaryModeLabel() => nameof(PrimaryModeLabel);
     public static string PrimaryParameterName() => nameof(PrimaryParameterName);
     public static string RadiusKey() => nameof(RadiusKey);
+    public static string ReadyStatus() => nameof(ReadyStatus);
     public static string ReportExtension() => nameof(ReportExtension);
     public static string RequiredAssetName1() => nameof(RequiredAssetName1);
     public static string RequiredAssetName2() => nameof(RequiredAssetName2);
@@ -394,17 +406,22 @@ public static class StringTable
     public static string SectionBoxTransaction() => nameof(SectionBoxTransaction);
     public static string SectionLabel() => nameof(SectionLabel);
     public static string SelectionScopeLabel() => nameof(SelectionScopeLabel);
+    public static string SendButtonText() => nameof(SendButtonText);
     public static string ServerQuitCommand() => nameof(ServerQuitCommand);
+    public static string SettingsText() => nameof(SettingsText);
     public static string SpaceKey() => nameof(SpaceKey);
     public static string SpaceNotFoundSuffix() => nameof(SpaceNotFoundSuffix);
     public static string SpaceToolName() => nameof(SpaceToolName);
     public static string SpatialPrefix() => nameof(SpatialPrefix);
     public static string SpatialToolGroup() => nameof(SpatialToolGroup);
+    public static string SystemPrompt() => nameof(SystemPrompt);
+    public static string ThinkingStatus() => nameof(ThinkingStatus);
     public static string ThreeDViewLabel() => nameof(ThreeDViewLabel);
     public static string TitleCleanupPattern() => nameof(TitleCleanupPattern);
     public static string TitleSeparator() => nameof(TitleSeparator);
     public static string TitleSuffixPattern() => nameof(TitleSuffixPattern);
     public static string TitleTrailingPattern() => nameof(TitleTrailingPattern);
+    public static string ToolRunningPrefix() => nameof(ToolRunningPrefix);
     public static string TraysLabel() => nameof(TraysLabel);
     public static string TruncationMarker() => nameof(TruncationMarker);
     public static string TypeFilterKey() => nameof(TypeFilterKey);
