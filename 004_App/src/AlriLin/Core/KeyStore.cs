@@ -20,7 +20,7 @@ internal sealed class KeyStore
     {
         if (string.IsNullOrWhiteSpace(key))
         {
-            File.Delete(FilePath());
+            if (File.Exists(FilePath())) File.Delete(FilePath());
             return;
         }
         Directory.CreateDirectory(Path.GetDirectoryName(FilePath()));
