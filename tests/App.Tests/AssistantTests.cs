@@ -9,10 +9,6 @@ using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.UI;
 using ChatService;
 
-// The test classes run one after another: several open WinForms windows, which Mono's WinForms does
-// not take from parallel threads, and the bridge tests and these share the static request bridge.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace App.Tests;
 
 /// <summary>The assistant's window against the chat service stand-in.</summary>
