@@ -13,9 +13,18 @@ public class View : Element
     public BoundingBoxXYZ CropBox { get; set; }
     public ElementId GetPrimaryViewId() => PrimaryViewId;
 
-    /// <summary>Whether a model element shows in the view: inside the active crop box, or anywhere without one.</summary>
+    /// <summary>
+    /// Whether a model element shows in the view: a plan on a level shows what lies between its level
+    /// and the next level up (the host's default view range), and only inside the active crop box.
+    /// </summary>
     internal bool Shows(Element element)
     {
+        if ((ViewType == ViewType.FloorPlan || ViewType == ViewType.CeilingPlan) && Document?.GetElement(LevelId) is Level level
+            && element.BoundingBox is { } range)
+        {
+            double top = Document.Elements.OfType<Level>().Where(l => l.Elevation > level.Elevation).Select(l => l.Elevation).DefaultIfEmpty(double.MaxValue).Min();
+            if (range.Min.Z >= top || range.Max.Z < level.Elevation || (range.Max.Z == level.Elevation && range.Min.Z < level.Elevation)) return false;
+        }
         if (!CropBoxActive || CropBox == null) return true;
         BoundingBoxXYZ box = element.BoundingBox;
         if (box == null) return false;

@@ -45,7 +45,7 @@ internal static class ElementHelpers
         return ids;
     }
 
-    private static List<ElementId> GetPlacedViews(ViewSheet sheet)
+    internal static List<ElementId> GetPlacedViews(ViewSheet sheet)
     {
         // Returns an empty list instead of throwing, so callers can iterate without checks.
         try { return sheet.GetAllPlacedViews().ToList(); }
@@ -56,7 +56,7 @@ internal static class ElementHelpers
     /// Collects only non-type elements visible in the given view that also pass the id filter; any
     /// failure yields an empty list.
     /// </summary>
-    private static List<ElementId> GetVisibleElementIds(Document doc, ElementId viewId, ElementIdSetFilter filter)
+    internal static List<ElementId> GetVisibleElementIds(Document doc, ElementId viewId, ElementIdSetFilter filter)
     {
         try
         {
@@ -69,7 +69,7 @@ internal static class ElementHelpers
         catch { return new List<ElementId>(); }
     }
 
-    private static string GetFamilyTypeName(Document doc, Element element)
+    internal static string GetFamilyTypeName(Document doc, Element element)
     {
         try
         {
@@ -93,7 +93,7 @@ internal static class ElementHelpers
         catch { return StringTable.GetString2271(); }
     }
 
-    private static string GetLevelName(Document doc, Element element)
+    internal static string GetLevelName(Document doc, Element element)
     {
         try
         {
