@@ -14,7 +14,6 @@ namespace App.Tests;
 // sheet dialog (a step sets its boxes and names the button to press), types the report's path into the
 // save dialog and closes the message; the messages' texts are read from the console, where the
 // stand-in writes them.
-[Collection("WinForms dialogs")]
 public class ElementSheetCommandTests
 {
     private sealed class Model

@@ -10,7 +10,6 @@ namespace App.Tests;
 
 // The section maker (section-maker) run through its Execute on a stand-in document, its dialog
 // driven by a timer: each tick fills the dialog's boxes and presses a button, or closes a message.
-[Collection("WinForms dialogs")]
 public class SectionCommandTests
 {
     private static Document Model(out ViewFamilyType type)
