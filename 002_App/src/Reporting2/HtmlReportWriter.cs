@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Text;
 using Reporting;
 using Resources;
@@ -162,6 +164,56 @@ public static class HtmlReportWriter
     private static void AppendRow(string name, string value, StringBuilder builder)
     {
         builder.Append(StringDecoder.GetString315()).Append(name).Append(StringDecoder.GetString129()).Append(value).Append(StringDecoder.GetString316());
+    }
+
+    /// <summary>
+    /// The level change report page: the change and its verdict (kind good, warn or bad), a card
+    /// per section with its count, the level pairs with how many elements took each, then one
+    /// table per section, rows grouped in the order their sections first appear (kind ok, warn or
+    /// bad). A table shows at most MaxRows rows; its button still copies every id.
+    /// </summary>
+    public static string LevelChangePage(string modelTitle, string change, string verdict, string verdictKind, string logoBase64,
+        IEnumerable<(string Levels, int Count)> flows,
+        IEnumerable<(string Section, string Kind, long Id, string Category, string Name, string Levels, string Size, string Notes)> rows)
+    {
+        var sections = rows.GroupBy(row => (row.Section, row.Kind)).ToList();
+        string logo = string.IsNullOrEmpty(logoBase64) ? string.Empty : "data:image/png;base64," + logoBase64;
+        var b = new StringBuilder();
+        b.Append("<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>").Append(Escape(change)).Append("</title><style>").Append(Stylesheet).Append("</style></head><body>");
+        if (logo.Length > 0) b.Append("<div class=\"wm\" style=\"background-image:url(").Append(logo).Append(")\"></div>");
+        b.Append("<div class=\"page\"><header><div class=\"logo\">");
+        if (logo.Length > 0) b.Append("<img src=\"").Append(logo).Append("\" alt=\"\">");
+        b.Append("<div><div class=\"logo-text\">AlriLin</div><div class=\"logo-sub\">").Append(Escape(modelTitle)).Append("</div></div></div>");
+        b.Append("<div class=\"header-right\"><span class=\"badge-type\">Level change</span><span class=\"header-date\">")
+            .Append(DateTime.Now.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture)).Append("</span></div></header>");
+        b.Append("<section class=\"hero\"><div><h1>").Append(Escape(change)).Append("</h1><p>").Append(Escape(modelTitle)).Append("</p>");
+        b.Append("<div class=\"verdict ").Append(verdictKind).Append("\">").Append(Escape(verdict)).Append("</div></div><div class=\"kpi-row\">");
+        foreach (var section in sections) AppendCard(Format(section.Count()), Escape(section.Key.Section), "c-" + section.Key.Kind, b);
+        b.Append("</div></section><main class=\"content\"><div class=\"section-title\">Levels</div><div class=\"flow\">");
+        foreach (var flow in flows) AppendRow(Escape(flow.Levels), Format(flow.Count), b);
+        b.Append("</div><div class=\"dsections\">");
+        int n = 0;
+        foreach (var section in sections)
+        {
+            string id = "s" + n++;
+            b.Append("<div class=\"section\"><div class=\"section-header\" onclick=\"toggle('").Append(id).Append("')\"><span class=\"section-title-text\">")
+                .Append(Escape(section.Key.Section)).Append("</span><span><span class=\"section-count c-").Append(section.Key.Kind).Append("\">").Append(Format(section.Count()))
+                .Append("</span> <span class=\"chevron\" id=\"chv_").Append(id).Append("\">&#9660;</span></span></div><div id=\"body_").Append(id)
+                .Append("\"><table class=\"dt\"><thead><tr><th>ID</th><th>Category</th><th>Name</th><th>Levels</th><th>Size</th><th>Notes</th></tr></thead><tbody>");
+            foreach (var row in section.Take(MaxRows))
+            {
+                string rowId = row.Id.ToString(CultureInfo.InvariantCulture);
+                b.Append("<tr><td class=\"td-id\" onclick=\"copyId('").Append(rowId).Append("')\">").Append(rowId).Append("</td><td class=\"td-extra\">").Append(Escape(row.Category))
+                    .Append("</td><td class=\"td-name\">").Append(Escape(row.Name)).Append("</td><td class=\"lvl\">").Append(Escape(row.Levels))
+                    .Append("</td><td class=\"td-extra\">").Append(Escape(row.Size)).Append("</td><td class=\"td-extra\">").Append(Escape(row.Notes)).Append("</td></tr>");
+            }
+            string ids = string.Join(",", section.Select(row => row.Id.ToString(CultureInfo.InvariantCulture)));
+            b.Append("</tbody></table><div class=\"section-actions\"><button class=\"copy-all-btn\" onclick=\"copyAll('").Append(ids).Append("',").Append(Format(section.Count()))
+                .Append(")\">Copy all IDs</button><span class=\"section-actions-label\">").Append(Format(Math.Min(section.Count(), MaxRows))).Append(" / ")
+                .Append(Format(section.Count())).Append("</span></div></div></div>");
+        }
+        b.Append("</div></main><footer>AlriLin</footer></div><div class=\"toast\" id=\"toast\"></div><script>").Append(Script).Append("</script></body></html>");
+        return b.ToString();
     }
 
     private sealed class LinkTarget

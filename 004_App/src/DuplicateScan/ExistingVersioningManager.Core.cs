@@ -446,12 +446,12 @@ namespace DuplicateScan
                             editableParameterIds.Add(parameter.Id.Value);
                         }
                     }
+                    elementInfos[id].SourceLevelName = sourceLevel.Name;
+                    elementInfos[id].TargetLevelName = options.GetTargetLevel().Name;
                     if (CanReassign(id, element, editableParameterIds, readOnlyNames))
                     {
                         levelParameterIds[id] = editableParameterIds;
                         targetLevelIds[id] = targetLevelId;
-                        elementInfos[id].SourceLevelName = sourceLevel.Name;
-                        elementInfos[id].TargetLevelName = options.GetTargetLevel().Name;
                     }
                 }
                 CaptureOriginalGeometry();

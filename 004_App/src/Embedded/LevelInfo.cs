@@ -19,4 +19,7 @@ internal sealed class LevelInfo
     public string Name() => _name;
 
     public double Elevation() => _elevation;
+
+    /// <summary>The elevation as the dialog shows it: metres (the host keeps feet).</summary>
+    public double DisplayElevation() => _elevation * 0.3048;
 }

@@ -35,6 +35,20 @@ public class Element
     public Parameter get_Parameter(BuiltInParameter parameterId) => Parameters.FirstOrDefault(p => p.Definition.BuiltInParameter == parameterId);
     public Parameter get_Parameter(Definition definition) => Parameters.FirstOrDefault(p => p.Definition == definition);
     public Parameter LookupParameter(string name) => Parameters.FirstOrDefault(p => p.Definition.Name == name);
+
+    /// <summary>Puts the element on another level and moves it up by dz (feet), as the host does when its level or offset changes.</summary>
+    internal void MoveVertically(ElementId levelId, double dz)
+    {
+        (ElementId level, Location location, BoundingBoxXYZ box, List<GeometryObject> geometry) = (LevelId, Location, BoundingBox, Geometry.ToList());
+        Document.Modify(null, () => { LevelId = level; Location = location; BoundingBox = box; Geometry.Clear(); Geometry.AddRange(geometry); });
+        var v = new XYZ(0, 0, dz);
+        LevelId = levelId;
+        if (Location is LocationPoint point) Location = new LocationPoint(point.Point + v);
+        else if (Location is LocationCurve curve && curve.Curve is Line line) Location = new LocationCurve(Line.CreateBound(line.GetEndPoint(0) + v, line.GetEndPoint(1) + v));
+        if (box != null) BoundingBox = new BoundingBoxXYZ { Min = box.Min + v, Max = box.Max + v };
+        for (int i = 0; i < Geometry.Count; i++)
+            if (Geometry[i] is Solid solid) Geometry[i] = new Solid(solid.Min + v, solid.Max + v);
+    }
 }
 
 public class ParameterSet : IEnumerable<Parameter>
@@ -119,6 +133,28 @@ public class Parameter
     }
 
     public bool Set(int value) => SetValue(StorageType.Integer, value);
+
+    /// <summary>A new level for the level the element stands on moves it by the difference of the two levels' elevations.</summary>
+    public bool Set(ElementId value)
+    {
+        Level from = Element?.Document?.GetElement(AsElementId()) as Level;
+        if (!SetValue(StorageType.ElementId, value)) return false;
+        if (from != null && Element.LevelId == from.Id && Element.Document.GetElement(value) is Level to)
+            Element.MoveVertically(to.Id, to.Elevation - from.Elevation);
+        return true;
+    }
+
+    /// <summary>A new offset above the element's level moves it by the change.</summary>
+    public bool Set(double value)
+    {
+        double old = AsDouble();
+        if (!SetValue(StorageType.Double, value)) return false;
+        if (LevelOffsets.Contains(Definition.BuiltInParameter)) Element.MoveVertically(Element.LevelId, value - old);
+        return true;
+    }
+
+    private static readonly BuiltInParameter[] LevelOffsets =
+        { BuiltInParameter.INSTANCE_ELEVATION_PARAM, BuiltInParameter.WALL_BASE_OFFSET, BuiltInParameter.RBS_OFFSET_PARAM };
 
     private bool SetValue(StorageType type, object value)
     {

@@ -25,6 +25,34 @@ internal sealed partial class ProgressDialog : IDisposable
 
     public bool CancelRequested { get; private set; }
 
+    /// <summary>Opens the progress window, not modal, under the given title; Dispose closes it.</summary>
+    public ProgressDialog(string title)
+    {
+        _window = new Form
+        {
+            Text = title, FormBorderStyle = FormBorderStyle.FixedDialog, MaximizeBox = false, MinimizeBox = false,
+            ShowInTaskbar = false, StartPosition = FormStartPosition.CenterScreen, ClientSize = new Size(420, 120), BackColor = Color.White
+        };
+        _subtitle = new Label { Location = new Point(16, 12), AutoSize = true, ForeColor = Navy, Font = new Font(_window.Font, FontStyle.Bold) };
+        _element = new Label { Location = new Point(16, 34), AutoSize = true, ForeColor = Muted };
+        _track = new Panel { Location = new Point(16, 60), Size = new Size(340, 14), BackColor = Color.White };
+        _fill = new Panel { Location = Point.Empty, Size = new Size(0, 14) };
+        _percent = new Label { Location = new Point(364, 59), AutoSize = true, ForeColor = Navy };
+        _counts = new Label { Location = new Point(16, 86), AutoSize = true, ForeColor = Muted };
+        _track.Paint += (_, e) => e.Graphics.DrawRectangle(new Pen(Border), 0, 0, _track.Width - 1, _track.Height - 1);
+        _fill.Paint += (_, e) =>
+        {
+            if (_fill.Width <= 0) return;
+            using var brush = new System.Drawing.Drawing2D.LinearGradientBrush(_fill.ClientRectangle, FillStart, FillEnd, 0f);
+            e.Graphics.FillRectangle(brush, _fill.ClientRectangle);
+        };
+        _track.Controls.Add(_fill);
+        _window.Controls.AddRange(new Control[] { _subtitle, _element, _track, _percent, _counts });
+        _window.FormClosing += OnClosing;
+        _window.Show();
+        Refresh(force: true);
+    }
+
     /// <summary>Sets the bar and the percent label to value (0..100).</summary>
     private void ApplyPercent(double value)
     {
