@@ -18,8 +18,6 @@ internal sealed class CopyReport
 
     public void SetElementsBefore(int value) => _elementsBefore = value;
 
-    public int GetElementsBefore() => _elementsBefore;
-
     public void SetElementsAfter(int value) => _elementsAfter = value;
 
     public CopyResult GetResult() => _result;
