@@ -9,7 +9,6 @@ using Embedded;
 namespace App.Tests;
 
 // The level change command and the rules it rests on, on a stand-in document with two levels.
-[Collection("Dialogs")]
 public class LevelChangeTests
 {
     private static readonly Category Walls = new Category((BuiltInCategory)(-2000011), "Walls");

@@ -5,8 +5,6 @@ using LicenseServer;
 
 namespace App.Tests;
 
-// Tests that drive dialogs through Application.OpenForms share one collection, so they never run side by side.
-[Collection("Dialogs")]
 public class LicensingTests
 {
     private static RefusingServer StartStandIn()
