@@ -39,7 +39,11 @@ internal sealed partial class ProgressDialog : IDisposable
         _fill = new Panel { Location = Point.Empty, Size = new Size(0, 14) };
         _percent = new Label { Location = new Point(364, 59), AutoSize = true, ForeColor = Navy };
         _counts = new Label { Location = new Point(16, 86), AutoSize = true, ForeColor = Muted };
-        _track.Paint += (_, e) => e.Graphics.DrawRectangle(new Pen(Border), 0, 0, _track.Width - 1, _track.Height - 1);
+        _track.Paint += (_, e) =>
+        {
+            using var pen = new Pen(Border);
+            e.Graphics.DrawRectangle(pen, 0, 0, _track.Width - 1, _track.Height - 1);
+        };
         _fill.Paint += (_, e) =>
         {
             if (_fill.Width <= 0) return;
