@@ -119,6 +119,7 @@ public class Parameter
     }
 
     public bool Set(int value) => SetValue(StorageType.Integer, value);
+    public bool Set(string value) => SetValue(StorageType.String, value);
 
     private bool SetValue(StorageType type, object value)
     {

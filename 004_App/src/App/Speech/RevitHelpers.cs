@@ -34,7 +34,7 @@ namespace App.Speech
         private static readonly ToolDefinition[] ToolDefinitions;
         private static readonly BuiltInParameter[] SearchParameters;
         private static readonly (BuiltInParameter, BuiltInParameter[])[] ParameterFallbacks;
-        private static readonly Dictionary<long, string> TypeNameCache;
+        private static readonly Dictionary<long, string> TypeNameCache = new Dictionary<long, string>();
         private static readonly (string[], double)[] UnitAliases;
         private static readonly Dictionary<int, double> ScaleFactors;
         private static readonly double[] Tolerances;
