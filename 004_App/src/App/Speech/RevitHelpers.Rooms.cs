@@ -26,7 +26,7 @@ namespace App.Speech
         internal static List<(string, string)> FindElementRooms(Document doc, ModelSurveyDialog.SurveyOptions options)
         {
             var report = new ReportContext { projectName = doc.Title };
-            var groups = GetRoomGroups(doc).Select(g => (group: g, infos: g.rooms.Select(r => new RoomInfo(r, g.document)).ToList(),
+            var groups = GetRoomGroups(doc).Select(g => (infos: g.rooms.Select(r => new RoomInfo(r, g.document)).ToList(),
                 toLocal: g.transform == null || g.transform.IsIdentity ? null : g.transform.Inverse)).ToList();
             report.roomCount = groups.Sum(g => g.infos.Count);
 
