@@ -133,6 +133,7 @@ public class Parameter
     }
 
     public bool Set(int value) => SetValue(StorageType.Integer, value);
+    public bool Set(string value) => SetValue(StorageType.String, value);
 
     /// <summary>A new level for the level the element stands on moves it by the difference of the two levels' elevations.</summary>
     public bool Set(ElementId value)
