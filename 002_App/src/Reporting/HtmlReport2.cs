@@ -3,7 +3,7 @@ using System.Text.Json.Serialization;
 
 namespace Reporting;
 
-public static class HtmlReport2
+public static partial class HtmlReport2
 {
     /// <summary>
     /// The class names here (verdict warn/good/bad, o-ok/o-skip/o-warn/o-bad, bar i.warn/.bad,

@@ -11,7 +11,7 @@ namespace App.Speech;
 /// View/sheet usage queries: which view types exist, how many views are
 /// dependent views, and which sheets each view is placed on.
 /// </summary>
-internal static class ViewSheetHelper
+internal static partial class ViewSheetHelper
 {
     /// <summary>
     /// View types that are never listed: browsers, sheets and internal views.
