@@ -5,6 +5,7 @@ using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
 using App.Strings;
+using AlriLin.Speech;
 
 namespace App.Speech;
 
@@ -24,7 +25,8 @@ internal sealed partial class AssistantForm
         return string.IsNullOrEmpty(url) ? StringTable.ChatServiceUrl() : url;
     }
 
-    private void SendMessage()
+    /// <summary>Sends the box's text; the answer to a spoken message is spoken too, in the chosen voice.</summary>
+    private void SendMessage(bool spoken = false)
     {
         string text = _inputBox.Text.Trim();
         // Nothing is sent for an empty box or while an answer is awaited.
@@ -46,11 +48,14 @@ internal sealed partial class AssistantForm
         Remember(message);
         _isBusy = true;
         _sendButton.Enabled = false;
+        // Hands-free does not listen while the answer is awaited.
+        _capture?.Mute();
         _cts = new CancellationTokenSource();
         SetStatus(StringTable.ThinkingStatus());
         string key = _keyStore.Get();
         CancellationToken token = _cts.Token;
-        Task.Run(() => Converse(key, token));
+        string voice = spoken ? ((VoiceInfo)_modelCombo.SelectedItem).Id : null;
+        Task.Run(() => Converse(key, token, voice));
     }
 
     /// <summary>Adds the message to the conversation sent to the service and to the saved history.</summary>
@@ -65,7 +70,7 @@ internal sealed partial class AssistantForm
     /// host's API is only used on its own thread); a tool's failure goes back to the service as its
     /// result.
     /// </summary>
-    private async Task Converse(string key, CancellationToken token)
+    private async Task Converse(string key, CancellationToken token, string voice)
     {
         try
         {
@@ -76,6 +81,10 @@ internal sealed partial class AssistantForm
                 if (answer["tool_calls"] is not JsonArray calls || calls.Count == 0)
                 {
                     BeginInvoke((Action)delegate { ShowMessage(answer); });
+                    if (voice != null && !string.IsNullOrWhiteSpace((string)answer["content"]))
+                    {
+                        await Speak((string)answer["content"], voice);
+                    }
                     PostReply(StringTable.ReadyStatus());
                     return;
                 }
@@ -129,6 +138,7 @@ internal sealed partial class AssistantForm
     {
         _isBusy = false;
         _sendButton.Enabled = true;
+        _capture?.ResetState();
         _cts?.Dispose();
         _cts = null;
     }

@@ -129,7 +129,7 @@ internal sealed partial class AssistantForm
     }
 
     /// <summary>
-    /// Hands-free listens all the time: each utterance the capture hands on is sent as a message.
+    /// Hands-free listens all the time: each utterance the capture hands on is sent as a spoken message.
     /// Without a key the settings open instead, as for recording.
     /// </summary>
     private void SetHandsFree(bool on)
@@ -150,18 +150,9 @@ internal sealed partial class AssistantForm
         _capture.Message += text => BeginInvoke((Action)delegate
         {
             _inputBox.Text = text;
-            SendMessage();
+            SendMessage(true);
         });
         _capture.Error += PostError;
         _capture.Start();
-    }
-
-    /// <summary>Ends push-to-talk; turning the recording into a message is the speech issue's part.</summary>
-    private void StopRecording()
-    {
-        _recorder?.Dispose();
-        _recorder = null;
-        _micButton.Text = StringTable.MicButtonText();
-        _micButton.ForeColor = ThemeColors.AccentTextColor;
     }
 }

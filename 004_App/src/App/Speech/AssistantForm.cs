@@ -23,7 +23,7 @@ internal sealed partial class AssistantForm : Form
     private int _dpi;
     private CancellationTokenSource _cts;
     private readonly UIApplication _uiApp;
-    private const string WhisperModel = "whisper-large-v3-turbo";
+    internal const string WhisperModel = "whisper-large-v3-turbo";
     private void AppendMessage(string sender, string text, Color color)
     {
         // Moving the caret to the end first makes the colour and font settings below apply only to

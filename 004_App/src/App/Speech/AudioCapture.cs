@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using App.Strings;
 
 namespace App.Speech;
@@ -325,9 +327,47 @@ internal sealed partial class AudioCapture : IDisposable
         Transcribe(pcm);
     }
 
-    // Turning a clip into text is the speech issue's job (22); until then it is declared so the
-    // capture loop compiles.
-    private void Transcribe(byte[] pcm) => throw new NotImplementedException();
+    /// <summary>
+    /// Hands the clip to the speech-to-text service on a worker task, so the capture thread goes on
+    /// draining the ring; the text heard is raised as a Message (none for a clip heard as nothing),
+    /// a failure as an Error.
+    /// </summary>
+    internal void Transcribe(byte[] pcm)
+    {
+        Task.Run(async () =>
+        {
+            try
+            {
+                string text = (await Transcriber.TranscribeAsync(ToWav(pcm), AssistantForm.WhisperModel).ConfigureAwait(false)).Trim();
+                if (text.Length > 0) Message?.Invoke(text);
+            }
+            catch (Exception ex)
+            {
+                Error?.Invoke(ex.Message);
+            }
+        });
+    }
+
+    /// <summary>The clip as a WAV file: the 44-byte header of the capture's format (16 kHz, 16-bit mono), then the samples.</summary>
+    private static byte[] ToWav(byte[] pcm)
+    {
+        var wav = new byte[44 + pcm.Length];
+        Encoding.ASCII.GetBytes(StringTable.WavRiffTag()).CopyTo(wav, 0);
+        Encoding.ASCII.GetBytes(StringTable.WavWaveTag()).CopyTo(wav, 8);
+        Encoding.ASCII.GetBytes(StringTable.WavFmtTag()).CopyTo(wav, 12);
+        BitConverter.GetBytes(16).CopyTo(wav, 16);                  // format chunk size
+        BitConverter.GetBytes((short)1).CopyTo(wav, 20);            // WAVE_FORMAT_PCM
+        BitConverter.GetBytes((short)1).CopyTo(wav, 22);            // mono
+        BitConverter.GetBytes(SR).CopyTo(wav, 24);
+        BitConverter.GetBytes(BytesPerSecond).CopyTo(wav, 28);
+        BitConverter.GetBytes((short)2).CopyTo(wav, 32);            // block align
+        BitConverter.GetBytes((short)16).CopyTo(wav, 34);           // bits per sample
+        Encoding.ASCII.GetBytes(StringTable.WavDataTag()).CopyTo(wav, 36);
+        pcm.CopyTo(wav, 44);
+        // The RIFF and data sizes are filled in from the buffer's length.
+        AudioFormat.FixWavHeader(wav);
+        return wav;
+    }
 
     private void AppendSamples(byte[] bytes, int n)
     {

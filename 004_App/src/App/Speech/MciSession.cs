@@ -16,6 +16,13 @@ namespace App.Speech
 
         public string? FilePath { get; private set; }
 
+        /// <summary>A session records under the recorder's alias into its own temporary WAV file.</summary>
+        public MciSession()
+        {
+            alias = StringTable.MciRecordAlias();
+            FilePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + StringTable.WavExtension());
+        }
+
         /// <summary>Sends one MCI command; a non-zero result is thrown with winmm's text for it.</summary>
         private void SendCommand(string command)
         {
@@ -26,11 +33,19 @@ namespace App.Speech
             }
         }
 
+        /// <summary>Ends the recording: what was recorded is saved to FilePath before the alias is closed.</summary>
         public void Close()
         {
             opened = false;
-            SendCommand(StringTable.MciStopCommand() + alias);
-            SendCommand(StringTable.MciCloseCommand() + alias);
+            try
+            {
+                SendCommand(StringTable.MciStopCommand() + alias);
+                SendCommand(StringTable.MciSaveCommand() + alias + " \"" + FilePath + "\"");
+            }
+            finally
+            {
+                SendCommand(StringTable.MciCloseCommand() + alias);
+            }
         }
 
         /// <summary>

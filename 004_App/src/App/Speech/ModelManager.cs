@@ -3,8 +3,11 @@ using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
 using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
+using AlriLin.Speech;
 using App.Strings;
 
 namespace App.Speech
@@ -38,12 +41,17 @@ namespace App.Speech
         private static readonly HttpClient http;
         private static readonly SemaphoreSlim downloadLock;
         private static Process? serverProcess;
-
-        // Starting and serving the local speech process is the speech issue's job (22).
-        private static Task RunServerAsync() => throw new NotImplementedException();
         private static StreamWriter? serverInput;
         private static StreamReader? serverOutput;
         private static readonly SemaphoreSlim serverLock;
+
+        static ModelManager()
+        {
+            modelDirectory = Path.GetDirectoryName(ModelFilePath);
+            http = new HttpClient { Timeout = TimeSpan.FromMinutes(10) };
+            downloadLock = new SemaphoreSlim(1, 1);
+            serverLock = new SemaphoreSlim(1, 1);
+        }
 
         public static string ModelDirectory => modelDirectory;
 
@@ -139,6 +147,97 @@ namespace App.Speech
             }
 
             return Task.Run(() => RunServerAsync());
+        }
+
+        /// <summary>
+        /// Starts the speech process from the model folder with the model file's path and waits, under
+        /// serverLock, for the line it writes once the model is loaded. What it writes to its error
+        /// stream goes to the log; a process that fails to start or ends before that line is cleared.
+        /// </summary>
+        private static async Task RunServerAsync()
+        {
+            await serverLock.WaitAsync().ConfigureAwait(false);
+            try
+            {
+                if (IsServerRunning) return;
+                logHandler?.Invoke(StringTable.SpeechServerStarting());
+                var process = new Process
+                {
+                    StartInfo = new ProcessStartInfo(Path.Combine(ModelDirectory, StringTable.SpeechServerFileName()), "\"" + ModelFilePath + "\"")
+                    {
+                        WorkingDirectory = ModelDirectory,
+                        UseShellExecute = false,
+                        CreateNoWindow = true,
+                        RedirectStandardInput = true,
+                        RedirectStandardOutput = true,
+                        RedirectStandardError = true,
+                        StandardOutputEncoding = Encoding.UTF8
+                    }
+                };
+                process.ErrorDataReceived += (_, e) =>
+                {
+                    if (!string.IsNullOrEmpty(e.Data)) logHandler?.Invoke(e.Data);
+                };
+                process.Start();
+                process.BeginErrorReadLine();
+                serverProcess = process;
+                serverInput = new StreamWriter(process.StandardInput.BaseStream, new UTF8Encoding(false)) { AutoFlush = true };
+                serverOutput = process.StandardOutput;
+                bool ready = await serverOutput.ReadLineAsync().ConfigureAwait(false) != null;
+                if (!ready) StopServer();
+                logHandler?.Invoke(ready ? StringTable.SpeechServerReady() : StringTable.SpeechEngineUnavailable());
+            }
+            catch (Exception ex)
+            {
+                StopServer();
+                logHandler?.Invoke(ex.Message);
+            }
+            finally
+            {
+                serverLock.Release();
+            }
+        }
+
+        /// <summary>
+        /// Speaks the text in the voice through the speech process, started first when it is not
+        /// running, into a new WAV file and returns its path. A voice not in the voice list is refused
+        /// before the process is asked. One request is one line, "voice, file, text" split by tabs;
+        /// the process answers with the file's path, or else with the reason, which is thrown.
+        /// </summary>
+        public static async Task<string> SynthesizeAsync(string text, string voice)
+        {
+            if (!Voices.Known(voice))
+            {
+                throw new ArgumentException(StringTable.UnknownVoiceMessage() + voice, nameof(voice));
+            }
+            if (!IsServerRunning)
+            {
+                await StartServerAsync().ConfigureAwait(false);
+            }
+
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + StringTable.WavExtension());
+            await serverLock.WaitAsync().ConfigureAwait(false);
+            try
+            {
+                StreamWriter? input = serverInput;
+                StreamReader? output = serverOutput;
+                if (!IsServerRunning || input == null || output == null)
+                {
+                    throw new InvalidOperationException(StringTable.SpeechEngineUnavailable());
+                }
+                // Tabs and line breaks in the text would end its field or the request.
+                await input.WriteLineAsync(voice + "\t" + path + "\t" + Regex.Replace(text, "\\s+", " ").Trim()).ConfigureAwait(false);
+                string? answer = await output.ReadLineAsync().ConfigureAwait(false);
+                if (answer != path)
+                {
+                    throw new InvalidOperationException(answer ?? StringTable.SpeechEngineUnavailable());
+                }
+                return path;
+            }
+            finally
+            {
+                serverLock.Release();
+            }
         }
 
         /// <summary>

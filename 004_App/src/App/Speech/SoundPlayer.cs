@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using App.Strings;
 
@@ -12,12 +14,53 @@ namespace App.Speech
         private const uint PlayFlags = 0x00020003;
 
         private static string? currentAlias;
+        private static int aliasCount;
 
-        // Opening a file under an alias and playing it to the end are the speech issue's job (22);
-        // until then they are declared so Play compiles.
-        private static (string, int)? Prepare(string path, string? what) => throw new NotImplementedException();
+        /// <summary>
+        /// Closes the sound still open, then opens the file under a new alias, reads its length (in
+        /// milliseconds, MCI's default time format) and starts it: the alias and the length are the
+        /// session that PlayToEndAsync waits out. When MCI cannot open or play the file, the failure
+        /// is logged with what was to be played and PlaySound plays the file without a session.
+        /// </summary>
+        private static (string, int)? Prepare(string path, string? what)
+        {
+            if (currentAlias != null)
+            {
+                SendCommand(StringTable.MciStopCommand() + currentAlias);
+                SendCommand(StringTable.MciCloseCommand() + currentAlias);
+                currentAlias = null;
+            }
 
-        private static Task PlayToEndAsync(string path, (string, int) session) => throw new NotImplementedException();
+            string alias = StringTable.MciPlayAlias() + Interlocked.Increment(ref aliasCount).ToString(CultureInfo.InvariantCulture);
+            string? error = SendCommand(StringTable.MciOpenFileCommand() + "\"" + path + "\" " + StringTable.MciAliasOption() + alias);
+            if (error == null)
+            {
+                var length = new StringBuilder(32);
+                MciSendString(StringTable.MciStatusCommand() + alias + StringTable.MciLengthOption(), length, length.Capacity, IntPtr.Zero);
+                error = SendCommand(StringTable.MciPlayCommand() + alias);
+                if (error == null)
+                {
+                    currentAlias = alias;
+                    int.TryParse(length.ToString(), NumberStyles.Integer, CultureInfo.InvariantCulture, out int ms);
+                    return (alias, ms);
+                }
+                SendCommand(StringTable.MciCloseCommand() + alias);
+            }
+
+            LogWriter.LogError(StringTable.SpeechLogSource(), (what ?? path) + StringTable.GetString126() + error);
+            PlaySound(path, IntPtr.Zero, PlayFlags);
+            return null;
+        }
+
+        /// <summary>
+        /// Waits out the sound's length, with a little time for the device, then closes its alias and
+        /// deletes the file.
+        /// </summary>
+        private static async Task PlayToEndAsync(string path, (string, int) session)
+        {
+            await Task.Delay(session.Item2 + 250).ConfigureAwait(false);
+            CloseAlias(session.Item1, path);
+        }
         private static readonly object sync = new object();
 
         [DllImport("winmm.dll", EntryPoint = "mciSendString", CharSet = CharSet.Unicode)]
