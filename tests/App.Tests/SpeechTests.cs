@@ -34,6 +34,13 @@ public class SpeechTests
         return heard.Task.Result;
     }
 
+    /// <summary>Fails the test when the task has not ended within 20 s.</summary>
+    private static async Task Within(Task task)
+    {
+        Assert.Same(task, await Task.WhenAny(task, Task.Delay(20000)));
+        await task;
+    }
+
     [Fact]
     public void Utterance_GoesToTheSpeechToTextService_AndComesBackAsAMessage_ARefusalAsAnError()
     {
@@ -68,7 +75,7 @@ public class SpeechTests
     }
 
     [Fact]
-    public void ModelManager_StartsTheSpeechProcessOnAModelFolder_SpeaksAKnownVoice_RefusesAnUnknownOne_AndStopsIt()
+    public async Task ModelManager_StartsTheSpeechProcessOnAModelFolder_SpeaksAKnownVoice_RefusesAnUnknownOne_AndStopsIt()
     {
         // The model folder the downloads would fill: the model, the assets, a voice and the speech process.
         string dir = ModelManager.ModelDirectory;
@@ -82,21 +89,21 @@ public class SpeechTests
             File.WriteAllBytes(Path.Combine(dir, "voices", Voices.Default + ".bin"), filler);
             File.Copy(typeof(SpeechEngine.Program).Assembly.Location, Path.Combine(dir, StringTable.SpeechServerFileName()));
 
-            Assert.True(ModelManager.StartServerAsync().Wait(20000), "not started");
+            await Within(ModelManager.StartServerAsync());
             var process = (Process)typeof(ModelManager).GetField("serverProcess", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             int id = process.Id;
 
             var spoken = ModelManager.SynthesizeAsync("Hello there.", Voices.Default);
-            Assert.True(spoken.Wait(20000), "not spoken");
-            string path = spoken.Result;
+            await Within(spoken);
+            string path = await spoken;
             byte[] wav = File.ReadAllBytes(path);
             File.Delete(path);
             Assert.Equal(StringTable.WavExtension(), AudioFormat.DetectExtension(wav, null));
             // The engine's tone follows the text: 70 ms a character at 24 kHz, 16-bit.
             Assert.Equal(44 + 2 * (int)("Hello there.".Length * 0.07 * 24_000), wav.Length);
 
-            var refused = Assert.Throws<AggregateException>(() => ModelManager.SynthesizeAsync("Hello there.", "xx_nobody").Wait(20000));
-            Assert.Contains("xx_nobody", Assert.IsType<ArgumentException>(refused.InnerException).Message);
+            var refused = await Assert.ThrowsAsync<ArgumentException>(() => ModelManager.SynthesizeAsync("Hello there.", "xx_nobody"));
+            Assert.Contains("xx_nobody", refused.Message);
 
             ModelManager.StopServer();
             Assert.Throws<ArgumentException>(() => Process.GetProcessById(id));
