@@ -63,6 +63,13 @@ internal static class ModelFile
             case "curve": element.Location = new LocationCurve(Line.CreateBound(Point(v[0]), Point(v[1]))); return;
             case "box": element.BoundingBox = new BoundingBoxXYZ { Min = Point(v[0]), Max = Point(v[1]) }; return;
             case "solid": element.Geometry.Add(new Solid(Point(v[0]), Point(v[1]))); return;
+            case "taggedIds" when element is IndependentTag tag:
+                foreach (JsonElement id in v.EnumerateArray()) tag.TaggedIds.Add(new ElementId(id.GetInt64()));
+                return;
+            case "references" when element is Dimension dimension:
+                // A reference holds only the id of the element it points at.
+                foreach (JsonElement id in v.EnumerateArray()) dimension.References.Append(new Reference(new Element { Id = new ElementId(id.GetInt64()) }));
+                return;
             case "params":
                 foreach (JsonProperty param in v.EnumerateObject())
                     element.Parameters.Insert(Parameter(param));

@@ -9,7 +9,7 @@ namespace AssetReport
     /// Static helpers that emit report fragments and hold the dark-theme stylesheet and page script
     /// embedded in each generated report.
     /// </summary>
-    public static class HtmlReport2
+    public static partial class HtmlReport2
     {
         private const int Cap = 800;
 

@@ -8,7 +8,7 @@ namespace AssetReport
     /// <summary>
     /// SVG drawing helpers using the same palette as the report stylesheet.
     /// </summary>
-    public static class SvgDrawing
+    public static partial class SvgDrawing
     {
         private const string DangerColor = "#ff4d6d";
         private const string WarnColor = "#f97316";

@@ -9,7 +9,7 @@ using StringTable = App.Strings.StringTable;
 
 // Revit document helpers: sheet listing, placed views, tag and dimension
 // references, and readable element labels.
-internal static class ElementLabels
+internal static partial class ElementLabels
 {
     // Builds a sorted list of sheet number and name labels for all
     // non-template ViewSheets in the document.

@@ -81,6 +81,10 @@ namespace DuplicateScan
                     IntegralHeight = false,
                     Margin = new Padding(0, 0, 0, ToPixels(4)),
                 };
+                foreach (var item in items)
+                {
+                    list.Items.Add(item, isChecked);
+                }
                 return list;
             }
 

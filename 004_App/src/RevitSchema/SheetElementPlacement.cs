@@ -20,4 +20,18 @@ internal sealed class SheetElementPlacement
     public void SetY2(double value) => _y2 = value;
 
     public void SetSize(double value) => _size = value;
+
+    public long GetElementId() => _elementId;
+
+    public PlacementKind GetKind() => _kind;
+
+    public double GetX1() => _x1;
+
+    public double GetY1() => _y1;
+
+    public double GetX2() => _x2;
+
+    public double GetY2() => _y2;
+
+    public double GetSize() => _size;
 }

@@ -12,4 +12,12 @@ internal sealed class ViewportBounds
     public void SetWidth(double value) => _width = value;
 
     public void SetHeight(double value) => _height = value;
+
+    public double GetLeft() => _left;
+
+    public double GetBottom() => _bottom;
+
+    public double GetWidth() => _width;
+
+    public double GetHeight() => _height;
 }

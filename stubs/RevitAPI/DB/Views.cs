@@ -5,6 +5,8 @@ namespace Autodesk.Revit.DB;
 public class View : Element
 {
     public ViewType ViewType { get; set; }
+    /// <summary>The view's scale: 100 draws it at 1:100 on a sheet.</summary>
+    public int Scale { get; set; } = 100;
     public bool IsTemplate { get; set; }
     public ElementId ViewTemplateId { get; set; } = ElementId.InvalidElementId;
     /// <summary>For a dependent view, the view it depends on.</summary>

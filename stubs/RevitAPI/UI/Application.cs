@@ -206,7 +206,7 @@ namespace Autodesk.Revit.UI
 
     public enum TaskDialogResult { None = 0, Ok = 1, Cancel = 2, Retry = 4, Yes = 6, No = 7, Close = 8 }
 
-    /// <summary>The host's message dialog, shown as a WinForms message box.</summary>
+    /// <summary>The host's message dialog, shown as a WinForms message box; its text is written to the console too, so a run can be read.</summary>
     public class TaskDialog
     {
         public TaskDialog(string title) { Title = title; }
@@ -217,6 +217,7 @@ namespace Autodesk.Revit.UI
 
         public static TaskDialogResult Show(string title, string mainInstruction)
         {
+            Console.WriteLine($"TaskDialog '{title}': {mainInstruction}");
             System.Windows.Forms.MessageBox.Show(mainInstruction, title);
             return TaskDialogResult.Close;
         }

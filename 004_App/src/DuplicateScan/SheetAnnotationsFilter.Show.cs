@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using App.Speech;
+using App.Strings;
+
+namespace DuplicateScan
+{
+    internal static partial class SheetAnnotationsFilter
+    {
+        /// <summary>
+        /// Opens the dialog over the sheets and categories (all ticked) and the placed views (none
+        /// ticked). Returns the options, or null when the dialog is cancelled.
+        /// </summary>
+        public static ExportOptions Show(IList<string> sheets, IList<string> categories, IList<string> views)
+        {
+            var dialog = new SheetAnnotationsForm(sheets, categories, views);
+            using (dialog.OwnerForm)
+            {
+                return dialog.OwnerForm.ShowDialog() == DialogResult.OK ? dialog.Result : null;
+            }
+        }
+
+        private sealed partial class SheetAnnotationsForm
+        {
+            public ExportOptions Result;
+            public CheckBox ShowUnitsCheckBox;
+            public CheckBox IncludeHiddenCheckBox;
+            public CheckBox IncludeTotalsCheckBox;
+            public CheckBox AutoFitCheckBox;
+            public CheckBox IncludeHeadersCheckBox;
+            public CheckBox SortRowsCheckBox;
+
+            /// <summary>
+            /// Lays the dialog out in one column: the sheets, the categories of the annotated
+            /// elements and the views drawn on their own, each with its select links; then the
+            /// options (tags, with the untagged marks and the per-category count under them;
+            /// dimensions; table headings; sorting), the status line and the buttons.
+            /// </summary>
+            public SheetAnnotationsForm(IList<string> sheets, IList<string> categories, IList<string> views)
+            {
+                OwnerForm = new Form
+                {
+                    Text = SheetAnnotationsTitle,
+                    StartPosition = FormStartPosition.CenterScreen,
+                    FormBorderStyle = FormBorderStyle.FixedDialog,
+                    MaximizeBox = false,
+                    MinimizeBox = false,
+                    ShowInTaskbar = false,
+                    BackColor = ThemeColors.AccentTextColor,
+                    ForeColor = ThemeColors.LinkColor,
+                };
+                PixelScale = OwnerForm.DeviceDpiOrDefault() / 96.0;
+
+                PrimaryHeaderLabel = CreateHeadingLabel(string.Empty);
+                PrimaryItemList = CreateItemList(140, sheets, true);
+                SecondaryHeaderLabel = CreateHeadingLabel(string.Empty);
+                SecondaryItemList = CreateItemList(110, categories, true);
+                TertiaryHeaderLabel = CreateHeadingLabel(string.Empty);
+                TertiaryItemList = CreateItemList(80, views, false);
+                ShowUnitsCheckBox = new CheckBox { Text = "Tags", AutoSize = true, Checked = true };
+                IncludeHiddenCheckBox = new CheckBox { Text = "Mark the elements left untagged", AutoSize = true, Checked = true, Margin = new Padding(ToPixels(20), 0, 0, 0) };
+                IncludeTotalsCheckBox = new CheckBox { Text = "Count the tags per category", AutoSize = true, Checked = true, Margin = new Padding(ToPixels(20), 0, 0, 0) };
+                AutoFitCheckBox = new CheckBox { Text = "Dimensions", AutoSize = true, Checked = true };
+                IncludeHeadersCheckBox = new CheckBox { Text = "Column headings in the tables", AutoSize = true, Checked = true };
+                SortRowsCheckBox = new CheckBox { Text = "Sort the rows by element", AutoSize = true };
+                StatusLabel = CreateIndentedLabel(0);
+                var okButton = ButtonFactory.CreateButton("OK", true, v => ToPixels(v));
+                var cancelButton = ButtonFactory.CreateButton("Cancel", false, v => ToPixels(v));
+
+                PrimaryItemList.ItemCheck += HandlePrimaryItemCheck;
+                SecondaryItemList.ItemCheck += HandleSecondaryItemCheck;
+                TertiaryItemList.ItemCheck += HandleTertiaryItemCheck;
+                ShowUnitsCheckBox.CheckedChanged += UpdateDependentControls;
+                okButton.Click += ConfirmSelection;
+                cancelButton.Click += CancelDialog;
+                OwnerForm.AcceptButton = okButton;
+                OwnerForm.CancelButton = cancelButton;
+
+                var dialogButtons = new FlowLayoutPanel { AutoSize = true, Anchor = AnchorStyles.Right, BackColor = Color.Transparent, Margin = new Padding(0, ToPixels(10), 0, 0) };
+                dialogButtons.Controls.AddRange(new Control[] { okButton, cancelButton });
+                var column = CreateColumnPanel(600,
+                    PrimaryHeaderLabel, PrimaryItemList, CreateSelectionLinks(PrimaryItemList, UpdatePrimarySelection),
+                    SecondaryHeaderLabel, SecondaryItemList, CreateSelectionLinks(SecondaryItemList, UpdateSecondarySelection),
+                    TertiaryHeaderLabel, TertiaryItemList, CreateSelectionLinks(TertiaryItemList, UpdateTertiarySelection),
+                    CreateHeadingLabel("Options"), ShowUnitsCheckBox, IncludeHiddenCheckBox, IncludeTotalsCheckBox, AutoFitCheckBox,
+                    IncludeHeadersCheckBox, SortRowsCheckBox, StatusLabel, dialogButtons);
+                column.Padding = new Padding(ToPixels(14));
+                OwnerForm.Controls.Add(column);
+                // A docked panel does not size its form, so the form takes the column's size.
+                OwnerForm.ClientSize = column.GetPreferredSize(Size.Empty);
+                UpdatePrimarySelection();
+                UpdateSecondarySelection();
+                UpdateTertiarySelection();
+                UpdateDependentControls(this, EventArgs.Empty);
+            }
+
+            internal void UpdatePrimarySelection() => UpdateHeader(PrimaryHeaderLabel, "Sheets", PrimaryItemList);
+
+            internal void UpdateSecondarySelection() => UpdateHeader(SecondaryHeaderLabel, "Categories of the annotated elements", SecondaryItemList);
+
+            internal void UpdateTertiarySelection() => UpdateHeader(TertiaryHeaderLabel, "Views drawn on their own", TertiaryItemList);
+
+            /// <summary>The list's heading with how many of its items are ticked.</summary>
+            private static void UpdateHeader(Label header, string text, CheckedListBox list)
+            {
+                header.Text = $"{text} ({list.CheckedItems.Count} of {list.Items.Count})";
+            }
+        }
+    }
+}
