@@ -60,7 +60,7 @@ namespace AssetReport
             {
                 SheetAnnotations sheet = sheets[i];
                 var sheetRows = sheet.Views.SelectMany(v => v.Rows.Select(r => (View: v.Name, Row: r))).ToList();
-                var missing = options.IncludeHidden ? sheet.Views.SelectMany(v => v.Untagged()).ToList() : new List<SheetAnnotations.Target>();
+                var missing = options.IncludeHidden ? sheet.Views.SelectMany(v => v.Untagged().Select(t => (View: v.Name, Target: t))).ToList() : new();
                 sb.Append($"<div class=\"section\"><div class=\"section-header\" onclick=\"toggle('s{i}')\"><div><span class=\"section-title-text\">{E(sheet.Label)}</span>")
                   .Append($"<span class=\"section-why\">{E(sheet.Views.Count)} views, {E(sheetRows.Count(r => r.Row.IsTag))} tags, {E(sheetRows.Count(r => !r.Row.IsTag))} dimensions</span></div>")
                   .Append(options.IncludeHidden ? $"<span class=\"section-count\">{E(missing.Count)} untagged</span>" : "")
@@ -83,14 +83,14 @@ namespace AssetReport
                       .Append($"<td class=\"td-name\">{string.Join("<br>", row.Targets.Select(t => E(t.Label)))}</td><td class=\"td-extra\">{string.Join("<br>", row.Targets.Select(t => E(t.Category)))}</td>")
                       .Append($"<td>{string.Join("", row.Targets.Select(t => IdChip(t.Id, "id-keep")))}</td></tr>");
                 }
-                foreach (var target in missing.Take(Math.Max(0, Cap - sheetRows.Count)))
+                foreach (var (viewName, target) in missing.Take(Math.Max(0, Cap - sheetRows.Count)))
                 {
-                    sb.Append($"<tr><td><span class=\"tag\">No tag</span></td><td class=\"td-extra\"></td><td class=\"td-name\">{E(target.Label)}</td><td class=\"td-extra\">{E(target.Category)}</td><td>{IdChip(target.Id, "id-go")}</td></tr>");
+                    sb.Append($"<tr><td><span class=\"tag\">No tag</span></td><td class=\"td-extra\">{E(viewName)}</td><td class=\"td-name\">{E(target.Label)}</td><td class=\"td-extra\">{E(target.Category)}</td><td>{IdChip(target.Id, "id-go")}</td></tr>");
                 }
                 sb.Append("</tbody></table>");
                 if (missing.Count > 0)
                 {
-                    string ids = string.Join(",", missing.Select(t => t.Id.ToString(CultureInfo.InvariantCulture)));
+                    string ids = string.Join(",", missing.Select(m => m.Target.Id.ToString(CultureInfo.InvariantCulture)));
                     sb.Append($"<div class=\"section-actions\"><span class=\"section-actions-label\">{E(missing.Count)} untagged elements</span><button class=\"copy-all-btn\" onclick=\"copyAll('{ids}',{E(missing.Count)})\">Copy IDs</button></div>");
                 }
                 sb.Append("</div></div>");

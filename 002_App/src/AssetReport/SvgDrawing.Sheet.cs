@@ -32,14 +32,15 @@ namespace AssetReport
                   .Append($"<text x=\"{Format(b.GetLeft())}\" y=\"{Format(Y(b.GetBottom()) + 6)}\" font-size=\"5\" fill=\"{MutedColor}\">{ValueFormatter.EncodeHtml(view.Name)}</text>");
                 var tagged = view.TaggedIds();
                 var dimensioned = view.DimensionedIds();
-                foreach (var p in view.Placements)
+                // The annotated elements are drawn last, so that nothing drawn over them hides their colour.
+                foreach (var p in view.Placements.OrderBy(p => tagged.Contains(p.GetElementId()) || dimensioned.Contains(p.GetElementId())))
                 {
                     long id = p.GetElementId();
                     string color = tagged.Contains(id) ? HighlightColor : dimensioned.Contains(id) ? WarnColor : MutedColor;
                     if (p.GetKind() == PlacementKind.Line)
                         sb.Append($"<line x1=\"{Format(p.GetX1())}\" y1=\"{Format(Y(p.GetY1()))}\" x2=\"{Format(p.GetX2())}\" y2=\"{Format(Y(p.GetY2()))}\" stroke=\"{color}\" stroke-width=\"1\"/>");
                     else if (p.GetKind() == PlacementKind.Point)
-                        sb.Append($"<circle cx=\"{Format(p.GetX1())}\" cy=\"{Format(Y(p.GetY1()))}\" r=\"{Format(Math.Max(1.0, p.GetSize() / 2.0))}\" fill=\"{color}\" fill-opacity=\"0.6\"/>");
+                        sb.Append($"<circle cx=\"{Format(p.GetX1())}\" cy=\"{Format(Y(p.GetY1()))}\" r=\"{Format(Math.Max(1.0, p.GetSize() / 2.0))}\" fill=\"{color}\" fill-opacity=\"0.35\"/>");
                     else
                         sb.Append($"<rect x=\"{Format(p.GetX1())}\" y=\"{Format(Y(p.GetY2()))}\" width=\"{Format(p.GetX2() - p.GetX1())}\" height=\"{Format(p.GetY2() - p.GetY1())}\" fill=\"none\" stroke=\"{color}\" stroke-width=\"1\"/>");
                 }
