@@ -22,6 +22,7 @@ internal static class ModelFile
     public static string Describe(Element e) =>
         $"{e.Id} {e.GetType().Name} [{e.Category?.Name}] '{e.Name}'" +
         (e.LevelId != ElementId.InvalidElementId ? $" level {e.LevelId}" : "") +
+        (e.Document.IsWorkshared && e.WorksetId.IntegerValue != 0 ? $" workset {e.WorksetId.IntegerValue}" : "") +
         string.Concat(e.Parameters.Where(p => p.HasValue).Select(p => $" {p.Definition.Name}={p.AsValueString()}"));
 
     private static Document Read(JsonElement model)

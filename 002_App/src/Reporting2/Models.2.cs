@@ -33,6 +33,7 @@ public sealed class ListItem
     [JsonPropertyName("n")] public int Count { get; set; }
     [JsonPropertyName("hidden")] public bool Hidden { get; set; }
     [JsonPropertyName("link")] public bool Linked { get; set; }
+    [JsonPropertyName("items")] public List<LabelEntry> Items { get; set; } = new();
 }
 
 public sealed class LabelEntry
@@ -67,6 +68,9 @@ public sealed class FamilyEntry
     public void SetAliases(List<string> value) => _aliases = value;
 
     [JsonPropertyName("level")] public string Level { get; set; } = StringDecoder.GetString18();
+    /// <summary>The groups the page script reads for each family: where its instances sit.</summary>
+    [JsonPropertyName("worksets")] public List<string> Worksets { get; set; } = new();
+    [JsonPropertyName("categories")] public List<string> Categories { get; set; } = new();
 }
 
 public sealed class AuditRecord

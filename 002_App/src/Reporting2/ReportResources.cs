@@ -8,7 +8,7 @@ namespace Reporting2;
 /// sent afterwards. The two differ only by a data attribute on the document and by whether
 /// the Revit-only actions are emitted at all, so nothing can drift between them.
 /// </summary>
-public static class ReportResources
+public static partial class ReportResources
 {
 	#region --- Pages ---
 

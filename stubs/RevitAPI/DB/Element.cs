@@ -32,7 +32,11 @@ public class Element
     public ElementId GetTypeId() => TypeId;
     public BoundingBoxXYZ get_BoundingBox(View view) => BoundingBox;
     public GeometryElement get_Geometry(Options options) => Geometry.Count == 0 ? null : new GeometryElement(Geometry);
-    public Parameter get_Parameter(BuiltInParameter parameterId) => Parameters.FirstOrDefault(p => p.Definition.BuiltInParameter == parameterId);
+    /// <summary>The workset parameter is the element's workset itself (read-only for views and view-owned elements, or outside a workshared model).</summary>
+    public Parameter get_Parameter(BuiltInParameter parameterId) => parameterId == BuiltInParameter.ELEM_PARTITION_PARAM
+        ? new Parameter(WorksetDefinition, StorageType.Integer, WorksetId.IntegerValue, Document?.IsWorkshared != true || ViewSpecific || this is View) { Element = this }
+        : Parameters.FirstOrDefault(p => p.Definition.BuiltInParameter == parameterId);
+    private static readonly Definition WorksetDefinition = new Definition(BuiltInParameter.ELEM_PARTITION_PARAM, nameof(BuiltInParameter.ELEM_PARTITION_PARAM));
     public Parameter get_Parameter(Definition definition) => Parameters.FirstOrDefault(p => p.Definition == definition);
     public Parameter LookupParameter(string name) => Parameters.FirstOrDefault(p => p.Definition.Name == name);
 }
@@ -124,8 +128,11 @@ public class Parameter
     {
         if (IsReadOnly || StorageType != type) return false;
         object old = _value;
-        Element.Document.Modify($"{Element.Id} '{Definition.Name}': {Show(old)} -> {Show(value)}", () => _value = old);
+        WorksetId oldWorkset = Element.WorksetId;
+        bool moves = Definition.BuiltInParameter == BuiltInParameter.ELEM_PARTITION_PARAM;
+        Element.Document.Modify($"{Element.Id} '{Definition.Name}': {Show(old)} -> {Show(value)}", () => { _value = old; if (moves) Element.WorksetId = oldWorkset; });
         _value = value;
+        if (moves) Element.WorksetId = new WorksetId((int)value);
         return true;
     }
 

@@ -178,6 +178,78 @@ internal static class WorksetHelpers
     }
 
     /// <summary>
+    /// Moves each element that the options pick to the workset options.Index through
+    /// TrySetWorkset, inside the caller's open transaction. Elements already on that workset are
+    /// passed over. Returns how many moved and how many refused the move.
+    /// </summary>
+    public static (int Moved, int Refused) AssignWorksets(Autodesk.Revit.DB.Document doc,
+        System.Collections.Generic.IEnumerable<Autodesk.Revit.DB.Element> elements, FilterOptions options) {
+        int moved = 0, refused = 0;
+        foreach (Autodesk.Revit.DB.Element el in elements) {
+            if (el.WorksetId.IntegerValue == options.Index || !Picks(doc, el, options)) continue;
+            if (TrySetWorkset(el, options.Index.Value)) moved++;
+            else refused++;
+        }
+        return (moved, refused);
+    }
+
+    /// <summary>
+    /// Category: an element of the category whose name holds Title (any name when blank) and, when
+    /// parameters are named, one of them reads Path. Family: its family (else type) name reads
+    /// Path. Parameter: one of the named parameters reads Path. Source: an element on the workset
+    /// named Title when IsEnabled, else any element. Texts compare ignoring case.
+    /// </summary>
+    private static bool Picks(Autodesk.Revit.DB.Document doc, Autodesk.Revit.DB.Element el, FilterOptions options) {
+        System.Func<string, bool> reads = value => string.Equals(value, options.Path, System.StringComparison.OrdinalIgnoreCase);
+        switch (options.Mode) {
+            case ViewProxies.FilterMode.Category:
+                return el.Category?.Name == options.Category
+                    && ReadName(el).IndexOf(options.Title ?? string.Empty, System.StringComparison.OrdinalIgnoreCase) >= 0
+                    && (options.Names.Count == 0 || options.Names.Any(n => reads(ReadParameter(doc, el, n))));
+            case ViewProxies.FilterMode.Family:
+                return reads(ReadCategory(doc, el));
+            case ViewProxies.FilterMode.Parameter:
+                return options.Names.Any(n => reads(ReadParameter(doc, el, n)));
+            default:
+                return !options.IsEnabled || doc.GetWorksetTable().GetWorkset(el.WorksetId)?.Name == options.Title;
+        }
+    }
+
+    /// <summary>
+    /// The grouping page's data. The model's elements (not types) of model categories are bucketed
+    /// by user workset (in name order, each counted live) and by category (in name order); each
+    /// bucket lists their names with counts, and each name gets its family with the worksets and
+    /// categories its elements sit in. Elements on no user workset are counted as NoWorkset.
+    /// </summary>
+    public static (Reporting2.ModelManifest Manifest, System.Collections.Generic.List<Reporting2.ListItem> Worksets,
+        System.Collections.Generic.List<Reporting2.ListItem> Categories, System.Collections.Generic.List<Reporting2.FamilyEntry> Families)
+        GroupElements(Autodesk.Revit.DB.Document doc) {
+        System.Collections.Generic.Dictionary<int, int> counts = LiveWorksetCounts(doc);
+        System.Collections.Generic.List<Workset> worksets = UserWorksets(doc);
+        var elements = new Autodesk.Revit.DB.FilteredElementCollector(doc).WhereElementIsNotElementType()
+            .Where(e => e.Category?.CategoryType == Autodesk.Revit.DB.CategoryType.Model).ToList();
+        int CountOn(Workset w) => counts.TryGetValue(w.Id.IntegerValue, out int n) ? n : 0;
+        Reporting2.ListItem Bucket(string name, int count, System.Collections.Generic.IEnumerable<Autodesk.Revit.DB.Element> members) =>
+            new Reporting2.ListItem {
+                Name = name, Count = count,
+                Items = members.GroupBy(ReadName).OrderBy(g => g.Key, System.StringComparer.OrdinalIgnoreCase)
+                    .Select(g => new Reporting2.LabelEntry { Label = g.Key, Count = g.Count() }).ToList()
+            };
+        var byWorkset = worksets.Select(w => Bucket(w.Name, CountOn(w), elements.Where(e => e.WorksetId.Equals(w.Id)))).ToList();
+        var byCategory = elements.GroupBy(e => e.Category.Name).OrderBy(g => g.Key, System.StringComparer.OrdinalIgnoreCase)
+            .Select(g => Bucket(g.Key, g.Count(), g)).ToList();
+        var families = elements.GroupBy(ReadName).OrderBy(g => g.Key, System.StringComparer.OrdinalIgnoreCase)
+            .Select(g => new Reporting2.FamilyEntry {
+                Label = g.Key, Family = ReadCategory(doc, g.First()) ?? string.Empty, Count = g.Count(),
+                Worksets = worksets.Where(w => g.Any(e => e.WorksetId.Equals(w.Id))).Select(w => w.Name).ToList(),
+                Categories = g.Select(e => e.Category.Name).Distinct().ToList()
+            }).ToList();
+        int total = counts.Values.Sum();
+        var manifest = new Reporting2.ModelManifest { ModelName = doc.Title, ElementCount = total, NoWorkset = total - worksets.Sum(CountOn) };
+        return (manifest, byWorkset, byCategory, families);
+    }
+
+    /// <summary>
     /// Returns (id, name) pairs in name order, ignoring case.
     /// </summary>
     public static System.Collections.Generic.List<(int, string)> GetWorksetPairs(Autodesk.Revit.DB.Document doc) {

@@ -6,6 +6,8 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using System.Text.RegularExpressions;
+using App.Speech;
+using Reporting2;
 
 namespace AlriLin.Revit.Worksets;
 
@@ -13,6 +15,53 @@ namespace AlriLin.Revit.Worksets;
 public partial class WorksetsCommand : IExternalCommand
 {
     public const string ToolId = "worksets";
+
+    /// <summary>
+    /// In a workshared model, moves the elements the worksets dialog picks to the workset it names,
+    /// in one transaction (pinned ones stay when it says so; only the active view's when it says
+    /// so), then saves the worksets/categories grouping page to the file chosen in the save dialog
+    /// (none when it is cancelled) and tells how many moved. A model without user worksets gets a
+    /// message and fails; a cancelled dialog changes nothing.
+    /// </summary>
+    public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+    {
+        Document doc = commandData.Application.ActiveUIDocument.Document;
+        var worksets = WorksetHelpers.GetWorksetPairs(doc);
+        if (worksets.Count == 0)
+        {
+            message = "The model is not workshared: it has no user worksets to move elements to.";
+            return Result.Failed;
+        }
+        ExportSettings settings = WorksetDialogBuilder.Show(null, doc);
+        if (settings == null) return Result.Cancelled;
+
+        var options = new WorksetHelpers.FilterOptions
+        {
+            Mode = settings.Mode, Title = settings.Title, Names = settings.Names, Category = settings.Category,
+            Path = settings.Path, IsEnabled = settings.IsEnabled, Index = settings.Index,
+        };
+        var candidates = (settings.IsVisible && doc.ActiveView != null ? new FilteredElementCollector(doc, doc.ActiveView.Id) : new FilteredElementCollector(doc))
+            .WhereElementIsNotElementType().Where(e => !(settings.IsLocked && e.Pinned));
+        (int Moved, int Refused) done;
+        using (var transaction = new Transaction(doc, WorksetDialogBuilder.WorksetsName))
+        {
+            transaction.Start();
+            done = WorksetHelpers.AssignWorksets(doc, candidates, options);
+            transaction.Commit();
+        }
+
+        string target = worksets.First(w => w.Item1 == settings.Index).Item2;
+        message = $"{done.Moved} element(s) moved to {target}, {done.Refused} refused.";
+        string path = SavePath(null, Safe(ReportFolders.ModelStem(doc.Title)) + "_worksets.html", "HTML|*.html");
+        if (path != null)
+        {
+            var (manifest, byWorkset, byCategory, families) = WorksetHelpers.GroupElements(doc);
+            File.WriteAllText(path, ReportResources.BuildGroupPage(manifest, byWorkset, byCategory, families, LogoBase64(), DateTime.Now));
+            message += " Report saved: " + path;
+        }
+        TaskDialog.Show(WorksetDialogBuilder.WorksetsName, message);
+        return Result.Succeeded;
+    }
 
     /// <summary>
     /// Reads the embedded logo as Base64; a missing resource or any read failure yields an empty
