@@ -24,6 +24,51 @@ public static class HtmlReportWriter {
 	/// </summary>
 	private const string ToggleScript = "function toggle(id){var b=document.getElementById('body_'+id),c=document.getElementById('chv_'+id);if(b.style.display==='none'){b.style.display='';c.innerHTML='&#9660;';}else{b.style.display='none';c.innerHTML='&#9658;';}}";
 
+	/// <summary>
+	/// The four row statuses StatusClass styles, in the order of their badges in the style sheet
+	/// (new, old, del, skip).
+	/// </summary>
+	public static readonly string[] Statuses = [Resources.StringDecoder.GetString69(), Resources.StringDecoder.GetString70(), Resources.StringDecoder.GetString71(), Resources.StringDecoder.GetString72()];
+
+	/// <summary>
+	/// A self-contained page: the header with the logo (when given) and title, one count per status,
+	/// then one table of the rows, each led by its status badge; headers[0] heads the badge column
+	/// and the cells fill the rest. At most MaxTableRows rows are listed.
+	/// </summary>
+	public static string Write(string title, string subtitle, string logoBase64, string[] headers, IEnumerable<(string Status, string[] Cells)> rows) {
+		var list = rows.ToList();
+		var state = new RenderState { Builder = new StringBuilder() };
+		var sb = state.Builder;
+		sb.Append("<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>").Append(Html(title)).Append("</title><style>").Append(StyleSheet)
+			.Append("</style></head><body><div class=\"page\"><header><div class=\"logo\">");
+		if (logoBase64.Length > 0) {
+			sb.Append("<img src=\"data:image/png;base64,").Append(logoBase64).Append("\" alt=\"\">");
+		}
+		sb.Append("<div class=\"logo-text\">").Append(Html(title)).Append("</div></div><div class=\"header-right\"><span class=\"header-date\">")
+			.Append(DateTime.Now.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture)).Append("</span></div></header>")
+			.Append("<div class=\"hero\"><div><h1>").Append(Html(title)).Append("</h1><p>").Append(Html(subtitle)).Append("</p></div><div class=\"kpi-row\">");
+		string[] colors = ["var(--pass)", "var(--accent2)", "var(--danger)", "var(--warn)"];
+		for (int i = 0; i < Statuses.Length; i++) {
+			AppendKpi(FormatNumber(list.Count(r => r.Status == Statuses[i])), Html(Statuses[i]), colors[i], ref state);
+		}
+		sb.Append("</div></div><div class=\"content\"><div class=\"section\"><div class=\"section-header\" onclick=\"toggle('rows')\"><span class=\"section-title-text\">")
+			.Append(Html(subtitle)).Append("</span><span class=\"section-count\">").Append(FormatNumber(list.Count)).Append("</span><span class=\"chevron\" id=\"chv_rows\">&#9660;</span></div>")
+			.Append("<div id=\"body_rows\"><table class=\"dt\"><thead><tr>");
+		foreach (var header in headers) {
+			sb.Append("<th>").Append(Html(header)).Append("</th>");
+		}
+		sb.Append("</tr></thead><tbody>");
+		foreach (var (status, cells) in list.Take(MaxTableRows)) {
+			sb.Append("<tr><td><span class=\"o ").Append(StatusClass(status)).Append("\">").Append(Html(status)).Append("</span></td>");
+			for (int i = 0; i < cells.Length; i++) {
+				sb.Append(i == 1 ? "<td class=\"td-name\">" : "<td>").Append(Html(cells[i])).Append("</td>");
+			}
+			sb.Append("</tr>");
+		}
+		return sb.Append("</tbody></table></div></div></div><footer>").Append(Html(title)).Append("</footer></div><script>").Append(ToggleScript)
+			.Append("</script></body></html>").ToString();
+	}
+
 	private static string Html(string s) {
 		return ValueFormatter.EncodeHtml(s);
 	}

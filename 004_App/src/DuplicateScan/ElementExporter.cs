@@ -311,6 +311,213 @@ namespace DuplicateScan
 			counts[levelId.Value] = counts.TryGetValue(levelId.Value, out var value) ? (value + 1) : 1;
 		}
 
+		/// <summary>Grids and levels closer than this (mm, degrees) count as in line.</summary>
+		private const double LengthTolerance = 0.01, AngleTolerance = 0.01;
+
+		/// <summary>
+		/// The host's own row for the target when it is one of the host's grids or levels; any other
+		/// target (a link) gives no rows, so the caller turns to the link.
+		/// </summary>
+		private static HostTypes.ProcessResult BuildHostReport(Document doc, ExportOptions options, string reportName)
+		{
+			HostTypes.ProcessResult result = new HostTypes.ProcessResult(reportName);
+			Element target = doc.GetElement(options.GetTargetId());
+			if (target is Grid || target is Level)
+			{
+				foreach (HostTypes.ExportRow row in CollectGridsAndLevels(doc, Transform.Identity, CountHostedByLevel(doc)))
+				{
+					if (row.Id == target.Id.Value && !options.GetExcludedIds().Contains(row.Id))
+					{
+						result.AddRow(row);
+					}
+				}
+			}
+			return result;
+		}
+
+		/// <summary>Both kinds of the link in options: grids over the first half of the progress, levels over the second.</summary>
+		private static void ExportAll(Document doc, ExportOptions options, HostTypes.ProcessResult result, Action<string, double>? progress)
+		{
+			RevitLinkInstance link = (RevitLinkInstance)doc.GetElement(options.GetTargetId());
+			Document linkDocument = link.GetLinkDocument();
+			Transform transform = link.GetTotalTransform();
+			ExportLinkedGrids(doc, linkDocument, transform, options, result, progress == null ? null : (s, f) => progress(s, f / 2.0));
+			ExportLinkedLevels(doc, linkDocument, transform, options, result, progress == null ? null : (s, f) => progress(s, 0.5 + f / 2.0));
+		}
+
+		/// <summary>
+		/// Matches the link's grids with the host's by name. A parallel pair apart by more than the
+		/// tolerance gives the host grid's row with the shift onto the linked line; arcs and pairs
+		/// that are not parallel are blocked when they differ. Grids found on one side only are
+		/// rows too, the link's marked as linked.
+		/// </summary>
+		private static void ExportLinkedGrids(Document doc, Document linkDocument, Transform transform, ExportOptions options, HostTypes.ProcessResult result, Action<string, double>? progress)
+		{
+			List<HostTypes.ExportRow> linked = CollectGridsAndLevels(linkDocument, transform, null).Where(r => r.Kind == HostTypes.RowKind.Grid).ToList();
+			List<HostTypes.ExportRow> host = CollectGridsAndLevels(doc, Transform.Identity, null).Where(r => r.Kind == HostTypes.RowKind.Grid).ToList();
+			for (int i = 0; i < linked.Count; i++)
+			{
+				HostTypes.ExportRow link = linked[i];
+				progress?.Invoke(link.Name, (double)i / linked.Count);
+				HostTypes.ExportRow? match = host.FirstOrDefault(h => h.LinkId == 0 && SameName(h, link));
+				if (match == null)
+				{
+					link.SetLinked(true);
+					result.AddRow(link);
+					continue;
+				}
+				match.SetLinkId(link.Id);
+				XYZ hostStart = new XYZ(match.StartX, match.StartY, 0.0), hostEnd = new XYZ(match.EndX, match.EndY, 0.0);
+				XYZ linkStart = new XYZ(link.StartX, link.StartY, 0.0), linkEnd = new XYZ(link.EndX, link.EndY, 0.0);
+				double turn = Math.Abs(LineAngle(hostStart, hostEnd) - LineAngle(linkStart, linkEnd));
+				if (match.IsArc || link.IsArc || Math.Min(turn, 180.0 - turn) > AngleTolerance)
+				{
+					// No single move matches these; they are reported when their ends differ.
+					if (hostStart.DistanceTo(linkStart) > LengthTolerance || hostEnd.DistanceTo(linkEnd) > LengthTolerance)
+					{
+						match.SetBlocked(true);
+						result.AddRow(match);
+					}
+					continue;
+				}
+				XYZ shift = PerpendicularOffset(linkStart, linkEnd, hostStart);
+				if (shift.GetLength() > LengthTolerance)
+				{
+					match.SetShift(shift.X, shift.Y, 0.0);
+					match.SetDetail(FormatLength(shift.GetLength() * options.GetFactor()));
+					result.AddRow(match);
+				}
+			}
+			foreach (HostTypes.ExportRow row in host.Where(h => h.LinkId == 0))
+			{
+				result.AddRow(row);
+			}
+		}
+
+		/// <summary>
+		/// Matches the link's levels with the host's by name. A pair whose elevations differ by more
+		/// than the tolerance gives the host level's row with the height to move, followed by a row
+		/// for each element hosted on it (its count is 1 when an offset can keep it in place).
+		/// Levels found on one side only are rows too, the link's marked as linked.
+		/// </summary>
+		private static void ExportLinkedLevels(Document doc, Document linkDocument, Transform transform, ExportOptions options, HostTypes.ProcessResult result, Action<string, double>? progress)
+		{
+			List<HostTypes.ExportRow> linked = CollectGridsAndLevels(linkDocument, transform, null).Where(r => r.Kind == HostTypes.RowKind.Level).ToList();
+			List<HostTypes.ExportRow> host = CollectGridsAndLevels(doc, Transform.Identity, CountHostedByLevel(doc)).Where(r => r.Kind == HostTypes.RowKind.Level).ToList();
+			for (int i = 0; i < linked.Count; i++)
+			{
+				HostTypes.ExportRow link = linked[i];
+				progress?.Invoke(link.Name, (double)i / linked.Count);
+				HostTypes.ExportRow? match = host.FirstOrDefault(h => h.LinkId == 0 && SameName(h, link));
+				if (match == null)
+				{
+					link.SetLinked(true);
+					result.AddRow(link);
+					continue;
+				}
+				match.SetLinkId(link.Id);
+				double rise = link.Elevation - match.Elevation;
+				if (Math.Abs(rise) <= LengthTolerance)
+				{
+					continue;
+				}
+				match.SetShift(0.0, 0.0, rise);
+				match.SetDetail(FormatLength(rise * options.GetFactor()));
+				result.AddRow(match);
+				foreach (ElementEntry entry in CollectHostedElements(doc, new ElementId(match.Id)))
+				{
+					HostTypes.ExportRow row = new HostTypes.ExportRow();
+					row.SetKind(HostTypes.RowKind.Element);
+					row.SetId(entry.ElementId.Value);
+					row.SetName(doc.GetElement(entry.ElementId).Name);
+					row.SetElevation(entry.Offset * 304.8);
+					row.SetHostedCount(entry.ElevationParameter != null ? 1 : 0);
+					row.SetDetail(match.Name);
+					result.AddRow(row);
+				}
+			}
+			foreach (HostTypes.ExportRow row in host.Where(h => h.LinkId == 0))
+			{
+				result.AddRow(row);
+			}
+		}
+
+		/// <summary>
+		/// The height of an element: its location point, the start of its location curve, else the
+		/// bottom of its box; null when it has none of these.
+		/// </summary>
+		private static double? GetElementZ(Document doc, ElementId id)
+		{
+			Element element = doc.GetElement(id);
+			if (element?.Location is LocationPoint point)
+			{
+				return point.Point.Z;
+			}
+			if (element?.Location is LocationCurve curve)
+			{
+				return curve.Curve.GetEndPoint(0).Z;
+			}
+			return element?.get_BoundingBox(null)?.Min.Z;
+		}
+
+		/// <summary>
+		/// Brings the host in line with the rows of a link report, inside the caller's transaction:
+		/// each selected grid is moved by its shift and each selected level raised or lowered to the
+		/// linked elevation, as the settings include grids and levels. An element on a moved level
+		/// that keepInPlace accepts gets its offset lowered by the same height, so it stays where it
+		/// was. Rows on one side only and blocked rows are left as they are. Returns the rows done.
+		/// </summary>
+		internal static int ApplySync(Document doc, HostTypes.ProcessResult result, SyncSettings settings, Func<HostTypes.IElementRecord, bool> keepInPlace, Action<string, double> progress)
+		{
+			HostTypes.ExportRow[] rows = result.GetRows();
+			int done = 0;
+			for (int i = 0; i < rows.Length; i++)
+			{
+				HostTypes.ExportRow row = rows[i];
+				progress(row.Name, (double)i / rows.Length);
+				if (row.LinkId == 0 || row.IsBlocked || !settings.SelectedIds.Contains(row.Id))
+				{
+					continue;
+				}
+				if (row.Kind == HostTypes.RowKind.Grid && settings.IncludeGrids)
+				{
+					ElementTransformUtils.MoveElement(doc, new ElementId(row.Id), new XYZ(row.ShiftX / 304.8, row.ShiftY / 304.8, 0.0));
+				}
+				else if (row.Kind == HostTypes.RowKind.Level && settings.IncludeLevels)
+				{
+					Level level = (Level)doc.GetElement(new ElementId(row.Id));
+					double rise = row.ShiftZ / 304.8;
+					List<ElementEntry> hosted = CollectHostedElements(doc, level.Id);
+					level.Elevation += rise;
+					foreach (ElementEntry entry in hosted)
+					{
+						HostTypes.ExportRow? element = rows.FirstOrDefault(r => r.Kind == HostTypes.RowKind.Element && r.Id == entry.ElementId.Value);
+						if (element != null && entry.ElevationParameter != null && keepInPlace(element))
+						{
+							entry.ElevationParameter.Set(entry.ParameterValue - rise);
+							element.SetDone(true);
+							done++;
+						}
+					}
+				}
+				else
+				{
+					continue;
+				}
+				row.SetDone(true);
+				done++;
+			}
+			progress(string.Empty, 1.0);
+			return done;
+		}
+
+		private static bool SameName(HostTypes.ExportRow a, HostTypes.ExportRow b) =>
+			string.Equals(a.Name, b.Name, StringComparison.OrdinalIgnoreCase);
+
+		/// <summary>A length in mm to a tenth, the same on every machine.</summary>
+		private static string FormatLength(double mm) =>
+			Math.Round(mm, 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
+
 		/// <summary>
 		/// Mutable options. By default targetId is invalid, factor is 1 and the exclusion set is
 		/// empty. The getters hand back the live set, not a copy.

@@ -50,6 +50,31 @@ internal static partial class ItemFormatter
         return text;
     }
 
+    /// <summary>
+    /// Shows the grids and levels dialog for the host's loaded links: the chosen link is scanned
+    /// at once and its differing rows listed, all checked, under the chosen mode. OK fills the
+    /// settings (mode, link, checked rows) and returns true; Cancel or closing returns false.
+    /// </summary>
+    internal static bool ShowSyncDialog(List<(long, string)> links, SyncSettings settings, Func<long, ProcessResult> scan)
+    {
+        var builder = new DialogBuilder { ChoiceItems = links, Scan = scan };
+        using var form = builder.Build();
+        if (form.ShowDialog() != DialogResult.OK || builder.LevelCombo.SelectedIndex < 0)
+        {
+            return false;
+        }
+        var mode = builder.GetSelectedMode();
+        settings.Mode = mode;
+        settings.ReferenceId = links[builder.LevelCombo.SelectedIndex].Item1;
+        settings.IncludeGrids = mode == ExportMode.Grids || mode == ExportMode.All;
+        settings.IncludeLevels = builder.ParentOptionCheck.Checked && (mode == ExportMode.Levels || mode == ExportMode.All);
+        settings.SelectedIds = new HashSet<long>(builder.GridList.CheckedIndices.Cast<int>()
+            .Select(i => builder.Shown[i])
+            .Where(r => r.Kind != RowKind.Element || builder.SubOptionCheck.Checked)
+            .Select(r => r.Id));
+        return true;
+    }
+
     private sealed class ItemAccessors
     {
         public static readonly ItemAccessors Instance = new ItemAccessors();
@@ -88,6 +113,26 @@ internal static partial class ItemFormatter
         public Form DialogForm;
 
         public EventHandler ChangeHandler;
+
+        public CheckBox GridsModeCheck;
+
+        public CheckBox PlanesModeCheck;
+
+        public CheckBox LevelsModeCheck;
+
+        /// <summary>Bring levels in line.</summary>
+        public CheckBox ParentOptionCheck;
+
+        /// <summary>Keep the checked elements on a moved level in place.</summary>
+        public CheckBox SubOptionCheck;
+
+        /// <summary>Scans the link with the given instance id.</summary>
+        public Func<long, ProcessResult> Scan;
+
+        public ProcessResult LastResult;
+
+        /// <summary>The records listed in GridList, in its order.</summary>
+        public List<IElementRecord> Shown = new List<IElementRecord>();
 
         /// <summary>
         /// Scales logical units to device pixels and rounds to the nearest pixel; at Scale 1.5, 14
@@ -250,10 +295,112 @@ internal static partial class ItemFormatter
             DialogForm.DialogResult = DialogResult.Cancel;
             DialogForm.Close();
         }
+
+        /// <summary>Scans the chosen link (nothing chosen: no result) and shows it under the current mode.</summary>
+        internal void RunScan()
+        {
+            LastResult = LevelCombo.SelectedIndex < 0 ? null : Scan(ChoiceItems[LevelCombo.SelectedIndex].Item1);
+            RefreshLabels();
+        }
+
+        /// <summary>
+        /// Lists the rows of the last scan that the mode shows and whose name holds the name box's
+        /// text, all checked; a scan error is shown as the message.
+        /// </summary>
+        internal void UpdatePreview()
+        {
+            var filter = new TypeFilter { Mode = GetSelectedMode() };
+            var text = NameBox.Text.Trim();
+            GridList.BeginUpdate();
+            GridList.Items.Clear();
+            Shown.Clear();
+            foreach (var record in LastResult?.GetRows() ?? new ExportRow[0])
+            {
+                if (filter.Accepts(record) && ItemAccessors.Instance.GetName(record).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
+                {
+                    Shown.Add(record);
+                    GridList.Items.Add(FormatLabel(record), true);
+                }
+            }
+            GridList.EndUpdate();
+            CountLabel.Text = Shown.Count.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            if (LastResult?.GetError() != null)
+            {
+                ShowMessage(LastResult.GetError());
+            }
+        }
+
+        internal Form Build()
+        {
+            DialogForm = new Form
+            {
+                Text = DisplayTitle, FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterScreen,
+                MinimizeBox = false, MaximizeBox = false, ShowInTaskbar = false, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink,
+                BackColor = ThemeColors.PrimaryTextColor
+            };
+            using (var graphics = DialogForm.CreateGraphics())
+            {
+                Scale = graphics.DpiX / 96.0;
+            }
+            TitleLabel = CreateHeading(string.Empty);
+            SummaryLabel = CreateCaption(string.Empty);
+            LevelCombo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = ToPixels(400d) };
+            foreach (var (_, title) in ChoiceItems)
+            {
+                LevelCombo.Items.Add(title);
+            }
+            ChangeHandler = OnCheckChanged;
+            CheckBox ModeCheck(RecordCategory category)
+            {
+                var check = new CheckBox { Text = ProcessResult.CategoryName(category), AutoSize = true, UseMnemonic = false, ForeColor = ThemeColors.AccentBackColor };
+                check.CheckedChanged += ChangeHandler;
+                return check;
+            }
+            GridsModeCheck = ModeCheck(RecordCategory.Grid);
+            PlanesModeCheck = ModeCheck(RecordCategory.ReferencePlane);
+            LevelsModeCheck = ModeCheck(RecordCategory.Level);
+            var modes = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Margin = new Padding(0) };
+            modes.Controls.AddRange([GridsModeCheck, PlanesModeCheck, LevelsModeCheck]);
+            NameBox = new TextBox { Width = ToPixels(400d) };
+            NameBox.TextChanged += OnRefreshClicked;
+            GridList = new CheckedListBox { CheckOnClick = true, IntegralHeight = false, Width = ToPixels(660d), Height = ToPixels(260d), Font = new Font(FontFamily.GenericMonospace, 9f) };
+            SelectAllButton = ButtonFactory.CreateButton(CheckState.Checked.ToString(), false, ToPixels);
+            SelectAllButton.Click += OnCheckAll;
+            ClearAllButton = ButtonFactory.CreateButton(CheckState.Unchecked.ToString(), false, ToPixels);
+            ClearAllButton.Click += OnUncheckAll;
+            CountLabel = CreateCaption(string.Empty);
+            var listButtons = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Margin = new Padding(0) };
+            listButtons.Controls.AddRange([SelectAllButton, ClearAllButton, CountLabel]);
+            ParentOptionCheck = new CheckBox { Text = ProcessResult.KindName(RowKind.Level, true), Checked = true, AutoSize = true, UseMnemonic = false, ForeColor = ThemeColors.AccentBackColor };
+            ParentOptionCheck.CheckedChanged += OnToggleSubOption;
+            SubOptionCheck = new CheckBox { Text = ProcessResult.KindName(RowKind.Element, true), Checked = true, AutoSize = true, UseMnemonic = false, ForeColor = ThemeColors.AccentBackColor, Margin = new Padding(ToPixels(20d), 0, 0, 0) };
+            MessageLabel = CreateIndentedLabel(0);
+            StatusLabel = CreateIndentedLabel(0);
+            var ok = ButtonFactory.CreateButton(DialogResult.OK.ToString(), true, ToPixels);
+            ok.DialogResult = DialogResult.OK;
+            var cancel = ButtonFactory.CreateButton(DialogResult.Cancel.ToString(), false, ToPixels);
+            cancel.Click += OnCancel;
+            var buttons = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Margin = new Padding(0, ToPixels(10d), 0, 0) };
+            buttons.Controls.AddRange([ok, cancel]);
+            var stack = CreateStack(680, TitleLabel, SummaryLabel, LevelCombo, modes, NameBox, GridList, listButtons,
+                ParentOptionCheck, SubOptionCheck, MessageLabel, StatusLabel, buttons);
+            // The outer stack sizes the form, so it is not docked.
+            stack.Dock = DockStyle.None;
+            stack.Margin = new Padding(ToPixels(12d));
+            DialogForm.Controls.Add(stack);
+            DialogForm.AcceptButton = ok;
+            DialogForm.CancelButton = cancel;
+            LevelCombo.SelectedIndexChanged += OnSelectionChanged;
+            // Choosing the first link runs its scan through OnSelectionChanged.
+            LevelCombo.SelectedIndex = 0;
+            return DialogForm;
+        }
     }
 
     private sealed partial class TypeFilter
     {
+        public ExportMode Mode;
+
         /// <summary>
         /// Unsupported records are excluded even in All mode, where every category is otherwise
         /// visible.

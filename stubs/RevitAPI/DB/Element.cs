@@ -119,6 +119,7 @@ public class Parameter
     }
 
     public bool Set(int value) => SetValue(StorageType.Integer, value);
+    public bool Set(double value) => SetValue(StorageType.Double, value);
 
     private bool SetValue(StorageType type, object value)
     {
@@ -176,13 +177,45 @@ public class ElementType : Element
 
 public class Level : Element
 {
-    /// <summary>Elevation in feet above the project base point.</summary>
-    public double Elevation { get; set; }
+    private double _elevation;
+
+    /// <summary>Elevation in feet above the project base point; changing it on a level in a document is recorded in the open transaction.</summary>
+    public double Elevation
+    {
+        get => _elevation;
+        set
+        {
+            double old = _elevation;
+            Document?.Modify($"{Id} '{Name}': elevation {old.ToString(CultureInfo.InvariantCulture)} -> {value.ToString(CultureInfo.InvariantCulture)}", () => _elevation = old);
+            _elevation = value;
+        }
+    }
 }
 
 public class Grid : Element
 {
-    public Curve Curve { get; set; }
+    /// <summary>The grid line, held as the grid's location curve (as a model file gives it).</summary>
+    public Curve Curve { get => (Location as LocationCurve)?.Curve; set => Location = new LocationCurve(value); }
+}
+
+public static class ElementTransformUtils
+{
+    /// <summary>Moves an element's location point or line and its box by the vector, in the open transaction.</summary>
+    public static void MoveElement(Document document, ElementId elementId, XYZ translation)
+    {
+        Element element = document.GetElement(elementId) ?? throw new ArgumentException("The element is not in the document.");
+        Location location = element.Location;
+        BoundingBoxXYZ box = element.BoundingBox;
+        Location moved = location switch
+        {
+            LocationPoint point => new LocationPoint(point.Point + translation),
+            LocationCurve { Curve: Line line } => new LocationCurve(Line.CreateBound(line.GetEndPoint(0) + translation, line.GetEndPoint(1) + translation)),
+            _ => throw new ArgumentException("The stand-in moves elements located by a point or a line only.")
+        };
+        document.Modify($"{element.Id} '{element.Name}': moved by {translation}", () => { element.Location = location; element.BoundingBox = box; });
+        element.Location = moved;
+        if (box != null) element.BoundingBox = new BoundingBoxXYZ { Min = box.Min + translation, Max = box.Max + translation, Transform = box.Transform };
+    }
 }
 
 public class Family : Element

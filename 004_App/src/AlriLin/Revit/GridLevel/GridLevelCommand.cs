@@ -8,6 +8,7 @@ using HostTypes;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
+using ElementExporter = DuplicateScan.ElementExporter;
 
 namespace AlriLin.Revit.GridLevel;
 
@@ -15,6 +16,70 @@ namespace AlriLin.Revit.GridLevel;
 public partial class GridLevelCommand : IExternalCommand
 {
     public const string ToolId = "grid-level-sync";
+
+    /// <summary>
+    /// Compares the host's grids and levels with those of a loaded link chosen in the dialog,
+    /// brings the checked ones in line in one transaction, and saves the report of what differed
+    /// and what was done where the save dialog says. A model with no loaded link fails with the
+    /// message for it.
+    /// </summary>
+    public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+    {
+        var doc = commandData.Application.ActiveUIDocument.Document;
+        var links = ElementExporter.GetLinkedDocuments(doc);
+        if (links.Count == 0)
+        {
+            message = StringTable.NoLoadedLinksMessage();
+            return Result.Failed;
+        }
+        var settings = new SyncSettings();
+        var creator = new ElementCreator { Document = doc, Name = doc.Title };
+        if (!ItemFormatter.ShowSyncDialog(links, settings, id => creator.CreateElement(id, settings.Scale)))
+        {
+            return Result.Cancelled;
+        }
+        var result = creator.CreateElement(settings.ReferenceId, settings.Scale);
+        if (result.GetError() != null)
+        {
+            message = result.GetError();
+            return Result.Failed;
+        }
+        using (var progress = new ProgressDialog(ItemFormatter.DisplayTitle))
+        using (var transaction = new Transaction(doc, ItemFormatter.DisplayTitle))
+        {
+            progress.Begin(doc.Title, Doing(settings.Mode), 0d, 100d);
+            transaction.Start();
+            ElementExporter.ApplySync(doc, result, settings, new SelectionFilter { Settings = settings }.IsGridElement,
+                new ParameterSetter { Progress = progress }.SetParameter);
+            transaction.Commit();
+        }
+        var path = SavePath(null, Safe(doc.Title) + ".html", "*.html|*.html");
+        if (path != null)
+        {
+            File.WriteAllText(path, Report(result, links.First(l => l.id == settings.ReferenceId).title));
+        }
+        return Result.Succeeded;
+    }
+
+    /// <summary>
+    /// One table row per difference: in the link only, brought in line, in the host only, or left
+    /// as it is (not checked, or no move brings it in line), in the writer's status order.
+    /// </summary>
+    private static string Report(ProcessResult result, string linkTitle)
+    {
+        var statuses = global::Reporting.HtmlReportWriter.Statuses;
+        string Mm(double value) => Math.Round(value, 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
+        return global::Reporting.HtmlReportWriter.Write(result.GetName(), linkTitle, LogoBase64(),
+            ["Status", "Kind", "Name", "Position (mm)", "Difference (mm) / level", "Hosted"],
+            result.GetRows().Select(r => (
+                r.IsLinked ? statuses[0] : r.IsDone ? statuses[1] : r.LinkId == 0 && r.Kind != RowKind.Element ? statuses[2] : statuses[3],
+                new[]
+                {
+                    ProcessResult.KindName(r.Kind, false), r.Name,
+                    r.Kind == RowKind.Grid ? $"{Mm(r.StartX)}, {Mm(r.StartY)} / {Mm(r.EndX)}, {Mm(r.EndY)}" : Mm(r.Elevation),
+                    r.Detail, r.Count.ToString(System.Globalization.CultureInfo.InvariantCulture)
+                })));
+    }
 
     /// <summary>
     /// Any mode without its own text, such as All, falls back to the generic working text.
@@ -103,6 +168,8 @@ public partial class GridLevelCommand : IExternalCommand
 
     private sealed partial class ParameterSetter
     {
+        public ProgressDialog Progress;
+
         /// <summary>
         /// An empty status is replaced by the default text; the fraction passes through unchanged.
         /// </summary>
@@ -112,6 +179,8 @@ public partial class GridLevelCommand : IExternalCommand
 
     private sealed partial class SelectionFilter
     {
+        public SyncSettings Settings;
+
         /// <summary>
         /// True only for element rows with a positive count whose id is in the selected set; a
         /// zero-count row is never included, even when selected.
