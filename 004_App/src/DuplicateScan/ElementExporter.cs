@@ -353,8 +353,8 @@ namespace DuplicateScan
 		/// </summary>
 		private static void ExportLinkedGrids(Document doc, Document linkDocument, Transform transform, ExportOptions options, HostTypes.ProcessResult result, Action<string, double>? progress)
 		{
-			List<HostTypes.ExportRow> linked = CollectGridsAndLevels(linkDocument, transform, null).Where(r => r.Kind == HostTypes.RowKind.Grid).ToList();
-			List<HostTypes.ExportRow> host = CollectGridsAndLevels(doc, Transform.Identity, null).Where(r => r.Kind == HostTypes.RowKind.Grid).ToList();
+			List<HostTypes.ExportRow> linked = CollectGridsAndLevels(linkDocument, transform, null!).Where(r => r.Kind == HostTypes.RowKind.Grid).ToList();
+			List<HostTypes.ExportRow> host = CollectGridsAndLevels(doc, Transform.Identity, null!).Where(r => r.Kind == HostTypes.RowKind.Grid).ToList();
 			for (int i = 0; i < linked.Count; i++)
 			{
 				HostTypes.ExportRow link = linked[i];
@@ -402,7 +402,7 @@ namespace DuplicateScan
 		/// </summary>
 		private static void ExportLinkedLevels(Document doc, Document linkDocument, Transform transform, ExportOptions options, HostTypes.ProcessResult result, Action<string, double>? progress)
 		{
-			List<HostTypes.ExportRow> linked = CollectGridsAndLevels(linkDocument, transform, null).Where(r => r.Kind == HostTypes.RowKind.Level).ToList();
+			List<HostTypes.ExportRow> linked = CollectGridsAndLevels(linkDocument, transform, null!).Where(r => r.Kind == HostTypes.RowKind.Level).ToList();
 			List<HostTypes.ExportRow> host = CollectGridsAndLevels(doc, Transform.Identity, CountHostedByLevel(doc)).Where(r => r.Kind == HostTypes.RowKind.Level).ToList();
 			for (int i = 0; i < linked.Count; i++)
 			{
