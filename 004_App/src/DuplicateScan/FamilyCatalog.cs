@@ -6,7 +6,7 @@ using Autodesk.Revit.DB;
 
 namespace DuplicateScan;
 
-internal static class FamilyCatalog
+internal static partial class FamilyCatalog
 {
     public static List<string> CollectFamilyCategories(Document document)
     {

@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using App.Speech;
+using App.Strings;
+
+namespace DuplicateScan
+{
+    internal static partial class NestedFamiliesFilter
+    {
+        /// <summary>
+        /// Opens the dialog over the model's family categories, all ticked. Returns the chosen
+        /// settings, or null when the dialog is cancelled.
+        /// </summary>
+        public static ExportSettings Show(IList<string> categoryNames)
+        {
+            var dialog = new NestedFamiliesForm(categoryNames);
+            using (dialog.OwnerForm)
+            {
+                return dialog.OwnerForm.ShowDialog() == DialogResult.OK ? dialog.Result : null;
+            }
+        }
+
+        private sealed partial class NestedFamiliesForm
+        {
+            public ExportSettings Result;
+            public CheckBox IncludeGridsCheckBox;
+            public CheckBox IncludeHostedCheckBox;
+            public CheckBox IncludeLevelsCheckBox;
+            public CheckBox IncludeFamiliesCheckBox;
+            public CheckBox IncludeLinksCheckBox;
+
+            /// <summary>
+            /// Lays the dialog out in one column: the category list with its summary, the report
+            /// options (the nested tally, and its host families under it; the family list, and its
+            /// annotation and detail families), the linked models option, the status line and the
+            /// buttons. The options start from the settings' defaults.
+            /// </summary>
+            public NestedFamiliesForm(IList<string> names)
+            {
+                var defaults = new ExportSettings();
+                OwnerForm = new Form
+                {
+                    Text = NestedFamiliesTitle,
+                    StartPosition = FormStartPosition.CenterScreen,
+                    FormBorderStyle = FormBorderStyle.FixedDialog,
+                    MaximizeBox = false,
+                    MinimizeBox = false,
+                    ShowInTaskbar = false,
+                    BackColor = ThemeColors.AccentTextColor,
+                    ForeColor = ThemeColors.LinkColor,
+                };
+                PixelScale = OwnerForm.DeviceDpiOrDefault() / 96.0;
+
+                ItemList = new CheckedListBox { CheckOnClick = true, IntegralHeight = false, Width = ToPixels(600), Height = ToPixels(180), ForeColor = SystemColors.WindowText, BackColor = SystemColors.Window };
+                foreach (var name in names) ItemList.Items.Add(name, true);
+                var allButton = new Button { Text = "All", AutoSize = true, ForeColor = SystemColors.ControlText, BackColor = SystemColors.Control };
+                var noneButton = new Button { Text = "None", AutoSize = true, ForeColor = SystemColors.ControlText, BackColor = SystemColors.Control };
+                NoteLabel = CreateNoteLabel(StringTable.GetString113());
+                IncludeGridsCheckBox = new CheckBox { Text = "Nested families, counted with their host families", AutoSize = true, Checked = defaults.GetIncludeGrids() };
+                IncludeHostedCheckBox = new CheckBox { Text = "List the host families of each nested family", AutoSize = true, Checked = defaults.GetIncludeHosted(), Margin = new Padding(ToPixels(20), 0, 0, 0) };
+                IncludeLevelsCheckBox = new CheckBox { Text = "Families in use, with their instance counts", AutoSize = true, Checked = defaults.GetIncludeLevels() };
+                IncludeFamiliesCheckBox = new CheckBox { Text = "Annotation and detail families too", AutoSize = true, Checked = defaults.GetIncludeFamilies(), Margin = new Padding(ToPixels(20), 0, 0, 0) };
+                IncludeLinksCheckBox = new CheckBox { Text = "Include loaded linked models", AutoSize = true, Checked = defaults.GetIncludeLinks() };
+                StatusLabel = CreateIndentedLabel(0);
+                var okButton = new Button { Text = "OK", AutoSize = true, ForeColor = SystemColors.ControlText, BackColor = SystemColors.Control };
+                var cancelButton = new Button { Text = "Cancel", AutoSize = true, ForeColor = SystemColors.ControlText, BackColor = SystemColors.Control };
+
+                ItemList.ItemCheck += HandleItemCheck;
+                allButton.Click += (s, e) => CheckAllItems();
+                noneButton.Click += (s, e) => UncheckAllItems();
+                IncludeGridsCheckBox.CheckedChanged += UpdateDependentControls;
+                IncludeLevelsCheckBox.CheckedChanged += UpdateDependentControls;
+                okButton.Click += ConfirmSelection;
+                cancelButton.Click += CancelDialog;
+                OwnerForm.AcceptButton = okButton;
+                OwnerForm.CancelButton = cancelButton;
+
+                var listButtons = new FlowLayoutPanel { AutoSize = true, Margin = new Padding(0) };
+                listButtons.Controls.AddRange(new Control[] { allButton, noneButton });
+                var dialogButtons = new FlowLayoutPanel { AutoSize = true, Anchor = AnchorStyles.Right, Margin = new Padding(0, ToPixels(10), 0, 0) };
+                dialogButtons.Controls.AddRange(new Control[] { okButton, cancelButton });
+                var column = CreateColumnPanel(600,
+                    CreateHeadingLabel("Family categories"), ItemList, listButtons, NoteLabel,
+                    CreateHeadingLabel("Report"), IncludeGridsCheckBox, IncludeHostedCheckBox, IncludeLevelsCheckBox, IncludeFamiliesCheckBox, IncludeLinksCheckBox,
+                    StatusLabel, dialogButtons);
+                column.Padding = new Padding(ToPixels(14));
+                OwnerForm.Controls.Add(column);
+                // A docked panel does not size its form, so the form takes the column's size.
+                OwnerForm.ClientSize = column.GetPreferredSize(Size.Empty);
+                UpdateDependentControls(this, EventArgs.Empty);
+                UpdateSelectionSummary();
+            }
+
+            /// <summary>
+            /// Shows how many of the categories are ticked, and clears an earlier validation
+            /// message.
+            /// </summary>
+            internal void UpdateSelectionSummary()
+            {
+                NoteLabel.Text = $"{ItemList.CheckedItems.Count} of {ItemList.Items.Count} categories ticked.";
+                StatusLabel.Text = StringTable.GetString113();
+            }
+        }
+    }
+}
