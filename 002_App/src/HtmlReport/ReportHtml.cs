@@ -9,7 +9,7 @@ namespace HtmlReport
     /// Static helpers that build the report's HTML and CSV output. All number formatting uses the
     /// invariant culture, so decimal separators stay the same on every machine.
     /// </summary>
-    public static class ReportHtml
+    public static partial class ReportHtml
     {
         /// <summary>
         /// Upper bound on the number of element rows.

@@ -6,6 +6,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Mechanical;
 using DuctShape = HostTypes.DuctShape;
 using LengthUnit = HostTypes.LengthUnit;
+using MaterialCatalog = HtmlReport.MaterialCatalog;
 
 namespace DuplicateScan
 {
@@ -306,8 +307,102 @@ namespace DuplicateScan
             return profile == ConnectorProfileType.Rectangular || profile == ConnectorProfileType.Oval;
         }
 
+        /// <summary>
+        /// The entry point: the model's ducts (with their fittings and the flex ducts when the
+        /// settings ask for them), each measured and weighed in the chosen material and gauge.
+        /// </summary>
+        internal static List<WeightRow> Calculate(Document document, WeightSettings settings, MaterialCatalog catalog, string material)
+        {
+            double density = catalog.GetDensities()[material];
+            double thickness = GetGauges(catalog)[(int)settings.Gauge].Value;
+            IEnumerable<Element> elements = new FilteredElementCollector(document).OfClass(typeof(Duct)).WhereElementIsNotElementType();
+            if (settings.IncludeFlexDucts) elements = elements.Concat(new FilteredElementCollector(document).OfClass(typeof(FlexDuct)).WhereElementIsNotElementType());
+            if (settings.IncludeFittings) elements = elements.Concat(new FilteredElementCollector(document).OfCategory(BuiltInCategory.OST_DuctFitting).WhereElementIsNotElementType());
+
+            var options = new Options();
+            var rows = new List<WeightRow>();
+            foreach (Element element in elements)
+            {
+                WeightRow row = Measure(element, options, catalog.AreaParameter);
+                row.Material = material;
+                if (row.Method != FailedMethod) row.Weight = GetWeight(row.Area, thickness, density, catalog.WastePercent, settings.RoundDownWeights);
+                rows.Add(row);
+            }
+            return rows;
+        }
+
+        /// <summary>
+        /// The catalogue's sheet gauges with their thickness in millimetres, thinnest first;
+        /// WeightSettings.Gauge is a position in this list.
+        /// </summary>
+        internal static List<KeyValuePair<string, double>> GetGauges(MaterialCatalog catalog)
+        {
+            return catalog.GetCoefficients().OrderBy(g => g.Value).ToList();
+        }
+
+        /// <summary>
+        /// Sheet weight in kilograms: area (m²) × thickness (mm, as metres) × density (kg/m³),
+        /// plus the waste allowance, rounded down to whole kilograms when asked. For example 1 m²
+        /// of 1 mm sheet at 7850 kg/m³ with 10% waste weighs 8.635 kg, or 8 rounded down.
+        /// </summary>
+        internal static double GetWeight(double area, double thicknessMm, double density, double wastePercent, bool roundDown)
+        {
+            double weight = area * thicknessMm / 1000d * density * (1d + wastePercent / 100d);
+            return roundDown ? Math.Floor(weight) : weight;
+        }
+
+        internal const string ParameterMethod = "revit";
+        internal const string PerimeterMethod = "perim";
+        internal const string GeometryMethod = "geom";
+        internal const string TransitionMethod = "anal";
+        internal const string FailedMethod = "fail";
+
+        /// <summary>
+        /// The first way that gives an area wins: the element's own area parameter, the perimeter
+        /// times the length of a duct run, a transition's two end profiles, then the outer skin of
+        /// its geometry. A fitting, which has no size parameters, takes its largest end's shape and
+        /// size.
+        /// </summary>
+        private static WeightRow Measure(Element element, Options options, string areaParameter)
+        {
+            (DuctShape shape, double sizeMm) = GetShapeAndSize(element);
+            List<ConnectorData> connectors = GetConnectors(element);
+            if (sizeMm <= Tolerance && connectors.Count > 0)
+            {
+                ConnectorData largest = connectors.OrderByDescending(c => c.NominalSize).First();
+                shape = ToDuctShape(largest.Profile);
+                sizeMm = largest.NominalSize * FeetToMillimeters;
+            }
+            var row = new WeightRow { Id = element.Id.Value, Category = element.Category?.Name ?? StringTable.GetString113(), Name = element.Name, Shape = shape, SizeMm = sizeMm };
+
+            double length = (element.Location as LocationCurve)?.Curve.Length ?? 0d;
+            double own = element.LookupParameter(areaParameter)?.AsDouble() ?? 0d;
+            double perimeter = GetPerimeter(element, shape);
+            // Two ends facing away from each other make a straight transition; its run is the
+            // distance between them.
+            double run = connectors.Count == 2 && connectors[0].Direction.DotProduct(connectors[1].Direction) < -0.99
+                ? connectors[0].Origin.DistanceTo(connectors[1].Origin) : 0d;
+            double area;
+            if (own > Tolerance) (row.Area, row.Method) = (own * SquareFeetToSquareMeters, ParameterMethod);
+            else if (length > Tolerance && perimeter > Tolerance) (row.Area, row.Method) = (perimeter * length * SquareFeetToSquareMeters, PerimeterMethod);
+            else if ((area = GetTransitionArea(connectors.FirstOrDefault(), connectors.LastOrDefault(), run)) > Tolerance) (row.Area, row.Method, length) = (area, TransitionMethod, run);
+            else if ((area = GetSurfaceArea(element, options, connectors)) > Tolerance) (row.Area, row.Method) = (area, GeometryMethod);
+            else (row.Method, row.Notes) = (FailedMethod, "No size or geometry to measure.");
+
+            if (length > Tolerance) (row.Length, row.Unit) = (length * FeetToMeters, LengthUnit.Meters);
+            return row;
+        }
+
         public sealed class WeightRow
         {
+            public long Id;
+            public string Category = StringTable.GetString113();
+            public string Name = StringTable.GetString113();
+            public double SizeMm;
+            /// <summary>Outer surface in square metres.</summary>
+            public double Area;
+            /// <summary>How the area was found: one of the *Method names above.</summary>
+            public string Method = StringTable.GetString113();
             public double Length;
             public LengthUnit Unit = LengthUnit.Unknown;
             public string Material = StringTable.GetString113();

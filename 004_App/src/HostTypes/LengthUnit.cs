@@ -3,5 +3,6 @@ namespace HostTypes;
 /// <summary>The unit a length is reported in; Unknown until one is chosen.</summary>
 internal enum LengthUnit
 {
-    Unknown
+    Unknown,
+    Meters
 }

@@ -1,0 +1,135 @@
+using System;
+using System.Drawing;
+using System.Globalization;
+using System.Linq;
+using System.Windows.Forms;
+using App.Speech;
+using HtmlReport;
+using GroupingMode = HostTypes.GroupingMode;
+
+namespace DuplicateScan
+{
+    internal static partial class DuctWeightFilter
+    {
+        /// <summary>
+        /// Opens the dialog over the catalogue's materials and gauges. Returns the weight settings
+        /// and the chosen material, or null when the dialog is cancelled. The waste allowance typed
+        /// in goes into the catalogue.
+        /// </summary>
+        public static (WeightSettings Settings, MaterialSpec Material)? Show(MaterialCatalog catalog, string heading)
+        {
+            var dialog = new DuctWeightForm(catalog, heading);
+            using (dialog.OwnerForm)
+            {
+                return dialog.OwnerForm.ShowDialog() == DialogResult.OK ? (dialog.Result, dialog.Material) : null;
+            }
+        }
+
+        private sealed partial class DuctWeightForm
+        {
+            public CheckBox MainOptionCheckBox;
+            public CheckBox DependentOptionCheckBox;
+            public CheckBox RoundDownCheckBox;
+            public CheckBox WarningsCheckBox;
+            public CheckBox CsvCheckBox;
+            public WeightSettings Result = new WeightSettings();
+            public MaterialSpec Material;
+            private readonly MaterialCatalog _catalog;
+
+            /// <summary>
+            /// Lays the dialog out in one column: the heading, the material, gauge and waste
+            /// allowance, the elements to take (fittings, and flex ducts under them), the report
+            /// options with the grouping, the status line and the buttons. The ticks start from the
+            /// settings' defaults.
+            /// </summary>
+            public DuctWeightForm(MaterialCatalog catalog, string heading)
+            {
+                _catalog = catalog;
+                OwnerForm = new Form
+                {
+                    Text = DuctWeightTitle,
+                    StartPosition = FormStartPosition.CenterScreen,
+                    FormBorderStyle = FormBorderStyle.FixedDialog,
+                    MaximizeBox = false,
+                    MinimizeBox = false,
+                    ShowInTaskbar = false,
+                    BackColor = ThemeColors.AccentTextColor,
+                    ForeColor = ThemeColors.LinkColor,
+                };
+                PixelScale = OwnerForm.DeviceDpiOrDefault() / 96.0;
+
+                HeaderLabel = CreateHeadingLabel(heading);
+                PrimaryComboBox = CreateComboBox(300);
+                SecondaryComboBox = CreateComboBox(300);
+                TertiaryComboBox = CreateComboBox(300);
+                ValueTextBox = new TextBox { Width = ToPixels(100), Text = catalog.WastePercent.ToString(CultureInfo.CurrentCulture), ForeColor = SystemColors.WindowText, BackColor = SystemColors.Window };
+                MainOptionCheckBox = new CheckBox { Text = "Include duct fittings", AutoSize = true, Checked = Result.IncludeFittings };
+                DependentOptionCheckBox = new CheckBox { Text = "Include flex ducts", AutoSize = true, Checked = Result.IncludeFlexDucts, Margin = new Padding(ToPixels(20), 0, 0, 0) };
+                RoundDownCheckBox = new CheckBox { Text = "Round weights down to whole kilograms", AutoSize = true, Checked = Result.RoundDownWeights };
+                WarningsCheckBox = new CheckBox { Text = "List the elements that could not be measured", AutoSize = true, Checked = Result.ShowWarnings };
+                CsvCheckBox = new CheckBox { Text = "Also save the rows as CSV", AutoSize = true, Checked = Result.ExportCsv };
+                StatusLabel = CreateIndentedLabel(0);
+                var okButton = new Button { Text = "OK", AutoSize = true, ForeColor = SystemColors.ControlText, BackColor = SystemColors.Control };
+                var cancelButton = new Button { Text = "Cancel", AutoSize = true, ForeColor = SystemColors.ControlText, BackColor = SystemColors.Control };
+
+                OwnerForm.Shown += OnShown;
+                MainOptionCheckBox.CheckedChanged += UpdateDependentControls;
+                okButton.Click += ConfirmSelection;
+                cancelButton.Click += CancelDialog;
+                OwnerForm.AcceptButton = okButton;
+                OwnerForm.CancelButton = cancelButton;
+
+                var dialogButtons = new FlowLayoutPanel { AutoSize = true, Anchor = AnchorStyles.Right, Margin = new Padding(0, ToPixels(10), 0, 0) };
+                dialogButtons.Controls.AddRange(new Control[] { okButton, cancelButton });
+                var column = CreateColumnPanel(400,
+                    HeaderLabel, CreateHeadingLabel("Material"), PrimaryComboBox, CreateNoteLabel("Sheet gauge"), SecondaryComboBox,
+                    CreateNoteLabel("Waste allowance (%)"), ValueTextBox,
+                    CreateHeadingLabel("Elements"), CreateNoteLabel("Duct runs are always taken."), MainOptionCheckBox, DependentOptionCheckBox,
+                    CreateHeadingLabel("Report"), CreateNoteLabel("Group the rows by"), TertiaryComboBox, RoundDownCheckBox, WarningsCheckBox, CsvCheckBox,
+                    StatusLabel, dialogButtons);
+                column.Padding = new Padding(ToPixels(14));
+                OwnerForm.Controls.Add(column);
+                // A docked panel does not size its form, so the form takes the column's size.
+                OwnerForm.ClientSize = column.GetPreferredSize(Size.Empty);
+                UpdateDependentControls(this, EventArgs.Empty);
+            }
+
+            /// <summary>
+            /// The materials (the catalogue's default chosen), the gauges with their thickness (the
+            /// settings' gauge chosen) and the groupings.
+            /// </summary>
+            internal void PopulateComboBoxes()
+            {
+                PrimaryComboBox.Items.AddRange(_catalog.Presets.Select(p => (object)p.Material).ToArray());
+                PrimaryComboBox.SelectedIndex = Math.Max(0, _catalog.Presets.ToList().FindIndex(p => p.Material == _catalog.DefaultMaterial));
+                SecondaryComboBox.Items.AddRange(DuctAreaCalculator.GetGauges(_catalog).Select(g => (object)$"{g.Key} ({g.Value.ToString(CultureInfo.CurrentCulture)} mm)").ToArray());
+                SecondaryComboBox.SelectedIndex = (int)Result.Gauge;
+                TertiaryComboBox.Items.AddRange(new object[] { "Category", "Type" });
+                TertiaryComboBox.SelectedIndex = (int)Result.MaterialGrade;
+            }
+
+            /// <summary>
+            /// The waste allowance must be a number; otherwise the dialog stays open and says so.
+            /// </summary>
+            internal void ConfirmSelection(object sender, EventArgs e)
+            {
+                if (!double.TryParse(ValueTextBox.Text, NumberStyles.Float, CultureInfo.CurrentCulture, out double waste))
+                {
+                    ShowStatus("The waste allowance must be a number.");
+                    return;
+                }
+                _catalog.WastePercent = waste;
+                Material = _catalog.Presets[PrimaryComboBox.SelectedIndex];
+                Result.Gauge = SecondaryComboBox.SelectedIndex;
+                Result.MaterialGrade = (GroupingMode)TertiaryComboBox.SelectedIndex;
+                Result.IncludeFittings = MainOptionCheckBox.Checked;
+                Result.IncludeFlexDucts = DependentOptionCheckBox.Checked;
+                Result.RoundDownWeights = RoundDownCheckBox.Checked;
+                Result.ShowWarnings = WarningsCheckBox.Checked;
+                Result.ExportCsv = CsvCheckBox.Checked;
+                OwnerForm.DialogResult = DialogResult.OK;
+                OwnerForm.Close();
+            }
+        }
+    }
+}
