@@ -42,7 +42,7 @@ namespace HtmlReport
             return quantity;
         }
 
-        public void SetLength(int? a)
+        public void SetQuantity(int? a)
         {
             quantity = a;
         }
