@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using Resources;
 
@@ -158,6 +159,81 @@ namespace Reporting
         static void Card(string title, string body, ref SectionBuffer c)
         {
             c.Builder.Append(StringDecoder.GetString315()).Append(title).Append(StringDecoder.GetString129()).Append(body).Append(StringDecoder.GetString316());
+        }
+
+        /// <summary>
+        /// The cable length report: the total in the chosen unit; the length per category as bars
+        /// (ShowSummary); each category's elements with their lengths, at most MaxRows rows each
+        /// (ShowDetails), with id chips and a copy-all button (ShowIds); the elements that carry
+        /// the parameter without a length (ShowWarnings); and the rows as a CSV download.
+        /// </summary>
+        public static string BuildCableReport(string title, string modelTitle, string parameter, string unit, double factor,
+            IList<ElementRecord2> rows, IList<IssueDetail> issues, ReportOptions options)
+        {
+            static string L(double value) => value.ToString("0.00", CultureInfo.InvariantCulture);
+            var sb = new StringBuilder();
+            sb.Append($"<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>{Clean(title)} - {Clean(modelTitle)}</title>")
+              .Append($"<style>{style}</style><script>{script}</script></head><body><div class=\"page\"><header><div class=\"logo\">")
+              .Append($"<div><div class=\"logo-text\">{Clean(title)}</div><div class=\"logo-sub\">{Clean(modelTitle)}</div></div></div>")
+              .Append($"<div class=\"header-right\"><span class=\"badge-type\">{Clean(unit)}</span>")
+              .Append($"<span class=\"header-date\">{DateTime.Now.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture)}</span></div></header>")
+              .Append($"<div class=\"hero\"><div><h1>{Clean(modelTitle)}</h1><p>{Clean(parameter)}</p>")
+              .Append($"<div class=\"total\"><b>{L(rows.Sum(r => r.Length))}</b><span>{Clean(unit)} in total</span></div>");
+            if (issues.Count > 0)
+                sb.Append($"<div class=\"verdict warn\">{N(issues.Count)} elements carry the parameter without a length.</div>");
+            sb.Append("</div><div class=\"kpi-row\">");
+            foreach (var (value, label) in new[] { (N(rows.Count), "Elements"), (N(issues.Count), "Without length"), (factor.ToString("0.###", CultureInfo.InvariantCulture), "Factor") })
+                sb.Append($"<div class=\"kpi\"><div class=\"kpi-val\">{value}</div><div class=\"kpi-label\">{label}</div></div>");
+            sb.Append("</div></div><div class=\"content\">");
+
+            var categories = rows.GroupBy(r => r.Category).ToList();
+            if (options.ShowSummary && rows.Count > 0)
+            {
+                double max = categories.Max(c => c.Sum(r => r.Length));
+                var bars = new StringBuilder();
+                foreach (var category in categories)
+                {
+                    double length = category.Sum(r => r.Length);
+                    bars.Append($"<div class=\"bar-row\"><div class=\"bar-top\"><span>{Clean(category.Key)}</span><b>{L(length)} {Clean(unit)}</b></div>")
+                        .Append($"<div class=\"bar\"><i style=\"width:{(max > 0 ? length / max * 100 : 0).ToString("0", CultureInfo.InvariantCulture)}%\"></i></div></div>");
+                }
+                var cards = new SectionBuffer { Builder = sb };
+                Card("Length by category", bars.ToString(), ref cards);
+            }
+            if (options.ShowDetails && rows.Count > 0)
+            {
+                sb.Append("<div class=\"section-title\">Elements</div>");
+                var sections = new RowBuffer { Builder = sb };
+                int n = 0;
+                foreach (var category in categories)
+                {
+                    string id = "c" + n++;
+                    Section(Clean(category.Key), $"{N(category.Count())} elements, {L(category.Sum(r => r.Length))} {Clean(unit)}", id, ref sections);
+                    sb.Append($"<div id=\"body_{id}\"><table class=\"dt\"><thead><tr><th>#</th>{(options.ShowIds ? "<th>Id</th>" : "")}")
+                      .Append($"<th>Name</th><th>Type</th><th class=\"td-num\">Length ({Clean(unit)})</th></tr></thead><tbody>");
+                    foreach (ElementRecord2 row in category.Take(MaxRows))
+                        sb.Append($"<tr><td class=\"td-extra\">{row.Sequence}</td>")
+                          .Append(options.ShowIds ? $"<td><span class=\"id id-keep\" onclick=\"copyId('{row.Id}')\">{row.Id}</span></td>" : "")
+                          .Append($"<td class=\"td-name\">{Clean(row.Name)}</td><td class=\"td-extra\">{Clean(row.Type)}</td><td class=\"td-num\">{L(row.Length)}</td></tr>");
+                    sb.Append("</tbody></table>");
+                    if (options.ShowIds)
+                        sb.Append($"<div class=\"section-actions\"><button class=\"copy-all-btn\" onclick=\"copyAll('{string.Join(";", category.Select(r => r.Id))}',{category.Count()})\">Copy {N(category.Count())} ids</button></div>");
+                    sb.Append("</div>");
+                }
+            }
+            if (options.ShowWarnings && issues.Count > 0)
+            {
+                sb.Append("<div class=\"section-title\">Without a length</div><div class=\"card\"><table class=\"dt\"><thead><tr><th>Element</th><th>Category</th><th>Value</th><th>Detail</th></tr></thead><tbody>");
+                foreach (IssueDetail issue in issues)
+                    sb.Append($"<tr><td class=\"td-name\">{Clean(issue.Name)}</td><td class=\"td-extra\">{Clean(issue.Kind)}</td><td>{Clean(issue.Value)}</td><td class=\"td-extra\">{Clean(issue.Detail)}</td></tr>");
+                sb.Append("</tbody></table></div>");
+            }
+            var csv = new StringBuilder("#,Id,Category,Class,Type,Name,Length\n");
+            foreach (ElementRecord2 row in rows)
+                csv.Append($"{row.Sequence},{row.Id},{Csv(row.Category)},{Csv(row.Class)},{Csv(row.Type)},{Csv(row.Name)},{L(row.Length)}\n");
+            sb.Append($"<a class=\"copy-all-btn\" download=\"cable-lengths.csv\" href=\"data:text/csv;base64,{Convert.ToBase64String(Encoding.UTF8.GetBytes(csv.ToString()))}\">CSV</a>")
+              .Append($"</div><footer>{Clean(title)} &middot; {Clean(modelTitle)}</footer></div><div class=\"toast\" id=\"toast\"></div></body></html>");
+            return sb.ToString();
         }
 
         /// <summary>

@@ -91,7 +91,10 @@ public class Definition
     public string Name { get; }
     public BuiltInParameter BuiltInParameter { get; }
     internal ElementId Id { get; }
+    /// <summary>The group the parameter is shown under (GroupTypeId); empty for ungrouped parameters.</summary>
+    public ForgeTypeId GroupTypeId { get; set; } = new ForgeTypeId("");
     public ForgeTypeId GetDataType() => _dataType ?? new ForgeTypeId("");
+    public ForgeTypeId GetGroupTypeId() => GroupTypeId;
 }
 
 /// <summary>A value of one storage type; doubles are in the host's internal units (feet).</summary>

@@ -21,6 +21,7 @@ public static class UnitTypeId
 {
     public static ForgeTypeId Feet { get; } = new ForgeTypeId("autodesk.unit.unit:feetFractionalInches-1.0.0");
     public static ForgeTypeId Millimeters { get; } = new ForgeTypeId("autodesk.unit.unit:millimeters-1.0.1");
+    public static ForgeTypeId Meters { get; } = new ForgeTypeId("autodesk.unit.unit:meters-1.0.1");
     public static ForgeTypeId SquareFeet { get; } = new ForgeTypeId("autodesk.unit.unit:squareFeet-1.0.1");
     public static ForgeTypeId SquareMeters { get; } = new ForgeTypeId("autodesk.unit.unit:squareMeters-1.0.1");
 
@@ -29,6 +30,7 @@ public static class UnitTypeId
     {
         [Feet] = (1.0, "Feet"),
         [Millimeters] = (1 / 304.8, "Millimeters"),
+        [Meters] = (1 / 0.3048, "Meters"),
         [SquareFeet] = (1.0, "Square feet"),
         [SquareMeters] = (1 / 0.09290304, "Square meters"),
     };
@@ -46,6 +48,19 @@ public static class UnitUtils
 public static class LabelUtils
 {
     public static string GetLabelForUnit(ForgeTypeId unitTypeId) => UnitTypeId.Lookup(unitTypeId).Label;
+    public static string GetLabelForGroup(ForgeTypeId groupTypeId) => GroupTypeId.Labels[groupTypeId];
+}
+
+/// <summary>The groups a parameter is shown under; the empty id is the group of ungrouped parameters.</summary>
+public static class GroupTypeId
+{
+    public static ForgeTypeId Electrical { get; } = new ForgeTypeId("autodesk.parameter.group:electrical-1.0.0");
+
+    internal static readonly Dictionary<ForgeTypeId, string> Labels = new Dictionary<ForgeTypeId, string>
+    {
+        [new ForgeTypeId("")] = "Other",
+        [Electrical] = "Electrical",
+    };
 }
 
 /// <summary>The document's display unit per spec (lengths in millimetres, areas in square metres by default).</summary>

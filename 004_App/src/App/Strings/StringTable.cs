@@ -216,7 +216,7 @@ public static class StringTable
     public static string GetString132() => nameof(GetString132);
     public static string GetString133() => nameof(GetString133);
     public static string GetString136() => nameof(GetString136);
-    public static string GetString172() => nameof(GetString172);
+    public static string GetString172() => string.Empty;
     public static string GetString189() => nameof(GetString189);
     public static string GetString202() => nameof(GetString202);
     public static string GetString203() => nameof(GetString203);
