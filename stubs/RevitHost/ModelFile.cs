@@ -33,16 +33,21 @@ internal static class ModelFile
                 document.AddWorkset(new Workset(w.GetProperty("id").GetInt32(), Text(w, "name")));
 
         var connections = new List<(Connector, long, int)>();
+        var elements = new List<Element>();
         foreach (JsonElement item in model.GetProperty("elements").EnumerateArray())
         {
             Type type = typeof(Element).Assembly.GetTypes().First(t => t.Name == Text(item, "class") && typeof(Element).IsAssignableFrom(t));
             var element = (Element)Activator.CreateInstance(type);
             foreach (JsonProperty p in item.EnumerateObject())
                 Set(element, p, connections);
-            document.Add(element);
+            elements.Add(element);
         }
+        // Connections are made before the elements join the document: there, connecting is a change
+        // that needs a transaction.
         foreach ((Connector connector, long owner, int index) in connections)
-            connector.ConnectTo(Connectors(document.GetElement(new ElementId(owner))).Connectors.ElementAt(index));
+            connector.ConnectTo(Connectors(elements.First(e => e.Id.Value == owner)).Connectors.ElementAt(index));
+        foreach (Element element in elements)
+            document.Add(element);
 
         if (model.TryGetProperty("activeView", out JsonElement view))
             document.ActiveView = (View)document.GetElement(new ElementId(view.GetInt64()));

@@ -11,7 +11,12 @@ namespace DuplicateScan
         /// </summary>
         public const double FeetToMillimeters = 304.8;
         private const double Tolerance = 0.01;
-        private static readonly BuiltInCategory[] MepCategories;
+        private static readonly BuiltInCategory[] MepCategories =
+        {
+            BuiltInCategory.OST_PipeCurves, BuiltInCategory.OST_FlexPipeCurves, BuiltInCategory.OST_DuctCurves, BuiltInCategory.OST_FlexDuctCurves,
+            BuiltInCategory.OST_Conduit, BuiltInCategory.OST_CableTray,
+            BuiltInCategory.OST_PipeFitting, BuiltInCategory.OST_DuctFitting, BuiltInCategory.OST_ConduitFitting, BuiltInCategory.OST_CableTrayFitting,
+        };
 
         /// <summary>
         /// This returns the total number of connectors gathered, not the number of elements; ids

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using App.Strings;
 using Autodesk.Revit.DB;
 
@@ -29,6 +31,41 @@ namespace DuplicateScan
                 : options.ReportFittings ? StringTable.FittingsScopeLabel() : StringTable.DefaultScopeLabel();
             return categoryText + StringTable.ScopeSeparator() + scopeText;
         }
+
+        /// <summary>
+        /// The report page: the title from the options, the model and scope, the counts, then the
+        /// matching pairs (reconnected or still open) and the open connectors nothing matched.
+        /// Sizes, gaps and positions are in millimetres.
+        /// </summary>
+        internal static string Build(string modelTitle, RescueOptions options, IList<HostTypes.ConnectorElement> open,
+            IList<(HostTypes.ConnectorElement A, HostTypes.ConnectorElement B, double Gap)> pairs, string logoBase64)
+        {
+            var paired = new HashSet<HostTypes.ConnectorElement>(pairs.SelectMany(p => new[] { p.A, p.B }));
+            return Reporting.HtmlReportWriter.Render(options.Header, modelTitle + " - " + DescribeScope(options), logoBase64,
+                new[] { (open.Count, "Open connectors"), (pairs.Count, "Matching pairs"), (pairs.Count(p => p.A.Connected), "Reconnected") },
+                new[]
+                {
+                    ("Matching pairs", new[] { "Connector", "Status", "Matched with", "Profile (mm)", "Gap (mm)", "Position (mm)" },
+                        pairs.Select(p => new[] { Describe(p.A), p.A.Connected ? "Reconnected" : "Open", Describe(p.B), Profile(p.A), Millimeters(p.Gap), Position(p.A) })),
+                    ("Unmatched open connectors", new[] { "Connector", "Status", "Profile (mm)", "Position (mm)" },
+                        open.Where(c => !paired.Contains(c)).Select(c => new[] { Describe(c), "Open", Profile(c), Position(c) })),
+                });
+        }
+
+        private static string Describe(HostTypes.ConnectorElement c) =>
+            $"{c.ElementId} #{c.ConnectorId} {c.CategoryName}: {c.TypeName}";
+
+        /// <summary>Round profiles by diameter, the others as width x height.</summary>
+        private static string Profile(HostTypes.ConnectorElement c) =>
+            c.Shape == HostTypes.ProfileShape.Round
+                ? c.Shape + " " + Millimeters(2 * c.First)
+                : c.Shape + " " + Millimeters(c.First) + " x " + Millimeters(c.Second);
+
+        private static string Position(HostTypes.ConnectorElement c) =>
+            string.Join(", ", new[] { c.Origin.X, c.Origin.Y, c.Origin.Z }.Select(Millimeters));
+
+        private static string Millimeters(double feet) =>
+            (feet * ConnectorGeometry.FeetToMillimeters).ToString("0.#", CultureInfo.InvariantCulture);
 
         public sealed class RescueOptions
         {

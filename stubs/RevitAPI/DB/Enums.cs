@@ -13,6 +13,7 @@ public enum BuiltInCategory
     OST_TextNotes, OST_GenericAnnotation, OST_Dimensions, OST_CLines, OST_DetailComponents, OST_RasterImages,
     OST_SpotElevations, OST_RevisionClouds, OST_TitleBlocks, OST_Conduit, OST_CableTray, OST_FlexPipeCurves,
     OST_PipeCurves, OST_FlexDuctCurves, OST_DuctCurves,
+    OST_PipeFitting, OST_DuctFitting, OST_ConduitFitting, OST_CableTrayFitting,
 }
 
 public enum BuiltInParameter

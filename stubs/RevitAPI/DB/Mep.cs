@@ -33,6 +33,7 @@ namespace Autodesk.Revit.DB
         private readonly List<Connector> _list = new List<Connector>();
         public int Size => _list.Count;
         public void Insert(Connector connector) { if (!_list.Contains(connector)) _list.Add(connector); }
+        internal void Remove(Connector connector) => _list.Remove(connector);
         public IEnumerator<Connector> GetEnumerator() => _list.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -66,8 +67,14 @@ namespace Autodesk.Revit.DB
         public bool IsConnected => _refs.Size > 0;
         public ConnectorSet AllRefs => _refs;
 
+        /// <summary>In a document, connecting is a change of the model: it needs the open transaction and is undone on roll-back.</summary>
         public void ConnectTo(Connector other)
         {
+            Owner.Document?.Modify($"connected {Owner.Id} connector {Id} to {other.Owner.Id} connector {other.Id}", () =>
+            {
+                _refs.Remove(other);
+                other._refs.Remove(this);
+            });
             _refs.Insert(other);
             other._refs.Insert(this);
         }
