@@ -65,7 +65,7 @@ namespace DuplicateScan
             string.Join(", ", new[] { c.Origin.X, c.Origin.Y, c.Origin.Z }.Select(Millimeters));
 
         private static string Millimeters(double feet) =>
-            (feet * ConnectorGeometry.FeetToMillimeters).ToString("0.#", CultureInfo.InvariantCulture);
+            (feet * ConnectorGeometry.FeetToMillimeters).ToString("0.##", CultureInfo.InvariantCulture);
 
         public sealed class RescueOptions
         {
