@@ -1,4 +1,3 @@
-using System.Reflection;
 using System.Windows.Forms;
 using View = Autodesk.Revit.DB.View;
 using AlriLin.Revit.Annotations;
@@ -7,6 +6,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using DuplicateScan;
 using ExportOptions = DuplicateScan.ExportOptions;
+using static App.Tests.CommandHarness;
 
 namespace App.Tests;
 
@@ -40,114 +40,70 @@ public class AnnotationCommandTests
         return doc;
     }
 
-    private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
-
-    /// <summary>
-    /// Drives the open forms from a timer until done: the command's dialog goes to <paramref name="dialog"/>,
-    /// Mono's save dialog gets <paramref name="reportPath"/>, message boxes are read and closed; the
-    /// progress window is left alone. Whatever is still open after 15 s is closed, so nothing hangs.
-    /// </summary>
-    private static T Drive<T>(Func<T> run, Action<Form> dialog, string reportPath, List<string> messages)
-    {
-        var started = DateTime.Now;
-        using var timer = new System.Windows.Forms.Timer { Interval = 100 };
-        timer.Tick += (_, _) =>
-        {
-            foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
-            {
-                if (DateTime.Now - started > TimeSpan.FromSeconds(15)) form.Close();
-                else if (form.GetType() == typeof(Form) && form.AcceptButton != null) dialog(form);
-                else if (form.GetType() == typeof(Form)) continue;   // the progress window
-                else if (form.GetType().Name == "DialogForm")   // Mono's save dialog
-                {
-                    All(form).OfType<ComboBox>().First(c => c.Text.EndsWith(".html")).Text = reportPath;
-                    form.AcceptButton.PerformClick();
-                }
-                else
-                {
-                    // Mono's message box draws its text, which it keeps in this field.
-                    messages.Add(form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form) as string ?? form.Text);
-                    form.Close();
-                }
-            }
-        };
-        timer.Start();
-        return run();
-    }
-
-    private static Result Execute(Document doc, Action<Form> dialog, string reportPath, List<string> messages)
-    {
-        var app = new UIApplication(new Autodesk.Revit.ApplicationServices.Application("test")) { ActiveUIDocument = new UIDocument(doc) };
-        string message = "";
-        return Drive(() => new AnnotationCommand().Execute(new ExternalCommandData(app), ref message, new ElementSet()), dialog, reportPath, messages);
-    }
-
     [Fact]
     public void Execute_ListsTheTagsAndDimensionsPerSheetAndSavesTheReport()
     {
-        string path = Path.Combine(Path.GetTempPath(), "annotations-" + Guid.NewGuid() + ".html");
-        var messages = new List<string>();
-
-        Result result = Execute(Model(), form =>
+        var run = new CommandRun(Model()).Execute(new AnnotationCommand(), form =>
         {
             // Draw the plan on its own too (the views list is the third list).
             All(form).OfType<CheckedListBox>().Last().SetItemChecked(0, true);
-            form.AcceptButton.PerformClick();
-        }, path, messages);
+            return form.AcceptButton;
+        });
 
-        Assert.Equal(Result.Succeeded, result);
-        string report = File.ReadAllText(path);
-        File.Delete(path);
-        Assert.Equal("A-101 Ground Floor: 1 tags, 1 dimensions, 2 elements untagged\n" +
+        Assert.Equal(Result.Succeeded, run.Result);
+        Assert.Equal($"TaskDialog '{SheetAnnotationsFilter.SheetAnnotationsTitle}': A-101 Ground Floor: 1 tags, 1 dimensions, 2 elements untagged\n" +
                      "  tag 30 -> Basic Wall [Walls] 10\n" +
                      "  dimension 31 -> Basic Wall [Walls] 11, Desk [Furniture] 12\n" +
-                     "Report: " + path, Assert.Single(messages));
-        Assert.Contains("<svg class=\"sheet\"", report);
-        Assert.Contains("<svg class=\"vw\"", report);
-        Assert.Contains("copyAll('11,12',2)", report);
+                     "Report: " + run.ReportPath + "\n", run.Messages);
+        Assert.Contains("<svg class=\"sheet\"", run.Report);
+        Assert.Contains("<svg class=\"vw\"", run.Report);
+        Assert.Contains("copyAll('11,12',2)", run.Report);
     }
 
     [Fact]
     public void Execute_WithoutSheets_SaysSo()
     {
-        var messages = new List<string>();
-        Result result = Execute(new Document("empty"), form => form.CancelButton.PerformClick(), "unused.html", messages);
+        var run = new CommandRun(new Document("empty")).Execute(new AnnotationCommand());
 
-        Assert.Equal(Result.Cancelled, result);
-        Assert.Equal("The model has no sheets.", Assert.Single(messages));
+        Assert.Equal(Result.Cancelled, run.Result);
+        Assert.Equal($"TaskDialog '{SheetAnnotationsFilter.SheetAnnotationsTitle}': The model has no sheets.\n", run.Messages);
     }
 
     [Fact]
     public void Dialog_RefusesNoSheetThenNoKindAndPassesAllAsEmpty()
     {
         var statuses = new List<string>();
-        int step = 0;
-        ExportOptions options = Drive(() => SheetAnnotationsFilter.Show(new[] { "A-101 x", "A-102 y" }, new[] { "Walls", "Doors" }, new[] { "Level 1" }), form =>
-        {
-            var lists = All(form).OfType<CheckedListBox>().ToList();
-            var boxes = All(form).OfType<CheckBox>().ToDictionary(c => c.Text);
-            Label status = All(form).OfType<Label>().Last();
-            switch (step++)
+        bool untaggedWithoutTags = true;
+        CheckedListBox List(Form f, int i) => All(f).OfType<CheckedListBox>().ElementAt(i);
+        CheckBox Box(Form f, string text) => All(f).OfType<CheckBox>().Single(c => c.Text == text);
+        string Status(Form f) => All(f).OfType<Label>().Last().Text;
+
+        ExportOptions options = Drive(() => SheetAnnotationsFilter.Show(new[] { "A-101 x", "A-102 y" }, new[] { "Walls", "Doors" }, new[] { "Level 1" }), null,
+            f =>
             {
-                case 0:
-                    lists[0].SetItemChecked(0, false);
-                    lists[0].SetItemChecked(1, false);
-                    form.AcceptButton.PerformClick();
-                    statuses.Add(status.Text);
-                    lists[0].SetItemChecked(1, true);
-                    lists[1].SetItemChecked(1, false);
-                    boxes["Tags"].Checked = false;
-                    boxes["Dimensions"].Checked = false;
-                    form.AcceptButton.PerformClick();
-                    statuses.Add(status.Text);
-                    Assert.False(boxes["Mark the elements left untagged"].Enabled);
-                    boxes["Dimensions"].Checked = true;
-                    form.AcceptButton.PerformClick();
-                    break;
-            }
-        }, "unused.html", new List<string>());
+                List(f, 0).SetItemChecked(0, false);
+                List(f, 0).SetItemChecked(1, false);
+                return f.AcceptButton;
+            },
+            f =>
+            {
+                statuses.Add(Status(f));
+                List(f, 0).SetItemChecked(1, true);
+                List(f, 1).SetItemChecked(1, false);
+                Box(f, "Tags").Checked = false;
+                Box(f, "Dimensions").Checked = false;
+                return f.AcceptButton;
+            },
+            f =>
+            {
+                statuses.Add(Status(f));
+                untaggedWithoutTags = Box(f, "Mark the elements left untagged").Enabled;
+                Box(f, "Dimensions").Checked = true;
+                return f.AcceptButton;
+            });
 
         Assert.Equal(new[] { StringTable.GetNoPrimarySelectedMessage(), StringTable.GetNoOptionSelectedMessage() }, statuses);
+        Assert.False(untaggedWithoutTags);
         Assert.Equal(new[] { "A-102 y" }, options.IncludeNames);
         Assert.Equal(new[] { "Walls" }, options.ExcludeNames);
         Assert.Empty(options.ColumnNames);

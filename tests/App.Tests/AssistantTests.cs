@@ -8,6 +8,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.UI;
 using ChatService;
+using static App.Tests.CommandHarness;
 
 namespace App.Tests;
 
@@ -24,17 +25,7 @@ public class AssistantTests
         doc.Add(room);
         doc.Add(new FamilyInstance { Id = new ElementId(2), Name = "Desk", Category = new Category((BuiltInCategory)(-2000080), "Furniture"),
             Location = new LocationPoint(new XYZ(5, 5, 0)), BoundingBox = new BoundingBoxXYZ { Min = new XYZ(4, 4, 0), Max = new XYZ(6, 6, 1) } });
-        return new UIApplication(new Autodesk.Revit.ApplicationServices.Application("test")) { ActiveUIDocument = new UIDocument(doc) };
-    }
-
-    /// <summary>Runs the test with the user's key set to the one given (none for empty), then puts the saved one back.</summary>
-    private static void WithKey(string key, Action test)
-    {
-        var store = new KeyStore();
-        string saved = store.Get();
-        store.Set(key);
-        try { test(); }
-        finally { store.Set(saved); }
+        return CommandHarness.Host(doc);
     }
 
     /// <summary>Presses the assistant's button with the client pointed at the stand-in; returns the window it opened.</summary>
@@ -45,9 +36,6 @@ public class AssistantTests
         Assert.Equal(Result.Succeeded, new AssistantCommand().Execute(new ExternalCommandData(app), ref message, new ElementSet()));
         return Application.OpenForms.OfType<AssistantForm>().Single();
     }
-
-    private static IEnumerable<Control> All(Control parent) =>
-        parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
     /// <summary>Types the text and presses Send.</summary>
     private static void Send(Form form, string text)
@@ -141,21 +129,11 @@ public class AssistantTests
             try
             {
                 var form = Open(app, chat);
-                // Cancels the settings dialog once it is open.
-                Form settings = null;
-                using var timer = new System.Windows.Forms.Timer { Interval = 100 };
-                timer.Tick += (_, _) =>
-                {
-                    var open = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == StringTable.SettingsText());
-                    if (open == null) return;
-                    settings = open;
-                    open.Close();
-                };
-                timer.Start();
-                Send(form, "hello");
-                timer.Stop();
+                // The settings dialog is noted and closed once it is open.
+                string settings = null;
+                Drive(() => { Send(form, "hello"); return 0; }, null, f => { settings = f.Text; return null; });
 
-                Assert.NotNull(settings);
+                Assert.Equal(StringTable.SettingsText(), settings);
                 Assert.Contains(All(form).OfType<Label>(), l => l.Text == StringTable.MissingKeyMessage());
                 Assert.False(new ChatHistory(doc.Title).HasMessages());
                 Assert.False(new KeyStore().yr());

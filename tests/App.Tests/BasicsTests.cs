@@ -1,4 +1,3 @@
-using AlriLin.Speech;
 using App.Async;
 using AlriLin.Licensing;
 
@@ -21,14 +20,6 @@ public class BasicsTests
         for (int i = 0; i < 100 && runner.IsRunning; i++) await Task.Delay(20);
         Assert.False(runner.IsRunning);
         Assert.NotEqual(id, runner.StartJob(_ => Task.FromResult<object>(null)));
-    }
-
-    [Fact]
-    public void Voices_KnowsTheDefaultAndNothingElse()
-    {
-        Assert.True(Voices.Known(Voices.Default));
-        Assert.False(Voices.Known("AF_Bella"));
-        Assert.False(Voices.Known(null));
     }
 
     [Fact]

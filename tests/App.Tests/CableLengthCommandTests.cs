@@ -5,16 +5,14 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using DuplicateScan;
 using Reporting;
-using Control = System.Windows.Forms.Control;
 using Form = System.Windows.Forms.Form;
 using ReportOptions = Reporting.ReportOptions;
+using static App.Tests.CommandHarness;
 
 namespace App.Tests;
 
-// Cable lengths (cable-length) through its Execute on a stand-in document: a timer drives the dialog
-// (sets its boxes, types the report's path, presses a button) and closes every other window (the
-// warnings, the message, whose text the stand-in writes to the console); then the rules the lengths
-// rest on.
+// Cable lengths (cable-length) through its Execute on a stand-in document, its dialog (which takes
+// the report's path itself) driven by CommandHarness; then the rules the lengths rest on.
 public class CableLengthCommandTests
 {
     private static readonly Definition Cable = new Definition(StringTable.CableParameterName());
@@ -37,66 +35,38 @@ public class CableLengthCommandTests
         return doc.Add(element);
     }
 
-    /// <summary>Runs the command; the dialog gets onDialog (which may press a button); returns the result, the console and the report.</summary>
-    private static (Result Result, string Messages, string Report) Run(Document doc, Action<Form, string> onDialog, params long[] selected)
-    {
-        var uiApp = new UIApplication(new Autodesk.Revit.ApplicationServices.Application("test")) { ActiveUIDocument = new UIDocument(doc) };
-        uiApp.ActiveUIDocument.Selection.SetElementIds(selected.Select(id => new ElementId(id)).ToList());
-        string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".html");
-        int ticks = 0;
-        using var timer = new System.Windows.Forms.Timer { Interval = 50 };
-        timer.Tick += (_, _) =>
-        {
-            Form form = Application.OpenForms.Count > 0 ? Application.OpenForms[Application.OpenForms.Count - 1] : null;
-            if (form == null) return;
-            if (ticks++ > 200 || form.Text != UiTheme.AppTitle || !All(form).OfType<TreeView>().Any()) form.Close();
-            else onDialog(form, path);
-        };
-        timer.Start();
-        string message = "";
-        TextWriter console = Console.Out;
-        var output = new StringWriter();
-        Console.SetOut(output);
-        Result result;
-        try { result = new CableLengthCommand().Execute(new ExternalCommandData(uiApp), ref message, new ElementSet()); }
-        finally { Console.SetOut(console); }
-        string report = File.Exists(path) ? File.ReadAllText(path) : null;
-        File.Delete(path);
-        return (result, output.ToString(), report);
-    }
-
-    private static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
-
     private static TextBox Box(Form form, int index) => All(form).OfType<TextBox>().ElementAt(index);
 
-    private static void Confirm(Form form, string path, int unit, string factor)
+    /// <summary>Sets the unit, the factor and the report's path; gives OK.</summary>
+    private static IButtonControl Confirm(Form form, string path, int unit, string factor)
     {
         All(form).OfType<ComboBox>().Single().SelectedIndex = unit;
         Box(form, 0).Text = factor;
         Box(form, 1).Text = path;
-        // Pressed after the tick returns, so the timer goes on ticking under the warning box it may open.
-        form.BeginInvoke(new Action(((Button)form.AcceptButton).PerformClick));
+        return form.AcceptButton;
     }
 
     [Fact]
     public void Execute_SavesAndShowsEachLengthAndTheTotalInTheChosenUnitTimesTheFactor()
     {
-        var (result, messages, report) = Run(Model(), (form, path) => Confirm(form, path, 1, "1.5"));
+        var run = new CommandRun(Model());
+        run.Execute(new CableLengthCommand(), f => Confirm(f, run.ReportPath, 1, "1.5"));
 
-        Assert.Equal(Result.Succeeded, result);
+        Assert.Equal(Result.Succeeded, run.Result);
         string unit = StringTable.SecondaryUnit();
-        Assert.Contains($"1 Tray: 45.00 {unit}\n2 Conduit: 15.00 {unit}\nTotal of 2 elements: 60.00 {unit}\n1 without a length: Wire", messages);
-        Assert.Contains("<b>60.00</b>", report);
-        Assert.Contains(">45.00</td>", report);
+        Assert.Contains($"1 Tray: 45.00 {unit}\n2 Conduit: 15.00 {unit}\nTotal of 2 elements: 60.00 {unit}\n1 without a length: Wire", run.Messages);
+        Assert.Contains("<b>60.00</b>", run.Report);
+        Assert.Contains(">45.00</td>", run.Report);
     }
 
     [Fact]
     public void Execute_WithASelection_StartsWithOnlyTheSelectedElementsChecked()
     {
-        var (result, messages, _) = Run(Model(), (form, path) => Confirm(form, path, 0, "1"), 2);
+        var run = new CommandRun(Model(), 2);
+        run.Execute(new CableLengthCommand(), f => Confirm(f, run.ReportPath, 0, "1"));
 
-        Assert.Equal(Result.Succeeded, result);
-        Assert.Contains($"Total of 1 elements: 3.05 {StringTable.GetString278()}", messages);
+        Assert.Equal(Result.Succeeded, run.Result);
+        Assert.Contains($"Total of 1 elements: 3.05 {StringTable.GetString278()}", run.Messages);
     }
 
     [Fact]
@@ -106,12 +76,12 @@ public class CableLengthCommandTests
         Add(doc, "Tray", BuiltInCategory.OST_CableTray, new Parameter(new Definition(StringTable.CableParameterName().ToLowerInvariant()), StorageType.Double, 30.0));
         bool opened = false;
 
-        var (result, messages, report) = Run(doc, (form, _) => { opened = true; form.Close(); });
+        var run = new CommandRun(doc).Execute(new CableLengthCommand(), _ => { opened = true; return null; });
 
-        Assert.Equal(Result.Cancelled, result);
+        Assert.Equal(Result.Cancelled, run.Result);
         Assert.False(opened);
-        Assert.Contains("No element of the model carries the cable length parameter", messages);
-        Assert.Null(report);
+        Assert.Contains("No element of the model carries the cable length parameter", run.Messages);
+        Assert.Null(run.Report);
     }
 
     [Theory]
@@ -119,21 +89,22 @@ public class CableLengthCommandTests
     [InlineData("2", false)]
     public void Dialog_RefusesABadFactorOrNoCheckedElementAndStaysOpen(string factor, bool checkAll)
     {
-        bool tried = false, stayed = false;
+        bool stayed = false;
+        var run = new CommandRun(Model());
 
-        var (result, _, report) = Run(Model(), (form, path) =>
-        {
-            if (tried) { stayed = true; form.Close(); return; }
-            tried = true;
-            if (!checkAll)
-                foreach (TreeNode node in All(form).OfType<TreeView>().Single().Nodes.Cast<TreeNode>().SelectMany(n => n.Nodes.Cast<TreeNode>()))
-                    node.Checked = false;
-            Confirm(form, path, 0, factor);
-        });
+        run.Execute(new CableLengthCommand(),
+            f =>
+            {
+                if (!checkAll)
+                    foreach (TreeNode node in All(f).OfType<TreeView>().Single().Nodes.Cast<TreeNode>().SelectMany(n => n.Nodes.Cast<TreeNode>()))
+                        node.Checked = false;
+                return Confirm(f, run.ReportPath, 0, factor);
+            },
+            _ => { stayed = true; return null; });
 
         Assert.True(stayed);
-        Assert.Equal(Result.Cancelled, result);
-        Assert.Null(report);
+        Assert.Equal(Result.Cancelled, run.Result);
+        Assert.Null(run.Report);
     }
 
     [Fact]

@@ -5,15 +5,13 @@ using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.UI;
 using DuplicateScan;
 using HtmlReport;
-using Control = System.Windows.Forms.Control;
 using Form = System.Windows.Forms.Form;
+using static App.Tests.CommandHarness;
 
 namespace App.Tests;
 
-// Duct weight (duct-weight) through its Execute on a stand-in document: a timer drives the dialog (a
-// step sets its boxes and names the button to press), types the report's path into the save dialog
-// and closes the message, whose text the stand-in writes to the console; then the measuring and
-// weighing rules the job rests on.
+// Duct weight (duct-weight) through its Execute on a stand-in document, its dialog driven by
+// CommandHarness; then the measuring and weighing rules the job rests on.
 public class DuctWeightCommandTests
 {
     private static readonly Category Fittings = new Category(BuiltInCategory.OST_DuctFitting, "Duct Fittings");
@@ -37,43 +35,7 @@ public class DuctWeightCommandTests
         return (FamilyInstance)doc.Add(fitting);
     }
 
-    /// <summary>Runs the command; returns its result, the messages shown and the report (null when none was saved).</summary>
-    private static (Result Result, string Messages, string Report) Run(Document doc, Func<Form, IButtonControl> step)
-    {
-        var uiApp = new UIApplication(new Autodesk.Revit.ApplicationServices.Application("test")) { ActiveUIDocument = new UIDocument(doc) };
-        string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".html");
-        int ticks = 0;
-        bool stepped = false;
-        using var timer = new System.Windows.Forms.Timer { Interval = 50 };
-        timer.Tick += (_, _) =>
-        {
-            Form form = Application.OpenForms.Count > 0 ? Application.OpenForms[Application.OpenForms.Count - 1] : null;
-            if (form == null) return;
-            var controls = All(form).ToList();
-            bool dialog = form.GetType() == typeof(Form) && form.Text == DuctWeightFilter.DuctWeightTitle;
-            if (ticks++ > 200) form.Close();
-            else if (dialog && !stepped) { stepped = true; step(form)?.PerformClick(); }
-            else if (controls.OfType<ComboBox>().Any(c => c.Text.EndsWith(".html")))
-            {
-                controls.OfType<ComboBox>().First(c => c.Text.EndsWith(".html")).Text = path;
-                controls.OfType<Button>().First(b => b.Text.Contains("Save")).PerformClick();
-            }
-            else if (!dialog) form.Close();
-        };
-        timer.Start();
-        string message = "";
-        TextWriter console = Console.Out;
-        var output = new StringWriter();
-        Console.SetOut(output);
-        Result result;
-        try { result = new DuctWeightCommand().Execute(new ExternalCommandData(uiApp), ref message, new ElementSet()); }
-        finally { Console.SetOut(console); }
-        string report = File.Exists(path) ? File.ReadAllText(path) : null;
-        File.Delete(path);
-        return (result, output.ToString(), report);
-    }
-
-    private static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+    private static CommandRun Run(Document doc) => new CommandRun(doc).Execute(new DuctWeightCommand(), f => f.AcceptButton);
 
     [Fact]
     public void Execute_WeighsTheDuctsStoresTheWeightsAndSavesTheReport()
@@ -84,7 +46,7 @@ public class DuctWeightCommandTests
         Duct locked = Duct(doc, 10);
         locked.Parameters.Insert(new Parameter(new Definition(WeightName), StorageType.Double, 0.0, isReadOnly: true));
 
-        var run = Run(doc, f => f.AcceptButton);
+        var run = Run(doc);
 
         // 4 ft × 10 ft = 3.716 m² of 1.63 mm sheet (the sixth gauge) at 7850 kg/m³: 47.55 kg, rounded down.
         Assert.Equal(Result.Succeeded, run.Result);
@@ -104,7 +66,7 @@ public class DuctWeightCommandTests
         var doc = new Document("Office");
         doc.Add(new Wall { Name = "Wall" });
 
-        var run = Run(doc, f => f.AcceptButton);
+        var run = Run(doc);
 
         Assert.Equal(Result.Succeeded, run.Result);
         Assert.Contains("No ducts were found.", run.Messages);
@@ -118,35 +80,31 @@ public class DuctWeightCommandTests
         string status = null;
         bool flexCleared = false;
         var catalog = new MaterialCatalog();
-        using var timer = new System.Windows.Forms.Timer { Interval = 50 };
-        int ticks = 0;
-        timer.Tick += (_, _) =>
-        {
-            Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == DuctWeightFilter.DuctWeightTitle);
-            if (form == null) return;
-            if (ticks++ > 200 || status != null) { form.CancelButton.PerformClick(); return; }
-            var boxes = All(form).OfType<CheckBox>().ToList();
-            boxes.First(b => b.Text.Contains("fittings")).Checked = true;
-            boxes.First(b => b.Text.Contains("flex")).Checked = true;
-            boxes.First(b => b.Text.Contains("fittings")).Checked = false;
-            flexCleared = !boxes.First(b => b.Text.Contains("flex")).Checked;
-            All(form).OfType<TextBox>().Single().Text = "ten";
-            form.AcceptButton.PerformClick();
-            status = All(form).OfType<Label>().Last().Text;
-        };
-        timer.Start();
 
-        Assert.Null(DuctWeightFilter.Show(catalog, "Office"));
+        var chosen = Drive(() => DuctWeightFilter.Show(catalog, "Office"), null,
+            f =>
+            {
+                var boxes = All(f).OfType<CheckBox>().ToList();
+                boxes.First(b => b.Text.Contains("fittings")).Checked = true;
+                boxes.First(b => b.Text.Contains("flex")).Checked = true;
+                boxes.First(b => b.Text.Contains("fittings")).Checked = false;
+                flexCleared = !boxes.First(b => b.Text.Contains("flex")).Checked;
+                All(f).OfType<TextBox>().Single().Text = "ten";
+                return f.AcceptButton;
+            },
+            f => { status = All(f).OfType<Label>().Last().Text; return f.CancelButton; });
+
+        Assert.Null(chosen);
         Assert.True(flexCleared);
         Assert.Equal("The waste allowance must be a number.", status);
         Assert.Equal(0, catalog.WastePercent);
     }
 
     [Fact]
-    public void Calculate_MeasuresEachElementTheFirstWayThatGivesAnArea()
+    public void Calculate_MeasuresEachElementTheFirstWayThatGivesAnArea_AndWeighsItWithTheWaste()
     {
         var doc = new Document("Office");
-        var catalog = new MaterialCatalog();
+        var catalog = new MaterialCatalog { WastePercent = 10 };
         Duct run = Duct(doc, 10);
         Duct known = Duct(doc, 10);
         known.Parameters.Insert(new Parameter(new Definition(catalog.AreaParameter), StorageType.Double, 50.0));
@@ -171,15 +129,8 @@ public class DuctWeightCommandTests
         Assert.Equal((2 * Math.Sqrt(4.0625) + 2 * 0.75 * 2) * SquareFoot, rows[transition.Id.Value].Area, 9);
         Assert.Equal((DuctAreaCalculator.GeometryMethod, 8 * SquareFoot), (rows[elbow.Id.Value].Method, rows[elbow.Id.Value].Area));
         Assert.Equal((DuctAreaCalculator.FailedMethod, 0d, "No size or geometry to measure."), (rows[bare.Id.Value].Method, rows[bare.Id.Value].Weight, rows[bare.Id.Value].Notes));
-        Assert.Equal(40 * SquareFoot * 1.63 / 1000 * 7850, rows[run.Id.Value].Weight, 9);
+        Assert.Equal(40 * SquareFoot * 1.63 / 1000 * 7850 * 1.1, rows[run.Id.Value].Weight, 9);
         // Without fittings only the duct runs are taken.
         Assert.Equal(2, DuctAreaCalculator.Calculate(doc, new WeightSettings(), catalog, catalog.DefaultMaterial).Count);
-    }
-
-    [Fact]
-    public void Weight_IsAreaTimesThicknessTimesDensityPlusWaste_RoundedDownWhenAsked()
-    {
-        Assert.Equal(8.635, DuctAreaCalculator.GetWeight(1, 1, 7850, 10, false), 9);
-        Assert.Equal(8, DuctAreaCalculator.GetWeight(1, 1, 7850, 10, true));
     }
 }

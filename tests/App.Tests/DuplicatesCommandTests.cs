@@ -1,4 +1,3 @@
-using System.Reflection;
 using System.Windows.Forms;
 using View = Autodesk.Revit.DB.View;
 using AlriLin.Revit.Duplicates;
@@ -6,6 +5,7 @@ using App.Strings;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using DuplicateScan;
+using static App.Tests.CommandHarness;
 
 namespace App.Tests;
 
@@ -21,47 +21,9 @@ public class DuplicatesCommandTests
         return doc.Add(wall);
     }
 
-    private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
-
-    /// <summary>
-    /// Runs Execute with the forms driven by a timer: the command's dialog gets the delete option
-    /// ticked and OK, the save dialog gets <paramref name="reportPath"/>, message boxes are closed.
-    /// Whatever is still open after 15 s is closed, so the test cannot hang.
-    /// </summary>
-    private static (Result Result, List<string> Messages) Run(Document doc, string reportPath)
-    {
-        var messages = new List<string>();
-        var started = DateTime.Now;
-        using var timer = new System.Windows.Forms.Timer { Interval = 100 };
-        timer.Tick += (_, _) =>
-        {
-            foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
-            {
-                if (DateTime.Now - started > TimeSpan.FromSeconds(15)) form.Close();
-                else if (form.GetType() == typeof(Form) && form.Text == DuplicateElementsFilter.DuplicateElementsTitle)
-                {
-                    All(form).OfType<CheckBox>().Last().Checked = true;
-                    form.AcceptButton.PerformClick();
-                }
-                else if (form.GetType().Name == "DialogForm")   // Mono's save dialog
-                {
-                    All(form).OfType<ComboBox>().First(c => c.Text.EndsWith(".html")).Text = reportPath;
-                    form.AcceptButton.PerformClick();
-                }
-                else
-                {
-                    // Mono's message box draws its text, which it keeps in this field.
-                    messages.Add(form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form) as string ?? form.Text);
-                    form.Close();
-                }
-            }
-        };
-        timer.Start();
-        string message = "";
-        var app = new UIApplication(new Autodesk.Revit.ApplicationServices.Application("test")) { ActiveUIDocument = new UIDocument(doc) };
-        Result result = new DuplicatesCommand().Execute(new ExternalCommandData(app), ref message, new ElementSet());
-        return (result, messages);
-    }
+    /// <summary>Runs Execute; the command's dialog gets the delete option ticked and OK.</summary>
+    private static CommandRun Run(Document doc) =>
+        new CommandRun(doc).Execute(new DuplicatesCommand(), f => { All(f).OfType<CheckBox>().Last().Checked = true; return f.AcceptButton; });
 
     [Fact]
     public void Execute_DeletesTheSecondWallAndSavesTheReport()
@@ -70,19 +32,16 @@ public class DuplicatesCommandTests
         Wall(doc, 10);
         var twin = Wall(doc, 10.01);   // 3 mm away
         Wall(doc, 20);
-        string path = Path.Combine(Path.GetTempPath(), "duplicates-" + Guid.NewGuid() + ".html");
 
-        var (result, messages) = Run(doc, path);
+        var run = Run(doc);
 
-        Assert.Equal(Result.Succeeded, result);
+        Assert.Equal(Result.Succeeded, run.Result);
         Assert.False(twin.IsValidObject);
         Assert.Equal(2, new FilteredElementCollector(doc).Count());
         Assert.Contains("deleted Wall 2", Assert.Single(doc.Changes));
-        string report = File.ReadAllText(path);
-        File.Delete(path);
-        Assert.Contains("id-keep", report);
-        Assert.Contains("id-go", report);
-        Assert.Contains("1 deleted", Assert.Single(messages));
+        Assert.Contains("id-keep", run.Report);
+        Assert.Contains("id-go", run.Report);
+        Assert.Contains("1 deleted", run.Messages);
     }
 
     [Fact]
@@ -92,11 +51,11 @@ public class DuplicatesCommandTests
         Wall(doc, 10);
         Wall(doc, 10.02);   // 6 mm away: outside the 5 mm tolerance
 
-        var (result, messages) = Run(doc, "unused.html");
+        var run = Run(doc);
 
-        Assert.Equal(Result.Succeeded, result);
+        Assert.Equal(Result.Succeeded, run.Result);
         Assert.Empty(doc.Changes);
-        Assert.Contains("No duplicate", Assert.Single(messages));
+        Assert.Contains("No duplicate", run.Messages);
     }
 
     [Fact]
@@ -158,5 +117,28 @@ public class DuplicatesCommandTests
         Assert.Single(DuplicateFinder.FindDuplicates(doc, new DuplicateFinder.ScanOptions { ResultMode = HostTypes.GroupingMode.ByType }));
         Assert.Single(DuplicateFinder.FindDuplicates(doc, new DuplicateFinder.ScanOptions { UseActiveView = true }));
         Assert.Equal(2, DuplicateFinder.FindDuplicates(doc, new DuplicateFinder.ScanOptions { UseActiveView = true, IncludeHidden = true }).Count);
+    }
+
+    [Fact]
+    public void CategoryNames_KeepOnlyModelElementsThatTakeParameters()
+    {
+        var doc = new Document("model");
+        Element Add(Element e, Category category)
+        {
+            e.Category = category;
+            e.Location = new LocationPoint(XYZ.Zero);
+            return doc.Add(e);
+        }
+        var conduits = new Category(BuiltInCategory.OST_Conduit, "Conduits") { AllowsBoundParameters = true };
+        var lines = new Category(BuiltInCategory.OST_Lines, "Lines") { AllowsBoundParameters = false };
+        var tags = new Category(BuiltInCategory.OST_TextNotes, "Text Notes", CategoryType.Annotation) { AllowsBoundParameters = true };
+        var view = (View)doc.Add(new View { Name = "Plan" });
+        Add(new Element(), conduits);
+        Add(new Element(), lines);
+        Add(new Element(), tags);
+        Add(new Element(), conduits).OwnerViewId = view.Id;
+        Add(new ElementType(), conduits);
+
+        Assert.Equal(new[] { "Conduits" }, DuplicateFinder.GetCategoryNames(doc));
     }
 }

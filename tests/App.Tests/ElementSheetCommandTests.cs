@@ -4,16 +4,14 @@ using AlriLin.Revit.Views;
 using App.Speech;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Control = System.Windows.Forms.Control;
 using Form = System.Windows.Forms.Form;
 using View = Autodesk.Revit.DB.View;
+using static App.Tests.CommandHarness;
 
 namespace App.Tests;
 
-// On which sheet (element-sheets) run through its Execute on a stand-in document: a timer drives the
-// sheet dialog (a step sets its boxes and names the button to press), types the report's path into the
-// save dialog and closes the message; the messages' texts are read from the console, where the
-// stand-in writes them.
+// On which sheet (element-sheets) run through its Execute on a stand-in document, its sheet dialog
+// driven by CommandHarness; then the scan rules it rests on.
 public class ElementSheetCommandTests
 {
     private sealed class Model
@@ -50,43 +48,7 @@ public class ElementSheetCommandTests
         doc.Add(new Viewport { ViewId = view.Id, SheetId = sheet.Id });
     }
 
-    /// <summary>Runs the command on the picked ids; returns its result, the messages shown, and the report (null when none was saved).</summary>
-    private static (Result Result, string Messages, string Report) Run(Document doc, long[] pick, params Func<Form, IButtonControl>[] steps)
-    {
-        var uiApp = new UIApplication(new Autodesk.Revit.ApplicationServices.Application("test")) { ActiveUIDocument = new UIDocument(doc) };
-        uiApp.ActiveUIDocument.Selection.SetElementIds(pick.Select(id => new ElementId(id)).ToList());
-        string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".html");
-        int step = 0, ticks = 0;
-        using var timer = new System.Windows.Forms.Timer { Interval = 50 };
-        timer.Tick += (_, _) =>
-        {
-            Form form = Application.OpenForms.Count > 0 ? Application.OpenForms[Application.OpenForms.Count - 1] : null;
-            if (form == null) return;
-            var controls = All(form).ToList();
-            bool dialog = controls.OfType<CheckedListBox>().Any();
-            if (ticks++ > 200) form.Close();
-            else if (dialog && step < steps.Length) steps[step++](form).PerformClick();
-            else if (controls.OfType<ComboBox>().Any())
-            {
-                controls.OfType<ComboBox>().First(c => c.Text.EndsWith(".html")).Text = path;
-                controls.OfType<Button>().First(b => b.Text.Contains("Save")).PerformClick();
-            }
-            else if (!dialog) form.Close();
-        };
-        timer.Start();
-        string message = "";
-        TextWriter console = Console.Out;
-        var output = new StringWriter();
-        Console.SetOut(output);
-        Result result;
-        try { result = new ElementSheetCommand().Execute(new ExternalCommandData(uiApp), ref message, new ElementSet()); }
-        finally { Console.SetOut(console); }
-        string report = File.Exists(path) ? File.ReadAllText(path) : null;
-        File.Delete(path);
-        return (result, output.ToString(), report);
-    }
-
-    private static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+    private static CommandRun Run(Document doc, long[] pick, params Func<Form, IButtonControl>[] steps) => new CommandRun(doc, pick).Execute(new ElementSheetCommand(), steps);
 
     private static CheckBox Box(Form form, string startsWith) => All(form).OfType<CheckBox>().First(b => b.Text.StartsWith(startsWith));
 

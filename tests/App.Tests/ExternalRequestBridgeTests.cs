@@ -25,7 +25,7 @@ public class ExternalRequestBridgeTests
         doc.Add(new FamilyInstance { Id = new ElementId(2), Name = "Desk", Category = Furniture, Location = new LocationPoint(new XYZ(5, 5, 0)), BoundingBox = Box(4, 4, 0, 6, 6, 1) });
         doc.Add(new Wall { Id = new ElementId(3), Name = "Near", Category = Walls, BoundingBox = Box(12, 0, 0, 13, 10, 3) });
         doc.Add(new Wall { Id = new ElementId(4), Name = "Far", Category = Walls, BoundingBox = Box(100, 0, 0, 101, 10, 3) });
-        return new UIApplication(new Autodesk.Revit.ApplicationServices.Application("test")) { ActiveUIDocument = new UIDocument(doc) };
+        return CommandHarness.Host(doc);
     }
 
     private static BoundingBoxXYZ Box(double x0, double y0, double z0, double x1, double y1, double z1) =>

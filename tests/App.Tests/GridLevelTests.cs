@@ -50,46 +50,22 @@ public class GridLevelTests
         return options;
     }
 
-    private static Result Run(Document doc, ref string message)
-    {
-        var app = new UIApplication(new Autodesk.Revit.ApplicationServices.Application("test")) { ActiveUIDocument = new UIDocument(doc) };
-        return new GridLevelCommand().Execute(new ExternalCommandData(app), ref message, new ElementSet());
-    }
+    private static CommandRun Run(Document doc, params Func<Form, IButtonControl>[] steps) => new CommandRun(doc).Execute(new GridLevelCommand(), steps);
 
     [Fact]
     public void Execute_BringsTheCheckedRowsInLineAndSavesTheReport()
     {
         var doc = Model(loaded: true);
-        var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".html");
-        var deadline = DateTime.UtcNow.AddSeconds(30);
-        // The dialog is confirmed as it opens (every row checked); the save dialog gets the path.
-        var timer = new System.Windows.Forms.Timer { Interval = 200 };
-        timer.Tick += (_, _) =>
-        {
-            var form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
-            if (form == null) return;
-            if (DateTime.UtcNow > deadline) form.Close();
-            else if (form.Text == ItemFormatter.DisplayTitle) form.AcceptButton.PerformClick();
-            else if (Controls(form).OfType<ComboBox>().FirstOrDefault(c => c.Text == "Host.html") is { } name)
-            {
-                name.Text = path;
-                Controls(form).OfType<Button>().First(b => b.Text == "Save").PerformClick();
-            }
-        };
-        timer.Start();
-        string message = "";
-        Result result;
-        try { result = Run(doc, ref message); }
-        finally { timer.Stop(); }
+        // The dialog is confirmed as it opens (every row checked).
+        var run = Run(doc, form => form.AcceptButton);
 
-        Assert.Equal(Result.Succeeded, result);
+        Assert.Equal(Result.Succeeded, run.Result);
         Assert.Equal(12.5, Named<Level>(doc, "Level 2").Elevation, 9);
         Assert.Equal(31, ((LocationCurve)Named<Grid>(doc, "B").Location).Curve.GetEndPoint(0).X, 9);
         Assert.Equal(40, ((LocationCurve)Named<Grid>(doc, "C").Location).Curve.GetEndPoint(0).X, 9);
         Assert.Equal(0.5, Named<FamilyInstance>(doc, "Desk").get_Parameter(Offset).AsDouble(), 9);
         Assert.Equal(3, doc.Changes.Count);
-        var report = File.ReadAllText(path);
-        File.Delete(path);
+        string report = run.Report;
         var statuses = global::Reporting.HtmlReportWriter.Statuses;
         Assert.Contains($">{statuses[1]}</span></td><td>Grid</td><td class=\"td-name\">B<", report);
         Assert.Contains($">{statuses[3]}</span></td><td>Grid</td><td class=\"td-name\">C<", report);
@@ -98,15 +74,12 @@ public class GridLevelTests
         Assert.Contains($">{statuses[1]}</span></td><td>Element</td><td class=\"td-name\">Desk<", report);
     }
 
-    private static IEnumerable<Control> Controls(Control parent) =>
-        parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
-
     [Fact]
     public void Execute_WithNoLoadedLink_FailsWithTheMessage()
     {
-        string message = "";
-        Assert.Equal(Result.Failed, Run(Model(loaded: false), ref message));
-        Assert.Equal(App.Strings.StringTable.NoLoadedLinksMessage(), message);
+        var run = Run(Model(loaded: false));
+        Assert.Equal(Result.Failed, run.Result);
+        Assert.Equal(App.Strings.StringTable.NoLoadedLinksMessage(), run.Message);
     }
 
     [Fact]

@@ -5,6 +5,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using DuplicateScan;
 using Embedded;
+using static App.Tests.CommandHarness;
 
 namespace App.Tests;
 
@@ -41,45 +42,26 @@ public class LevelChangeTests
 
     private static double Z(Element e) => ((LocationPoint)e.Location).Point.Z;
 
-    /// <summary>Each tick handles the newest form: a yes/no box gets its Yes, the level dialog onDialog, any other (the save dialog) is closed.</summary>
-    private static System.Windows.Forms.Timer Drive(Action<Form> onDialog)
-    {
-        int ticks = 0;
-        var timer = new System.Windows.Forms.Timer { Interval = 150 };
-        timer.Tick += (_, _) =>
-        {
-            // The progress window has no buttons and is left alone.
-            Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => All(f).OfType<Button>().Any());
-            if (form == null) return;
-            Button yes = All(form).OfType<Button>().FirstOrDefault(b => b.DialogResult == DialogResult.Yes);
-            if (++ticks > 40) form.Close();
-            else if (yes != null) yes.PerformClick();
-            else if (form.Text == SafeLevelChange.DialogTitle) onDialog(form);
-            else form.Close();
-        };
-        timer.Start();
-        return timer;
-    }
-
-    private static IEnumerable<Control> All(Control root) => root.Controls.Cast<Control>().SelectMany(c => All(c).Prepend(c));
-
     [Fact]
-    public void Execute_MovesTheLevelsElementsToTheTargetWhereTheyStand()
+    public void Execute_MovesTheLevelsElementsToTheTargetWhereTheyStand_AndReportsMovedAndSkipped()
     {
         (Document doc, Level low, Level high) = TwoLevels();
         Element wall = Wall(doc, low, 3);
-        var uiApp = new UIApplication(new Autodesk.Revit.ApplicationServices.Application("test")) { ActiveUIDocument = new UIDocument(doc) };
-        string message = "";
+        Element skipped = doc.Add(new Wall { Category = Walls, LevelId = low.Id });
 
-        // The dialog opens on L1 → L2 with "confirm first": OK, then Yes to the preview, then the save dialog is cancelled.
-        using var timer = Drive(form => form.AcceptButton.PerformClick());
-        Result result = new LevelChangeCommand().Execute(new ExternalCommandData(uiApp), ref message, new ElementSet());
+        // The dialog opens on L1 → L2 with "confirm first": OK, then Yes to the preview, then the report is saved.
+        var run = new CommandRun(doc).Execute(new LevelChangeCommand(), form => form.AcceptButton);
 
-        Assert.Equal(Result.Succeeded, result);
+        Assert.Equal(Result.Succeeded, run.Result);
         Assert.Equal(high.Id, wall.LevelId);
         Assert.Equal(high.Id, wall.get_Parameter(BuiltInParameter.WALL_BASE_CONSTRAINT).AsElementId());
         Assert.Equal(-7, wall.get_Parameter(BuiltInParameter.WALL_BASE_OFFSET).AsDouble(), 9);
         Assert.Equal(3, Z(wall), 9);
+        Assert.Contains($"copyAll('{wall.Id.Value}',1)", run.Report);
+        Assert.Contains($"copyAll('{skipped.Id.Value}',1)", run.Report);
+        Assert.Contains(">" + LevelCopyHelpers.MovedStatus + "<", run.Report);
+        Assert.Contains(">" + LevelCopyHelpers.SkippedStatus + "<", run.Report);
+        Assert.Contains(StringTable.GetNoLevelParameterMessage(), run.Report);
     }
 
     [Fact]
@@ -88,15 +70,12 @@ public class LevelChangeTests
         (Document doc, Level low, Level high) = TwoLevels();
         var levels = new List<LevelInfo> { new LevelInfo(1, "L1", 0), new LevelInfo(2, "L2", 10) };
         string shown = null;
-        using var timer = Drive(form =>
-        {
-            if (shown != null) { form.Close(); return; }
-            All(form).OfType<ComboBox>().ToList().ForEach(combo => combo.SelectedIndex = 0);
-            form.AcceptButton.PerformClick();
-            shown = All(form).OfType<Label>().FirstOrDefault(label => label.Text == StringTable.GetString3978())?.Text;
-        });
 
-        Assert.Null(SafeLevelChange.Show(null, levels));
+        var choice = Drive(() => SafeLevelChange.Show(null, levels), null,
+            form => { All(form).OfType<ComboBox>().ToList().ForEach(combo => combo.SelectedIndex = 0); return form.AcceptButton; },
+            form => { shown = All(form).OfType<Label>().FirstOrDefault(label => label.Text == StringTable.GetString3978())?.Text; return null; });
+
+        Assert.Null(choice);
         Assert.Equal(StringTable.GetString3978(), shown);
     }
 
@@ -170,21 +149,5 @@ public class LevelChangeTests
         Assert.Equal(12, Z(upstairs), 9);
         Assert.Equal(low.Id, downstairs.LevelId);
         Assert.Equal(upstairs.Id.Value, Assert.Single(report.GetRows()).GetElementId());
-    }
-
-    [Fact]
-    public void ReportPage_ListsMovedAndSkippedElements()
-    {
-        (Document doc, Level low, Level high) = TwoLevels();
-        Element moved = Wall(doc, low, 0);
-        Element skipped = doc.Add(new Wall { Category = Walls, LevelId = low.Id });
-
-        string page = LevelChangeCommand.BuildPage("levels", "L1 to L2", Change(doc, low, high));
-
-        Assert.Contains($"copyAll('{moved.Id.Value}',1)", page);
-        Assert.Contains($"copyAll('{skipped.Id.Value}',1)", page);
-        Assert.Contains(">" + LevelCopyHelpers.MovedStatus + "<", page);
-        Assert.Contains(">" + LevelCopyHelpers.SkippedStatus + "<", page);
-        Assert.Contains(StringTable.GetNoLevelParameterMessage(), page);
     }
 }

@@ -1,7 +1,7 @@
-using System.Windows.Forms;
 using AlriLin.Licensing;
 using App.Text;
 using LicenseServer;
+using static App.Tests.CommandHarness;
 
 namespace App.Tests;
 
@@ -34,18 +34,12 @@ public class LicensingTests
         Directory.CreateDirectory(Path.GetDirectoryName(path));
         File.WriteAllText(path, "session");
 
-        // Presses the dialog's sign-out button once it is open; closes it on a later tick if that failed.
-        int ticks = 0;
-        using var timer = new System.Windows.Forms.Timer { Interval = 100 };
-        timer.Tick += (_, _) =>
-        {
-            var form = Application.OpenForms[Application.OpenForms.Count - 1];
-            if (ticks++ == 0) form.AcceptButton.PerformClick(); else form.Close();
-        };
-        timer.Start();
-        DialogHandlers.Show(new LicenseStatus(), new SavedLogin { Token = "session-token" });
+        // Presses the dialog's sign-out button once it is open; a dialog still open after that is noted and closed.
+        bool stayed = false;
+        Drive(() => { DialogHandlers.Show(new LicenseStatus(), new SavedLogin { Token = "session-token" }); return 0; }, null,
+            f => f.AcceptButton, _ => { stayed = true; return null; });
 
-        Assert.Equal(1, ticks);
+        Assert.False(stayed);
         Assert.False(File.Exists(path));
     }
 }

@@ -6,6 +6,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using DuplicateScan;
 using Embedded;
+using static App.Tests.CommandHarness;
 
 namespace App.Tests;
 
@@ -20,27 +21,7 @@ public class LinksCommandTests
         return doc;
     }
 
-    /// <summary>
-    /// Runs Execute while a timer drives the open window: the links dialog gets onDialog (true ends
-    /// it), every other window (save dialog, message) is closed; after 100 ticks all are closed.
-    /// </summary>
-    private static Result Run(Document doc, Func<Form, bool> onDialog)
-    {
-        int ticks = 0;
-        using var timer = new System.Windows.Forms.Timer { Interval = 100 };
-        timer.Tick += (_, _) =>
-        {
-            if (Application.OpenForms.Count == 0) return;
-            var form = Application.OpenForms[Application.OpenForms.Count - 1];
-            if (form.Text != FileListing.LinksLabel || ticks++ > 100 || onDialog(form)) form.Close();
-        };
-        timer.Start();
-        string message = "";
-        var data = new ExternalCommandData(new UIApplication(new Autodesk.Revit.ApplicationServices.Application("test")) { ActiveUIDocument = new UIDocument(doc) });
-        return new LinksCommand().Execute(data, ref message, new ElementSet());
-    }
-
-    private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+    private static Result Run(Document doc, params Func<Form, IButtonControl>[] steps) => new CommandRun(doc).Execute(new LinksCommand(), steps).Result;
 
     private static Button ButtonOf(Form form, string text) => All(form).OfType<Button>().Single(b => b.Text == text);
 
@@ -49,7 +30,7 @@ public class LinksCommandTests
     {
         Document doc = Model();
 
-        Result result = Run(doc, form => { form.AcceptButton.PerformClick(); return false; });
+        Result result = Run(doc, form => form.AcceptButton);
 
         Assert.Equal(Result.Succeeded, result);
         var type = (RevitLinkType)doc.GetElement(new ElementId(60));
@@ -64,14 +45,9 @@ public class LinksCommandTests
         Document doc = Model();
         string shown = null;
 
-        Result result = Run(doc, form =>
-        {
-            if (shown != null) return true;
-            ButtonOf(form, "UncheckAll").PerformClick();
-            form.AcceptButton.PerformClick();
-            shown = All(form).OfType<Label>().Select(l => l.Text).FirstOrDefault(t => t == StringTable.GetString3963());
-            return false;
-        });
+        Result result = Run(doc,
+            form => { ButtonOf(form, "UncheckAll").PerformClick(); return form.AcceptButton; },
+            form => { shown = All(form).OfType<Label>().Select(l => l.Text).FirstOrDefault(t => t == StringTable.GetString3963()); return null; });
 
         Assert.Equal(StringTable.GetString3963(), shown);
         Assert.Equal(Result.Cancelled, result);

@@ -35,49 +35,33 @@ public class ModelHealthTests
         return doc;
     }
 
-    /// <summary>Runs the command; once its form is open, act on it, then close it on the next tick.</summary>
-    private static Result Execute(Document doc, Action<HealthCheckForm> act, out string message, out ElementSet elements, out string status)
+    /// <summary>Runs the command: its form gets act and Run; the status it then shows is read and the form closed.</summary>
+    private static CommandRun Execute(Document doc, Action<HealthCheckForm> act, out string status)
     {
         string shown = null;
-        int ticks = 0;
-        using var timer = new System.Windows.Forms.Timer { Interval = 100 };
-        timer.Tick += (_, _) =>
-        {
-            var form = Application.OpenForms.OfType<HealthCheckForm>().FirstOrDefault();
-            if (form == null || ticks++ > 0)
-            {
-                form?.Close();
-                return;
-            }
-            act(form);
-            form.AcceptButton.PerformClick();
-            shown = Field<Label>(form, "_status").Text;
-        };
-        timer.Start();
-        var uiApp = new UIApplication(new Autodesk.Revit.ApplicationServices.Application("test")) { ActiveUIDocument = new UIDocument(doc) };
-        message = "";
-        elements = new ElementSet();
-        Result result = new ModelHealthCommand().Execute(new ExternalCommandData(uiApp), ref message, elements);
+        var run = new CommandRun(doc).Execute(new ModelHealthCommand(),
+            form => { act((HealthCheckForm)form); return form.AcceptButton; },
+            form => { shown = Field<Label>(form, "_status").Text; return null; });
         status = shown;
-        return result;
+        return run;
     }
 
     [Fact]
     public void Execute_ScoresTheModelAndSavesTheReportInTheFormsFolder()
     {
         string folder = Path.Combine(Path.GetTempPath(), "health-" + Guid.NewGuid().ToString("N"));
-        var result = Execute(Sample(), form =>
+        var run = Execute(Sample(), form =>
         {
             Field<TextBox>(form, "_folderPath").Text = folder;
             Field<TextBox>(form, "_text01").Text = "S-";
-        }, out string message, out ElementSet elements, out string status);
+        }, out string status);
 
         // Sheet prefix and project information fail, the unplaced plan and the open duct ends warn,
         // heavy families pass; the rest have nothing to check: (0 + 0 + 0.5 + 0.5 + 1) / 5.
-        Assert.Equal(Result.Succeeded, result);
-        Assert.StartsWith("Clinic: 40% over 5 checks, 2 failed, 2 warnings. Report saved: " + folder, message);
-        Assert.Equal(message, status);
-        Assert.Equal(new long[] { 20, 11, 30 }, elements.Select(e => e.Id.Value).ToArray());
+        Assert.Equal(Result.Succeeded, run.Result);
+        Assert.StartsWith("Clinic: 40% over 5 checks, 2 failed, 2 warnings. Report saved: " + folder, run.Message);
+        Assert.Equal(run.Message, status);
+        Assert.Equal(new long[] { 20, 11, 30 }, run.Elements.Select(e => e.Id.Value).ToArray());
         string report = File.ReadAllText(Directory.GetFiles(folder, "Clinic_health_*.html").Single());
         Assert.Contains("<h1>Clinic</h1>", report);
         Assert.Contains("copyAll('30')", report);
@@ -87,13 +71,13 @@ public class ModelHealthTests
     [Fact]
     public void Execute_WithEveryCheckSwitchedOff_SaysSoAndRunsNothing()
     {
-        var result = Execute(Sample(), form =>
+        var run = Execute(Sample(), form =>
         {
             foreach (var toggle in Field<Dictionary<string, CheckBox>>(form, "_parameterToggles").Values) toggle.Checked = false;
-        }, out string message, out _, out string status);
+        }, out string status);
 
-        Assert.Equal(Result.Cancelled, result);
-        Assert.Equal("", message);
+        Assert.Equal(Result.Cancelled, run.Result);
+        Assert.Equal("", run.Message);
         Assert.Equal("Every check is switched off: switch on at least one.", status);
     }
 

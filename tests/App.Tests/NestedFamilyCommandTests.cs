@@ -4,15 +4,13 @@ using App.Strings;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using DuplicateScan;
-using Control = System.Windows.Forms.Control;
 using Form = System.Windows.Forms.Form;
+using static App.Tests.CommandHarness;
 
 namespace App.Tests;
 
-// Nested families (nested-families) through its Execute on a stand-in document: a timer drives the
-// dialog (each step sets its boxes and names the button to press, or none), types the report's path
-// into the save dialog and closes the message, whose text the stand-in writes to the console; then the
-// tally and family list rules it rests on.
+// Nested families (nested-families) through its Execute on a stand-in document, its dialog driven
+// by CommandHarness; then the tally and family list rules it rests on.
 public class NestedFamilyCommandTests
 {
     private static readonly Category Furniture = new Category((BuiltInCategory)(-2000080), "Furniture");
@@ -43,42 +41,7 @@ public class NestedFamilyCommandTests
         return doc;
     }
 
-    /// <summary>Runs the command; returns its result, the messages shown and the report (null when none was saved).</summary>
-    private static (Result Result, string Messages, string Report) Run(Document doc, params Func<Form, IButtonControl>[] steps)
-    {
-        var uiApp = new UIApplication(new Autodesk.Revit.ApplicationServices.Application("test")) { ActiveUIDocument = new UIDocument(doc) };
-        string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".html");
-        int step = 0, ticks = 0;
-        using var timer = new System.Windows.Forms.Timer { Interval = 50 };
-        timer.Tick += (_, _) =>
-        {
-            Form form = Application.OpenForms.Count > 0 ? Application.OpenForms[Application.OpenForms.Count - 1] : null;
-            if (form == null) return;
-            var controls = All(form).ToList();
-            bool dialog = form.Text == NestedFamiliesFilter.NestedFamiliesTitle && controls.OfType<CheckedListBox>().Any();
-            if (ticks++ > 200) form.Close();
-            else if (dialog && step < steps.Length) steps[step++](form)?.PerformClick();
-            else if (controls.OfType<ComboBox>().Any(c => c.Text.EndsWith(".html")))
-            {
-                controls.OfType<ComboBox>().First(c => c.Text.EndsWith(".html")).Text = path;
-                controls.OfType<Button>().First(b => b.Text.Contains("Save")).PerformClick();
-            }
-            else if (!dialog) form.Close();
-        };
-        timer.Start();
-        string message = "";
-        TextWriter console = Console.Out;
-        var output = new StringWriter();
-        Console.SetOut(output);
-        Result result;
-        try { result = new NestedFamilyCommand().Execute(new ExternalCommandData(uiApp), ref message, new ElementSet()); }
-        finally { Console.SetOut(console); }
-        string report = File.Exists(path) ? File.ReadAllText(path) : null;
-        File.Delete(path);
-        return (result, output.ToString(), report);
-    }
-
-    private static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+    private static CommandRun Run(Document doc, params Func<Form, IButtonControl>[] steps) => new CommandRun(doc).Execute(new NestedFamilyCommand(), steps);
 
     private static CheckBox Box(Form form, string startsWith) => All(form).OfType<CheckBox>().First(b => b.Text.StartsWith(startsWith));
 

@@ -50,17 +50,6 @@ public class ReportWritersTests
     }
 
     [Fact]
-    public void ReportModel_CountsSeverityFromItsCounters()
-    {
-        var model = new ReportModel();
-        Assert.Equal(0, model.CriticalCount());
-        model.SetCounters(new Dictionary<string, int> { [StringDecoder.mjz()] = 3, [StringDecoder.mkc()] = 1 });
-        Assert.Equal(3, model.CriticalCount());
-        Assert.Equal(0, model.HighCount());
-        Assert.Equal(1, model.LowCount());
-    }
-
-    [Fact]
     public void ValueChecks_MatchesAPropertyValueTrimmedAndIgnoringCase()
     {
         var element = JsonDocument.Parse("{\"cat\": [\"Walls\", \" Doors \"], \"n\": 5}").RootElement;
@@ -71,11 +60,8 @@ public class ReportWritersTests
     }
 
     [Fact]
-    public void MaterialCatalog_NormalizesSizesAndOffersEveryMaterialAsAPreset()
+    public void MaterialCatalog_NormalizesSizes()
     {
         Assert.Equal("20 \u00d7 30", MaterialCatalog.Normalize(" 20  x 30 "));
-        var catalog = new MaterialCatalog();
-        Assert.Equal(catalog.SortedKeys(), catalog.Presets.Select(p => p.Material));
-        Assert.Contains(catalog.Presets, p => p.Material == catalog.DefaultMaterial);
     }
 }

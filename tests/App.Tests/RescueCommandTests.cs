@@ -1,4 +1,3 @@
-using System.Reflection;
 using System.Windows.Forms;
 using AlriLin.Revit.Connectors;
 using Autodesk.Revit.DB;
@@ -6,6 +5,7 @@ using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.UI;
 using DuplicateScan;
 using HostTypes;
+using static App.Tests.CommandHarness;
 
 namespace App.Tests;
 
@@ -25,48 +25,9 @@ public class RescueCommandTests
         return duct;
     }
 
-    private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
-
-    /// <summary>
-    /// Runs Execute on the picked ids with the forms driven by a timer: the command's dialog gets
-    /// <paramref name="setUp"/> and OK, the save dialog gets <paramref name="reportPath"/>, message
-    /// boxes are read and closed. Whatever is still open after 15 s is closed, so the test cannot hang.
-    /// </summary>
-    private static (Result Result, List<string> Messages) Run(Document doc, long[] picked, string reportPath, Action<Form> setUp = null)
-    {
-        var messages = new List<string>();
-        var started = DateTime.Now;
-        using var timer = new System.Windows.Forms.Timer { Interval = 100 };
-        timer.Tick += (_, _) =>
-        {
-            foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
-            {
-                if (DateTime.Now - started > TimeSpan.FromSeconds(15)) form.Close();
-                else if (form.GetType() == typeof(Form) && form.Text == ConnectorRescueFilter.ConnectorRescueTitle)
-                {
-                    setUp?.Invoke(form);
-                    form.AcceptButton.PerformClick();
-                }
-                else if (form.GetType().Name == "DialogForm")   // Mono's save dialog
-                {
-                    All(form).OfType<ComboBox>().First(c => c.Text.EndsWith(".html")).Text = reportPath;
-                    form.AcceptButton.PerformClick();
-                }
-                else
-                {
-                    // Mono's message box draws its text, which it keeps in this field.
-                    messages.Add(form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form) as string ?? form.Text);
-                    form.Close();
-                }
-            }
-        };
-        timer.Start();
-        string message = "";
-        var app = new UIApplication(new Autodesk.Revit.ApplicationServices.Application("test")) { ActiveUIDocument = new UIDocument(doc) };
-        app.ActiveUIDocument.Selection.SetElementIds(picked.Select(id => new ElementId(id)).ToList());
-        Result result = new RescueCommand().Execute(new ExternalCommandData(app), ref message, new ElementSet());
-        return (result, messages);
-    }
+    /// <summary>Runs Execute on the picked ids; the command's dialog gets setUp and OK.</summary>
+    private static CommandRun Run(Document doc, long[] picked, Action<Form> setUp = null) =>
+        new CommandRun(doc, picked).Execute(new RescueCommand(), f => { setUp?.Invoke(f); return f.AcceptButton; });
 
     [Fact]
     public void Execute_ReconnectsTheFacingDuctEndsAndSavesTheReport()
@@ -74,18 +35,15 @@ public class RescueCommandTests
         var doc = new Document("model");
         Duct first = (Duct)doc.Add(Duct(0, 20));
         Duct second = (Duct)doc.Add(Duct(20.01, 35));   // 3 mm gap
-        string path = Path.Combine(Path.GetTempPath(), "rescue-" + Guid.NewGuid() + ".html");
 
-        var (result, messages) = Run(doc, new[] { first.Id.Value, second.Id.Value }, path);
+        var run = Run(doc, new[] { first.Id.Value, second.Id.Value });
 
-        Assert.Equal(Result.Succeeded, result);
+        Assert.Equal(Result.Succeeded, run.Result);
         Assert.Equal("Connector Rescue: connected 1 connector 1 to 2 connector 0", Assert.Single(doc.Changes));
         Assert.Same(second.ConnectorManager.Connectors.First(), Assert.Single(first.ConnectorManager.Connectors.Last().AllRefs));
-        Assert.Contains("4 open connectors, 1 matching pairs: 1 reconnected.", Assert.Single(messages));
-        string report = File.ReadAllText(path);
-        File.Delete(path);
-        Assert.Contains(">Reconnected<", report);
-        Assert.Contains("Rectangular 304.8 x 304.8", report);
+        Assert.Contains("4 open connectors, 1 matching pairs: 1 reconnected.", run.Messages);
+        Assert.Contains(">Reconnected<", run.Report);
+        Assert.Contains("Rectangular 304.8 x 304.8", run.Report);
     }
 
     [Fact]
@@ -95,14 +53,11 @@ public class RescueCommandTests
         doc.Add(Duct(0, 20));
         doc.Add(Duct(20.01, 35));
 
-        string path = Path.Combine(Path.GetTempPath(), "rescue-" + Guid.NewGuid() + ".html");
+        var run = Run(doc, new long[] { 1, 2 }, form => All(form).OfType<RadioButton>().Last().Checked = true);
 
-        var (result, messages) = Run(doc, new long[] { 1, 2 }, path, form => All(form).OfType<RadioButton>().Last().Checked = true);
-
-        Assert.Equal(Result.Succeeded, result);
+        Assert.Equal(Result.Succeeded, run.Result);
         Assert.Empty(doc.Changes);
-        Assert.Contains("1 matching pairs: 0 reconnected", Assert.Single(messages));
-        File.Delete(path);
+        Assert.Contains("1 matching pairs: 0 reconnected", run.Messages);
     }
 
     [Fact]
@@ -115,33 +70,23 @@ public class RescueCommandTests
         doc.Add(first);
         doc.Add(second);
 
-        var (result, messages) = Run(doc, new[] { first.Id.Value }, "unused.html");
+        var run = Run(doc, new[] { first.Id.Value });
 
-        Assert.Equal(Result.Cancelled, result);
+        Assert.Equal(Result.Cancelled, run.Result);
         Assert.Empty(doc.Changes);
-        Assert.Equal("None of the picked elements has an open connector.", Assert.Single(messages));
+        Assert.Equal($"TaskDialog '{ConnectorRescueFilter.ConnectorRescueTitle}': None of the picked elements has an open connector.\n", run.Messages);
     }
 
     [Fact]
     public void Dialog_RefusesADistanceNotAboveZero_AndCancelGivesNull()
     {
         string status = null;
-        using var timer = new System.Windows.Forms.Timer { Interval = 100 };
-        timer.Tick += (_, _) =>
-        {
-            Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == ConnectorRescueFilter.ConnectorRescueTitle);
-            if (form == null) return;
-            if (status == null)
-            {
-                All(form).OfType<TextBox>().First(t => t.Text == "10").Text = "0";
-                form.AcceptButton.PerformClick();
-                status = All(form).OfType<Label>().Last().Text;
-            }
-            form.CancelButton.PerformClick();
-        };
-        timer.Start();
 
-        Assert.Null(ConnectorRescueFilter.Show(new RescueReport.RescueOptions()));
+        var options = Drive(() => ConnectorRescueFilter.Show(new RescueReport.RescueOptions()), null,
+            f => { All(f).OfType<TextBox>().First(t => t.Text == "10").Text = "0"; return f.AcceptButton; },
+            f => { status = All(f).OfType<Label>().Last().Text; return f.CancelButton; });
+
+        Assert.Null(options);
         Assert.Contains("above 0", status);
     }
 

@@ -5,6 +5,7 @@ using App.Strings;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.UI;
+using static App.Tests.CommandHarness;
 
 namespace App.Tests;
 
@@ -42,51 +43,23 @@ public class RoomFinderTests
 
     private static string Value(Document doc, long id, string key) => doc.GetElement(new ElementId(id)).LookupParameter(key).AsString();
 
-    private static T Find<T>(Control root) where T : Control =>
-        root as T ?? root.Controls.Cast<Control>().Select(Find<T>).FirstOrDefault(c => c != null);
-
-    /// <summary>
-    /// Runs the command on the document with every dialog it opens handled on a timer tick: the
-    /// room finder's dialog (the one with the category list) by the action given, any other (the
-    /// save dialog, the summary) closed. Gives up by closing whatever is open after 100 ticks.
-    /// </summary>
-    private static Result Run(Document doc, Action<Form> drive)
-    {
-        int ticks = 0;
-        using var timer = new System.Windows.Forms.Timer { Interval = 100 };
-        timer.Tick += (_, _) =>
-        {
-            if (Application.OpenForms.Count == 0) return;
-            var form = Application.OpenForms[Application.OpenForms.Count - 1];
-            if (ticks++ < 100 && Find<CheckedListBox>(form) != null) drive(form); else form.Close();
-        };
-        timer.Start();
-        var app = new UIApplication(new Autodesk.Revit.ApplicationServices.Application("test")) { ActiveUIDocument = new UIDocument(doc) };
-        string message = "";
-        return new RoomElementsCommand().Execute(new ExternalCommandData(app), ref message, new ElementSet());
-    }
+    private static CommandRun Run(Document doc, params Func<Form, IButtonControl>[] steps) => new CommandRun(doc).Execute(new RoomElementsCommand(), steps);
 
     [Fact]
     public void Execute_WritesEachElementsRoomAndReportsThoseInNone()
     {
         var doc = Model((30, 5, 5, 0), (31, 20, 10, 0), (32, 45, 40, 0));
 
-        var result = Run(doc, form => form.AcceptButton.PerformClick());
+        var run = Run(doc, form => form.AcceptButton);
 
-        Assert.Equal(Result.Succeeded, result);
+        Assert.Equal(Result.Succeeded, run.Result);
         Assert.Equal(("Office", "101"), (Value(doc, 30, StringTable.RoomNameKey()), Value(doc, 30, StringTable.RoomNumberKey())));
         Assert.Equal(("Meeting", "102"), (Value(doc, 31, StringTable.RoomNameKey()), Value(doc, 31, StringTable.RoomNumberKey())));
         Assert.Equal("", Value(doc, 32, StringTable.RoomNameKey()));
         Assert.Equal(4, doc.Changes.Count);
-
-        // The save dialog was closed unanswered; the run it would have saved is the last report.
-        string path = Path.GetTempFileName();
-        RevitHelpers.WriteRoomReport(path);
-        string report = File.ReadAllText(path);
-        File.Delete(path);
-        Assert.Contains("<td>32</td>", report);
-        Assert.Contains("(no room)", report);
-        Assert.Contains("Office", report);
+        Assert.Contains("<td>32</td>", run.Report);
+        Assert.Contains("(no room)", run.Report);
+        Assert.Contains("Office", run.Report);
     }
 
     [Fact]
@@ -95,19 +68,19 @@ public class RoomFinderTests
         var doc = Model((30, 5, 5, 0));
         string shown = null;
 
-        var result = Run(doc, form =>
-        {
-            var list = Find<CheckedListBox>(form);
-            for (int i = 0; i < list.Items.Count; i++) list.SetItemChecked(i, false);
-            form.AcceptButton.PerformClick();
-            shown = form.Visible ? Find<FlowLayoutPanel>(form).Controls.OfType<Label>().Last().Text : null;
-            form.CancelButton.PerformClick();
-        });
+        var run = Run(doc,
+            form =>
+            {
+                var list = All(form).OfType<CheckedListBox>().Single();
+                for (int i = 0; i < list.Items.Count; i++) list.SetItemChecked(i, false);
+                return form.AcceptButton;
+            },
+            form => { shown = All(form).OfType<FlowLayoutPanel>().First().Controls.OfType<Label>().Last().Text; return form.CancelButton; });
 
-        Assert.Equal(Result.Cancelled, result);
+        Assert.Equal(Result.Cancelled, run.Result);
         Assert.Equal(StringTable.GetNoItemsSelectedMessage(), shown);
         Assert.Empty(doc.Changes);
-        Assert.Equal(Result.Cancelled, Run(new Document("Empty"), form => form.Close()));
+        Assert.Equal(Result.Cancelled, Run(new Document("Empty")).Result);
     }
 
     [Fact]

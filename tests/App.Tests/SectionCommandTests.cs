@@ -1,15 +1,16 @@
 using System.Windows.Forms;
 using AlriLin.Revit.Sections;
+using App.Speech;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Control = System.Windows.Forms.Control;
 using Form = System.Windows.Forms.Form;
 using View = Autodesk.Revit.DB.View;
+using static App.Tests.CommandHarness;
 
 namespace App.Tests;
 
 // The section maker (section-maker) run through its Execute on a stand-in document, its dialog
-// driven by a timer: each tick fills the dialog's boxes and presses a button, or closes a message.
+// driven by CommandHarness.
 public class SectionCommandTests
 {
     private static Document Model(out ViewFamilyType type)
@@ -24,35 +25,10 @@ public class SectionCommandTests
     private static Element Linear(Document doc, XYZ start, XYZ end, BoundingBoxXYZ box) =>
         doc.Add(new Element { Location = new LocationCurve(Line.CreateBound(start, end)), BoundingBox = box });
 
-    /// <summary>Runs the command on the picked ids; each dialog step gets the open section dialog's boxes (name, depth) and returns the button to press.</summary>
-    private static (Result Result, int Messages) Run(Document doc, long[] pick, params Func<TextBox, TextBox, Func<Form, IButtonControl>>[] steps)
-    {
-        var uiApp = new UIApplication(new Autodesk.Revit.ApplicationServices.Application("test")) { ActiveUIDocument = new UIDocument(doc) };
-        uiApp.ActiveUIDocument.Selection.SetElementIds(pick.Select(id => new ElementId(id)).ToList());
-        int step = 0, messages = 0, ticks = 0;
-        using var timer = new System.Windows.Forms.Timer { Interval = 50 };
-        timer.Tick += (_, _) =>
-        {
-            Form form = Application.OpenForms.Count > 0 ? Application.OpenForms[Application.OpenForms.Count - 1] : null;
-            if (form == null) return;
-            var boxes = All(form).OfType<TextBox>().ToList();
-            if (ticks++ > 100) form.Close();
-            else if (boxes.Count == 2 && step < steps.Length) steps[step++](boxes[0], boxes[1])(form).PerformClick();
-            else if (boxes.Count == 0) { messages++; form.Close(); }
-        };
-        timer.Start();
-        string message = "";
-        Result result = new SectionCommand().Execute(new ExternalCommandData(uiApp), ref message, new ElementSet());
-        return (result, messages);
-    }
+    private static CommandRun Run(Document doc, long[] pick, params Func<Form, IButtonControl>[] steps) => new CommandRun(doc, pick).Execute(new SectionCommand(), steps);
 
-    private static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
-
-    private static Func<Form, IButtonControl> Fill(TextBox box, string text, Func<Form, IButtonControl> button)
-    {
-        box.Text = text;
-        return button;
-    }
+    /// <summary>The section dialog's boxes: the name, then the depth.</summary>
+    private static TextBox Box(Form form, int index) => All(form).OfType<TextBox>().ElementAt(index);
 
     [Fact]
     public void Execute_MakesOneSectionAlongEachPickedElement_NamedWithTheFirstFreeNumbers()
@@ -63,10 +39,10 @@ public class SectionCommandTests
 
         // The wall is picked twice and still gets one section; 1524 mm is 5 ft.
         var run = Run(doc, [wall.Id.Value, duct.Id.Value, wall.Id.Value],
-            (name, depth) => { name.Text = "Cut"; depth.Text = "1524"; return f => f.AcceptButton; });
+            f => { Box(f, 0).Text = "Cut"; Box(f, 1).Text = "1524"; return f.AcceptButton; });
 
         Assert.Equal(Result.Succeeded, run.Result);
-        Assert.Equal(1, run.Messages);
+        Assert.Contains("2 section(s) created: Cut 2, Cut 3", run.Messages);
         var sections = new FilteredElementCollector(doc).OfClass(typeof(ViewSection)).Cast<ViewSection>().ToList();
         Assert.Equal(new[] { "Cut 2", "Cut 3" }, sections.Select(s => s.Name));
         Assert.All(sections, s => Assert.Equal(type.Id, s.GetTypeId()));
@@ -87,7 +63,7 @@ public class SectionCommandTests
         Element riser = Linear(doc, new XYZ(2, 2, 0), new XYZ(2, 2, 12), new BoundingBoxXYZ { Min = new XYZ(1.9, 1.9, 0), Max = new XYZ(2.1, 2.1, 12) });
         Element grid = Linear(doc, new XYZ(0, 0, 0), new XYZ(0, 60, 0), null);
 
-        var run = Run(doc, [riser.Id.Value, grid.Id.Value, wall.Id.Value], (_, _) => f => f.AcceptButton);
+        var run = Run(doc, [riser.Id.Value, grid.Id.Value, wall.Id.Value], f => f.AcceptButton);
 
         Assert.Equal(Result.Succeeded, run.Result);
         Assert.Single(new FilteredElementCollector(doc).OfClass(typeof(ViewSection)));
@@ -101,7 +77,8 @@ public class SectionCommandTests
 
         var run = Run(doc, [desk.Id.Value]);
 
-        Assert.Equal((Result.Cancelled, 1), run);
+        Assert.Equal(Result.Cancelled, run.Result);
+        Assert.StartsWith($"TaskDialog '{SectionMakerDialog.SectionMakerCaption}': Pick", run.Messages);
         Assert.Empty(doc.Changes);
     }
 
@@ -111,12 +88,13 @@ public class SectionCommandTests
         Document doc = Model(out _);
         Element wall = Linear(doc, new XYZ(0, 0, 0), new XYZ(10, 0, 0), new BoundingBoxXYZ { Min = new XYZ(0, -0.5, 0), Max = new XYZ(10, 0.5, 10) });
         var run = Run(doc, [wall.Id.Value],
-            (_, depth) => Fill(depth, "0", f => f.AcceptButton),
-            (_, depth) => Fill(depth, "deep", f => f.AcceptButton),
-            (_, _) => f => f.CancelButton);
+            f => { Box(f, 1).Text = "0"; return f.AcceptButton; },
+            f => { Box(f, 1).Text = "deep"; return f.AcceptButton; },
+            f => f.CancelButton);
 
         // Had either depth been taken, the dialog would have closed and a section been made.
-        Assert.Equal((Result.Cancelled, 0), run);
+        Assert.Equal(Result.Cancelled, run.Result);
+        Assert.Empty(run.Messages);
         Assert.Empty(doc.Changes);
     }
 }

@@ -18,9 +18,9 @@ public class SpeechPartsTests
     }
 
     [Fact]
-    public void AudioFormat_TellsWavFromMp3ByTheirBytesAndFallsBackToWav()
+    public void AudioFormat_TellsMp3ByItsBytesAndFallsBackToWav()
     {
-        Assert.Equal(".wav", AudioFormat.DetectExtension(Wav(10, 0, 0), null));
+        // A WAV is told by its bytes in the speech tests.
         Assert.Equal(".mp3", AudioFormat.DetectExtension([0xFF, 0xFB, 0x90, 0x00], null));
         Assert.Equal(".wav", AudioFormat.DetectExtension([1, 2, 3, 4], null));
     }

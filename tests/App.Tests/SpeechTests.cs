@@ -1,27 +1,17 @@
 using System.Diagnostics;
 using System.Reflection;
-using AlriLin.Core;
 using AlriLin.Speech;
 using App.Speech;
 using App.Strings;
 using OrpheusService;
 using TranscriptionService;
+using static App.Tests.CommandHarness;
 
 namespace App.Tests;
 
 /// <summary>The assistant's speech: an utterance heard, an answer made into sound by each engine that runs here.</summary>
 public class SpeechTests
 {
-    /// <summary>Runs the test with the user's key set to the one given (none for empty), then puts the saved one back.</summary>
-    private static void WithKey(string key, Action test)
-    {
-        var store = new KeyStore();
-        string saved = store.Get();
-        store.Set(key);
-        try { test(); }
-        finally { store.Set(saved); }
-    }
-
     /// <summary>What the capture raises for the clip: its Message, or its Error prefixed "error: ".</summary>
     private static string Heard(byte[] pcm)
     {

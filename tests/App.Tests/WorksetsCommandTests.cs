@@ -5,6 +5,7 @@ using App.Speech;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using View = Autodesk.Revit.DB.View;
+using static App.Tests.CommandHarness;
 
 namespace App.Tests;
 
@@ -32,43 +33,14 @@ public class WorksetsCommandTests
         return doc;
     }
 
-    private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
-
-    /// <summary>
-    /// Runs Execute while a timer drives the windows: the worksets dialog (the one with mode
-    /// buttons) gets onDialog (true ends it), the save dialog gets savePath (or is closed), the
-    /// closing message is closed; after 100 ticks all are closed.
-    /// </summary>
-    private static (Result, string) Run(Document doc, Func<Form, bool> onDialog, string savePath = null)
-    {
-        int ticks = 0;
-        using var timer = new System.Windows.Forms.Timer { Interval = 100 };
-        timer.Tick += (_, _) =>
-        {
-            if (Application.OpenForms.Count == 0) return;
-            var form = Application.OpenForms[Application.OpenForms.Count - 1];
-            var fileName = All(form).OfType<ComboBox>().FirstOrDefault(c => c.Text.EndsWith(".html"));
-            if (fileName != null && savePath != null && ticks++ < 100)
-            {
-                fileName.Text = savePath;
-                form.AcceptButton.PerformClick();
-            }
-            else if (!All(form).OfType<RadioButton>().Any() || ticks++ > 100 || onDialog(form)) form.Close();
-        };
-        timer.Start();
-        string message = "";
-        var data = new ExternalCommandData(new UIApplication(new Autodesk.Revit.ApplicationServices.Application("test")) { ActiveUIDocument = new UIDocument(doc) });
-        Result result = new WorksetsCommand().Execute(data, ref message, new ElementSet());
-        return (result, message);
-    }
+    private static CommandRun Run(Document doc, params Func<Form, IButtonControl>[] steps) => new CommandRun(doc).Execute(new WorksetsCommand(), steps);
 
     [Fact]
     public void Execute_MovesTheChosenCategoryButItsPinnedWallAndSavesTheGroupingPage()
     {
         Document doc = Model();
-        string path = Path.Combine(Path.GetTempPath(), "w14-" + Guid.NewGuid().ToString("N") + ".html");
 
-        (Result result, string message) = Run(doc, form =>
+        var run = Run(doc, form =>
         {
             ComboBox[] combos = All(form).OfType<ComboBox>().ToArray();
             combos[0].SelectedItem = "MEP";
@@ -76,17 +48,14 @@ public class WorksetsCommandTests
             CheckBox[] checks = All(form).OfType<CheckBox>().ToArray();
             checks[1].Checked = true;
             checks[2].Checked = true;
-            form.AcceptButton.PerformClick();
-            return false;
-        }, path);
+            return form.AcceptButton;
+        });
 
-        Assert.Equal(Result.Succeeded, result);
-        Assert.StartsWith("2 element(s) moved to MEP, 0 refused.", message);
+        Assert.Equal(Result.Succeeded, run.Result);
+        Assert.StartsWith("2 element(s) moved to MEP, 0 refused.", run.Message);
         Assert.Equal(new[] { "Worksets: 10 'ELEM_PARTITION_PARAM': 2 -> 3", "Worksets: 11 'ELEM_PARTITION_PARAM': 2 -> 3" }, doc.Changes);
         Assert.Equal(2, doc.GetElement(new ElementId(12)).WorksetId.IntegerValue);
-        string page = File.ReadAllText(path);
-        File.Delete(path);
-        string json = page.Split(new[] { "id=\"group-data\">" }, StringSplitOptions.None)[1].Split(new[] { "</script>" }, StringSplitOptions.None)[0];
+        string json = run.Report.Split(new[] { "id=\"group-data\">" }, StringSplitOptions.None)[1].Split(new[] { "</script>" }, StringSplitOptions.None)[0];
         using JsonDocument data = JsonDocument.Parse(json);
         JsonElement root = data.RootElement;
         Assert.Equal(new[] { "Architecture:2", "MEP:2" }, root.GetProperty("worksets").EnumerateArray().Select(b => b.GetProperty("name").GetString() + ":" + b.GetProperty("n").GetInt32()));
@@ -102,10 +71,10 @@ public class WorksetsCommandTests
         Document doc = Model(workshared: false);
         bool shown = false;
 
-        (Result result, string message) = Run(doc, form => shown = true);
+        var run = Run(doc, form => { shown = true; return null; });
 
-        Assert.Equal(Result.Failed, result);
-        Assert.StartsWith("The model is not workshared", message);
+        Assert.Equal(Result.Failed, run.Result);
+        Assert.StartsWith("The model is not workshared", run.Message);
         Assert.False(shown);
         Assert.Empty(doc.Changes);
     }
@@ -116,17 +85,16 @@ public class WorksetsCommandTests
         Document doc = Model();
         string note = null;
 
-        (Result result, _) = Run(doc, form =>
-        {
-            if (note != null) return true;
-            All(form).OfType<RadioButton>().Single(r => r.Text == nameof(ViewProxies.FilterMode.Family)).Checked = true;
-            form.AcceptButton.PerformClick();
-            note = All(form).OfType<Label>().Select(l => l.Text).FirstOrDefault(t => t == "Enter the family name.");
-            return false;
-        });
+        var run = Run(doc,
+            form =>
+            {
+                All(form).OfType<RadioButton>().Single(r => r.Text == nameof(ViewProxies.FilterMode.Family)).Checked = true;
+                return form.AcceptButton;
+            },
+            form => { note = All(form).OfType<Label>().Select(l => l.Text).FirstOrDefault(t => t == "Enter the family name."); return null; });
 
         Assert.Equal("Enter the family name.", note);
-        Assert.Equal(Result.Cancelled, result);
+        Assert.Equal(Result.Cancelled, run.Result);
         Assert.Empty(doc.Changes);
     }
 
