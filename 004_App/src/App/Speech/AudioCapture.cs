@@ -354,7 +354,7 @@ internal sealed partial class AudioCapture : IDisposable
         var wav = new byte[44 + pcm.Length];
         Encoding.ASCII.GetBytes(StringTable.WavRiffTag()).CopyTo(wav, 0);
         Encoding.ASCII.GetBytes(StringTable.WavWaveTag()).CopyTo(wav, 8);
-        Encoding.ASCII.GetBytes(StringTable.WavFmtTag()).CopyTo(wav, 12);
+        Encoding.ASCII.GetBytes("fmt ").CopyTo(wav, 12);
         BitConverter.GetBytes(16).CopyTo(wav, 16);                  // format chunk size
         BitConverter.GetBytes((short)1).CopyTo(wav, 20);            // WAVE_FORMAT_PCM
         BitConverter.GetBytes((short)1).CopyTo(wav, 22);            // mono

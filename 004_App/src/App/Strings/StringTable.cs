@@ -458,7 +458,6 @@ public static class StringTable
     public static string WarningTitle() => nameof(WarningTitle);
     public static string WavDataTag() => "data";
     public static string WavExtension() => ".wav";
-    public static string WavFmtTag() => "fmt ";
     public static string WavRiffTag() => "RIFF";
     public static string WavWaveTag() => "WAVE";
     public static string WorksharedLabel() => nameof(WorksharedLabel);
