@@ -32,7 +32,6 @@ internal static class NetFrameworkPolyfills
     extension(Math)
     {
         public static double Clamp(double value, double min, double max) => value < min ? min : value > max ? max : value;
-        public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
     }
 
     extension(ProcessStartInfo info)
