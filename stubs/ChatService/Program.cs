@@ -7,7 +7,6 @@
 // - otherwise the last user message repeated.
 // A request without an "Authorization: Bearer ..." header gets 401. It checks no key and makes none.
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.Json.Nodes;
 
@@ -15,40 +14,16 @@ namespace ChatService;
 
 public sealed class ChatServer : IDisposable
 {
-    private readonly HttpListener _listener = new();
+    private readonly LoopbackServer _server;
     private int _calls;
 
     /// <summary>The address to point the client at (see the README).</summary>
-    public string Url { get; }
+    public string Url => _server.Url;
 
     /// <summary>Listens on 127.0.0.1 at the port given, or at a free one when it is 0.</summary>
-    public ChatServer(int port = 0)
-    {
-        if (port == 0)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-        }
-        _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        _listener.Start();
-        Url = $"http://127.0.0.1:{port}/";
-        Task.Run(Loop);
-    }
+    public ChatServer(int port = 0) => _server = new LoopbackServer(port, Handle);
 
-    private async Task Loop()
-    {
-        while (_listener.IsListening)
-        {
-            HttpListenerContext ctx;
-            try { ctx = await _listener.GetContextAsync().ConfigureAwait(false); }
-            catch (Exception) { return; }
-            Handle(ctx);
-        }
-    }
-
-    private void Handle(HttpListenerContext ctx)
+    private (int, string, byte[]) Handle(HttpListenerContext ctx)
     {
         string body;
         using (var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
@@ -78,13 +53,7 @@ public sealed class ChatServer : IDisposable
         }
         Console.WriteLine($"{status} {ctx.Request.HttpMethod} {ctx.Request.Url.AbsolutePath} <- {body}");
         Console.WriteLine($"    -> {answer.ToJsonString()}");
-
-        var bytes = Encoding.UTF8.GetBytes(answer.ToJsonString());
-        ctx.Response.StatusCode = status;
-        ctx.Response.ContentType = "application/json";
-        ctx.Response.ContentLength64 = bytes.Length;
-        ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-        ctx.Response.Close();
+        return (status, "application/json", Encoding.UTF8.GetBytes(answer.ToJsonString()));
     }
 
     private JsonObject Answer(JsonObject request)
@@ -141,7 +110,7 @@ public sealed class ChatServer : IDisposable
         };
     }
 
-    public void Dispose() => _listener.Close();
+    public void Dispose() => _server.Dispose();
 
     /// <summary>Usage: ChatService.exe [port]. Prints its address and answers until Enter or end of input.</summary>
     public static void Main(string[] args)

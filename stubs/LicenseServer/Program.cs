@@ -2,47 +2,22 @@
 // request with an HTTP error status and a JSON body {"error":..., "message":...} in the shape the
 // client's ApiResponse reads. It never accepts anything and makes no key or token.
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 
 namespace LicenseServer;
 
 public sealed class RefusingServer : IDisposable
 {
-    private readonly HttpListener _listener = new();
+    private readonly LoopbackServer _server;
 
-    /// <summary>Base URL to put in the client's environment variable (see the README).</summary>
-    public string BaseUrl { get; }
+    /// <summary>Base URL to put in the client's environment variable (see the README). The client's paths are
+    /// placeholder names without a leading "/", so the base URL carries a path.</summary>
+    public string BaseUrl => _server.Url + "api";
 
     /// <summary>Listens on 127.0.0.1 at the port given, or at a free one when it is 0.</summary>
-    public RefusingServer(int port = 0)
-    {
-        if (port == 0)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-        }
-        _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        _listener.Start();
-        // The client's paths are placeholder names without a leading "/", so the base URL carries a path.
-        BaseUrl = $"http://127.0.0.1:{port}/api";
-        Task.Run(Loop);
-    }
+    public RefusingServer(int port = 0) => _server = new LoopbackServer(port, Refuse);
 
-    private async Task Loop()
-    {
-        while (_listener.IsListening)
-        {
-            HttpListenerContext ctx;
-            try { ctx = await _listener.GetContextAsync().ConfigureAwait(false); }
-            catch (Exception) { return; }
-            Refuse(ctx);
-        }
-    }
-
-    private static void Refuse(HttpListenerContext ctx)
+    private static (int, string, byte[]) Refuse(HttpListenerContext ctx)
     {
         var req = ctx.Request;
         string body;
@@ -53,18 +28,12 @@ public sealed class RefusingServer : IDisposable
         string json = "{\"error\":\"" + (hasToken ? "session_refused" : "not_authorized") + "\",\"message\":\""
             + Escape($"{req.HttpMethod} {req.Url.AbsolutePath} refused by the licence service stand-in ({body.Length} bytes received)") + "\"}";
         Console.WriteLine($"{status} {req.HttpMethod} {req.Url.AbsolutePath} {body}");
-
-        var bytes = Encoding.UTF8.GetBytes(json);
-        ctx.Response.StatusCode = status;
-        ctx.Response.ContentType = "application/json";
-        ctx.Response.ContentLength64 = bytes.Length;
-        ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-        ctx.Response.Close();
+        return (status, "application/json", Encoding.UTF8.GetBytes(json));
     }
 
     private static string Escape(string s) => s.Replace("\\", "\\\\").Replace("\"", "\\\"");
 
-    public void Dispose() => _listener.Close();
+    public void Dispose() => _server.Dispose();
 
     /// <summary>Usage: LicenseServer.exe [port]. Prints the base URL and refuses until Enter or end of input.</summary>
     public static void Main(string[] args)

@@ -5,7 +5,6 @@
 // "Authorization: Bearer ..." header gets 401; one without input, or asking for another format than
 // WAV, gets 400. It checks no key.
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.Json.Nodes;
 
@@ -14,39 +13,15 @@ namespace OrpheusService;
 public sealed class OrpheusServer : IDisposable
 {
     private const int Rate = 24_000;
-    private readonly HttpListener _listener = new();
+    private readonly LoopbackServer _server;
 
     /// <summary>The address to point the client at (see the README).</summary>
-    public string Url { get; }
+    public string Url => _server.Url;
 
     /// <summary>Listens on 127.0.0.1 at the port given, or at a free one when it is 0.</summary>
-    public OrpheusServer(int port = 0)
-    {
-        if (port == 0)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-        }
-        _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        _listener.Start();
-        Url = $"http://127.0.0.1:{port}/";
-        Task.Run(Loop);
-    }
+    public OrpheusServer(int port = 0) => _server = new LoopbackServer(port, Handle);
 
-    private async Task Loop()
-    {
-        while (_listener.IsListening)
-        {
-            HttpListenerContext ctx;
-            try { ctx = await _listener.GetContextAsync().ConfigureAwait(false); }
-            catch (Exception) { return; }
-            Handle(ctx);
-        }
-    }
-
-    private static void Handle(HttpListenerContext ctx)
+    private static (int, string, byte[]) Handle(HttpListenerContext ctx)
     {
         string body;
         using (var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
@@ -77,12 +52,7 @@ public sealed class OrpheusServer : IDisposable
         }
         Console.WriteLine($"{status} {ctx.Request.HttpMethod} {ctx.Request.Url.AbsolutePath} <- {body}");
         Console.WriteLine($"    -> {type}, {bytes.Length} bytes");
-
-        ctx.Response.StatusCode = status;
-        ctx.Response.ContentType = type;
-        ctx.Response.ContentLength64 = bytes.Length;
-        ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-        ctx.Response.Close();
+        return (status, type, bytes);
     }
 
     /// <summary>A sine tone of the given length and pitch as a WAV file.</summary>
@@ -100,7 +70,7 @@ public sealed class OrpheusServer : IDisposable
         return wav.ToArray();
     }
 
-    public void Dispose() => _listener.Close();
+    public void Dispose() => _server.Dispose();
 
     /// <summary>Usage: OrpheusService.exe [port]. Prints its address and answers until Enter or end of input.</summary>
     public static void Main(string[] args)

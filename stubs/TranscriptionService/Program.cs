@@ -4,7 +4,6 @@
 // it is, at what rate, and with which model it was "heard". A request without an
 // "Authorization: Bearer ..." header gets 401, one without a WAV file 400. It checks no key.
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
@@ -13,39 +12,15 @@ namespace TranscriptionService;
 
 public sealed class TranscriptionServer : IDisposable
 {
-    private readonly HttpListener _listener = new();
+    private readonly LoopbackServer _server;
 
     /// <summary>The address to point the client at (see the README).</summary>
-    public string Url { get; }
+    public string Url => _server.Url;
 
     /// <summary>Listens on 127.0.0.1 at the port given, or at a free one when it is 0.</summary>
-    public TranscriptionServer(int port = 0)
-    {
-        if (port == 0)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-        }
-        _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        _listener.Start();
-        Url = $"http://127.0.0.1:{port}/";
-        Task.Run(Loop);
-    }
+    public TranscriptionServer(int port = 0) => _server = new LoopbackServer(port, Handle);
 
-    private async Task Loop()
-    {
-        while (_listener.IsListening)
-        {
-            HttpListenerContext ctx;
-            try { ctx = await _listener.GetContextAsync().ConfigureAwait(false); }
-            catch (Exception) { return; }
-            Handle(ctx);
-        }
-    }
-
-    private static void Handle(HttpListenerContext ctx)
+    private static (int, string, byte[]) Handle(HttpListenerContext ctx)
     {
         var body = new MemoryStream();
         ctx.Request.InputStream.CopyTo(body);
@@ -71,13 +46,7 @@ public sealed class TranscriptionServer : IDisposable
         }
         Console.WriteLine($"{status} {ctx.Request.HttpMethod} {ctx.Request.Url.AbsolutePath} <- {body.Length} bytes");
         Console.WriteLine($"    -> {answer.ToJsonString()}");
-
-        var bytes = Encoding.UTF8.GetBytes(answer.ToJsonString());
-        ctx.Response.StatusCode = status;
-        ctx.Response.ContentType = "application/json";
-        ctx.Response.ContentLength64 = bytes.Length;
-        ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-        ctx.Response.Close();
+        return (status, "application/json", Encoding.UTF8.GetBytes(answer.ToJsonString()));
     }
 
     /// <summary>The form's fields by name; Latin-1 keeps one character per byte, so the file's bytes come back whole.</summary>
@@ -108,7 +77,7 @@ public sealed class TranscriptionServer : IDisposable
         return $"I heard {seconds.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)} seconds of audio ({rate} Hz, {channels} channel) with {model}.";
     }
 
-    public void Dispose() => _listener.Close();
+    public void Dispose() => _server.Dispose();
 
     /// <summary>Usage: TranscriptionService.exe [port]. Prints its address and answers until Enter or end of input.</summary>
     public static void Main(string[] args)
