@@ -37,17 +37,7 @@ namespace DuplicateScan
             public ConnectorRescueForm(RescueReport.RescueOptions options)
             {
                 _options = options;
-                OwnerForm = new Form
-                {
-                    Text = ConnectorRescueTitle,
-                    StartPosition = FormStartPosition.CenterScreen,
-                    FormBorderStyle = FormBorderStyle.FixedDialog,
-                    MaximizeBox = false,
-                    MinimizeBox = false,
-                    ShowInTaskbar = false,
-                    BackColor = ThemeColors.AccentTextColor,
-                    ForeColor = ThemeColors.LinkColor,
-                };
+                OwnerForm = FilterDialogFrame.CreateForm(ConnectorRescueTitle);
                 PixelScale = OwnerForm.DeviceDpiOrDefault() / 96.0;
 
                 _kinds = new[]
@@ -77,18 +67,15 @@ namespace DuplicateScan
                 ThirdTextBox = CreateTextBox(options.Suffix);
                 EnabledStateLabel = CreateNoteLabel("Put after the model's title in the report's file name.");
                 StatusLabel = CreateIndentedLabel(0);
-                var okButton = new Button { Text = "OK", AutoSize = true, ForeColor = SystemColors.ControlText, BackColor = SystemColors.Control };
-                var cancelButton = new Button { Text = "Cancel", AutoSize = true, ForeColor = SystemColors.ControlText, BackColor = SystemColors.Control };
+                var okButton = FilterDialogFrame.CreateButton("OK");
+                var cancelButton = FilterDialogFrame.CreateButton("Cancel");
 
                 ShowFirstCheckBox.CheckedChanged += OnOptionChanged;
                 EnableThirdCheckBox.CheckedChanged += OnToggleChanged;
                 okButton.Click += ConfirmOptions;
                 cancelButton.Click += CancelDialog;
-                OwnerForm.AcceptButton = okButton;
-                OwnerForm.CancelButton = cancelButton;
 
-                var dialogButtons = new FlowLayoutPanel { AutoSize = true, Anchor = AnchorStyles.Right, Margin = new Padding(0, ToPixels(10), 0, 0) };
-                dialogButtons.Controls.AddRange(new Control[] { okButton, cancelButton });
+                var dialogButtons = FilterDialogFrame.CreateDialogButtons(OwnerForm, okButton, cancelButton, ToPixels(10));
                 var column = CreateColumnPanel(600,
                     CreateHeadingLabel("Elements"), kinds,
                     CreateHeadingLabel("Matching"),
@@ -98,10 +85,7 @@ namespace DuplicateScan
                     CreateNoteLabel("Put before the model's title in the report's file name:"), SecondTextBox,
                     EnableThirdCheckBox, ThirdTextBox, EnabledStateLabel,
                     StatusLabel, dialogButtons);
-                column.Padding = new Padding(ToPixels(14));
-                OwnerForm.Controls.Add(column);
-                // A docked panel does not size its form, so the form takes the column's size.
-                OwnerForm.ClientSize = column.GetPreferredSize(Size.Empty);
+                FilterDialogFrame.AddColumn(OwnerForm, column, ToPixels(14));
                 RefreshVisibility();
             }
 

@@ -45,17 +45,7 @@ namespace DuplicateScan
             public DuctWeightForm(MaterialCatalog catalog, string heading)
             {
                 _catalog = catalog;
-                OwnerForm = new Form
-                {
-                    Text = DuctWeightTitle,
-                    StartPosition = FormStartPosition.CenterScreen,
-                    FormBorderStyle = FormBorderStyle.FixedDialog,
-                    MaximizeBox = false,
-                    MinimizeBox = false,
-                    ShowInTaskbar = false,
-                    BackColor = ThemeColors.AccentTextColor,
-                    ForeColor = ThemeColors.LinkColor,
-                };
+                OwnerForm = FilterDialogFrame.CreateForm(DuctWeightTitle);
                 PixelScale = OwnerForm.DeviceDpiOrDefault() / 96.0;
 
                 HeaderLabel = CreateHeadingLabel(heading);
@@ -69,28 +59,22 @@ namespace DuplicateScan
                 WarningsCheckBox = new CheckBox { Text = "List the elements that could not be measured", AutoSize = true, Checked = Result.ShowWarnings };
                 CsvCheckBox = new CheckBox { Text = "Also save the rows as CSV", AutoSize = true, Checked = Result.ExportCsv };
                 StatusLabel = CreateIndentedLabel(0);
-                var okButton = new Button { Text = "OK", AutoSize = true, ForeColor = SystemColors.ControlText, BackColor = SystemColors.Control };
-                var cancelButton = new Button { Text = "Cancel", AutoSize = true, ForeColor = SystemColors.ControlText, BackColor = SystemColors.Control };
+                var okButton = FilterDialogFrame.CreateButton("OK");
+                var cancelButton = FilterDialogFrame.CreateButton("Cancel");
 
                 OwnerForm.Shown += OnShown;
                 MainOptionCheckBox.CheckedChanged += UpdateDependentControls;
                 okButton.Click += ConfirmSelection;
                 cancelButton.Click += CancelDialog;
-                OwnerForm.AcceptButton = okButton;
-                OwnerForm.CancelButton = cancelButton;
 
-                var dialogButtons = new FlowLayoutPanel { AutoSize = true, Anchor = AnchorStyles.Right, Margin = new Padding(0, ToPixels(10), 0, 0) };
-                dialogButtons.Controls.AddRange(new Control[] { okButton, cancelButton });
+                var dialogButtons = FilterDialogFrame.CreateDialogButtons(OwnerForm, okButton, cancelButton, ToPixels(10));
                 var column = CreateColumnPanel(400,
                     HeaderLabel, CreateHeadingLabel("Material"), PrimaryComboBox, CreateNoteLabel("Sheet gauge"), SecondaryComboBox,
                     CreateNoteLabel("Waste allowance (%)"), ValueTextBox,
                     CreateHeadingLabel("Elements"), CreateNoteLabel("Duct runs are always taken."), MainOptionCheckBox, DependentOptionCheckBox,
                     CreateHeadingLabel("Report"), CreateNoteLabel("Group the rows by"), TertiaryComboBox, RoundDownCheckBox, WarningsCheckBox, CsvCheckBox,
                     StatusLabel, dialogButtons);
-                column.Padding = new Padding(ToPixels(14));
-                OwnerForm.Controls.Add(column);
-                // A docked panel does not size its form, so the form takes the column's size.
-                OwnerForm.ClientSize = column.GetPreferredSize(Size.Empty);
+                FilterDialogFrame.AddColumn(OwnerForm, column, ToPixels(14));
                 UpdateDependentControls(this, EventArgs.Empty);
             }
 

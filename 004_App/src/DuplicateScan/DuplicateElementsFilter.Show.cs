@@ -39,32 +39,22 @@ namespace DuplicateScan
             {
                 _names = names.ToList();
                 _ticked = new HashSet<string>(_names);
-                OwnerForm = new Form
-                {
-                    Text = DuplicateElementsTitle,
-                    StartPosition = FormStartPosition.CenterScreen,
-                    FormBorderStyle = FormBorderStyle.FixedDialog,
-                    MaximizeBox = false,
-                    MinimizeBox = false,
-                    ShowInTaskbar = false,
-                    BackColor = ThemeColors.AccentTextColor,
-                    ForeColor = ThemeColors.LinkColor,
-                };
+                OwnerForm = FilterDialogFrame.CreateForm(DuplicateElementsTitle);
                 PixelScale = OwnerForm.DeviceDpiOrDefault() / 96.0;
 
                 FilterTextBox = new TextBox { Width = ToPixels(600), ForeColor = SystemColors.WindowText, BackColor = SystemColors.Window };
                 ItemList = new CheckedListBox { CheckOnClick = true, IntegralHeight = false, Width = ToPixels(600), Height = ToPixels(220), ForeColor = SystemColors.WindowText, BackColor = SystemColors.Window };
                 foreach (var name in _names) ItemList.Items.Add(name, true);
-                var allButton = new Button { Text = "All", AutoSize = true, ForeColor = SystemColors.ControlText, BackColor = SystemColors.Control };
-                var noneButton = new Button { Text = "None", AutoSize = true, ForeColor = SystemColors.ControlText, BackColor = SystemColors.Control };
+                var allButton = FilterDialogFrame.CreateButton("All");
+                var noneButton = FilterDialogFrame.CreateButton("None");
                 NoteLabel = CreateNoteLabel($"Elements of one category standing within {new DuplicateFinder.ScanOptions().Tolerance} mm of each other are duplicates; loaded links are compared too.");
                 MainOptionCheckBox = new CheckBox { Text = "Only elements in the active view", AutoSize = true };
                 DependentOptionCheckBox = new CheckBox { Text = "Include links hidden in the active view", AutoSize = true, Margin = new Padding(ToPixels(20), 0, 0, 0) };
                 SummaryModeCheckBox = new CheckBox { Text = "Delete the duplicates", AutoSize = true };
                 SummaryLabel = CreateIndentedLabel(20);
                 StatusLabel = CreateIndentedLabel(0);
-                var okButton = new Button { Text = "OK", AutoSize = true, ForeColor = SystemColors.ControlText, BackColor = SystemColors.Control };
-                var cancelButton = new Button { Text = "Cancel", AutoSize = true, ForeColor = SystemColors.ControlText, BackColor = SystemColors.Control };
+                var okButton = FilterDialogFrame.CreateButton("OK");
+                var cancelButton = FilterDialogFrame.CreateButton("Cancel");
 
                 ItemList.ItemCheck += HandleItemCheck;
                 ItemList.ItemCheck += TrackItemCheck;
@@ -77,21 +67,15 @@ namespace DuplicateScan
                 SummaryModeCheckBox.CheckedChanged += OnOptionChanged;
                 okButton.Click += ConfirmSelection;
                 cancelButton.Click += CancelDialog;
-                OwnerForm.AcceptButton = okButton;
-                OwnerForm.CancelButton = cancelButton;
 
                 var listButtons = new FlowLayoutPanel { AutoSize = true, Margin = new Padding(0) };
                 listButtons.Controls.AddRange(new Control[] { allButton, noneButton });
-                var dialogButtons = new FlowLayoutPanel { AutoSize = true, Anchor = AnchorStyles.Right, Margin = new Padding(0, ToPixels(10), 0, 0) };
-                dialogButtons.Controls.AddRange(new Control[] { okButton, cancelButton });
+                var dialogButtons = FilterDialogFrame.CreateDialogButtons(OwnerForm, okButton, cancelButton, ToPixels(10));
                 var column = CreateColumnPanel(600,
                     CreateHeadingLabel("Categories"), FilterTextBox, ItemList, listButtons, NoteLabel,
                     CreateHeadingLabel("Options"), MainOptionCheckBox, DependentOptionCheckBox, SummaryModeCheckBox, SummaryLabel,
                     StatusLabel, dialogButtons);
-                column.Padding = new Padding(ToPixels(14));
-                OwnerForm.Controls.Add(column);
-                // A docked panel does not size its form, so the form takes the column's size.
-                OwnerForm.ClientSize = column.GetPreferredSize(Size.Empty);
+                FilterDialogFrame.AddColumn(OwnerForm, column, ToPixels(14));
                 UpdateDependentControls(this, EventArgs.Empty);
                 RefreshSummary();
             }

@@ -433,12 +433,7 @@ namespace DuplicateScan
                 return button;
             }
 
-            internal CheckBox CreateCheck(string text, EventHandler changed)
-            {
-                var check = new CheckBox { Text = text, AutoSize = true, UseMnemonic = false, ForeColor = ThemeColors.LinkColor };
-                check.CheckedChanged += changed;
-                return check;
-            }
+            internal CheckBox CreateCheck(string text, EventHandler changed) => DialogFrame.CreateCheck(text, false, changed);
 
             /// <summary>Makes the controls, fills the lists and lays them out on OwnerForm.</summary>
             internal void Build()

@@ -41,23 +41,13 @@ namespace DuplicateScan
             public NestedFamiliesForm(IList<string> names)
             {
                 var defaults = new ExportSettings();
-                OwnerForm = new Form
-                {
-                    Text = NestedFamiliesTitle,
-                    StartPosition = FormStartPosition.CenterScreen,
-                    FormBorderStyle = FormBorderStyle.FixedDialog,
-                    MaximizeBox = false,
-                    MinimizeBox = false,
-                    ShowInTaskbar = false,
-                    BackColor = ThemeColors.AccentTextColor,
-                    ForeColor = ThemeColors.LinkColor,
-                };
+                OwnerForm = FilterDialogFrame.CreateForm(NestedFamiliesTitle);
                 PixelScale = OwnerForm.DeviceDpiOrDefault() / 96.0;
 
                 ItemList = new CheckedListBox { CheckOnClick = true, IntegralHeight = false, Width = ToPixels(600), Height = ToPixels(180), ForeColor = SystemColors.WindowText, BackColor = SystemColors.Window };
                 foreach (var name in names) ItemList.Items.Add(name, true);
-                var allButton = new Button { Text = "All", AutoSize = true, ForeColor = SystemColors.ControlText, BackColor = SystemColors.Control };
-                var noneButton = new Button { Text = "None", AutoSize = true, ForeColor = SystemColors.ControlText, BackColor = SystemColors.Control };
+                var allButton = FilterDialogFrame.CreateButton("All");
+                var noneButton = FilterDialogFrame.CreateButton("None");
                 NoteLabel = CreateNoteLabel(StringTable.GetString113());
                 IncludeGridsCheckBox = new CheckBox { Text = "Nested families, counted with their host families", AutoSize = true, Checked = defaults.GetIncludeGrids() };
                 IncludeHostedCheckBox = new CheckBox { Text = "List the host families of each nested family", AutoSize = true, Checked = defaults.GetIncludeHosted(), Margin = new Padding(ToPixels(20), 0, 0, 0) };
@@ -65,8 +55,8 @@ namespace DuplicateScan
                 IncludeFamiliesCheckBox = new CheckBox { Text = "Annotation and detail families too", AutoSize = true, Checked = defaults.GetIncludeFamilies(), Margin = new Padding(ToPixels(20), 0, 0, 0) };
                 IncludeLinksCheckBox = new CheckBox { Text = "Include loaded linked models", AutoSize = true, Checked = defaults.GetIncludeLinks() };
                 StatusLabel = CreateIndentedLabel(0);
-                var okButton = new Button { Text = "OK", AutoSize = true, ForeColor = SystemColors.ControlText, BackColor = SystemColors.Control };
-                var cancelButton = new Button { Text = "Cancel", AutoSize = true, ForeColor = SystemColors.ControlText, BackColor = SystemColors.Control };
+                var okButton = FilterDialogFrame.CreateButton("OK");
+                var cancelButton = FilterDialogFrame.CreateButton("Cancel");
 
                 ItemList.ItemCheck += HandleItemCheck;
                 allButton.Click += (s, e) => CheckAllItems();
@@ -75,21 +65,15 @@ namespace DuplicateScan
                 IncludeLevelsCheckBox.CheckedChanged += UpdateDependentControls;
                 okButton.Click += ConfirmSelection;
                 cancelButton.Click += CancelDialog;
-                OwnerForm.AcceptButton = okButton;
-                OwnerForm.CancelButton = cancelButton;
 
                 var listButtons = new FlowLayoutPanel { AutoSize = true, Margin = new Padding(0) };
                 listButtons.Controls.AddRange(new Control[] { allButton, noneButton });
-                var dialogButtons = new FlowLayoutPanel { AutoSize = true, Anchor = AnchorStyles.Right, Margin = new Padding(0, ToPixels(10), 0, 0) };
-                dialogButtons.Controls.AddRange(new Control[] { okButton, cancelButton });
+                var dialogButtons = FilterDialogFrame.CreateDialogButtons(OwnerForm, okButton, cancelButton, ToPixels(10));
                 var column = CreateColumnPanel(600,
                     CreateHeadingLabel("Family categories"), ItemList, listButtons, NoteLabel,
                     CreateHeadingLabel("Report"), IncludeGridsCheckBox, IncludeHostedCheckBox, IncludeLevelsCheckBox, IncludeFamiliesCheckBox, IncludeLinksCheckBox,
                     StatusLabel, dialogButtons);
-                column.Padding = new Padding(ToPixels(14));
-                OwnerForm.Controls.Add(column);
-                // A docked panel does not size its form, so the form takes the column's size.
-                OwnerForm.ClientSize = column.GetPreferredSize(Size.Empty);
+                FilterDialogFrame.AddColumn(OwnerForm, column, ToPixels(14));
                 UpdateDependentControls(this, EventArgs.Empty);
                 UpdateSelectionSummary();
             }

@@ -24,14 +24,7 @@ namespace DuplicateScan
                 BackColor = ThemeColors.AccentTextColor, ForeColor = ThemeColors.LinkColor, Padding = new Padding(16)
             };
             var d = new SafeLevelChangeDialog { OwnerForm = form, Levels = levels, Scale = form.DeviceDpiOrDefault() / 96.0 };
-            CheckBox Check(string text, bool on, EventHandler changed)
-            {
-                var box = new CheckBox { Text = text, Checked = on, AutoSize = true, UseMnemonic = false, ForeColor = ThemeColors.LinkColor };
-                box.CheckedChanged += changed;
-                return box;
-            }
-
-            d.PairModeCheck = Check("Move the elements of one level to another", true, d.OnModeChanged);
+            d.PairModeCheck = DialogFrame.CreateCheck("Move the elements of one level to another", true, d.OnModeChanged);
             d.FromLabel = d.CreateCaption("From level");
             d.SourceCombo = d.CreateLevelCombo();
             d.ElevationLabel = d.CreateWrappedLabel(0);
@@ -41,20 +34,20 @@ namespace DuplicateScan
             foreach (ComboBox combo in new[] { d.SourceCombo, d.TargetCombo })
                 combo.Items.AddRange(levels.Select(Describe).ToArray());
             d.ModeHeader = d.CreateHeading("Levels");
-            d.ApplyAllCheck = Check("Every level, not only building stories", true, d.OnScopeChanged);
+            d.ApplyAllCheck = DialogFrame.CreateCheck("Every level, not only building stories", true, d.OnScopeChanged);
             d.OffsetHeader = d.CreateHeading("Offsets");
-            d.KeepOffsetsCheck = Check("Keep offsets", false, d.OnElevationChanged);
+            d.KeepOffsetsCheck = DialogFrame.CreateCheck("Keep offsets", false, d.OnElevationChanged);
             d.RuleHeader = d.CreateHeading("Elevation rule");
-            d.MatchRuleCheck = Check("Match", false, d.OnRuleChanged);
-            d.OffsetRuleCheck = Check("Offset", false, d.OnRuleChanged);
+            d.MatchRuleCheck = DialogFrame.CreateCheck("Match", false, d.OnRuleChanged);
+            d.OffsetRuleCheck = DialogFrame.CreateCheck("Offset", false, d.OnRuleChanged);
             d.ModeNote = d.CreateWrappedLabel(0);
             d.ScopeNote = d.CreateWrappedLabel(0);
             d.OptionLabel = d.CreateHeading(string.Empty);
-            d.MoveLinkedCheck = Check("Change the model (otherwise only report what would change)", true, d.OnOffsetToggled);
-            d.ConfirmCheck = Check("Preview first, and ask before changing", true, d.OnOptionChanged);
+            d.MoveLinkedCheck = DialogFrame.CreateCheck("Change the model (otherwise only report what would change)", true, d.OnOffsetToggled);
+            d.ConfirmCheck = DialogFrame.CreateCheck("Preview first, and ask before changing", true, d.OnOptionChanged);
             d.ConfirmCheck.Margin = new Padding(d.ScaleValue(20), 0, 0, 0);
-            d.ReplaceDuplicatesCheck = Check("Replace duplicates", false, d.OnOptionChanged);
-            d.SummaryCheck = Check("Summary", false, d.OnOptionChanged);
+            d.ReplaceDuplicatesCheck = DialogFrame.CreateCheck("Replace duplicates", false, d.OnOptionChanged);
+            d.SummaryCheck = DialogFrame.CreateCheck("Summary", false, d.OnOptionChanged);
             d.ResultLabel = d.CreateWrappedLabel(0);
             d.StatusLabel = d.CreateWrappedLabel(0);
             d.SourceCombo.SelectedIndexChanged += d.OnSourceChanged;

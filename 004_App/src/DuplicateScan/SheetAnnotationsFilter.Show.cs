@@ -41,17 +41,7 @@ namespace DuplicateScan
             /// </summary>
             public SheetAnnotationsForm(IList<string> sheets, IList<string> categories, IList<string> views)
             {
-                OwnerForm = new Form
-                {
-                    Text = SheetAnnotationsTitle,
-                    StartPosition = FormStartPosition.CenterScreen,
-                    FormBorderStyle = FormBorderStyle.FixedDialog,
-                    MaximizeBox = false,
-                    MinimizeBox = false,
-                    ShowInTaskbar = false,
-                    BackColor = ThemeColors.AccentTextColor,
-                    ForeColor = ThemeColors.LinkColor,
-                };
+                OwnerForm = FilterDialogFrame.CreateForm(SheetAnnotationsTitle);
                 PixelScale = OwnerForm.DeviceDpiOrDefault() / 96.0;
 
                 PrimaryHeaderLabel = CreateHeadingLabel(string.Empty);
@@ -76,21 +66,16 @@ namespace DuplicateScan
                 ShowUnitsCheckBox.CheckedChanged += UpdateDependentControls;
                 okButton.Click += ConfirmSelection;
                 cancelButton.Click += CancelDialog;
-                OwnerForm.AcceptButton = okButton;
-                OwnerForm.CancelButton = cancelButton;
 
-                var dialogButtons = new FlowLayoutPanel { AutoSize = true, Anchor = AnchorStyles.Right, BackColor = Color.Transparent, Margin = new Padding(0, ToPixels(10), 0, 0) };
-                dialogButtons.Controls.AddRange(new Control[] { okButton, cancelButton });
+                var dialogButtons = FilterDialogFrame.CreateDialogButtons(OwnerForm, okButton, cancelButton, ToPixels(10));
+                dialogButtons.BackColor = Color.Transparent;
                 var column = CreateColumnPanel(600,
                     PrimaryHeaderLabel, PrimaryItemList, CreateSelectionLinks(PrimaryItemList, UpdatePrimarySelection),
                     SecondaryHeaderLabel, SecondaryItemList, CreateSelectionLinks(SecondaryItemList, UpdateSecondarySelection),
                     TertiaryHeaderLabel, TertiaryItemList, CreateSelectionLinks(TertiaryItemList, UpdateTertiarySelection),
                     CreateHeadingLabel("Options"), ShowUnitsCheckBox, IncludeHiddenCheckBox, IncludeTotalsCheckBox, AutoFitCheckBox,
                     IncludeHeadersCheckBox, SortRowsCheckBox, StatusLabel, dialogButtons);
-                column.Padding = new Padding(ToPixels(14));
-                OwnerForm.Controls.Add(column);
-                // A docked panel does not size its form, so the form takes the column's size.
-                OwnerForm.ClientSize = column.GetPreferredSize(Size.Empty);
+                FilterDialogFrame.AddColumn(OwnerForm, column, ToPixels(14));
                 UpdatePrimarySelection();
                 UpdateSecondarySelection();
                 UpdateTertiarySelection();

@@ -72,11 +72,11 @@ internal sealed partial class HealthCheckForm
 
         var left = new List<Control> { CreateSectionHeading("Models to check") };
         left.AddRange(_modelToggles);
-        left.Add(Row(Link("Reset", ResetModelToggles)));
+        left.Add(Row(ButtonFactory.CreateLinkLabel("Reset", ResetModelToggles)));
         left.Add(CreateSectionHeading("Checks"));
         left.AddRange(_parameterToggles.Values);
-        left.Add(Row(Link("All", () => ParameterCatalog.All.ForEach(CheckParameter)), Link("None", () => ParameterCatalog.All.ForEach(UncheckParameter))));
-        left.AddRange([CreateSectionHeading("Report"), CreateCaption("Report folder"), Row(_folderPath, Link("Browse...", BrowseFolder))]);
+        left.Add(Row(ButtonFactory.CreateLinkLabel("All", () => ParameterCatalog.All.ForEach(CheckParameter)), ButtonFactory.CreateLinkLabel("None", () => ParameterCatalog.All.ForEach(UncheckParameter))));
+        left.AddRange([CreateSectionHeading("Report"), CreateCaption("Report folder"), Row(_folderPath, ButtonFactory.CreateLinkLabel("Browse...", BrowseFolder))]);
         left.Add(CreateSectionHeading("Naming"));
         left.AddRange(Captioned(("Sheet number prefix", _text01), ("Family name prefix", _text02), ("Material name prefix", _text03),
             ("Forbidden words (comma-separated)", _text04), ("Required 3D view", _text05), ("Required schedules (semicolon-separated)", _text06),
@@ -88,9 +88,9 @@ internal sealed partial class HealthCheckForm
 
         var right = new List<Control>
         {
-            CreateSectionHeading("Levels and grids"), CreateCaption("Reference model"), Row(_modelPicker, Link("Import levels", () => OnImportLevelsClick(this, EventArgs.Empty))),
+            CreateSectionHeading("Levels and grids"), CreateCaption("Reference model"), Row(_modelPicker, ButtonFactory.CreateLinkLabel("Import levels", () => OnImportLevelsClick(this, EventArgs.Empty))),
             _modeToggle, CreateCaption("Elevations in mm from"), _choicePicker1, _levelGrid,
-            Row(Link("Sort", SortLevels), Link("Remove selected", RemoveSelectedLevels), Link("Clear", ClearLevels)),
+            Row(ButtonFactory.CreateLinkLabel("Sort", SortLevels), ButtonFactory.CreateLinkLabel("Remove selected", RemoveSelectedLevels), ButtonFactory.CreateLinkLabel("Clear", ClearLevels)),
         };
         right.AddRange(Captioned(("Level tolerance (mm)", _number03), ("Skip levels on worksets containing (comma-separated)", _text23),
             ("Required grids (comma-separated)", _text14)));
@@ -174,13 +174,6 @@ internal sealed partial class HealthCheckForm
 
     private CheckBox Toggle(string text) =>
         new() { Text = text, AutoSize = true, UseMnemonic = false, ForeColor = ThemeColors.AccentBackColor, Margin = new Padding(0, 0, 0, Scaled(2)) };
-
-    private LinkLabel Link(string text, Action action)
-    {
-        var link = new LinkLabel { Text = text, AutoSize = true, LinkColor = ThemeColors.LinkColor };
-        link.LinkClicked += (_, _) => action();
-        return link;
-    }
 
     private Button MakeButton(string text, EventHandler click)
     {

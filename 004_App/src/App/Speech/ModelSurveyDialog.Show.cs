@@ -68,14 +68,12 @@ internal static partial class ModelSurveyDialog
         var cancel = ButtonFactory.CreateButton(DialogResult.Cancel.ToString(), false, f.ScaleValue);
         cancel.Click += f.OnCancel;
 
-        var stack = new FlowLayoutPanel { AutoSize = true, FlowDirection = FlowDirection.TopDown, WrapContents = false, Padding = new Padding(f.ScaleValue(12)) };
-        stack.Controls.AddRange([
+        DialogFrame.AddStack(form, f.ScaleValue,
             f.CreateHeadingLabel(ModelSurveyCaption), f.CategoryList, Row(all, none),
             f.DetailCheck, f.DetailLabel,
             f.OptionCheck, Row(f.FirstLabel, f.InputBox, f.SecondLabel), f.HintLabel,
             f.ParentCheck, f.DependentCheck,
-            f.MessageLabel, Row(ok, cancel)]);
-        form.Controls.Add(stack);
+            f.MessageLabel, Row(ok, cancel));
         form.AcceptButton = ok;
         form.CancelButton = cancel;
         return form.ShowDialog(owner) == DialogResult.OK ? f.Result : null;

@@ -25,12 +25,7 @@ internal static class SectionMakerDialog
     /// </summary>
     public static SectionSettings Show(IWin32Window owner, IList<string> typeNames, int elementCount)
     {
-        using var form = new Form
-        {
-            Text = SectionMakerCaption, FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterParent,
-            MinimizeBox = false, MaximizeBox = false, ShowInTaskbar = false, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink,
-            BackColor = ThemeColors.AccentTextColor,
-        };
+        using var form = DialogFrame.CreateForm(SectionMakerCaption);
         using var graphics = form.CreateGraphics();
         var dialog = new SectionMakerForm { ScaleFactor = graphics.DpiX / 96.0, OwnerForm = form };
         dialog.SectionCombo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = dialog.ScaleValue(320) };
@@ -39,21 +34,12 @@ internal static class SectionMakerDialog
         dialog.NameBox = new TextBox { Text = StringTable.SectionLabel(), Width = dialog.ScaleValue(320) };
         dialog.ValueBox = new TextBox { Text = "1000", Width = dialog.ScaleValue(120) };
         dialog.MessageLabel = dialog.CreateBodyLabel($"{elementCount} element(s) picked: one section along each.");
-        var ok = ButtonFactory.CreateButton(DialogResult.OK.ToString(), true, dialog.ScaleValue);
-        ok.Click += dialog.OnConfirm;
-        var cancel = ButtonFactory.CreateButton(DialogResult.Cancel.ToString(), false, dialog.ScaleValue);
-        cancel.Click += dialog.OnCancel;
-        var buttons = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Margin = new Padding(0, dialog.ScaleValue(10), 0, 0) };
-        buttons.Controls.AddRange([ok, cancel]);
-        var stack = new FlowLayoutPanel { AutoSize = true, FlowDirection = FlowDirection.TopDown, WrapContents = false, Padding = new Padding(dialog.ScaleValue(12)) };
-        stack.Controls.AddRange([
+        var buttons = DialogFrame.CreateOkCancelRow(form, dialog.ScaleValue, dialog.OnConfirm, dialog.OnCancel);
+        DialogFrame.AddStack(form, dialog.ScaleValue,
             dialog.CreateHeadingLabel("Section type"), dialog.SectionCombo,
             dialog.CreateHeadingLabel("Name"), dialog.CreateBodyLabel("Each section is named with this text and a number."), dialog.NameBox,
             dialog.CreateHeadingLabel("Depth (mm)"), dialog.CreateBodyLabel("How far behind the cut along the element the section sees."), dialog.ValueBox,
-            dialog.MessageLabel, buttons]);
-        form.Controls.Add(stack);
-        form.AcceptButton = ok;
-        form.CancelButton = cancel;
+            dialog.MessageLabel, buttons);
         form.ShowDialog(owner);
         return dialog.Result;
     }

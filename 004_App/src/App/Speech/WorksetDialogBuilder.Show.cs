@@ -14,12 +14,7 @@ internal static partial class WorksetDialogBuilder
     /// </summary>
     public static ExportSettings Show(IWin32Window owner, Document doc)
     {
-        using var form = new Form
-        {
-            Text = WorksetsName, FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterParent,
-            MinimizeBox = false, MaximizeBox = false, ShowInTaskbar = false, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink,
-            BackColor = ThemeColors.AccentTextColor,
-        };
+        using var form = DialogFrame.CreateForm(WorksetsName);
         using var graphics = form.CreateGraphics();
         var dialog = new WorksetDialogControls
         {
@@ -118,12 +113,7 @@ internal static partial class WorksetDialogBuilder
             bmi = CreateCheck("Leave pinned elements where they are", HandleToggle);
             bmi.Enabled = false;
 
-            var ok = ButtonFactory.CreateButton(DialogResult.OK.ToString(), true, ToPixels);
-            ok.Click += HandleConfirm;
-            var cancel = ButtonFactory.CreateButton(DialogResult.Cancel.ToString(), false, ToPixels);
-            cancel.Click += HandleCancel;
-            var buttons = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Margin = new Padding(0, ToPixels(10), 0, 0) };
-            buttons.Controls.AddRange([ok, cancel]);
+            var buttons = DialogFrame.CreateOkCancelRow(OwnerForm, ToPixels, HandleConfirm, HandleCancel);
             var modes = new FlowLayoutPanel { AutoSize = true, WrapContents = false };
             modes.Controls.AddRange([bln, blo, blp, blq]);
 
@@ -133,8 +123,6 @@ internal static partial class WorksetDialogBuilder
             page.Dock = DockStyle.None;
             page.Padding = new Padding(ToPixels(12));
             OwnerForm.Controls.Add(page);
-            OwnerForm.AcceptButton = ok;
-            OwnerForm.CancelButton = cancel;
             bln.Checked = true;
             if (ItemCombo.Items.Count > 0) ItemCombo.SelectedIndex = 0;
         }
