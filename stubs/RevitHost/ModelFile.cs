@@ -65,7 +65,6 @@ internal static class ModelFile
             case "level": element.LevelId = new ElementId(v.GetInt64()); return;
             case "type": element.TypeId = new ElementId(v.GetInt64()); return;
             case "point": element.Location = new LocationPoint(Point(v)); return;
-            case "curve" when element is Grid grid: grid.Curve = Line.CreateBound(Point(v[0]), Point(v[1])); return;
             case "curve": element.Location = new LocationCurve(Line.CreateBound(Point(v[0]), Point(v[1]))); return;
             case "box": element.BoundingBox = new BoundingBoxXYZ { Min = Point(v[0]), Max = Point(v[1]) }; return;
             case "solid": element.Geometry.Add(new Solid(Point(v[0]), Point(v[1]))); return;
@@ -107,7 +106,6 @@ internal static class ModelFile
         if (type == typeof(WorksetId)) return new WorksetId(v.GetInt32());
         if (type == typeof(XYZ)) return Point(v);
         if (type == typeof(Category)) return Category(v);
-        if (type == typeof(Curve)) return Line.CreateBound(Point(v[0]), Point(v[1]));
         if (type == typeof(BoundingBoxXYZ)) return new BoundingBoxXYZ { Min = Point(v[0]), Max = Point(v[1]) };
         if (type == typeof(Outline)) return new Outline(Point(v[0]), Point(v[1]));
         if (type == typeof(Transform)) return Transform.CreateTranslation(Point(v));

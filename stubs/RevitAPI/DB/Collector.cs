@@ -86,9 +86,7 @@ public class ElementParameterFilter : ElementFilter
 
 public abstract class ElementLogicalFilter : ElementFilter
 {
-    private readonly List<ElementFilter> _filters;
-    protected ElementLogicalFilter(IList<ElementFilter> filters) { _filters = filters.ToList(); }
-    public IList<ElementFilter> GetFilters() => _filters.ToList();
+    public abstract IList<ElementFilter> GetFilters();
 }
 
 /// <summary>A rule on one parameter: here, that its element id equals a value.</summary>

@@ -8,6 +8,7 @@ public class Document
     private readonly SortedDictionary<long, Element> _elements = new SortedDictionary<long, Element>();
     private readonly List<string> _changes = new List<string>();
     private readonly List<Workset> _worksets = new List<Workset>();
+    private readonly Units _units = new Units();
     internal Transaction OpenTransaction;
 
     public Document(string title, string pathName = "")
@@ -23,7 +24,6 @@ public class Document
     public ProjectLocation ActiveProjectLocation { get; set; } = new ProjectLocation();
     public Settings Settings { get; } = new Settings();
     public BindingMap ParameterBindings { get; } = new BindingMap();
-    public Units Units { get; } = new Units();
     public ProjectInfo ProjectInformation => Elements.OfType<ProjectInfo>().FirstOrDefault();
 
     /// <summary>The changes committed so far, one line each, for the host to print.</summary>
@@ -47,7 +47,7 @@ public class Document
     public Element GetElement(ElementId id) =>
         id != null && _elements.TryGetValue(id.Value, out Element e) ? e : null;
 
-    public Units GetUnits() => Units;
+    public Units GetUnits() => _units;
 
     public WorksetTable GetWorksetTable() => new WorksetTable(_worksets);
 
@@ -164,9 +164,9 @@ public class Transaction : IDisposable
 public class FailureHandlingOptions
 {
     internal IFailuresPreprocessor Preprocessor;
-    internal bool ClearAfterRollback;
     public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor preprocessor) { Preprocessor = preprocessor; return this; }
-    public FailureHandlingOptions SetClearAfterRollback(bool clear) { ClearAfterRollback = clear; return this; }
+    /// <summary>The stand-in keeps no failures after a roll-back, so there is nothing to clear.</summary>
+    public FailureHandlingOptions SetClearAfterRollback(bool clear) => this;
 }
 
 public interface IFailuresPreprocessor

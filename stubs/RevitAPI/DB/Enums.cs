@@ -5,7 +5,6 @@ namespace Autodesk.Revit.DB;
 
 public enum BuiltInCategory
 {
-    INVALID = -1,
     OST_Rooms = -2100001, OST_Lines, OST_Grids, OST_Levels, OST_Cameras, OST_SectionBox, OST_Sheets, OST_Views,
     OST_PipingSystem, OST_DuctSystem, OST_ElectricalCircuit, OST_SwitchSystem, OST_MEPAnalyticalAirLoop,
     OST_RoomSeparationLines, OST_MEPSpaceSeparationLines, OST_AreaSchemeLines, OST_SketchLines, OST_HVAC_Zones,
@@ -32,17 +31,17 @@ public enum StorageType { None, Integer, Double, String, ElementId }
 
 public enum CategoryType { Invalid, Model, Annotation, Internal }
 
-public enum ViewType { Undefined, FloorPlan, CeilingPlan, Elevation, ThreeD, Schedule, DrawingSheet, ProjectBrowser, DraftingView, Legend, SystemBrowser, Section, Internal }
+public enum ViewType { Undefined, FloorPlan, CeilingPlan, Elevation, ThreeD, Schedule, DrawingSheet, ProjectBrowser, Legend, SystemBrowser, Section, Internal }
 
-public enum ViewFamily { Invalid, ThreeDimensional, FloorPlan, CeilingPlan, Elevation, Section, Drafting, Sheet, Legend }
+public enum ViewFamily { Invalid, ThreeDimensional, FloorPlan, CeilingPlan, Elevation, Section, Sheet, Legend }
 
 public enum ImportPlacement { Origin, Centered, Shared, Site }
 
-public enum FamilyPlacementType { OneLevelBased, ViewBased, WorkPlaneBased, CurveBased, CurveBasedDetail }
+public enum FamilyPlacementType { OneLevelBased, ViewBased, CurveBasedDetail }
 
-public enum WorksetKind { OtherWorkset, UserWorkset, FamilyWorkset, StandardWorkset, ViewWorkset }
+public enum WorksetKind { UserWorkset }
 
-public enum ConnectorType { Invalid, End, Curve, Physical }
+public enum ConnectorType { Invalid, End, Curve }
 
 public enum ConnectorProfileType { Invalid = -1, Round, Rectangular, Oval }
 
@@ -52,9 +51,9 @@ public enum CheckoutStatus { OwnedByCurrentUser, OwnedByOtherUser, NotOwned }
 
 public enum ImageTypeSource { Import, Link }
 
-public enum FailureSeverity { None, Warning, Error, DocumentCorruption }
+public enum FailureSeverity { None, Warning, Error }
 
-public enum FailureProcessingResult { Continue, ProceedWithCommit, ProceedWithRollBack }
+public enum FailureProcessingResult { Continue }
 
 public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed }
 

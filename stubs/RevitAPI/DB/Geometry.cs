@@ -4,7 +4,6 @@ namespace Autodesk.Revit.DB;
 
 public class XYZ
 {
-    public XYZ() { }
     public XYZ(double x, double y, double z) { X = x; Y = y; Z = z; }
     public double X { get; }
     public double Y { get; }
@@ -22,7 +21,6 @@ public class XYZ
     public static XYZ operator -(XYZ a, XYZ b) => new XYZ(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
     public static XYZ operator -(XYZ a) => new XYZ(-a.X, -a.Y, -a.Z);
     public static XYZ operator *(XYZ a, double k) => new XYZ(a.X * k, a.Y * k, a.Z * k);
-    public static XYZ operator *(double k, XYZ a) => a * k;
     public static XYZ operator /(XYZ a, double k) => new XYZ(a.X / k, a.Y / k, a.Z / k);
     public override string ToString() => $"({X}, {Y}, {Z})";
 }
@@ -30,10 +28,6 @@ public class XYZ
 /// <summary>An affine transform: origin plus three basis vectors.</summary>
 public class Transform
 {
-    public Transform(Transform source)
-    {
-        Origin = source.Origin; BasisX = source.BasisX; BasisY = source.BasisY; BasisZ = source.BasisZ;
-    }
     private Transform() { }
     public static Transform Identity => new Transform { Origin = XYZ.Zero, BasisX = XYZ.BasisX, BasisY = XYZ.BasisY, BasisZ = XYZ.BasisZ };
     public static Transform CreateTranslation(XYZ offset) { var t = Identity; t.Origin = offset; return t; }
@@ -114,20 +108,12 @@ public class Line : Curve
     private double _length;
     public static Line CreateBound(XYZ start, XYZ end) =>
         new Line { _start = start, _length = start.DistanceTo(end), _direction = (end - start).Normalize() };
-    public XYZ Direction => _direction;
     public override double GetEndParameter(int index) => index == 0 ? 0 : _length;
     protected override XYZ PointAt(double t) => _start + _direction * t;
 }
 
-public class Arc : Curve
-{
-    private XYZ _center, _xAxis, _yAxis;
-    private double _radius, _start, _end;
-    public static Arc Create(XYZ center, double radius, double startAngle, double endAngle, XYZ xAxis, XYZ yAxis) =>
-        new Arc { _center = center, _radius = radius, _start = startAngle, _end = endAngle, _xAxis = xAxis.Normalize(), _yAxis = yAxis.Normalize() };
-    public override double GetEndParameter(int index) => index == 0 ? _start : _end;
-    protected override XYZ PointAt(double t) => _center + _xAxis * (_radius * Math.Cos(t)) + _yAxis * (_radius * Math.Sin(t));
-}
+/// <summary>An arc: the add-in only tells it from a line; the stand-in's models hold none.</summary>
+public abstract class Arc : Curve { }
 
 /// <summary>Geometry options; the stand-in's geometry does not depend on them.</summary>
 public class Options { }
@@ -141,14 +127,10 @@ public class GeometryElement : GeometryObject, IEnumerable<GeometryObject>
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 }
 
-/// <summary>A placed copy of symbol geometry; GetInstanceGeometry returns it moved by the transform.</summary>
-public class GeometryInstance : GeometryObject
+/// <summary>A placed copy of symbol geometry: the add-in walks into it; the stand-in's elements hold none.</summary>
+public abstract class GeometryInstance : GeometryObject
 {
-    public GeometryInstance(GeometryElement symbolGeometry, Transform transform) { SymbolGeometry = symbolGeometry; Transform = transform; }
-    public GeometryElement SymbolGeometry { get; }
-    public Transform Transform { get; }
-    public GeometryElement GetInstanceGeometry() =>
-        new GeometryElement(SymbolGeometry.Select(o => o is Solid s ? SolidUtils.CreateTransformed(s, Transform) : o));
+    public abstract GeometryElement GetInstanceGeometry();
 }
 
 /// <summary>A solid box between two corners (axis-aligned), with its six faces and twelve edges.</summary>
@@ -163,7 +145,7 @@ public class Solid : GeometryObject
     public double Volume => Dx * Dy * Dz;
     public double SurfaceArea => 2 * (Dx * Dy + Dy * Dz + Dx * Dz);
     public FaceArray Faces => new FaceArray(new[] { Dx * Dy, Dx * Dy, Dy * Dz, Dy * Dz, Dx * Dz, Dx * Dz }.Select(a => new Face(a)));
-    public EdgeArray Edges => new EdgeArray(new[] { Dx, Dx, Dx, Dx, Dy, Dy, Dy, Dy, Dz, Dz, Dz, Dz }.Select(l => new Edge(l)));
+    public EdgeArray Edges => new EdgeArray(12);
     public BoundingBoxXYZ GetBoundingBox() => new BoundingBoxXYZ { Min = Min, Max = Max };
 }
 
@@ -171,12 +153,6 @@ public class Face : GeometryObject
 {
     internal Face(double area) { Area = area; }
     public double Area { get; }
-}
-
-public class Edge : GeometryObject
-{
-    internal Edge(double length) { ApproximateLength = length; }
-    public double ApproximateLength { get; }
 }
 
 public class FaceArray : IEnumerable<Face>
@@ -188,13 +164,10 @@ public class FaceArray : IEnumerable<Face>
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 }
 
-public class EdgeArray : IEnumerable<Edge>
+public class EdgeArray
 {
-    private readonly List<Edge> _edges;
-    internal EdgeArray(IEnumerable<Edge> edges) { _edges = edges.ToList(); }
-    public int Size => _edges.Count;
-    public IEnumerator<Edge> GetEnumerator() => _edges.GetEnumerator();
-    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+    internal EdgeArray(int size) { Size = size; }
+    public int Size { get; }
 }
 
 public static class SolidUtils

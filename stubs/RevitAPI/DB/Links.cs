@@ -54,8 +54,7 @@ public class RevitLinkType : ElementType
 /// <summary>How a new link's path is stored.</summary>
 public class RevitLinkOptions
 {
-    public RevitLinkOptions(bool isRelative) { IsRelative = isRelative; }
-    public bool IsRelative { get; }
+    public RevitLinkOptions(bool isRelative) { }
 }
 
 /// <summary>Asked what to do with changed shared coordinates when a link is unloaded.</summary>

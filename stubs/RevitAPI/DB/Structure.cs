@@ -2,4 +2,4 @@
 // uses none of it, so it holds one enumeration.
 namespace Autodesk.Revit.DB.Structure;
 
-public enum StructuralType { NonStructural, Beam, Brace, Column, Footing }
+public enum StructuralType { NonStructural }

@@ -14,7 +14,6 @@ public class ForgeTypeId : IEquatable<ForgeTypeId>
 public static class SpecTypeId
 {
     public static ForgeTypeId Length { get; } = new ForgeTypeId("autodesk.spec.aec:length-2.0.0");
-    public static ForgeTypeId Area { get; } = new ForgeTypeId("autodesk.spec.aec:area-2.0.0");
 }
 
 public static class UnitTypeId
@@ -22,7 +21,6 @@ public static class UnitTypeId
     public static ForgeTypeId Feet { get; } = new ForgeTypeId("autodesk.unit.unit:feetFractionalInches-1.0.0");
     public static ForgeTypeId Millimeters { get; } = new ForgeTypeId("autodesk.unit.unit:millimeters-1.0.1");
     public static ForgeTypeId Meters { get; } = new ForgeTypeId("autodesk.unit.unit:meters-1.0.1");
-    public static ForgeTypeId SquareFeet { get; } = new ForgeTypeId("autodesk.unit.unit:squareFeet-1.0.1");
     public static ForgeTypeId SquareMeters { get; } = new ForgeTypeId("autodesk.unit.unit:squareMeters-1.0.1");
 
     /// <summary>Internal units per display unit, and the label the host shows for it.</summary>
@@ -31,7 +29,6 @@ public static class UnitTypeId
         [Feet] = (1.0, "Feet"),
         [Millimeters] = (1 / 304.8, "Millimeters"),
         [Meters] = (1 / 0.3048, "Meters"),
-        [SquareFeet] = (1.0, "Square feet"),
         [SquareMeters] = (1 / 0.09290304, "Square meters"),
     };
 
@@ -63,13 +60,12 @@ public static class GroupTypeId
     };
 }
 
-/// <summary>The document's display unit per spec (lengths in millimetres, areas in square metres by default).</summary>
+/// <summary>The document's display unit per spec (lengths in millimetres by default).</summary>
 public class Units
 {
     private readonly Dictionary<ForgeTypeId, ForgeTypeId> _units = new Dictionary<ForgeTypeId, ForgeTypeId>
     {
         [SpecTypeId.Length] = UnitTypeId.Millimeters,
-        [SpecTypeId.Area] = UnitTypeId.SquareMeters,
     };
 
     public FormatOptions GetFormatOptions(ForgeTypeId specTypeId) =>
@@ -88,12 +84,6 @@ public class FormatOptions
 public class BindingMap
 {
     private readonly List<Definition> _definitions = new List<Definition>();
-    public bool Insert(Definition definition)
-    {
-        if (_definitions.Contains(definition)) return false;
-        _definitions.Add(definition);
-        return true;
-    }
     public DefinitionBindingMapIterator ForwardIterator() => new DefinitionBindingMapIterator(_definitions.ToList());
 }
 

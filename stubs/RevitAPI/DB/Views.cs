@@ -54,8 +54,6 @@ public class View3D : View
         }
     }
 
-    public BoundingBoxXYZ GetSectionBox() => _sectionBox;
-
     public void SetSectionBox(BoundingBoxXYZ box)
     {
         BoundingBoxXYZ old = _sectionBox;
@@ -146,12 +144,6 @@ public class ViewSchedule : View
 public class ScheduleDefinition
 {
     private readonly List<ScheduleField> _fields = new List<ScheduleField>();
-    public ScheduleField AddField(ElementId parameterId)
-    {
-        var field = new ScheduleField(new ScheduleFieldId(_fields.Count), parameterId);
-        _fields.Add(field);
-        return field;
-    }
     public IList<ScheduleFieldId> GetFieldOrder() => _fields.Select(f => f.FieldId).ToList();
     public ScheduleField GetField(ScheduleFieldId fieldId) => _fields.First(f => f.FieldId.IntegerValue == fieldId.IntegerValue);
 }

@@ -20,8 +20,7 @@ namespace Autodesk.Revit.Attributes
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class TransactionAttribute : Attribute
     {
-        public TransactionAttribute(TransactionMode mode) { Mode = mode; }
-        public TransactionMode Mode { get; }
+        public TransactionAttribute(TransactionMode mode) { }
     }
 }
 
@@ -98,7 +97,7 @@ namespace Autodesk.Revit.UI
 
         public RibbonPanel CreateRibbonPanel(string panelName)
         {
-            var panel = new RibbonPanel(panelName);
+            var panel = new RibbonPanel();
             _panels.Add(panel);
             return panel;
         }
@@ -109,8 +108,7 @@ namespace Autodesk.Revit.UI
     public class RibbonPanel
     {
         private readonly List<RibbonItem> _items = new List<RibbonItem>();
-        internal RibbonPanel(string name) { Name = name; }
-        public string Name { get; }
+        internal RibbonPanel() { }
 
         public RibbonItem AddItem(RibbonItemData itemData)
         {
@@ -128,7 +126,6 @@ namespace Autodesk.Revit.UI
         protected RibbonItemData(string name) { Name = name; }
         public string Name { get; }
         public string Text { get; set; }
-        public string ToolTip { get; set; }
     }
 
     public class PushButtonData : RibbonItemData
@@ -139,15 +136,11 @@ namespace Autodesk.Revit.UI
         }
         public string AssemblyName { get; }
         public string ClassName { get; }
-        // Images are held as objects, so the class loads where WPF (PresentationCore) is missing.
-        private object _largeImage, _image;
-        public System.Windows.Media.ImageSource LargeImage { get => (System.Windows.Media.ImageSource)_largeImage; set => _largeImage = value; }
-        public System.Windows.Media.ImageSource Image { get => (System.Windows.Media.ImageSource)_image; set => _image = value; }
     }
 
     public abstract class RibbonItem
     {
-        protected RibbonItem(RibbonItemData data) { Name = data.Name; ItemText = data.Text; ToolTip = data.ToolTip; }
+        protected RibbonItem(RibbonItemData data) { Name = data.Name; ItemText = data.Text; }
         public string Name { get; }
         public string ItemText { get; set; }
         public string ToolTip { get; set; }
@@ -170,13 +163,12 @@ namespace Autodesk.Revit.UI
     public interface IExternalEventHandler
     {
         void Execute(UIApplication app);
-        string GetName();
     }
 
-    public enum ExternalEventRequest { Accepted, Pending, Denied, TimedOut }
+    public enum ExternalEventRequest { Accepted, Pending }
 
     /// <summary>A request the add-in raises from any thread; the host runs its handler on its next idle turn.</summary>
-    public class ExternalEvent : IDisposable
+    public class ExternalEvent
     {
         private static readonly List<ExternalEvent> Raised = new List<ExternalEvent>();
         private readonly IExternalEventHandler _handler;
@@ -200,21 +192,13 @@ namespace Autodesk.Revit.UI
             lock (Raised) { due = Raised.ToList(); Raised.Clear(); }
             foreach (ExternalEvent e in due) e._handler.Execute(app);
         }
-
-        public void Dispose() { lock (Raised) Raised.Remove(this); }
     }
 
-    public enum TaskDialogResult { None = 0, Ok = 1, Cancel = 2, Retry = 4, Yes = 6, No = 7, Close = 8 }
+    public enum TaskDialogResult { None = 0, Ok = 1, Cancel = 2, Yes = 6, No = 7, Close = 8 }
 
     /// <summary>The host's message dialog, shown as a WinForms message box; its text is written to the console too, so a run can be read.</summary>
     public class TaskDialog
     {
-        public TaskDialog(string title) { Title = title; }
-        public string Title { get; }
-        public string MainInstruction { get; set; }
-
-        public TaskDialogResult Show() => Show(Title, MainInstruction);
-
         public static TaskDialogResult Show(string title, string mainInstruction)
         {
             Console.WriteLine($"TaskDialog '{title}': {mainInstruction}");

@@ -10,7 +10,6 @@ public enum ObjectType { Nothing, Element }
 public interface ISelectionFilter
 {
     bool AllowElement(Element elem);
-    bool AllowReference(Reference reference, XYZ position);
 }
 
 public class Selection
