@@ -45,7 +45,7 @@ public class Transform
         {
             // Inverse of the 3x3 basis matrix (columns BasisX, BasisY, BasisZ) by cofactors.
             XYZ a = BasisX, b = BasisY, c = BasisZ;
-            XYZ r0 = Cross(b, c), r1 = Cross(c, a), r2 = Cross(a, b);
+            XYZ r0 = b.CrossProduct(c), r1 = c.CrossProduct(a), r2 = a.CrossProduct(b);
             double det = a.DotProduct(r0);
             if (Math.Abs(det) < 1e-12) throw new InvalidOperationException("The transform cannot be inverted.");
             r0 /= det; r1 /= det; r2 /= det;
@@ -60,7 +60,6 @@ public class Transform
         }
     }
 
-    private static XYZ Cross(XYZ a, XYZ b) => new XYZ(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
     private static bool Same(XYZ a, XYZ b) => a.DistanceTo(b) < 1e-9;
 }
 

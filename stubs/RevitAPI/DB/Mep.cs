@@ -50,7 +50,7 @@ namespace Autodesk.Revit.DB
             _width = width; _height = height; _radius = radius;
             XYZ z = direction.Normalize();
             XYZ x = Math.Abs(z.Z) < 0.9 ? new XYZ(-z.Y, z.X, 0).Normalize() : XYZ.BasisX;
-            XYZ y = new XYZ(z.Y * x.Z - z.Z * x.Y, z.Z * x.X - z.X * x.Z, z.X * x.Y - z.Y * x.X);
+            XYZ y = z.CrossProduct(x);
             CoordinateSystem = Transform.CreateTranslation(origin);
             CoordinateSystem.BasisX = x; CoordinateSystem.BasisY = y; CoordinateSystem.BasisZ = z;
         }

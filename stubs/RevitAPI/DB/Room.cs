@@ -6,5 +6,5 @@ namespace Autodesk.Revit.DB.Architecture;
 public class Room : SpatialElement
 {
     public bool IsPointInRoom(XYZ point) =>
-        BoundingBox is { } b && point.X >= b.Min.X && point.X <= b.Max.X && point.Y >= b.Min.Y && point.Y <= b.Max.Y && point.Z >= b.Min.Z && point.Z <= b.Max.Z;
+        BoundingBox is { } b && new Outline(b.Min, b.Max).Intersects(point, point);
 }
