@@ -27,7 +27,7 @@ internal static class CommandHarness
 
     /// <summary>
     /// Calls run while a timer drives the newest modal window every 50 ms (a progress window is
-    /// not modal and is left alone). Mono's save dialog gets savePath, or is closed without one; a
+    /// not modal and is left alone). Mono's file dialog gets savePath, or is closed without one; a
     /// message box asking yes or no gets Yes, any other is closed. Any other window is the dialog:
     /// it gets the steps in turn, each setting its controls and giving the button to press, or
     /// null; once they are used up it is closed. Buttons are pressed after the tick, so a warning
@@ -43,7 +43,7 @@ internal static class CommandHarness
             Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
             if (form == null) return;
             bool save = form.GetType().Name == "DialogForm", message = form.GetType().Name == "MessageBoxForm";
-            ComboBox name = All(form).OfType<ComboBox>().FirstOrDefault(c => c.Text.EndsWith(".html") && !c.Text.StartsWith("*"));
+            ComboBox name = All(form).OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
             Button yes = All(form).OfType<Button>().FirstOrDefault(b => b.Text == "Yes");
             if (ticks++ > 200) form.Close();
             else if (save && name != null && savePath != null)

@@ -81,6 +81,29 @@ public class ModelHealthTests
         Assert.Equal("Every check is switched off: switch on at least one.", status);
     }
 
+    [Fact]
+    public void ExportThenImport_AddsTheExportedFileAsAConfigurationWithItsSettings()
+    {
+        static IButtonControl Press(Form form, string text) => CommandHarness.All(form).OfType<Button>().First(b => b.Text == text);
+        string shown = null, picked = null;
+        var run = new CommandRun(Sample()).Execute(new ModelHealthCommand(),
+            form => { Field<TextBox>(form, "_text01").Text = "S-"; return Press(form, "Export..."); },
+            form => { Field<TextBox>(form, "_text01").Text = "T-"; return Press(form, "Import..."); },
+            form => form.AcceptButton,
+            form =>
+            {
+                shown = Field<TextBox>(form, "_text01").Text;
+                picked = (string)Field<ComboBox>(form, "_configurationPicker").SelectedItem;
+                return null;
+            });
+        string name = Path.GetFileNameWithoutExtension(run.ReportPath);
+        new SettingsStorage().Remove(name);
+
+        Assert.Contains("\"S-\"", run.Report);
+        Assert.Equal("S-", shown);
+        Assert.Equal(name, picked, ignoreCase: true);
+    }
+
     /// <summary>Runs only the named check on the first model.</summary>
     private static (CheckSummary Check, List<CheckFinding> Findings) RunOnly(string id, CheckSettings settings, params Document[] docs)
     {

@@ -1,6 +1,7 @@
 // Placeholder for the missing string resources: the real values are not recovered.
-// Each member returns its own name; members used as format strings or shown by the code
-// to be empty return string.Empty, and members naming a value fixed by a file format return it.
+// Each member returns its own name; members used as format strings or file dialog filters, or
+// shown by the code to be empty, return string.Empty, and members naming a value fixed by a
+// file format return it.
 namespace App.Strings;
 
 public static class StringTable
@@ -211,12 +212,12 @@ public static class StringTable
     public static string GetString114() => nameof(GetString114);
     public static string GetString126() => nameof(GetString126);
     public static string GetString127() => nameof(GetString127);
-    public static string GetString128() => nameof(GetString128);
+    public static string GetString128() => string.Empty; // a file dialog's Filter: a placeholder is no valid filter
     public static string GetString129() => nameof(GetString129);
     public static string GetString132() => nameof(GetString132);
     public static string GetString133() => nameof(GetString133);
     public static string GetString136() => nameof(GetString136);
-    public static string GetString172() => string.Empty;
+    public static string GetString172() => string.Empty; // a file dialog's Filter: a placeholder is no valid filter
     public static string GetString189() => nameof(GetString189);
     public static string GetString202() => nameof(GetString202);
     public static string GetString203() => nameof(GetString203);
@@ -279,7 +280,7 @@ public static class StringTable
     public static string GetString3105() => nameof(GetString3105);
     public static string GetString3106() => nameof(GetString3106);
     public static string GetString3107() => nameof(GetString3107);
-    public static string GetString3108() => nameof(GetString3108);
+    public static string GetString3108() => string.Empty; // a file dialog's Filter: a placeholder is no valid filter
     public static string GetString3109() => nameof(GetString3109);
     public static string GetString3110() => nameof(GetString3110);
     public static string GetString3111() => nameof(GetString3111);
@@ -303,7 +304,7 @@ public static class StringTable
     public static string GetString3673() => nameof(GetString3673);
     public static string GetString3935() => nameof(GetString3935);
     public static string GetString3960() => nameof(GetString3960);
-    public static string GetString3961() => nameof(GetString3961);
+    public static string GetString3961() => string.Empty; // a file dialog's Filter: a placeholder is no valid filter
     public static string GetString3962() => nameof(GetString3962);
     public static string GetString3963() => nameof(GetString3963);
     public static string GetString3971() => nameof(GetString3971);
