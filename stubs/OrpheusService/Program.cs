@@ -12,7 +12,6 @@ namespace OrpheusService;
 
 public sealed class OrpheusServer : IDisposable
 {
-    private const int Rate = 24_000;
     private readonly LoopbackServer _server;
 
     /// <summary>The address to point the client at (see the README).</summary>
@@ -42,7 +41,7 @@ public sealed class OrpheusServer : IDisposable
                 status = 400;
                 throw new InvalidDataException(string.IsNullOrWhiteSpace(input) ? "No input to speak." : "Only wav is made here, not " + format + ".");
             }
-            bytes = Tone(input.Length * 0.07, 150 + voice.Sum(c => c) % 150);
+            bytes = ToneWave.Tone(input.Length * 0.07, 150 + voice.Sum(c => c) % 150);
         }
         catch (Exception ex)
         {
@@ -53,21 +52,6 @@ public sealed class OrpheusServer : IDisposable
         Console.WriteLine($"{status} {ctx.Request.HttpMethod} {ctx.Request.Url.AbsolutePath} <- {body}");
         Console.WriteLine($"    -> {type}, {bytes.Length} bytes");
         return (status, type, bytes);
-    }
-
-    /// <summary>A sine tone of the given length and pitch as a WAV file.</summary>
-    private static byte[] Tone(double seconds, double hertz)
-    {
-        int samples = (int)(seconds * Rate);
-        var wav = new MemoryStream();
-        var w = new BinaryWriter(wav);
-        w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + samples * 2); w.Write(Encoding.ASCII.GetBytes("WAVE"));
-        w.Write(Encoding.ASCII.GetBytes("fmt ")); w.Write(16); w.Write((short)1); w.Write((short)1);
-        w.Write(Rate); w.Write(Rate * 2); w.Write((short)2); w.Write((short)16);
-        w.Write(Encoding.ASCII.GetBytes("data")); w.Write(samples * 2);
-        for (int i = 0; i < samples; i++) w.Write((short)(8000 * Math.Sin(2 * Math.PI * hertz * i / Rate)));
-        w.Flush();
-        return wav.ToArray();
     }
 
     public void Dispose() => _server.Dispose();

@@ -13,8 +13,6 @@ namespace SpeechEngine;
 
 public static class Program
 {
-    private const int Rate = 24_000;
-
     public static int Main(string[] args)
     {
         string model = args.Length > 0 ? args[0] : "";
@@ -41,7 +39,7 @@ public static class Program
             }
             try
             {
-                File.WriteAllBytes(path, Tone(text.Length * 0.07, voice.Length > 1 && voice[1] == 'm' ? 140 : 220));
+                File.WriteAllBytes(path, ToneWave.Tone(text.Length * 0.07, voice.Length > 1 && voice[1] == 'm' ? 140 : 220));
                 output.WriteLine(path);
             }
             catch (Exception ex)
@@ -50,20 +48,5 @@ public static class Program
             }
         }
         return 0;
-    }
-
-    /// <summary>A sine tone of the given length and pitch as a WAV file.</summary>
-    private static byte[] Tone(double seconds, double hertz)
-    {
-        int samples = (int)(seconds * Rate);
-        var wav = new MemoryStream();
-        var w = new BinaryWriter(wav);
-        w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + samples * 2); w.Write(Encoding.ASCII.GetBytes("WAVE"));
-        w.Write(Encoding.ASCII.GetBytes("fmt ")); w.Write(16); w.Write((short)1); w.Write((short)1);
-        w.Write(Rate); w.Write(Rate * 2); w.Write((short)2); w.Write((short)16);
-        w.Write(Encoding.ASCII.GetBytes("data")); w.Write(samples * 2);
-        for (int i = 0; i < samples; i++) w.Write((short)(8000 * Math.Sin(2 * Math.PI * hertz * i / Rate)));
-        w.Flush();
-        return wav.ToArray();
     }
 }
