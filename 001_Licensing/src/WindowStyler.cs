@@ -36,9 +36,13 @@ public static class WindowStyler
     private static System.Drawing.Image LoadLogo()
     {
         using var s = Assembly.GetExecutingAssembly().GetManifestResourceStream(StringTable.GetString70());
-        // GDI+ needs its source stream while the image is alive; this stream is disposed right
-        // after loading.
-        return s != null ? System.Drawing.Image.FromStream(s) : new System.Drawing.Bitmap(1, 1);
+        // GDI+ needs its source stream while the image is alive; the resource is copied into a
+        // memory stream that stays open with the image.
+        if (s == null) return new System.Drawing.Bitmap(1, 1);
+        var ms = new System.IO.MemoryStream();
+        s.CopyTo(ms);
+        ms.Position = 0;
+        return System.Drawing.Image.FromStream(ms);
     }
 
     /// <summary>
