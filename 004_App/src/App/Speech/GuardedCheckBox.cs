@@ -7,7 +7,7 @@ namespace App.Speech;
 /// </summary>
 internal sealed class GuardedCheckBox : CheckBox
 {
-    public bool IsLocked { get; }
+    public bool IsLocked { get; set; }
     public bool AllowsUnchecking { get; }
 
     protected override void OnClick(EventArgs e)
