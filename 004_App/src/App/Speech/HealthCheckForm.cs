@@ -542,7 +542,15 @@ internal sealed partial class HealthCheckForm : Form
             return;
         }
 
-        _store.Put(name, settings);
+        try
+        {
+            _store.Put(name, settings);
+        }
+        catch (Exception ex)
+        {
+            SetStatus(StringTable.GetString3098() + ex.Message, true);
+            return;
+        }
         SelectConfiguration(name);
         _store.Activate(name);
         _lastSavedJson = SerializeCurrent();
@@ -614,7 +622,15 @@ internal sealed partial class HealthCheckForm : Form
         name = SettingsStorage.NormalizeName(name);
         // An imported name that already exists is overwritten without confirmation, unlike Save
         // As.
-        _store.Put(name, settings);
+        try
+        {
+            _store.Put(name, settings);
+        }
+        catch (Exception ex)
+        {
+            SetStatus(StringTable.GetString3110() + ex.Message, true);
+            return;
+        }
         SelectConfiguration(name);
         // _lastSavedJson is not refreshed here, so the imported settings count as unsaved until
         // the next save.
