@@ -138,6 +138,15 @@ public class ModelHealthTests
         settings.Mode = StringTable.GetString419();
         settings.ModelTitle = "Clinic";
         Assert.Equal(ReportAssets.Pass, RunOnly("levels", settings, doc).Check.GetStatus());
+
+        // Unshifted: the project location moves the model 10 ft down, as its base point shows, and
+        // that shift is taken off again.
+        var shifted = Sample();
+        shifted.ActiveProjectLocation.TotalTransform = Transform.CreateTranslation(new XYZ(0, 0, -10));
+        shifted.Add(new BasePoint { SharedPosition = new XYZ(0, 0, -10) });
+        SharedCoordinateHelper.DetectDominant([shifted]);
+        settings = new CheckSettings { Units = "unshifted", Levels = [new LevelEntry { Name = "Level 1", Elevation = 3048 }, new LevelEntry { Name = "Level 2", Elevation = 6705.6 }] };
+        Assert.Equal(ReportAssets.Pass, RunOnly("levels", settings, shifted).Check.GetStatus());
     }
 
     [Fact]

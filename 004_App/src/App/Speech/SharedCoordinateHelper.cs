@@ -34,7 +34,7 @@ internal static class SharedCoordinateHelper
                 })
                 {
                     if (bp is null) continue;
-                    XYZ shared = bp.Position, internalV = bp.SharedPosition;
+                    XYZ shared = bp.SharedPosition, internalV = bp.Position;
                     // Distance when the transform is applied forward versus inverted; the smaller
                     // total is the direction that fits the model.
                     zEx += xform.OfPoint(internalV).DistanceTo(shared);
