@@ -69,7 +69,7 @@ internal static partial class ElementLabels
         // with a catch; a failing view yields no elements.
         try
         {
-            elements = new FilteredElementCollector(document, viewId).OfClass(typeof(Element)).Cast<Element>().ToList();
+            elements = new FilteredElementCollector(document, viewId).WhereElementIsNotElementType().Cast<Element>().ToList();
         }
         catch
         {
