@@ -31,7 +31,7 @@ internal static partial class ElementLabels
     public static List<(ViewSheet Sheet, string Label)> GetSheets(Document document, ICollection<string> labels)
     {
         return GetNonTemplateSheets(document)
-            .Select(sheet => (sheet, label: __n52fdc786a80b93fe172d2435.__nabfbd10daf8965c8860b3582(sheet.SheetNumber ?? App.Strings.StringTable.GetString113(), sheet.Name ?? App.Strings.StringTable.GetString113())))
+            .Select(sheet => (sheet, label: SheetLabel.Format(sheet.SheetNumber ?? App.Strings.StringTable.GetString113(), sheet.Name ?? App.Strings.StringTable.GetString113())))
             .Where(s => labels.Count == 0 || labels.Contains(s.label))
             .OrderBy(s => s.label, StringComparer.OrdinalIgnoreCase).ToList();
     }

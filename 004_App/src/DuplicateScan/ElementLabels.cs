@@ -20,7 +20,7 @@ internal static partial class ElementLabels
         {
             // Missing sheet number or name falls back to the same string used for empty values, so
             // the label call never receives null.
-            labels.Add(RevitSchema.__n52fdc786a80b93fe172d2435.__nabfbd10daf8965c8860b3582(sheet.SheetNumber ?? StringTable.GetString113(), sheet.Name ?? StringTable.GetString113()));
+            labels.Add(RevitSchema.SheetLabel.Format(sheet.SheetNumber ?? StringTable.GetString113(), sheet.Name ?? StringTable.GetString113()));
         }
 
         // Case-insensitive ordinal sort, so the order does not depend on the current culture.

@@ -732,18 +732,18 @@ namespace App.Speech
 
         private int count;
 
-        private __nfee3752ce848d561fd572a45 ari;
+        private CallbackHandler handler;
 
         public Dictionary<string, (string name, double ft)> ValueCache => valueCache;
 
-        public __nfee3752ce848d561fd572a45 Handler()
+        public CallbackHandler Handler()
         {
-            return ari;
+            return handler;
         }
 
-        public void Handler(__nfee3752ce848d561fd572a45 value)
+        public void Handler(CallbackHandler value)
         {
-            ari = value;
+            handler = value;
             return;
         }
 
