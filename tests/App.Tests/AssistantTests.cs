@@ -136,7 +136,7 @@ public class AssistantTests
                 Assert.Equal(StringTable.SettingsText(), settings);
                 Assert.Contains(All(form).OfType<Label>(), l => l.Text == StringTable.MissingKeyMessage());
                 Assert.False(new ChatHistory(doc.Title).HasMessages());
-                Assert.False(new KeyStore().yr());
+                Assert.False(new KeyStore().HasKey());
             }
             finally
             {

@@ -28,5 +28,5 @@ internal sealed class KeyStore
     }
 
     /// <summary>True when a key is set; the services are not asked without one.</summary>
-    public bool yr() => Get().Length > 0;
+    public bool HasKey() => Get().Length > 0;
 }

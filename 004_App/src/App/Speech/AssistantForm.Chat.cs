@@ -35,7 +35,7 @@ internal sealed partial class AssistantForm
             return;
         }
         // Without a key the service is not asked: the message says so and the settings open.
-        if (!_keyStore.yr())
+        if (!_keyStore.HasKey())
         {
             SetStatus(StringTable.MissingKeyMessage(), ThemeColors.DisabledColor);
             OpenSettings();

@@ -140,7 +140,7 @@ internal sealed partial class AssistantForm
         {
             return;
         }
-        if (!_keyStore.yr())
+        if (!_keyStore.HasKey())
         {
             _handsFreeBox.Checked = false;
             OpenSettings();

@@ -54,7 +54,7 @@ internal sealed partial class AssistantForm : Form
         if (_recorder == null && _cts == null)
         {
             // Without a valid key the settings dialog opens instead of recording.
-            if (!_keyStore.yr())
+            if (!_keyStore.HasKey())
             {
                 OpenSettings();
                 return;
