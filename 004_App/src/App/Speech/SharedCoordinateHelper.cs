@@ -10,7 +10,7 @@ internal static class SharedCoordinateHelper
 {
     private const double MmPerFoot = 304.8;
 
-    private static bool? _flipZ;
+    private static bool? _forwardFits;
 
     /// <summary>
     /// Runs once per session: after a direction is decided, later calls return at once. Documents
@@ -18,13 +18,13 @@ internal static class SharedCoordinateHelper
     /// </summary>
     public static void DetectDominant(IEnumerable<Document> docs)
     {
-        if (_flipZ is not null) return;
+        if (_forwardFits is not null) return;
         foreach (Document doc in docs)
         {
             try
             {
                 Transform xform = doc.ActiveProjectLocation!.GetTotalTransform();
-                double zEx = 0, zIm = 0;
+                double forwardError = 0, inverseError = 0;
                 // Both base points are summed so one point sitting at the origin cannot make the
                 // two directions tie.
                 foreach (BasePoint bp in new[]
@@ -37,12 +37,12 @@ internal static class SharedCoordinateHelper
                     XYZ shared = bp.SharedPosition, internalV = bp.Position;
                     // Distance when the transform is applied forward versus inverted; the smaller
                     // total is the direction that fits the model.
-                    zEx += xform.OfPoint(internalV).DistanceTo(shared);
-                    zIm += xform.Inverse.OfPoint(internalV).DistanceTo(shared);
+                    forwardError += xform.OfPoint(internalV).DistanceTo(shared);
+                    inverseError += xform.Inverse.OfPoint(internalV).DistanceTo(shared);
                 }
                 // A difference within 1e-6 feet counts as a tie and leaves the direction
                 // undecided, so the next document decides.
-                if (Math.Abs(zEx - zIm) > 1e-6) { _flipZ = zEx < zIm; return; }
+                if (Math.Abs(forwardError - inverseError) > 1e-6) { _forwardFits = forwardError < inverseError; return; }
             }
             catch { }
         }
@@ -52,7 +52,7 @@ internal static class SharedCoordinateHelper
     {
         Transform xform = loc.GetTotalTransform();
         // Only an explicit false inverts; while still undecided the forward transform is used.
-        return _flipZ is false ? xform.Inverse : xform;
+        return _forwardFits is false ? xform.Inverse : xform;
     }
 
     /// <summary>
