@@ -243,9 +243,9 @@ internal static partial class DuplicateFinder
 			FamilyName = first.FamilyName,
 			TypeName = first.TypeName,
 			LevelName = first.LevelName,
-			X = first.Point.X * 304.8,
-			Y = first.Point.Y * 304.8,
-			Z = first.Point.Z * 304.8
+			X = first.Point.X * MillimetersPerFoot,
+			Y = first.Point.Y * MillimetersPerFoot,
+			Z = first.Point.Z * MillimetersPerFoot
 		};
 		for (int i = 0; i < ordered.Count; i++)
 		{

@@ -14,8 +14,7 @@ namespace DuplicateScan
 	internal static partial class ElementExporter
 	{
 		/// <summary>
-		/// Revit stores lengths in internal feet; one foot is exactly 304.8 mm. The grid and level
-		/// conversions below use the literal 304.8 rather than this constant.
+		/// Revit stores lengths in internal feet; one foot is exactly 304.8 mm.
 		/// </summary>
 		private const double
 		MillimetresPerFoot = 304.8;
@@ -117,10 +116,10 @@ namespace DuplicateScan
 					// Arcs are only flagged; just the two end points are recorded, not the curve's
 					// midpoint or radius.
 					row.SetIsArc(curve is Arc);
-					row.SetStartX(start.X * 304.8);
-					row.SetStartY(start.Y * 304.8);
-					row.SetEndX(end.X * 304.8);
-					row.SetEndY(end.Y * 304.8);
+					row.SetStartX(start.X * MillimetresPerFoot);
+					row.SetStartY(start.Y * MillimetresPerFoot);
+					row.SetEndX(end.X * MillimetresPerFoot);
+					row.SetEndY(end.Y * MillimetresPerFoot);
 					list.Add(row);
 				}
 				catch
@@ -140,7 +139,7 @@ namespace DuplicateScan
 					row.SetName(item2.Name);
 					row.SetId(item2.Id.Value);
 					row.SetPinned(item2.Pinned);
-					row.SetElevation(z * 304.8);
+					row.SetElevation(z * MillimetresPerFoot);
 					// A null map or a level with nothing on it both give zero.
 					row.SetHostedCount((hosted != null && hosted.TryGetValue(item2.Id.Value, out var value)) ? value : 0);
 					list.Add(row);
@@ -430,7 +429,7 @@ namespace DuplicateScan
 					row.SetKind(HostTypes.RowKind.Element);
 					row.SetId(entry.ElementId.Value);
 					row.SetName(doc.GetElement(entry.ElementId).Name);
-					row.SetElevation(entry.Offset * 304.8);
+					row.SetElevation(entry.Offset * MillimetresPerFoot);
 					row.SetHostedCount(entry.ElevationParameter != null ? 1 : 0);
 					row.SetDetail(match.Name);
 					result.AddRow(row);
@@ -481,12 +480,12 @@ namespace DuplicateScan
 				}
 				if (row.Kind == HostTypes.RowKind.Grid && settings.IncludeGrids)
 				{
-					ElementTransformUtils.MoveElement(doc, new ElementId(row.Id), new XYZ(row.ShiftX / 304.8, row.ShiftY / 304.8, 0.0));
+					ElementTransformUtils.MoveElement(doc, new ElementId(row.Id), new XYZ(row.ShiftX / MillimetresPerFoot, row.ShiftY / MillimetresPerFoot, 0.0));
 				}
 				else if (row.Kind == HostTypes.RowKind.Level && settings.IncludeLevels)
 				{
 					Level level = (Level)doc.GetElement(new ElementId(row.Id));
-					double rise = row.ShiftZ / 304.8;
+					double rise = row.ShiftZ / MillimetresPerFoot;
 					List<ElementEntry> hosted = CollectHostedElements(doc, level.Id);
 					level.Elevation += rise;
 					foreach (ElementEntry entry in hosted)

@@ -53,8 +53,8 @@ internal static partial class SheetGeometry
 	private static Transform GetViewToSheet(Document doc, View view, ViewportBounds bounds)
 	{
 		var crop = GetCropBoxMm(view);
-		double cx = (crop.minX + crop.maxX) / 2.0 / 304.8;
-		double cy = (crop.minY + crop.maxY) / 2.0 / 304.8;
+		double cx = (crop.minX + crop.maxX) / 2.0 / MmPerFoot;
+		double cy = (crop.minY + crop.maxY) / 2.0 / MmPerFoot;
 		if (crop == (0.0, 0.0, 0.0, 0.0))
 		{
 			var boxes = GetViewElements(doc, view.Id).Where(e => !e.ViewSpecific && e.Category?.CategoryType == CategoryType.Model)
@@ -70,7 +70,7 @@ internal static partial class SheetGeometry
 		transform.BasisX = XYZ.BasisX * k;
 		transform.BasisY = XYZ.BasisY * k;
 		transform.BasisZ = XYZ.BasisZ * k;
-		transform.Origin = new XYZ((bounds.GetLeft() + bounds.GetWidth() / 2.0) / 304.8 - cx * k, (bounds.GetBottom() + bounds.GetHeight() / 2.0) / 304.8 - cy * k, 0.0);
+		transform.Origin = new XYZ((bounds.GetLeft() + bounds.GetWidth() / 2.0) / MmPerFoot - cx * k, (bounds.GetBottom() + bounds.GetHeight() / 2.0) / MmPerFoot - cy * k, 0.0);
 		return transform;
 	}
 
@@ -78,6 +78,6 @@ internal static partial class SheetGeometry
 	private static double GetElementSizeMm(Element el)
 	{
 		BoundingBoxXYZ box = el.get_BoundingBox(null);
-		return box == null ? 0.0 : Math.Max(box.Max.X - box.Min.X, box.Max.Y - box.Min.Y) * 304.8;
+		return box == null ? 0.0 : Math.Max(box.Max.X - box.Min.X, box.Max.Y - box.Min.Y) * MmPerFoot;
 	}
 }

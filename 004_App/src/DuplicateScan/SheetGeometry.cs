@@ -35,7 +35,7 @@ internal static partial class SheetGeometry
 				{
 					// Revit stores lengths in feet; 1 ft = 304.8 mm, so a 2.75 ft width becomes
 					// 838.2 mm.
-					return (widthMm: num * 304.8, heightMm: num2 * 304.8);
+					return (widthMm: num * MmPerFoot, heightMm: num2 * MmPerFoot);
 				}
 			}
 		}
@@ -61,10 +61,10 @@ internal static partial class SheetGeometry
 				if (val != null && val.ViewId == viewId)
 				{
 					Outline boxOutline = val.GetBoxOutline();
-					outBounds.SetLeft(boxOutline.MinimumPoint.X * 304.8);
-					outBounds.SetBottom(boxOutline.MinimumPoint.Y * 304.8);
-					outBounds.SetWidth((boxOutline.MaximumPoint.X - boxOutline.MinimumPoint.X) * 304.8);
-					outBounds.SetHeight((boxOutline.MaximumPoint.Y - boxOutline.MinimumPoint.Y) * 304.8);
+					outBounds.SetLeft(boxOutline.MinimumPoint.X * MmPerFoot);
+					outBounds.SetBottom(boxOutline.MinimumPoint.Y * MmPerFoot);
+					outBounds.SetWidth((boxOutline.MaximumPoint.X - boxOutline.MinimumPoint.X) * MmPerFoot);
+					outBounds.SetHeight((boxOutline.MaximumPoint.Y - boxOutline.MinimumPoint.Y) * MmPerFoot);
 					break;
 				}
 			}
@@ -84,7 +84,7 @@ internal static partial class SheetGeometry
 				return (minX: 0.0, minY: 0.0, maxX: 0.0, maxY: 0.0);
 			}
 			BoundingBoxXYZ cropBox = view.CropBox;
-			return (minX: cropBox.Min.X * 304.8, minY: cropBox.Min.Y * 304.8, maxX: cropBox.Max.X * 304.8, maxY: cropBox.Max.Y * 304.8);
+			return (minX: cropBox.Min.X * MmPerFoot, minY: cropBox.Min.Y * MmPerFoot, maxX: cropBox.Max.X * MmPerFoot, maxY: cropBox.Max.Y * MmPerFoot);
 		}
 		catch
 		{
@@ -114,10 +114,10 @@ internal static partial class SheetGeometry
 				RevitSchema.SheetElementPlacement item = new RevitSchema.SheetElementPlacement();
 				item.SetElementId(value);
 				item.SetKind(RevitSchema.PlacementKind.Line);
-				item.SetX1(xYZ.X * 304.8);
-				item.SetY1(xYZ.Y * 304.8);
-				item.SetX2(xYZ2.X * 304.8);
-				item.SetY2(xYZ2.Y * 304.8);
+				item.SetX1(xYZ.X * MmPerFoot);
+				item.SetY1(xYZ.Y * MmPerFoot);
+				item.SetX2(xYZ2.X * MmPerFoot);
+				item.SetY2(xYZ2.Y * MmPerFoot);
 				item.SetSize(GetElementSizeMm(el));
 				return item;
 			}
@@ -132,10 +132,10 @@ internal static partial class SheetGeometry
 				RevitSchema.SheetElementPlacement item2 = new RevitSchema.SheetElementPlacement();
 				item2.SetElementId(value);
 				item2.SetKind(RevitSchema.PlacementKind.Point);
-				item2.SetX1(xYZ2.X * 304.8);
-				item2.SetY1(xYZ2.Y * 304.8);
-				item2.SetX2(xYZ2.X * 304.8);
-				item2.SetY2(xYZ2.Y * 304.8);
+				item2.SetX1(xYZ2.X * MmPerFoot);
+				item2.SetY1(xYZ2.Y * MmPerFoot);
+				item2.SetX2(xYZ2.X * MmPerFoot);
+				item2.SetY2(xYZ2.Y * MmPerFoot);
 				return item2;
 			}
 			// Seeded with opposite extremes so the first corner sets all four bounds.
@@ -157,21 +157,21 @@ internal static partial class SheetGeometry
 					num4 = Math.Max(num4, xYZ2.Y);
 				}
 			}
-			double num5 = (num3 - num) * 304.8;
-			double num6 = (num4 - num2) * 304.8;
+			double num5 = (num3 - num) * MmPerFoot;
+			double num6 = (num4 - num2) * MmPerFoot;
 			// Both sides must be under 120 mm to count as a Point; a 100 x 300 mm extent stays a
 			// Box.
-			if (num5 < 120.0 && num6 < 120.0)
+			if (num5 < SmallElementThresholdMm && num6 < SmallElementThresholdMm)
 			{
 				RevitSchema.SheetElementPlacement item3 = new RevitSchema.SheetElementPlacement();
 				item3.SetElementId(value);
 				item3.SetKind(RevitSchema.PlacementKind.Point);
 				// The centre is the midpoint of the sheet extent; for X from 1 to 1.5 ft this is
 				// 1.25 ft, or 381 mm.
-				item3.SetX1((num + num3) / 2.0 * 304.8);
-				item3.SetY1((num2 + num4) / 2.0 * 304.8);
-				item3.SetX2((num + num3) / 2.0 * 304.8);
-				item3.SetY2((num2 + num4) / 2.0 * 304.8);
+				item3.SetX1((num + num3) / 2.0 * MmPerFoot);
+				item3.SetY1((num2 + num4) / 2.0 * MmPerFoot);
+				item3.SetX2((num + num3) / 2.0 * MmPerFoot);
+				item3.SetY2((num2 + num4) / 2.0 * MmPerFoot);
 				// Size keeps the larger side, so a 40 x 90 mm extent gives a Point of size 90.
 				item3.SetSize(Math.Max(num5, num6));
 				return item3;
@@ -179,10 +179,10 @@ internal static partial class SheetGeometry
 			RevitSchema.SheetElementPlacement item4 = new RevitSchema.SheetElementPlacement();
 			item4.SetElementId(value);
 			item4.SetKind(RevitSchema.PlacementKind.Box);
-			item4.SetX1(num * 304.8);
-			item4.SetY1(num2 * 304.8);
-			item4.SetX2(num3 * 304.8);
-			item4.SetY2(num4 * 304.8);
+			item4.SetX1(num * MmPerFoot);
+			item4.SetY1(num2 * MmPerFoot);
+			item4.SetX2(num3 * MmPerFoot);
+			item4.SetY2(num4 * MmPerFoot);
 			return item4;
 		}
 		catch

@@ -45,18 +45,18 @@ internal static partial class ModelChecks
         {
             // Level elevations are in feet, and 304.8 converts them to millimetres, so 10 ft gives
             // 3048.
-            return ft * 304.8;
+            return ft * FeetToMm;
         }
         if (coordinateSystem == "unshifted")
         {
-            return SharedCoordinateHelper.InverseElevation(doc, ft) * 304.8;
+            return SharedCoordinateHelper.InverseElevation(doc, ft) * FeetToMm;
         }
         // Any coordinate label other than "true" or "unshifted" measures relative to the project
         // base point. If no base point is returned, the offset is zero and the raw elevation is
         // used.
         var pbp = BasePoint.GetProjectBasePoint(doc);
         double baseElevation = pbp?.Position.Z ?? 0.0;
-        return (ft - baseElevation) * 304.8;
+        return (ft - baseElevation) * FeetToMm;
     }
 
     public static List<Level> FilterLevelsByWorkset(Document doc, Embedded.AuditConfig config, out int skipped)
