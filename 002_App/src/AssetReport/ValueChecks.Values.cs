@@ -15,7 +15,7 @@ namespace AssetReport
         /// strings as they are, other values as their JSON text. A missing or null property, or an
         /// element that is not an object, yields nothing.
         /// </summary>
-        private static IEnumerable<string> fvr(JsonElement element, string propertyName)
+        private static IEnumerable<string> PropertyTexts(JsonElement element, string propertyName)
         {
             if (element.ValueKind != JsonValueKind.Object || !element.TryGetProperty(propertyName, out var value))
             {
@@ -40,7 +40,7 @@ namespace AssetReport
         /// ignoring a unit written after it: "0.0 mm" gives 0. Null when the text starts with no
         /// number.
         /// </summary>
-        private static double? fvt(string text)
+        private static double? ParseLeadingNumber(string text)
         {
             var match = LeadingNumber.Match(text ?? string.Empty);
             return match.Success && double.TryParse(match.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var number)

@@ -74,7 +74,7 @@ namespace AssetReport
 
 
         /// <summary>
-        /// Returns true when any value that fvr yields for propertyName on the element equals one
+        /// Returns true when any value that PropertyTexts yields for propertyName on the element equals one
         /// of the names, after trimming both sides and ignoring case. With an empty names
         /// collection the set is empty and the result is always false.
         /// </summary>
@@ -84,7 +84,7 @@ namespace AssetReport
             // over names each time; duplicate names that differ only by case or surrounding spaces
             // collapse into one entry.
             var wanted = new HashSet<string>(names.Select(name => name.Trim()), StringComparer.OrdinalIgnoreCase);
-            foreach (var value in fvr(element, propertyName))
+            foreach (var value in PropertyTexts(element, propertyName))
             {
                 // Values are trimmed here as well, so " Wall " and "wall" match the same wanted
                 // name.
@@ -138,8 +138,8 @@ namespace AssetReport
             {
                 return Resources.StringDecoder.GetString18();
             }
-            var newNumber = fvt(newText);
-            var oldNumber = fvt(oldText);
+            var newNumber = ParseLeadingNumber(newText);
+            var oldNumber = ParseLeadingNumber(oldText);
             // Only a new value that parses as a number can be flagged; an unparsable old value
             // does not stop the checks above the hasOld branch.
             if (!newNumber.HasValue)

@@ -7,10 +7,10 @@ namespace HtmlReport;
 /// </summary>
 public static partial class GridHelpers
 {
-    private static readonly (int x, int y, int z)[] NucellOffsets = GenerateNucellOffsets();
+    private static readonly (int x, int y, int z)[] UnitCellOffsets = GenerateUnitCellOffsets();
 
     /// <summary>Generate the 27 unit cell offset combos (-1,0,1)³.</summary>
-    private static (int x, int y, int z)[] GenerateNucellOffsets()
+    private static (int x, int y, int z)[] GenerateUnitCellOffsets()
     {
         var offsets = new List<(int, int, int)>(27);
         for (int x = -1; x <= 1; x++)

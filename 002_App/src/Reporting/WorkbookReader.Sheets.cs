@@ -68,14 +68,14 @@ public static partial class WorkbookReader {
     }
 
     /// <summary>Every cell of every sheet, sheet by sheet in workbook order.</summary>
-    private static IEnumerable<Cell> aav(ZipArchive archive)
+    private static IEnumerable<Cell> ReadAllCells(ZipArchive archive)
     {
         string[] sharedStrings = ReadSharedStrings(archive);
         return SheetParts(archive).SelectMany(s => ReadCells(archive, s.Path, sharedStrings));
     }
 
     /// <summary>A whole decimal number, or null for null, empty or other text.</summary>
-    private static int? aaz(string text) => int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int value) ? value : null;
+    private static int? ParseInt(string text) => int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int value) ? value : null;
 
     /// <summary>
     /// Sheet names with their part paths, from the workbook part and its relationships. Targets
@@ -137,14 +137,14 @@ public static partial class WorkbookReader {
 
             if (reader.LocalName == "row")
             {
-                row = aaz(reader.GetAttribute("r")) - 1 ?? row + 1;
+                row = ParseInt(reader.GetAttribute("r")) - 1 ?? row + 1;
                 column = -1;
             }
             else if (reader.LocalName == "c")
             {
                 int index = ColumnIndex(reader.GetAttribute("r"));
                 column = index >= 0 ? index : column + 1;
-                int style = aaz(reader.GetAttribute("s")).GetValueOrDefault();
+                int style = ParseInt(reader.GetAttribute("s")).GetValueOrDefault();
                 yield return new Cell(Math.Max(row, 0), column, style, ReadCellValue(reader, reader.GetAttribute("t") ?? string.Empty, sharedStrings));
             }
         }

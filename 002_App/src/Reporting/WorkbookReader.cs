@@ -17,8 +17,8 @@ public static partial class WorkbookReader {
     {
         using ZipArchive archive = ZipFile.OpenRead(path);
         // Each cell's Value is kept and its position and style are dropped, so the list follows
-        // the order aav returns cells in across the workbook.
-        return aav(archive).Select(static c => c.Value).ToList();
+        // the order ReadAllCells returns cells in across the workbook.
+        return ReadAllCells(archive).Select(static c => c.Value).ToList();
     }
 
     /// <summary>
@@ -60,7 +60,7 @@ public static partial class WorkbookReader {
         {
             // A missing or unparseable index becomes -1 and takes the empty-string path below, as
             // does an index past the table; a bad reference never throws.
-            int? parsed = aaz(value);
+            int? parsed = ParseInt(value);
             int index = parsed.GetValueOrDefault(-1);
             if (index >= 0 && index < sharedStrings.Length)
             {
@@ -148,7 +148,7 @@ public static partial class WorkbookReader {
         Dictionary<int, string> formatCodes = new Dictionary<int, string>();
         foreach (XElement item in xDocument.Descendants(XName.Get(Resources.StringDecoder.GetString44(), Resources.StringDecoder.GetString35())))
         {
-            int? parsed = aaz(item.Attribute(Resources.StringDecoder.GetString45())?.Value);
+            int? parsed = ParseInt(item.Attribute(Resources.StringDecoder.GetString45())?.Value);
             // Custom formats without a valid id are skipped rather than stored under a default
             // key.
             int formatId = parsed.GetValueOrDefault(-1);
@@ -167,7 +167,7 @@ public static partial class WorkbookReader {
         List<bool> list = new List<bool>();
         foreach (XElement format in xElement.Elements(XName.Get(Resources.StringDecoder.GetString48(), Resources.StringDecoder.GetString35())))
         {
-            int? parsed = aaz(format.Attribute(Resources.StringDecoder.GetString45())?.Value);
+            int? parsed = ParseInt(format.Attribute(Resources.StringDecoder.GetString45())?.Value);
             // Unlike the custom-format loop, a missing id here defaults to 0, which is neither a
             // built-in date id nor normally a custom one, so the style counts as not a date.
             int formatId = parsed.GetValueOrDefault();

@@ -129,7 +129,7 @@ public sealed class WorkflowEntry
     public void SetCompletedAt(System.Nullable<DateTime> value) => completedAt = value;
     private System.Nullable<DateTime> completedAt;
     /// <summary>The files under this workflow.</summary>
-    public List<string> dfo() => files;
+    public List<string> GetFiles() => files;
     private List<string> files = new List<string>();
     /// <summary>
     /// Shows the sequence when it is non-empty and falls back to the id otherwise; that can itself

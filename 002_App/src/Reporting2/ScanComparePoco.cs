@@ -133,16 +133,16 @@ public sealed partial class ProjectSummary
     }
 
     /// <summary>
-    /// Computed from djy() when the object is written, and never read back.
+    /// Computed from GetItems() when the object is written, and never read back.
     /// </summary>
     [JsonPropertyName("total")]
-    public int TotalCount => djy().Count;
+    public int TotalCount => GetItems().Count;
 
     /// <summary>All items of the project, and those still waiting on a review.</summary>
     private List<string> items = [];
     private List<string> pendingItems = [];
-    public List<string> djy() => items;
-    public List<string> djz() => pendingItems;
+    public List<string> GetItems() => items;
+    public List<string> GetPendingItems() => pendingItems;
 
     [JsonPropertyName("void")]
     public int VoidCount { get; }
@@ -173,9 +173,9 @@ public sealed partial class ProjectSummary
     public int PendingCount { get; }
 
     /// <summary>
-    /// True when either PendingCount or djz() holds anything, so pending can show even when
+    /// True when either PendingCount or GetPendingItems() holds anything, so pending can show even when
     /// PendingCount is zero.
     /// </summary>
     [JsonIgnore]
-    public bool HasPending => PendingCount > 0 || djz().Count > 0;
+    public bool HasPending => PendingCount > 0 || GetPendingItems().Count > 0;
 }

@@ -42,24 +42,24 @@ public sealed partial class OverlapSummary
     public int Superseded { get; set; }
 
     /// <summary>
-    /// Computed on every read and serialized under "files"; the result casts dgm() to
+    /// Computed on every read and serialized under "files"; the result casts GetWorkflow() to
     /// WorkflowEntry, so that cast must hold whenever the object is written out.
     /// </summary>
     [JsonPropertyName("files")]
-    public int FileCount => ((WorkflowEntry)dgm()).dfo().Count;
+    public int FileCount => ((WorkflowEntry)GetWorkflow()).GetFiles().Count;
 
     /// <summary>
     /// Kept out of the JSON, so readers of the report never see this flag. Two or more is the
-    /// threshold: dgn() returning 1 gives false and 2 gives true.
+    /// threshold: GetOverlapCount() returning 1 gives false and 2 gives true.
     /// </summary>
     [JsonIgnore]
-    public bool HasHeavyOverlap => (int)dgn() >= 2;
+    public bool HasHeavyOverlap => GetOverlapCount() >= 2;
 
     /// <summary>The workflow the overlap was found in, and how many workflows hold the files.</summary>
     private WorkflowEntry workflow = new WorkflowEntry();
     private int overlapCount;
-    public object dgm() => workflow;
-    public int dgn() => overlapCount;
+    public object GetWorkflow() => workflow;
+    public int GetOverlapCount() => overlapCount;
 }
 
 public sealed partial class FolderGroup
@@ -69,13 +69,13 @@ public sealed partial class FolderGroup
 
     /// <summary>
     /// Only a getter, so System.Text.Json writes "n" but never reads it back. The count always
-    /// reflects dgx() at the time the object is written.
+    /// reflects GetItems() at the time the object is written.
     /// </summary>
     [JsonPropertyName("n")]
-    public int ItemCount => dgx().Count;
+    public int ItemCount => GetItems().Count;
 
     private List<string> items = [];
-    public List<string> dgx() => items;
+    public List<string> GetItems() => items;
 
     /// <summary>
     /// Get-only with no initializer, so deserializing leaves it false and it is written as whatever
@@ -135,10 +135,10 @@ public sealed partial class RejectedGroup
     public string? Name { get; set; }
 
     [JsonPropertyName("n")]
-    public int ItemCount => dhq().Count;
+    public int ItemCount => GetItems().Count;
 
     private List<string> items = [];
-    public List<string> dhq() => items;
+    public List<string> GetItems() => items;
 
     [JsonPropertyName("rejected")]
     public int Rejected { get; }
