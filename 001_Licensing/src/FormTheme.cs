@@ -70,19 +70,18 @@ internal sealed class FormTheme
 
     public Button CreateButton(string text, bool primary = false)
     {
-        Button created = new();
-        created.Text = text;
-        created.AutoSize = true;
-        created.AutoSizeMode = AutoSizeMode.GrowAndShrink;
-        created.FlatStyle = FlatStyle.Flat;
-        created.Cursor = Cursors.Hand;
+        Button button = new();
+        button.Text = text;
+        button.AutoSize = true;
+        button.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+        button.FlatStyle = FlatStyle.Flat;
+        button.Cursor = Cursors.Hand;
         // Flat buttons ignore BackColor while visual-style colouring is on, so it is turned off
         // before the accent or white fill is set.
-        created.UseVisualStyleBackColor = false;
+        button.UseVisualStyleBackColor = false;
         // Only a left margin is set, which spaces neighbouring buttons in a right-to-left row
         // without adding a gap at the outer edge.
-        created.Margin = new Padding(Scale(6.0), 0, 0, 0);
-        Button button = created;
+        button.Margin = new Padding(Scale(6.0), 0, 0, 0);
         if (primary) {
             button.Padding = new Padding(Scale(16.0), Scale(5.0), Scale(16.0), Scale(5.0));
             button.BackColor = AccentColor;

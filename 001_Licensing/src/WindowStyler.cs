@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using App.Text;
-using WfControl = System.Windows.Forms.Control;
 
 namespace AlriLin.Licensing;
 
@@ -21,13 +20,13 @@ public static class WindowStyler
     /// <summary>
     /// Cached logo shared by every dialog; it is never disposed.
     /// </summary>
-    private static System.Drawing.Image br;
+    private static System.Drawing.Image _cachedLogo;
 
     [DllImport("dwmapi.dll", EntryPoint = "DwmSetWindowAttribute")]
     private static extern int DwmSetWindowAttribute(nint hwnd, int attribute, ref int value, int size);
 
     /// <summary>Logo do addin (recurso embutido) — cache estática.</summary>
-    public static System.Drawing.Image GetLogo() => br ??= LoadLogo();
+    public static System.Drawing.Image GetLogo() => _cachedLogo ??= LoadLogo();
 
     /// <summary>
     /// A missing resource gives a 1x1 bitmap instead of null, so PictureBox and layout code never
@@ -82,7 +81,7 @@ public static class WindowStyler
     }
 
     /// <summary>Redesenha o controle ao pintar e ao redimensionar.</summary>
-    public static void ApplyRoundedStyle(WfControl control, float ratio = 0.06f, double threshold = 0.72)
+    public static void ApplyRoundedStyle(System.Windows.Forms.Control control, float ratio = 0.06f, double threshold = 0.72)
     {
         // Invalidating on every paint queues another paint, so the control keeps repainting while
         // it is shown.

@@ -222,8 +222,8 @@ internal static class ToolLauncher
     /// </summary>
     private static Process? Open(string url)
     {
-        string? worker=FindWorker();
-        if(worker==null)
+        string? browser=FindBrowser();
+        if(browser==null)
         {
             try
             {
@@ -239,22 +239,22 @@ internal static class ToolLauncher
             return null;
         }
 
-        string script=Path.Combine(
+        string profileDirectory=Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
             StringTable.GetString74(),
             StringTable.GetString75(),
             StringTable.GetString76());
         // The profile folder is created before launch so the helper finds it existing.
-        Directory.CreateDirectory(script);
+        Directory.CreateDirectory(profileDirectory);
 
         try
         {
-            return Process.Start(new ProcessStartInfo(worker)
+            return Process.Start(new ProcessStartInfo(browser)
             {
                 ArgumentList=
                 {
                     StringTable.GetString77()+url,
-                    StringTable.GetString78()+script,
+                    StringTable.GetString78()+profileDirectory,
                     StringTable.GetString79(),
                     StringTable.GetString80(),
                     StringTable.GetString81()
@@ -272,7 +272,7 @@ internal static class ToolLauncher
     /// Checks the 32-bit Program Files location before the 64-bit one and returns the first path
     /// that exists, or null.
     /// </summary>
-    private static string? FindWorker()
+    private static string? FindBrowser()
     {
         string[] candidates=
         {

@@ -226,7 +226,7 @@ internal static class NativeWindowDialog
     /// owner form if that window cannot be located.</summary>
     public static string ShowSaveDialog(string suggestedPath)
     {
-        return RunDialog(show: new SaveDialogHost { suggestedPath = suggestedPath }.Show2);
+        return RunDialog(show: new SaveDialogHost { suggestedPath = suggestedPath }.Show);
     }
 
     /// <summary>Runs the dialog STA and blocking, so the host can join and collect the result.</summary>
@@ -314,7 +314,7 @@ internal static class NativeWindowDialog
     {
         public string? suggestedPath;
 
-        public string Show2(IWin32Window owner)
+        public string Show(IWin32Window owner)
         {
             using var dialog = new System.Windows.Forms.SaveFileDialog
             {
