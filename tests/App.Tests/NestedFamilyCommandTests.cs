@@ -54,7 +54,7 @@ public class NestedFamilyCommandTests
     private static ExportSettings Settings(params string[] categories)
     {
         var settings = new ExportSettings();
-        settings.SetExcludedNames(categories.ToList());
+        settings.SetCategoryNames(categories.ToList());
         return settings;
     }
 
@@ -136,7 +136,7 @@ public class NestedFamilyCommandTests
         Place(doc, Family(doc, "Built-in Bench", Furniture, inPlace: true));
         Family(doc, "Unused", Furniture);
         ExportSettings annotations = Settings();
-        annotations.SetIncludeFamilies(true);
+        annotations.SetIncludeAnnotationFamilies(true);
 
         var loadable = FamilyCatalog.ListFamilies(doc, Settings());
         var all = FamilyCatalog.ListFamilies(doc, annotations);

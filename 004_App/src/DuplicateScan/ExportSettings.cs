@@ -10,29 +10,29 @@ using Autodesk.Revit.UI;
 namespace DuplicateScan
 {
 	/// <summary>
-	/// Plain export settings. Grids and hosted counts are on by default and the other flags off.
-	/// GetExcludedNames returns the live list.
+	/// Plain export settings. The nested tally and its host families are on by default and the other flags off.
+	/// GetCategoryNames returns the live list of ticked categories (empty stands for all).
 	/// </summary>
 	internal sealed class ExportSettings
 	{
 		private bool
 		includeLinks;
 		private bool
-		includeFamilies;
+		includeAnnotationFamilies;
 		private bool
-		includeGrids = true;
+		includeNestedTally = true;
 		private bool
-		includeLevels;
+		includeFamiliesInUse;
 		private bool
-		includeHosted = true;
-		public List<string> GetExcludedNames()
+		includeHostFamilies = true;
+		public List<string> GetCategoryNames()
 		{
-			return excludedNames;
+			return categoryNames;
 		}
 
-		public void SetExcludedNames(List<string> value)
+		public void SetCategoryNames(List<string> value)
 		{
-			excludedNames = value;
+			categoryNames = value;
 		}
 		public bool GetIncludeLinks()
 		{
@@ -43,43 +43,43 @@ namespace DuplicateScan
 		{
 			includeLinks = value;
 		}
-		public bool GetIncludeFamilies()
+		public bool GetIncludeAnnotationFamilies()
 		{
-			return includeFamilies;
+			return includeAnnotationFamilies;
 		}
 
-		public void SetIncludeFamilies(bool value)
+		public void SetIncludeAnnotationFamilies(bool value)
 		{
-			includeFamilies = value;
+			includeAnnotationFamilies = value;
 		}
-		public bool GetIncludeGrids()
+		public bool GetIncludeNestedTally()
 		{
-			return includeGrids;
-		}
-
-		public void SetIncludeGrids(bool value)
-		{
-			includeGrids = value;
-		}
-		public bool GetIncludeLevels()
-		{
-			return includeLevels;
+			return includeNestedTally;
 		}
 
-		public void SetIncludeLevels(bool value)
+		public void SetIncludeNestedTally(bool value)
 		{
-			includeLevels = value;
+			includeNestedTally = value;
 		}
-		public bool GetIncludeHosted()
+		public bool GetIncludeFamiliesInUse()
 		{
-			return includeHosted;
-		}
-
-		public void SetIncludeHosted(bool value)
-		{
-			includeHosted = value;
+			return includeFamiliesInUse;
 		}
 
-		private List<string> excludedNames = new List<string>();
+		public void SetIncludeFamiliesInUse(bool value)
+		{
+			includeFamiliesInUse = value;
+		}
+		public bool GetIncludeHostFamilies()
+		{
+			return includeHostFamilies;
+		}
+
+		public void SetIncludeHostFamilies(bool value)
+		{
+			includeHostFamilies = value;
+		}
+
+		private List<string> categoryNames = new List<string>();
 	}
 }

@@ -43,7 +43,7 @@ internal static partial class FamilyCatalog
         HashSet<string> categories = Categories(settings);
         foreach (Document source in Sources(document, settings))
         {
-            foreach (Family family in FamilyUtils.GetUsedFamilies(source, settings.GetIncludeFamilies()))
+            foreach (Family family in FamilyUtils.GetUsedFamilies(source, settings.GetIncludeAnnotationFamilies()))
             {
                 string category = GetFamilyCategoryName(source, family) ?? string.Empty;
                 if (categories.Count == 0 || categories.Contains(category))
@@ -57,7 +57,7 @@ internal static partial class FamilyCatalog
 
     /// <summary>The ticked categories; empty stands for all of them.</summary>
     private static HashSet<string> Categories(ExportSettings settings) =>
-        new HashSet<string>(settings.GetExcludedNames(), StringComparer.OrdinalIgnoreCase);
+        new HashSet<string>(settings.GetCategoryNames(), StringComparer.OrdinalIgnoreCase);
 
     /// <summary>The model, then each loaded linked model once.</summary>
     private static IEnumerable<Document> Sources(Document document, ExportSettings settings)

@@ -26,10 +26,10 @@ namespace DuplicateScan
         private sealed partial class NestedFamiliesForm
         {
             public ExportSettings Result;
-            public CheckBox IncludeGridsCheckBox;
-            public CheckBox IncludeHostedCheckBox;
-            public CheckBox IncludeLevelsCheckBox;
-            public CheckBox IncludeFamiliesCheckBox;
+            public CheckBox IncludeNestedTallyCheckBox;
+            public CheckBox IncludeHostFamiliesCheckBox;
+            public CheckBox IncludeFamiliesInUseCheckBox;
+            public CheckBox IncludeAnnotationFamiliesCheckBox;
             public CheckBox IncludeLinksCheckBox;
 
             /// <summary>
@@ -49,10 +49,10 @@ namespace DuplicateScan
                 var allButton = FilterDialogFrame.CreateButton("All");
                 var noneButton = FilterDialogFrame.CreateButton("None");
                 NoteLabel = CreateNoteLabel(StringTable.GetString113());
-                IncludeGridsCheckBox = new CheckBox { Text = "Nested families, counted with their host families", AutoSize = true, Checked = defaults.GetIncludeGrids() };
-                IncludeHostedCheckBox = new CheckBox { Text = "List the host families of each nested family", AutoSize = true, Checked = defaults.GetIncludeHosted(), Margin = new Padding(ToPixels(20), 0, 0, 0) };
-                IncludeLevelsCheckBox = new CheckBox { Text = "Families in use, with their instance counts", AutoSize = true, Checked = defaults.GetIncludeLevels() };
-                IncludeFamiliesCheckBox = new CheckBox { Text = "Annotation and detail families too", AutoSize = true, Checked = defaults.GetIncludeFamilies(), Margin = new Padding(ToPixels(20), 0, 0, 0) };
+                IncludeNestedTallyCheckBox = new CheckBox { Text = "Nested families, counted with their host families", AutoSize = true, Checked = defaults.GetIncludeNestedTally() };
+                IncludeHostFamiliesCheckBox = new CheckBox { Text = "List the host families of each nested family", AutoSize = true, Checked = defaults.GetIncludeHostFamilies(), Margin = new Padding(ToPixels(20), 0, 0, 0) };
+                IncludeFamiliesInUseCheckBox = new CheckBox { Text = "Families in use, with their instance counts", AutoSize = true, Checked = defaults.GetIncludeFamiliesInUse() };
+                IncludeAnnotationFamiliesCheckBox = new CheckBox { Text = "Annotation and detail families too", AutoSize = true, Checked = defaults.GetIncludeAnnotationFamilies(), Margin = new Padding(ToPixels(20), 0, 0, 0) };
                 IncludeLinksCheckBox = new CheckBox { Text = "Include loaded linked models", AutoSize = true, Checked = defaults.GetIncludeLinks() };
                 StatusLabel = CreateIndentedLabel(0);
                 var okButton = FilterDialogFrame.CreateButton("OK");
@@ -61,8 +61,8 @@ namespace DuplicateScan
                 ItemList.ItemCheck += HandleItemCheck;
                 allButton.Click += (s, e) => CheckAllItems();
                 noneButton.Click += (s, e) => UncheckAllItems();
-                IncludeGridsCheckBox.CheckedChanged += UpdateDependentControls;
-                IncludeLevelsCheckBox.CheckedChanged += UpdateDependentControls;
+                IncludeNestedTallyCheckBox.CheckedChanged += UpdateDependentControls;
+                IncludeFamiliesInUseCheckBox.CheckedChanged += UpdateDependentControls;
                 okButton.Click += ConfirmSelection;
                 cancelButton.Click += CancelDialog;
 
@@ -71,7 +71,7 @@ namespace DuplicateScan
                 var dialogButtons = FilterDialogFrame.CreateDialogButtons(OwnerForm, okButton, cancelButton, ToPixels(10));
                 var column = CreateColumnPanel(600,
                     CreateHeadingLabel("Family categories"), ItemList, listButtons, NoteLabel,
-                    CreateHeadingLabel("Report"), IncludeGridsCheckBox, IncludeHostedCheckBox, IncludeLevelsCheckBox, IncludeFamiliesCheckBox, IncludeLinksCheckBox,
+                    CreateHeadingLabel("Report"), IncludeNestedTallyCheckBox, IncludeHostFamiliesCheckBox, IncludeFamiliesInUseCheckBox, IncludeAnnotationFamiliesCheckBox, IncludeLinksCheckBox,
                     StatusLabel, dialogButtons);
                 FilterDialogFrame.AddColumn(OwnerForm, column, ToPixels(14));
                 UpdateDependentControls(this, EventArgs.Empty);

@@ -98,15 +98,15 @@ namespace DuplicateScan
             }
 
             /// <summary>
-            /// Hosted only applies together with grids. Turning grids off also clears hosted, so a
+            /// Host families only go with the nested tally. Turning the tally off also clears them, so a
             /// hidden stale tick cannot be returned.
             /// </summary>
             internal void UpdateDependentControls(object sender, EventArgs e)
             {
-                IncludeHostedCheckBox.Enabled = IncludeGridsCheckBox.Checked;
-                if (!IncludeGridsCheckBox.Checked)
+                IncludeHostFamiliesCheckBox.Enabled = IncludeNestedTallyCheckBox.Checked;
+                if (!IncludeNestedTallyCheckBox.Checked)
                 {
-                    IncludeHostedCheckBox.Checked = false;
+                    IncludeHostFamiliesCheckBox.Checked = false;
                 }
                 // Any option change clears an earlier validation message.
                 StatusLabel.Text = StringTable.GetString113();
@@ -116,7 +116,7 @@ namespace DuplicateScan
             /// One fixed-width column with one auto-sized row per control, in argument order. An
             /// empty array gives a panel with no rows.
             /// </summary>
-            internal TableLayoutPanel CreateColumnPanel(int width, params Control[] cs)
+            internal TableLayoutPanel CreateColumnPanel(int width, params Control[] controls)
             {
                 var panel = new TableLayoutPanel
                 {
@@ -128,11 +128,11 @@ namespace DuplicateScan
                     Margin = new Padding(0),
                 };
                 panel.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, ToPixels(width)));
-                panel.RowCount = cs.Length;
-                for (var row = 0; row < cs.Length; row++)
+                panel.RowCount = controls.Length;
+                for (var row = 0; row < controls.Length; row++)
                 {
                     panel.RowStyles.Add(new RowStyle(SizeType.AutoSize));
-                    panel.Controls.Add(cs[row], 0, row);
+                    panel.Controls.Add(controls[row], 0, row);
                 }
                 return panel;
             }
@@ -161,7 +161,7 @@ namespace DuplicateScan
                     return;
                 }
 
-                if (!IncludeGridsCheckBox.Checked && !IncludeLevelsCheckBox.Checked)
+                if (!IncludeNestedTallyCheckBox.Checked && !IncludeFamiliesInUseCheckBox.Checked)
                 {
                     ShowStatus(StringTable.GetNoOptionSelectedMessage());
                     return;
@@ -170,14 +170,14 @@ namespace DuplicateScan
                 var settings = new ExportSettings();
                 // When every item is ticked, an empty list is passed, so an empty list stands for
                 // "all items" rather than "none".
-                settings.SetExcludedNames(checkedNames.Count == ItemList.Items.Count ? new List<string>() : checkedNames);
+                settings.SetCategoryNames(checkedNames.Count == ItemList.Items.Count ? new List<string>() : checkedNames);
                 settings.SetIncludeLinks(IncludeLinksCheckBox.Checked);
-                settings.SetIncludeFamilies(IncludeFamiliesCheckBox.Checked);
-                settings.SetIncludeGrids(IncludeGridsCheckBox.Checked);
-                settings.SetIncludeLevels(IncludeLevelsCheckBox.Checked);
-                // Hosted is ANDed with grids again, so it cannot be true without grids even if the
+                settings.SetIncludeAnnotationFamilies(IncludeAnnotationFamiliesCheckBox.Checked);
+                settings.SetIncludeNestedTally(IncludeNestedTallyCheckBox.Checked);
+                settings.SetIncludeFamiliesInUse(IncludeFamiliesInUseCheckBox.Checked);
+                // Host families are ANDed with the tally again, so they cannot be true without it even if the
                 // checkbox state was changed elsewhere.
-                settings.SetIncludeHosted(IncludeHostedCheckBox.Checked && IncludeGridsCheckBox.Checked);
+                settings.SetIncludeHostFamilies(IncludeHostFamiliesCheckBox.Checked && IncludeNestedTallyCheckBox.Checked);
                 Result = settings;
                 // DialogResult is set before Close so that the caller of ShowDialog sees OK rather
                 // than Cancel.

@@ -21,15 +21,15 @@ namespace AlriLin.Revit.Families
             ExportSettings settings = NestedFamiliesFilter.Show(FamilyCatalog.CollectFamilyCategories(document));
             if (settings == null) return Result.Cancelled;
 
-            var nested = settings.GetIncludeGrids() ? FamilyCatalog.TallyNested(document, settings) : null;
-            var families = settings.GetIncludeLevels() ? FamilyCatalog.ListFamilies(document, settings) : null;
+            var nested = settings.GetIncludeNestedTally() ? FamilyCatalog.TallyNested(document, settings) : null;
+            var families = settings.GetIncludeFamiliesInUse() ? FamilyCatalog.ListFamilies(document, settings) : null;
             if ((nested?.Count ?? 0) == 0 && (families?.Count ?? 0) == 0)
             {
                 TaskDialog.Show(NestedFamiliesFilter.NestedFamiliesTitle, nested != null ? "No nested family instances were found." : "No family in use was found.");
                 return Result.Succeeded;
             }
 
-            bool hosts = settings.GetIncludeHosted();
+            bool hosts = settings.GetIncludeHostFamilies();
             string path = SavePath(null, Safe(document.Title) + " - nested families.html", "HTML report (*.html)|*.html");
             if (path != null)
                 File.WriteAllText(path, Reporting.HtmlReport2.BuildNestedFamilyReport(NestedFamiliesFilter.NestedFamiliesTitle, document.Title, LogoBase64(), hosts,
