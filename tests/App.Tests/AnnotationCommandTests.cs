@@ -104,12 +104,12 @@ public class AnnotationCommandTests
 
         Assert.Equal(new[] { StringTable.GetNoPrimarySelectedMessage(), StringTable.GetNoOptionSelectedMessage() }, statuses);
         Assert.False(untaggedWithoutTags);
-        Assert.Equal(new[] { "A-102 y" }, options.IncludeNames);
-        Assert.Equal(new[] { "Walls" }, options.ExcludeNames);
-        Assert.Empty(options.ColumnNames);
-        Assert.False(options.ShowUnits);
-        Assert.True(options.AutoFit);
-        Assert.False(options.IncludeHidden);
+        Assert.Equal(new[] { "A-102 y" }, options.SheetLabels);
+        Assert.Equal(new[] { "Walls" }, options.CategoryNames);
+        Assert.Empty(options.ViewNames);
+        Assert.False(options.IncludeTags);
+        Assert.True(options.IncludeDimensions);
+        Assert.False(options.MarkUntagged);
     }
 
     [Fact]
@@ -118,9 +118,9 @@ public class AnnotationCommandTests
         Document doc = Model();
         var sheet = (ViewSheet)doc.GetElement(new ElementId(50));
 
-        var walls = ElementLabels.ScanSheet(doc, sheet, "A-101", new ExportOptions { AutoFit = true, ExcludeNames = new List<string> { "Walls" } }).Views.Single();
+        var walls = ElementLabels.ScanSheet(doc, sheet, "A-101", new ExportOptions { IncludeDimensions = true, CategoryNames = new List<string> { "Walls" } }).Views.Single();
         var tagsOnly = ElementLabels.ScanSheet(doc, sheet, "A-101", new ExportOptions()).Views.Single();
-        var scanned = ElementLabels.ScanSheet(doc, sheet, "A-101", new ExportOptions { AutoFit = true });
+        var scanned = ElementLabels.ScanSheet(doc, sheet, "A-101", new ExportOptions { IncludeDimensions = true });
         int placed = SheetGeometry.PlaceSheet(doc, sheet, scanned);
 
         // The dimension keeps only its wall when walls alone are chosen; without dimensions only the tag is left.

@@ -10,10 +10,10 @@ namespace AssetReport
     public static partial class HtmlReport2
     {
         /// <summary>
-        /// The sheet annotations report: the counts up top, the tags per category (options.IncludeTotals),
-        /// then one collapsible section per sheet with its picture, each chosen view (options.ColumnNames)
+        /// The sheet annotations report: the counts up top, the tags per category (options.CountTagsPerCategory),
+        /// then one collapsible section per sheet with its picture, each chosen view (options.ViewNames)
         /// drawn on its own, and a table of the tags and dimensions with the elements they annotate as id
-        /// chips; with options.IncludeHidden the untagged elements are marked on the pictures and listed
+        /// chips; with options.MarkUntagged the untagged elements are marked on the pictures and listed
         /// with a copy-all button. Tables are capped at Cap rows.
         /// </summary>
         internal static string BuildAnnotationReport(string modelTitle, IList<SheetAnnotations> sheets, DuplicateScan.ExportOptions options, string logoBase64)
@@ -21,7 +21,7 @@ namespace AssetReport
             const string title = "Sheet annotations";
             var rows = sheets.SelectMany(s => s.Views).SelectMany(v => v.Rows).ToList();
             int tags = rows.Count(r => r.IsTag), dimensions = rows.Count - tags;
-            int untagged = options.IncludeHidden ? sheets.SelectMany(s => s.Views).Sum(v => v.Untagged().Count) : 0;
+            int untagged = options.MarkUntagged ? sheets.SelectMany(s => s.Views).Sum(v => v.Untagged().Count) : 0;
             string logo = string.IsNullOrEmpty(logoBase64) ? "" : "data:image/png;base64," + logoBase64;
 
             var sb = new StringBuilder();
@@ -33,7 +33,7 @@ namespace AssetReport
               .Append($"<div class=\"header-right\"><span class=\"badge-type\">Report</span><span class=\"header-date\">{DateTime.Now.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture)}</span></div></header>");
             sb.Append($"<div class=\"hero\"><div><h1>{E(modelTitle)}</h1><p>{E(sheets.Count)} sheets</p>")
               .Append($"<div class=\"total{(untagged == 0 ? " clean" : "")}\"><b>{E(rows.Count)}</b><span>tags and dimensions</span></div>");
-            if (options.IncludeHidden)
+            if (options.MarkUntagged)
                 sb.Append(untagged == 0 ? "<div class=\"verdict good\">Every element drawn on the sheets is tagged.</div>"
                     : $"<div class=\"verdict warn\">{E(untagged)} elements drawn on the sheets have no tag in their view; they are ringed in red.</div>");
             sb.Append("</div><div class=\"kpi-row\">");
@@ -42,10 +42,10 @@ namespace AssetReport
             sb.Append("</div></div><div class=\"content\"><div class=\"facts\">");
             AppendCell(sb, "Sheets", E(sheets.Count));
             AppendCell(sb, "Views", E(sheets.Sum(s => s.Views.Count)));
-            AppendCell(sb, "Categories", options.ExcludeNames.Count == 0 ? "All" : E(string.Join(", ", options.ExcludeNames)));
+            AppendCell(sb, "Categories", options.CategoryNames.Count == 0 ? "All" : E(string.Join(", ", options.CategoryNames)));
             sb.Append("</div>");
 
-            if (options.IncludeTotals && tags > 0)
+            if (options.CountTagsPerCategory && tags > 0)
             {
                 var perCategory = rows.Where(r => r.IsTag).SelectMany(r => r.Targets).GroupBy(t => t.Category).OrderByDescending(g => g.Count()).ToList();
                 sb.Append("<div class=\"card\"><h3>Tags per category</h3>");
@@ -55,23 +55,23 @@ namespace AssetReport
             }
 
             sb.Append("<div class=\"section-title\">Sheets</div>");
-            string key = SvgDrawing.Key(options.IncludeHidden);
+            string key = SvgDrawing.Key(options.MarkUntagged);
             for (int i = 0; i < sheets.Count; i++)
             {
                 SheetAnnotations sheet = sheets[i];
                 var sheetRows = sheet.Views.SelectMany(v => v.Rows.Select(r => (View: v.Name, Row: r))).ToList();
-                var missing = options.IncludeHidden ? sheet.Views.SelectMany(v => v.Untagged().Select(t => (View: v.Name, Target: t))).ToList() : new();
+                var missing = options.MarkUntagged ? sheet.Views.SelectMany(v => v.Untagged().Select(t => (View: v.Name, Target: t))).ToList() : new();
                 sb.Append($"<div class=\"section\"><div class=\"section-header\" onclick=\"toggle('s{i}')\"><div><span class=\"section-title-text\">{E(sheet.Label)}</span>")
                   .Append($"<span class=\"section-why\">{E(sheet.Views.Count)} views, {E(sheetRows.Count(r => r.Row.IsTag))} tags, {E(sheetRows.Count(r => !r.Row.IsTag))} dimensions</span></div>")
-                  .Append(options.IncludeHidden ? $"<span class=\"section-count\">{E(missing.Count)} untagged</span>" : "")
+                  .Append(options.MarkUntagged ? $"<span class=\"section-count\">{E(missing.Count)} untagged</span>" : "")
                   .Append($"<span class=\"chevron\" id=\"chv_s{i}\">&#9660;</span></div><div id=\"body_s{i}\"><div class=\"pic\">{key}");
                 var whole = new ChartBounds { Title = sheet.Label, Right = SvgDrawing.SheetWidth(sheet), Bottom = SvgDrawing.SheetHeight(sheet), Index = i };
-                sb.Append(SvgDrawing.DrawSheet(sheet, whole, "sheet", options.IncludeHidden));
-                foreach (var view in sheet.Views.Where(v => options.ColumnNames.Contains(v.Name)))
+                sb.Append(SvgDrawing.DrawSheet(sheet, whole, "sheet", options.MarkUntagged));
+                foreach (var view in sheet.Views.Where(v => options.ViewNames.Contains(v.Name)))
                 {
                     var b = view.Bounds;
                     var frame = new ChartBounds { Title = view.Name, Left = b.GetLeft(), Right = b.GetLeft() + b.GetWidth(), Top = whole.Bottom - b.GetBottom() - b.GetHeight(), Bottom = whole.Bottom - b.GetBottom(), Index = i };
-                    sb.Append($"<div class=\"vwbox\"><div class=\"vwname\">{E(frame.Title)}</div>{SvgDrawing.DrawSheet(sheet, frame, "vw", options.IncludeHidden)}</div>");
+                    sb.Append($"<div class=\"vwbox\"><div class=\"vwname\">{E(frame.Title)}</div>{SvgDrawing.DrawSheet(sheet, frame, "vw", options.MarkUntagged)}</div>");
                 }
                 sb.Append("</div><table class=\"dt\">");
                 if (options.IncludeHeaders)

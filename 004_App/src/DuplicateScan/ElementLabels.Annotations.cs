@@ -37,8 +37,8 @@ internal static partial class ElementLabels
     }
 
     /// <summary>
-    /// The sheet's placed views, each with the tags (when options.ShowUnits) and dimensions (when
-    /// options.AutoFit) it owns and the elements of the chosen categories (options.ExcludeNames, empty
+    /// The sheet's placed views, each with the tags (when options.IncludeTags) and dimensions (when
+    /// options.IncludeDimensions) it owns and the elements of the chosen categories (options.CategoryNames, empty
     /// for all) they annotate. An annotation left with no such element is dropped. With SortRows the
     /// rows go by the label of their first element, else in the view's order.
     /// </summary>
@@ -51,8 +51,8 @@ internal static partial class ElementLabels
             foreach (Element element in GetViewElements(document, viewId))
             {
                 IEnumerable<long> ids;
-                if (element is IndependentTag tag) ids = options.ShowUnits ? GetTaggedIds(tag) : null;
-                else if (element is Dimension dimension) ids = options.AutoFit ? GetReferencedIds(dimension) : null;
+                if (element is IndependentTag tag) ids = options.IncludeTags ? GetTaggedIds(tag) : null;
+                else if (element is Dimension dimension) ids = options.IncludeDimensions ? GetReferencedIds(dimension) : null;
                 else
                 {
                     SheetAnnotations.Target shown = ToTarget(document, element.Id.Value, options);
@@ -79,7 +79,7 @@ internal static partial class ElementLabels
     {
         Element element = document.GetElement(new ElementId(id));
         string category = element == null ? null : GetCategoryLabel(element);
-        if (category == null || (options.ExcludeNames.Count > 0 && !options.ExcludeNames.Contains(category, StringComparer.OrdinalIgnoreCase)))
+        if (category == null || (options.CategoryNames.Count > 0 && !options.CategoryNames.Contains(category, StringComparer.OrdinalIgnoreCase)))
         {
             return null;
         }

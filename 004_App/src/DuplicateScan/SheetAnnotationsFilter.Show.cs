@@ -26,10 +26,10 @@ namespace DuplicateScan
         private sealed partial class SheetAnnotationsForm
         {
             public ExportOptions Result;
-            public CheckBox ShowUnitsCheckBox;
-            public CheckBox IncludeHiddenCheckBox;
-            public CheckBox IncludeTotalsCheckBox;
-            public CheckBox AutoFitCheckBox;
+            public CheckBox TagsCheckBox;
+            public CheckBox MarkUntaggedCheckBox;
+            public CheckBox TagCountCheckBox;
+            public CheckBox DimensionsCheckBox;
             public CheckBox IncludeHeadersCheckBox;
             public CheckBox SortRowsCheckBox;
 
@@ -44,49 +44,49 @@ namespace DuplicateScan
                 OwnerForm = FilterDialogFrame.CreateForm(SheetAnnotationsTitle);
                 PixelScale = OwnerForm.DeviceDpiOrDefault() / 96.0;
 
-                PrimaryHeaderLabel = CreateHeadingLabel(string.Empty);
-                PrimaryItemList = CreateItemList(140, sheets, true);
-                SecondaryHeaderLabel = CreateHeadingLabel(string.Empty);
-                SecondaryItemList = CreateItemList(110, categories, true);
-                TertiaryHeaderLabel = CreateHeadingLabel(string.Empty);
-                TertiaryItemList = CreateItemList(80, views, false);
-                ShowUnitsCheckBox = new CheckBox { Text = "Tags", AutoSize = true, Checked = true };
-                IncludeHiddenCheckBox = new CheckBox { Text = "Mark the elements left untagged", AutoSize = true, Checked = true, Margin = new Padding(ToPixels(20), 0, 0, 0) };
-                IncludeTotalsCheckBox = new CheckBox { Text = "Count the tags per category", AutoSize = true, Checked = true, Margin = new Padding(ToPixels(20), 0, 0, 0) };
-                AutoFitCheckBox = new CheckBox { Text = "Dimensions", AutoSize = true, Checked = true };
+                SheetHeaderLabel = CreateHeadingLabel(string.Empty);
+                SheetItemList = CreateItemList(140, sheets, true);
+                CategoryHeaderLabel = CreateHeadingLabel(string.Empty);
+                CategoryItemList = CreateItemList(110, categories, true);
+                ViewHeaderLabel = CreateHeadingLabel(string.Empty);
+                ViewItemList = CreateItemList(80, views, false);
+                TagsCheckBox = new CheckBox { Text = "Tags", AutoSize = true, Checked = true };
+                MarkUntaggedCheckBox = new CheckBox { Text = "Mark the elements left untagged", AutoSize = true, Checked = true, Margin = new Padding(ToPixels(20), 0, 0, 0) };
+                TagCountCheckBox = new CheckBox { Text = "Count the tags per category", AutoSize = true, Checked = true, Margin = new Padding(ToPixels(20), 0, 0, 0) };
+                DimensionsCheckBox = new CheckBox { Text = "Dimensions", AutoSize = true, Checked = true };
                 IncludeHeadersCheckBox = new CheckBox { Text = "Column headings in the tables", AutoSize = true, Checked = true };
                 SortRowsCheckBox = new CheckBox { Text = "Sort the rows by element", AutoSize = true };
                 StatusLabel = CreateIndentedLabel(0);
                 var okButton = ButtonFactory.CreateButton("OK", true, v => ToPixels(v));
                 var cancelButton = ButtonFactory.CreateButton("Cancel", false, v => ToPixels(v));
 
-                PrimaryItemList.ItemCheck += HandlePrimaryItemCheck;
-                SecondaryItemList.ItemCheck += HandleSecondaryItemCheck;
-                TertiaryItemList.ItemCheck += HandleTertiaryItemCheck;
-                ShowUnitsCheckBox.CheckedChanged += UpdateDependentControls;
+                SheetItemList.ItemCheck += HandleSheetItemCheck;
+                CategoryItemList.ItemCheck += HandleCategoryItemCheck;
+                ViewItemList.ItemCheck += HandleViewItemCheck;
+                TagsCheckBox.CheckedChanged += UpdateDependentControls;
                 okButton.Click += ConfirmSelection;
                 cancelButton.Click += CancelDialog;
 
                 var dialogButtons = FilterDialogFrame.CreateDialogButtons(OwnerForm, okButton, cancelButton, ToPixels(10));
                 dialogButtons.BackColor = Color.Transparent;
                 var column = CreateColumnPanel(600,
-                    PrimaryHeaderLabel, PrimaryItemList, CreateSelectionLinks(PrimaryItemList, UpdatePrimarySelection),
-                    SecondaryHeaderLabel, SecondaryItemList, CreateSelectionLinks(SecondaryItemList, UpdateSecondarySelection),
-                    TertiaryHeaderLabel, TertiaryItemList, CreateSelectionLinks(TertiaryItemList, UpdateTertiarySelection),
-                    CreateHeadingLabel("Options"), ShowUnitsCheckBox, IncludeHiddenCheckBox, IncludeTotalsCheckBox, AutoFitCheckBox,
+                    SheetHeaderLabel, SheetItemList, CreateSelectionLinks(SheetItemList, UpdateSheetSelection),
+                    CategoryHeaderLabel, CategoryItemList, CreateSelectionLinks(CategoryItemList, UpdateCategorySelection),
+                    ViewHeaderLabel, ViewItemList, CreateSelectionLinks(ViewItemList, UpdateViewSelection),
+                    CreateHeadingLabel("Options"), TagsCheckBox, MarkUntaggedCheckBox, TagCountCheckBox, DimensionsCheckBox,
                     IncludeHeadersCheckBox, SortRowsCheckBox, StatusLabel, dialogButtons);
                 FilterDialogFrame.AddColumn(OwnerForm, column, ToPixels(14));
-                UpdatePrimarySelection();
-                UpdateSecondarySelection();
-                UpdateTertiarySelection();
+                UpdateSheetSelection();
+                UpdateCategorySelection();
+                UpdateViewSelection();
                 UpdateDependentControls(this, EventArgs.Empty);
             }
 
-            internal void UpdatePrimarySelection() => UpdateHeader(PrimaryHeaderLabel, "Sheets", PrimaryItemList);
+            internal void UpdateSheetSelection() => UpdateHeader(SheetHeaderLabel, "Sheets", SheetItemList);
 
-            internal void UpdateSecondarySelection() => UpdateHeader(SecondaryHeaderLabel, "Categories of the annotated elements", SecondaryItemList);
+            internal void UpdateCategorySelection() => UpdateHeader(CategoryHeaderLabel, "Categories of the annotated elements", CategoryItemList);
 
-            internal void UpdateTertiarySelection() => UpdateHeader(TertiaryHeaderLabel, "Views drawn on their own", TertiaryItemList);
+            internal void UpdateViewSelection() => UpdateHeader(ViewHeaderLabel, "Views drawn on their own", ViewItemList);
 
             /// <summary>The list's heading with how many of its items are ticked.</summary>
             private static void UpdateHeader(Label header, string text, CheckedListBox list)

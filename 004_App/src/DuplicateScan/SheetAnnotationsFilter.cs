@@ -15,12 +15,12 @@ namespace DuplicateScan
         private sealed partial class SheetAnnotationsForm
         {
             public double PixelScale;
-            public CheckedListBox PrimaryItemList;
-            public Label PrimaryHeaderLabel;
-            public CheckedListBox SecondaryItemList;
-            public Label SecondaryHeaderLabel;
-            public CheckedListBox TertiaryItemList;
-            public Label TertiaryHeaderLabel;
+            public CheckedListBox SheetItemList;
+            public Label SheetHeaderLabel;
+            public CheckedListBox CategoryItemList;
+            public Label CategoryHeaderLabel;
+            public CheckedListBox ViewItemList;
+            public Label ViewHeaderLabel;
             public Label StatusLabel;
             public Form OwnerForm;
 
@@ -133,34 +133,34 @@ namespace DuplicateScan
             /// ItemCheck fires before CheckedItems changes, so each list posts its own update to
             /// run after the change has been applied.
             /// </summary>
-            internal void HandlePrimaryItemCheck(object sender, ItemCheckEventArgs e)
+            internal void HandleSheetItemCheck(object sender, ItemCheckEventArgs e)
             {
                 // Update after it has been processed.
-                PrimaryItemList.BeginInvoke(new Action(() => UpdatePrimarySelection()));
+                SheetItemList.BeginInvoke(new Action(() => UpdateSheetSelection()));
             }
 
-            internal void HandleSecondaryItemCheck(object sender, ItemCheckEventArgs e)
+            internal void HandleCategoryItemCheck(object sender, ItemCheckEventArgs e)
             {
                 // Update after it has been processed.
-                SecondaryItemList.BeginInvoke(new Action(() => UpdateSecondarySelection()));
+                CategoryItemList.BeginInvoke(new Action(() => UpdateCategorySelection()));
             }
 
-            internal void HandleTertiaryItemCheck(object sender, ItemCheckEventArgs e)
+            internal void HandleViewItemCheck(object sender, ItemCheckEventArgs e)
             {
                 // Update after it has been processed.
-                TertiaryItemList.BeginInvoke(new Action(() => UpdateTertiarySelection()));
+                ViewItemList.BeginInvoke(new Action(() => UpdateViewSelection()));
             }
 
             /// <summary>
-            /// Hidden items only apply together with units. Turning units off disables and clears
-            /// the hidden option and resets the status message.
+            /// Untagged marks only apply together with tags. Turning tags off disables and clears
+            /// the untagged option and resets the status message.
             /// </summary>
             internal void UpdateDependentControls(object sender, EventArgs e)
             {
-                IncludeHiddenCheckBox.Enabled = ShowUnitsCheckBox.Checked;
-                if (!ShowUnitsCheckBox.Checked)
+                MarkUntaggedCheckBox.Enabled = TagsCheckBox.Checked;
+                if (!TagsCheckBox.Checked)
                 {
-                    IncludeHiddenCheckBox.Checked = false;
+                    MarkUntaggedCheckBox.Checked = false;
                 }
                 StatusLabel.Text = StringTable.GetString113();
             }
@@ -168,7 +168,7 @@ namespace DuplicateScan
             /// <summary>
             /// One fixed-width column with one auto-sized row per control, in argument order.
             /// </summary>
-            internal TableLayoutPanel CreateColumnPanel(int width, params Control[] cs)
+            internal TableLayoutPanel CreateColumnPanel(int width, params Control[] controls)
             {
                 var panel = new TableLayoutPanel
                 {
@@ -180,11 +180,11 @@ namespace DuplicateScan
                     Margin = new Padding(0),
                 };
                 panel.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, ToPixels(width)));
-                panel.RowCount = cs.Length;
-                for (var row = 0; row < cs.Length; row++)
+                panel.RowCount = controls.Length;
+                for (var row = 0; row < controls.Length; row++)
                 {
                     panel.RowStyles.Add(new RowStyle(SizeType.AutoSize));
-                    panel.Controls.Add(cs[row], 0, row);
+                    panel.Controls.Add(controls[row], 0, row);
                 }
                 return panel;
             }
@@ -197,30 +197,30 @@ namespace DuplicateScan
 
             /// <summary>
             /// The first and second lists must each have at least one tick, and at least one of
-            /// units or auto-fit must be ticked. The checks stop at the first failure, leaving the
+            /// tags or dimensions must be ticked. The checks stop at the first failure, leaving the
             /// dialog open without a Result.
             /// </summary>
             internal void ConfirmSelection(object sender, EventArgs e)
             {
                 // A null ToString result is replaced so that no name in the lists is null.
-                var primary = PrimaryItemList.CheckedItems.Cast<object>().Select(item => item.ToString() ?? StringTable.GetString113()).ToList();
-                var secondary = SecondaryItemList.CheckedItems.Cast<object>().Select(item => item.ToString() ?? StringTable.GetString113()).ToList();
-                var tertiary = TertiaryItemList.CheckedItems.Cast<object>().Select(item => item.ToString() ?? StringTable.GetString113()).ToList();
+                var sheets = SheetItemList.CheckedItems.Cast<object>().Select(item => item.ToString() ?? StringTable.GetString113()).ToList();
+                var categories = CategoryItemList.CheckedItems.Cast<object>().Select(item => item.ToString() ?? StringTable.GetString113()).ToList();
+                var views = ViewItemList.CheckedItems.Cast<object>().Select(item => item.ToString() ?? StringTable.GetString113()).ToList();
 
-                if (primary.Count == 0)
+                if (sheets.Count == 0)
                 {
                     ShowStatus(StringTable.GetNoPrimarySelectedMessage());
                     return;
                 }
 
-                if (secondary.Count == 0)
+                if (categories.Count == 0)
                 {
                     ShowStatus(StringTable.GetNoSecondarySelectedMessage());
                     return;
                 }
 
                 // This check runs after the list checks, so a missing list tick is reported first.
-                if (!ShowUnitsCheckBox.Checked && !AutoFitCheckBox.Checked)
+                if (!TagsCheckBox.Checked && !DimensionsCheckBox.Checked)
                 {
                     ShowStatus(StringTable.GetNoOptionSelectedMessage());
                     return;
@@ -230,15 +230,15 @@ namespace DuplicateScan
                 // meaning "all". The third list is passed exactly as ticked, and may be empty.
                 Result = new ExportOptions
                 {
-                    IncludeNames = primary.Count == PrimaryItemList.Items.Count ? new List<string>() : primary,
-                    ExcludeNames = secondary.Count == SecondaryItemList.Items.Count ? new List<string>() : secondary,
-                    ColumnNames = tertiary,
+                    SheetLabels = sheets.Count == SheetItemList.Items.Count ? new List<string>() : sheets,
+                    CategoryNames = categories.Count == CategoryItemList.Items.Count ? new List<string>() : categories,
+                    ViewNames = views,
                     IncludeHeaders = IncludeHeadersCheckBox.Checked,
                     SortRows = SortRowsCheckBox.Checked,
-                    IncludeTotals = IncludeTotalsCheckBox.Checked && ShowUnitsCheckBox.Checked,
-                    ShowUnits = ShowUnitsCheckBox.Checked,
-                    AutoFit = AutoFitCheckBox.Checked,
-                    IncludeHidden = IncludeHiddenCheckBox.Checked && ShowUnitsCheckBox.Checked,
+                    CountTagsPerCategory = TagCountCheckBox.Checked && TagsCheckBox.Checked,
+                    IncludeTags = TagsCheckBox.Checked,
+                    IncludeDimensions = DimensionsCheckBox.Checked,
+                    MarkUntagged = MarkUntaggedCheckBox.Checked && TagsCheckBox.Checked,
                 };
                 // DialogResult is set before Close so that the caller of ShowDialog sees OK.
                 OwnerForm.DialogResult = DialogResult.OK;

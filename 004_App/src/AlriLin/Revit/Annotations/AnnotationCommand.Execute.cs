@@ -35,7 +35,7 @@ public partial class AnnotationCommand
         using (var progress = new ProgressDialog(SheetAnnotationsFilter.SheetAnnotationsTitle))
         {
             context.Progress = progress;
-            var chosen = ElementLabels.GetSheets(document, options.IncludeNames);
+            var chosen = ElementLabels.GetSheets(document, options.SheetLabels);
             for (int i = 0; i < chosen.Count; i++)
             {
                 if (progress.CancelRequested) return Result.Cancelled;
@@ -53,7 +53,7 @@ public partial class AnnotationCommand
         {
             var rows = s.Views.SelectMany(v => v.Rows).ToList();
             return $"{s.Label}: {rows.Count(r => r.IsTag)} tags, {rows.Count(r => !r.IsTag)} dimensions" +
-                (options.IncludeHidden ? $", {s.Views.Sum(v => v.Untagged().Count)} elements untagged" : "") +
+                (options.MarkUntagged ? $", {s.Views.Sum(v => v.Untagged().Count)} elements untagged" : "") +
                 string.Concat(rows.Select(r => $"\n  {(r.IsTag ? "tag" : "dimension")} {r.Id} -> " + string.Join(", ", r.Targets.Select(t => $"{t.Label} [{t.Category}] {t.Id}"))));
         });
         TaskDialog.Show(SheetAnnotationsFilter.SheetAnnotationsTitle, string.Join("\n", lines) + (path != null ? $"\nReport: {path}" : ""));
