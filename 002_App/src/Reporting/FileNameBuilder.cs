@@ -6,7 +6,7 @@ namespace Reporting;
 
 public static class FileNameBuilder {
 	/// <summary>
-	/// SanitizeFileName keeps this limit with its own literal 100; change both together.
+	/// The length up to which SanitizeFileName keeps a name whole.
 	/// </summary>
 	public const int MaxFileNameLength = 100;
 
@@ -41,13 +41,13 @@ public static class FileNameBuilder {
 		// whitespace run then collapses to one joiner with the ends trimmed.
 		string text = new string((name ?? Resources.StringDecoder.GetString18()).Where(static (char c) => !Resources.StringDecoder.qgb().Contains(c) && !char.IsControl(c)).ToArray());
 		text = string.Join(Resources.StringDecoder.GetString52(), (text ?? Resources.StringDecoder.GetString18()).Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
-		if (text.Length <= 100) {
+		if (text.Length <= MaxFileNameLength) {
 			return text;
 		}
 
 		// Overlong names keep their last 99 characters behind a fixed lead string, so the end of
 		// the name, which is usually the most specific part, survives.
-		return Resources.StringDecoder.GetString53() + text.Substring(text.Length - 99);
+		return Resources.StringDecoder.GetString53() + text.Substring(text.Length - (MaxFileNameLength - 1));
 	}
 
 	public static string BuildFileName(string prefix, string sourceName) {

@@ -112,7 +112,7 @@ public sealed partial class FileRecord
     [JsonPropertyName("note")]
     public string Note { get => note; set => note = value; }
     [JsonIgnore]
-    public bool NeedsAttention { get => (int)GetSizeSeverity() >= 2 || (int)GetAgeSeverity() >= 2 || Deadline == Resources.StringDecoder.GetString475(); }
+    public bool NeedsAttention { get => GetSizeSeverity() >= 2 || GetAgeSeverity() >= 2 || Deadline == Resources.StringDecoder.GetString475(); }
     /// <summary>
     /// 0 below the warning level, 1 from it, 2 from the alert level; a level of 0 is unset and
     /// never fires. Size goes by the file's own MB levels, age by the default 14 and 30 days.
