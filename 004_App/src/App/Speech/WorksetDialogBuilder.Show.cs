@@ -19,7 +19,7 @@ internal static partial class WorksetDialogBuilder
         var dialog = new WorksetDialogControls
         {
             Scale = graphics.DpiX / 96.0, OwnerForm = form, Entries = WorksetHelpers.GetWorksetPairs(doc),
-            LoadItems = category => WorksetHelpers.GetParameterNames(doc, category),
+            LoadParameterNames = category => WorksetHelpers.GetParameterNames(doc, category),
         };
         dialog.Build(WorksetHelpers.GetCategoryNames(doc));
         form.ShowDialog(owner);
@@ -71,60 +71,60 @@ internal static partial class WorksetDialogBuilder
             StatusLabel = CreateIndentedLabel(0);
             NoteLabel = CreateIndentedLabel(0);
             TargetCombo = CreateWorksetDropDown();
-            bln = CreateMode(FilterMode.Category);
-            blo = CreateMode(FilterMode.Family);
-            blp = CreateMode(FilterMode.Parameter);
-            blq = CreateMode(FilterMode.Source);
+            CategoryModeRadio = CreateMode(FilterMode.Category);
+            FamilyModeRadio = CreateMode(FilterMode.Family);
+            ParameterModeRadio = CreateMode(FilterMode.Parameter);
+            SourceModeRadio = CreateMode(FilterMode.Source);
 
-            FirstLabel = CreateCaption(nameof(FilterMode.Category));
-            ItemCombo = CreateDropDown();
-            ItemCombo.Items.AddRange(categories.ToArray());
-            ItemCombo.SelectedIndexChanged += RefreshItems;
-            SecondLabel = CreateCaption("Parameters (checked: one of them must hold the value below)");
-            ItemList = new CheckedListBox { CheckOnClick = true, Width = ToPixels(620), Height = ToPixels(140), HorizontalScrollbar = true };
-            ItemList.ItemCheck += OnItemCheck;
-            ItemLabel = CreateHint("With no parameter checked, every element of the category is moved.");
-            ThirdLabel = CreateCaption("Name contains");
+            CategoryCaption = CreateCaption(nameof(FilterMode.Category));
+            CategoryCombo = CreateDropDown();
+            CategoryCombo.Items.AddRange(categories.ToArray());
+            CategoryCombo.SelectedIndexChanged += RefreshItems;
+            ParametersCaption = CreateCaption("Parameters (checked: one of them must hold the value below)");
+            ParameterList = new CheckedListBox { CheckOnClick = true, Width = ToPixels(620), Height = ToPixels(140), HorizontalScrollbar = true };
+            ParameterList.ItemCheck += OnItemCheck;
+            ParameterHint = CreateHint("With no parameter checked, every element of the category is moved.");
+            NameCaption = CreateCaption("Name contains");
             NameBox = CreateTextBox(string.Empty, 300);
             NameBox.TextChanged += HandleChange;
-            FourthLabel = CreateCaption("Value");
+            ValueCaption = CreateCaption("Value");
             ValueBox = CreateTextBox(string.Empty, 300);
             ValueBox.TextChanged += HandleChange;
-            blm = CreateHint("Names and values compare ignoring case; a blank name takes any name.");
+            CategoryHint = CreateHint("Names and values compare ignoring case; a blank name takes any name.");
 
-            FifthLabel = CreateCaption(nameof(FilterMode.Family));
-            SixthBox = CreateTextBox(string.Empty, 300);
-            SixthBox.TextChanged += HandleChange;
-            SixthLabel = CreateHint("The family name of a family instance, the type name of any other element.");
+            FamilyCaption = CreateCaption(nameof(FilterMode.Family));
+            FamilyBox = CreateTextBox(string.Empty, 300);
+            FamilyBox.TextChanged += HandleChange;
+            FamilyHint = CreateHint("The family name of a family instance, the type name of any other element.");
 
             ParameterBox = CreateTextBox(string.Empty, 300);
             ParameterBox.TextChanged += HandleChange;
             ParameterValueBox = CreateTextBox(string.Empty, 300);
             ParameterValueBox.TextChanged += HandleChange;
-            bly = CreateStack(620, CreateCaption(nameof(FilterMode.Parameter)), ParameterBox);
-            blz = CreateStack(620, CreateCaption("Value"), ParameterValueBox);
+            ParameterNameStack = CreateStack(620, CreateCaption(nameof(FilterMode.Parameter)), ParameterBox);
+            ParameterValueStack = CreateStack(620, CreateCaption("Value"), ParameterValueBox);
 
-            bma = CreateCheck("Only the elements on this workset:", HandleCheckEnable);
-            OptionCombo = CreateWorksetDropDown();
-            OptionCombo.Enabled = false;
-            OptionLabel = CreateHint("Unchecked, every element is moved.");
+            SourceWorksetCheck = CreateCheck("Only the elements on this workset:", OnSourceWorksetToggled);
+            SourceWorksetCombo = CreateWorksetDropDown();
+            SourceWorksetCombo.Enabled = false;
+            SourceHint = CreateHint("Unchecked, every element is moved.");
 
-            bmj = CreateCheck("Only the elements in the active view", HandleEnableToggle);
-            bmi = CreateCheck("Leave pinned elements where they are", HandleToggle);
-            bmi.Enabled = false;
+            ActiveViewCheck = CreateCheck("Only the elements in the active view", OnActiveViewToggled);
+            KeepPinnedCheck = CreateCheck("Leave pinned elements where they are", HandleToggle);
+            KeepPinnedCheck.Enabled = false;
 
             var buttons = DialogFrame.CreateOkCancelRow(OwnerForm, ToPixels, HandleConfirm, HandleCancel);
             var modes = new FlowLayoutPanel { AutoSize = true, WrapContents = false };
-            modes.Controls.AddRange([bln, blo, blp, blq]);
+            modes.Controls.AddRange([CategoryModeRadio, FamilyModeRadio, ParameterModeRadio, SourceModeRadio]);
 
             System.Windows.Forms.TableLayoutPanel page = CreateStack(640, CreateHeading(WorksetsName), CreateCaption("Target workset"), TargetCombo,
-                modes, HeadingLabel, DetailLabel, FirstLabel, ItemCombo, SecondLabel, ItemList, ItemLabel, ThirdLabel, NameBox, FourthLabel,
-                ValueBox, blm, FifthLabel, SixthBox, SixthLabel, bly, blz, bma, OptionCombo, OptionLabel, bmj, bmi, StatusLabel, NoteLabel, buttons);
+                modes, HeadingLabel, DetailLabel, CategoryCaption, CategoryCombo, ParametersCaption, ParameterList, ParameterHint, NameCaption, NameBox, ValueCaption,
+                ValueBox, CategoryHint, FamilyCaption, FamilyBox, FamilyHint, ParameterNameStack, ParameterValueStack, SourceWorksetCheck, SourceWorksetCombo, SourceHint, ActiveViewCheck, KeepPinnedCheck, StatusLabel, NoteLabel, buttons);
             page.Dock = DockStyle.None;
             page.Padding = new Padding(ToPixels(12));
             OwnerForm.Controls.Add(page);
-            bln.Checked = true;
-            if (ItemCombo.Items.Count > 0) ItemCombo.SelectedIndex = 0;
+            CategoryModeRadio.Checked = true;
+            if (CategoryCombo.Items.Count > 0) CategoryCombo.SelectedIndex = 0;
         }
 
         /// <summary>
@@ -133,12 +133,12 @@ internal static partial class WorksetDialogBuilder
         /// </summary>
         internal void HandleConfirm(object sender, System.EventArgs e)
         {
-            FilterMode mode = bln.Checked ? FilterMode.Category : blo.Checked ? FilterMode.Family : blp.Checked ? FilterMode.Parameter : FilterMode.Source;
+            FilterMode mode = CategoryModeRadio.Checked ? FilterMode.Category : FamilyModeRadio.Checked ? FilterMode.Family : ParameterModeRadio.Checked ? FilterMode.Parameter : FilterMode.Source;
             string missing = TargetCombo.SelectedIndex < 0 ? "Choose the workset the elements go to."
-                : mode == FilterMode.Category && ItemCombo.SelectedIndex < 0 ? "Choose a category."
-                : mode == FilterMode.Family && SixthBox.Text.Trim().Length == 0 ? "Enter the family name."
+                : mode == FilterMode.Category && CategoryCombo.SelectedIndex < 0 ? "Choose a category."
+                : mode == FilterMode.Family && FamilyBox.Text.Trim().Length == 0 ? "Enter the family name."
                 : mode == FilterMode.Parameter && ParameterBox.Text.Trim().Length == 0 ? "Enter the parameter name."
-                : mode == FilterMode.Source && bma.Checked && OptionCombo.SelectedIndex < 0 ? "Choose the workset the elements are on."
+                : mode == FilterMode.Source && SourceWorksetCheck.Checked && SourceWorksetCombo.SelectedIndex < 0 ? "Choose the workset the elements are on."
                 : null;
             if (missing != null)
             {
@@ -150,14 +150,14 @@ internal static partial class WorksetDialogBuilder
             {
                 Mode = mode,
                 Index = Entries[TargetCombo.SelectedIndex].Item1,
-                Category = ItemCombo.Text,
+                Category = CategoryCombo.Text,
                 Names = mode == FilterMode.Parameter ? new System.Collections.Generic.List<string> { ParameterBox.Text.Trim() }
-                    : ItemList.CheckedItems.Cast<string>().ToList(),
-                Title = mode == FilterMode.Source ? OptionCombo.Text : NameBox.Text.Trim(),
-                Path = mode == FilterMode.Family ? SixthBox.Text.Trim() : mode == FilterMode.Parameter ? ParameterValueBox.Text.Trim() : ValueBox.Text.Trim(),
-                IsEnabled = bma.Checked,
-                IsVisible = bmj.Checked,
-                IsLocked = bmi.Checked,
+                    : ParameterList.CheckedItems.Cast<string>().ToList(),
+                Title = mode == FilterMode.Source ? SourceWorksetCombo.Text : NameBox.Text.Trim(),
+                Path = mode == FilterMode.Family ? FamilyBox.Text.Trim() : mode == FilterMode.Parameter ? ParameterValueBox.Text.Trim() : ValueBox.Text.Trim(),
+                IsEnabled = SourceWorksetCheck.Checked,
+                IsVisible = ActiveViewCheck.Checked,
+                IsLocked = KeepPinnedCheck.Checked,
             };
             OwnerForm.DialogResult = DialogResult.OK;
             OwnerForm.Close();

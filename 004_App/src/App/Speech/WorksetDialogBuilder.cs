@@ -18,9 +18,9 @@ internal static partial class WorksetDialogBuilder
     {
         public double Scale;
 
-        public System.Windows.Forms.ComboBox ItemCombo;
-        public System.Windows.Forms.Label ItemLabel;
-        public System.Windows.Forms.CheckedListBox ItemList;
+        public System.Windows.Forms.ComboBox CategoryCombo;
+        public System.Windows.Forms.Label ParameterHint;
+        public System.Windows.Forms.CheckedListBox ParameterList;
         public System.Windows.Forms.TextBox NameBox;
         public System.Windows.Forms.TextBox ValueBox;
 
@@ -97,36 +97,36 @@ internal static partial class WorksetDialogBuilder
             return textBox;
         }
 
-        public System.Windows.Forms.Label FirstLabel;
-        public System.Windows.Forms.Label SecondLabel;
-        public System.Windows.Forms.Label ThirdLabel;
-        public System.Windows.Forms.Label FourthLabel;
-        public System.Windows.Forms.Label FifthLabel;
-        public System.Windows.Forms.TextBox SixthBox;
-        public System.Windows.Forms.Label SixthLabel;
-        public System.Windows.Forms.ComboBox OptionCombo;
-        public System.Windows.Forms.Label OptionLabel;
+        public System.Windows.Forms.Label CategoryCaption;
+        public System.Windows.Forms.Label ParametersCaption;
+        public System.Windows.Forms.Label NameCaption;
+        public System.Windows.Forms.Label ValueCaption;
+        public System.Windows.Forms.Label FamilyCaption;
+        public System.Windows.Forms.TextBox FamilyBox;
+        public System.Windows.Forms.Label FamilyHint;
+        public System.Windows.Forms.ComboBox SourceWorksetCombo;
+        public System.Windows.Forms.Label SourceHint;
         public System.Windows.Forms.Label StatusLabel;
         public System.Windows.Forms.Label HeadingLabel;
         public System.Windows.Forms.Label DetailLabel;
         public System.Windows.Forms.Label NoteLabel;
-        public System.Func<string, System.Collections.Generic.List<string>> LoadItems;
+        public System.Func<string, System.Collections.Generic.List<string>> LoadParameterNames;
         public System.Collections.Generic.List<System.ValueTuple<int, string>> Entries;
         public System.Windows.Forms.Form OwnerForm;
         public System.EventHandler ChangedHandler;
-        public System.Windows.Forms.RadioButton bln;
-        public System.Windows.Forms.RadioButton blo;
-        public System.Windows.Forms.RadioButton blp;
-        public System.Windows.Forms.RadioButton blq;
-        public System.Windows.Forms.Control blm;
-        public System.Windows.Forms.Control bly;
-        public System.Windows.Forms.Control blz;
-        public System.Windows.Forms.CheckBox bma;
-        public System.Windows.Forms.CheckBox bmi;
-        public System.Windows.Forms.CheckBox bmj;
+        public System.Windows.Forms.RadioButton CategoryModeRadio;
+        public System.Windows.Forms.RadioButton FamilyModeRadio;
+        public System.Windows.Forms.RadioButton ParameterModeRadio;
+        public System.Windows.Forms.RadioButton SourceModeRadio;
+        public System.Windows.Forms.Control CategoryHint;
+        public System.Windows.Forms.Control ParameterNameStack;
+        public System.Windows.Forms.Control ParameterValueStack;
+        public System.Windows.Forms.CheckBox SourceWorksetCheck;
+        public System.Windows.Forms.CheckBox KeepPinnedCheck;
+        public System.Windows.Forms.CheckBox ActiveViewCheck;
 
         /// <summary>Follows every change of the choices: a message about the earlier state is cleared.</summary>
-        internal void bmq() => NoteLabel.Text = StringTable.GetString113();
+        internal void ClearNote() => NoteLabel.Text = StringTable.GetString113();
 
         /// <summary>
         /// Shows only the controls of the checked mode. The status and heading texts follow a fixed
@@ -134,20 +134,20 @@ internal static partial class WorksetDialogBuilder
         /// </summary>
         internal void UpdateVisibility()
         {
-            bool selectByCategory = bln.Checked;
-            bool selectByFamily = blo.Checked;
-            bool selectByParameter = blp.Checked;
-            bool selectBySource = blq.Checked;
-            System.Windows.Forms.Control[] categoryControls = { FirstLabel, ItemCombo, SecondLabel, ItemList, ThirdLabel, NameBox, FourthLabel, ValueBox, blm, ItemLabel };
+            bool selectByCategory = CategoryModeRadio.Checked;
+            bool selectByFamily = FamilyModeRadio.Checked;
+            bool selectByParameter = ParameterModeRadio.Checked;
+            bool selectBySource = SourceModeRadio.Checked;
+            System.Windows.Forms.Control[] categoryControls = { CategoryCaption, CategoryCombo, ParametersCaption, ParameterList, NameCaption, NameBox, ValueCaption, ValueBox, CategoryHint, ParameterHint };
             foreach (System.Windows.Forms.Control control in categoryControls)
                 control.Visible = selectByCategory;
-            System.Windows.Forms.Control[] familyControls = { FifthLabel, SixthBox, SixthLabel };
+            System.Windows.Forms.Control[] familyControls = { FamilyCaption, FamilyBox, FamilyHint };
             foreach (System.Windows.Forms.Control control in familyControls)
                 control.Visible = selectByFamily;
-            System.Windows.Forms.Control[] parameterControls = { bly, blz };
+            System.Windows.Forms.Control[] parameterControls = { ParameterNameStack, ParameterValueStack };
             foreach (System.Windows.Forms.Control control in parameterControls)
                 control.Visible = selectByParameter;
-            System.Windows.Forms.Control[] sourceControls = { bma, OptionCombo, OptionLabel };
+            System.Windows.Forms.Control[] sourceControls = { SourceWorksetCheck, SourceWorksetCombo, SourceHint };
             foreach (System.Windows.Forms.Control control in sourceControls)
                 control.Visible = selectBySource;
             // Parameter mode wins over source mode; any other mode gets the default status text.
@@ -155,42 +155,42 @@ internal static partial class WorksetDialogBuilder
             HeadingLabel.Text = selectByCategory ? StringTable.knt() : selectByFamily ? StringTable.kns() : selectByParameter ? StringTable.knr() : StringTable.knq();
             DetailLabel.Text = selectByParameter ? StringTable.knv() : StringTable.knu();
             NoteLabel.Text = StringTable.GetString113();    // clear stale status on any mode change
-            bmq();
+            ClearNote();
         }
 
         internal void RefreshItems(object sender, System.EventArgs e)
         {
             // The list is cleared even when no item is chosen, so it never shows items from an
             // earlier selection.
-            ItemList.Items.Clear();
-            if (ItemCombo.SelectedIndex >= 0)
+            ParameterList.Items.Clear();
+            if (CategoryCombo.SelectedIndex >= 0)
             {
-                foreach (string item in LoadItems(ItemCombo.Text))
-                    ItemList.Items.Add(item);
+                foreach (string item in LoadParameterNames(CategoryCombo.Text))
+                    ParameterList.Items.Add(item);
             }
 
-            bmq();
+            ClearNote();
         }
 
         internal void OnItemCheck(object sender, System.Windows.Forms.ItemCheckEventArgs e)
         {
             // ItemCheck fires before the checked state changes, so the follow-up is posted to run
             // after the new state is in place.
-            ItemList.BeginInvoke(new System.Action(bmq));
+            ParameterList.BeginInvoke(new System.Action(ClearNote));
         }
 
-        internal void HandleRefresh(object sender, System.EventArgs e) { bmq(); }
-        internal void HandleToggle(object sender, System.EventArgs e) { bmq(); }
-        internal void HandleChange(object sender, System.EventArgs e) { bmq(); }
+        internal void HandleRefresh(object sender, System.EventArgs e) { ClearNote(); }
+        internal void HandleToggle(object sender, System.EventArgs e) { ClearNote(); }
+        internal void HandleChange(object sender, System.EventArgs e) { ClearNote(); }
         internal void HandleSectionToggle(object sender, System.EventArgs e) { UpdateVisibility(); }
-        internal void HandleCheckEnable(object sender, System.EventArgs e) { OptionCombo.Enabled = bma.Checked; }
+        internal void OnSourceWorksetToggled(object sender, System.EventArgs e) { SourceWorksetCombo.Enabled = SourceWorksetCheck.Checked; }
 
-        internal void HandleEnableToggle(object sender, System.EventArgs e)
+        internal void OnActiveViewToggled(object sender, System.EventArgs e)
         {
-            bmi.Enabled = bmj.Checked;
+            KeepPinnedCheck.Enabled = ActiveViewCheck.Checked;
             // Unchecking the enabling box also clears the dependent box, so a disabled option
             // cannot stay selected.
-            if (!bmj.Checked) bmi.Checked = false;
+            if (!ActiveViewCheck.Checked) KeepPinnedCheck.Checked = false;
             NoteLabel.Text = StringTable.GetString113();
         }
 
