@@ -105,13 +105,13 @@ public class ViewAuditCommandTests
     }
 
     [Fact]
-    public void Select_SheetsNarrowToTheNamedOnes_AutoFitDropsViewsOnNone_SchedulesOnlyWithSheets()
+    public void Select_SheetsNarrowToTheNamedOnes_PlacedOnlyDropsViewsOnNone_SchedulesOnlyWithSheets()
     {
         var rows = ViewSheetHelper.Audit(Model(), out _);
 
         var noSheets = ViewSheetHelper.Select(rows, new ExportOptions { IncludeSchedules = true });
-        var named = ViewSheetHelper.Select(rows, new ExportOptions { IncludeSheets = true, ExcludedNames = [$"A-102{Sep}Upper"] });
-        var all = ViewSheetHelper.Select(rows, new ExportOptions { IncludeSheets = true, IncludeSchedules = true, AutoFit = false });
+        var named = ViewSheetHelper.Select(rows, new ExportOptions { IncludeSheets = true, SheetNames = [$"A-102{Sep}Upper"] });
+        var all = ViewSheetHelper.Select(rows, new ExportOptions { IncludeSheets = true, IncludeSchedules = true, PlacedOnly = false });
 
         Assert.Equal(new[] { "Plan 1", "Plan 1 - Part", "Plan 2" }, noSheets.Select(r => r.View.exportName));
         Assert.Equal(new[] { "Plan 2" }, named.Select(r => r.View.exportName));

@@ -39,7 +39,7 @@ internal static partial class DependencyViewDialog
         var links = new FlowLayoutPanel { AutoSize = true, WrapContents = false, BackColor = Color.Transparent };
         links.Controls.AddRange([dialog.SelectAllLink, dialog.SelectNoneLink]);
         dialog.SchedulesCheck = DialogFrame.CreateCheck("Schedules placed on the sheets too", defaults.IncludeSchedules, dialog.OnOptionToggled);
-        dialog.ExcludeCheck = DialogFrame.CreateCheck("Leave out the views placed on none of the checked sheets", defaults.AutoFit, dialog.OnOptionToggled);
+        dialog.ExcludeCheck = DialogFrame.CreateCheck("Leave out the views placed on none of the checked sheets", defaults.PlacedOnly, dialog.OnOptionToggled);
         dialog.DetailLabel = dialog.CreateIndentedLabel(0);
         dialog.DetailsCheck = DialogFrame.CreateCheck("Table of the views (template, elements the view owns)", defaults.IncludeDetails, dialog.OnOptionToggled);
         dialog.LegendsCheck = DialogFrame.CreateCheck("Summary by view type", defaults.IncludeLegends, dialog.OnDependencyToggled);

@@ -172,8 +172,8 @@ internal static partial class DependencyViewDialog
             options.IncludeViews = ViewsCheck.Checked;
             // When every item is checked, an empty list is passed instead of the full one. For
             // example, 5 of 5 checked gives an empty list, while 3 of 5 gives those 3 names.
-            options.ExcludedNames = selectedItems.Count != DependencyList.Items.Count ? selectedItems : new List<string>();
-            options.AutoFit = ExcludeCheck.Checked;
+            options.SheetNames = selectedItems.Count != DependencyList.Items.Count ? selectedItems : new List<string>();
+            options.PlacedOnly = ExcludeCheck.Checked;
             options.IncludeSchedules = SchedulesCheck.Checked;
             options.IncludeLegends = LegendsCheck.Checked;
             options.IncludeDetails = DetailsCheck.Checked;

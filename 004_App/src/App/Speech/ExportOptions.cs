@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace App.Speech;
 
 /// <summary>
-/// Export switches; details and auto-fit default on, every other category off.
+/// Export switches; details and placed-only default on, every other category off.
 /// </summary>
 internal sealed class ExportOptions
 {
@@ -12,10 +12,10 @@ internal sealed class ExportOptions
     /// <summary>
     /// Never null by default.
     /// </summary>
-    public List<string> ExcludedNames { get; set; } = new();
+    public List<string> SheetNames { get; set; } = new();
     public bool IncludeSchedules { get; set; }
     public bool IncludeLegends { get; set; }
     public bool IncludeDetails { get; set; } = true;
     public bool IncludeTemplates { get; set; }
-    public bool AutoFit { get; set; } = true;
+    public bool PlacedOnly { get; set; } = true;
 }

@@ -33,15 +33,15 @@ internal static partial class ViewSheetHelper
     /// <summary>
     /// The rows the dialog's choices keep. Schedules sit only on sheets, so they stay only when sheets
     /// and schedules are both asked for. While sheets are included, each row keeps the sheets named
-    /// (every sheet when none is), and with AutoFit a view on none of them is left out.
+    /// (every sheet when none is), and with PlacedOnly a view on none of them is left out.
     /// </summary>
     public static List<ViewAuditRow> Select(IEnumerable<ViewAuditRow> rows, ExportOptions options)
     {
         bool schedules = options.IncludeSheets && options.IncludeSchedules;
         rows = rows.Where(r => schedules || r.View.RevitView.ViewType != ViewType.Schedule);
         if (!options.IncludeSheets) return rows.ToList();
-        List<string> named = options.ExcludedNames;
+        List<string> named = options.SheetNames;
         return rows.Select(r => r with { Sheets = r.Sheets.Where(s => named.Count == 0 || named.Contains(s)).ToList() })
-            .Where(r => !options.AutoFit || r.Sheets.Count > 0).ToList();
+            .Where(r => !options.PlacedOnly || r.Sheets.Count > 0).ToList();
     }
 }
