@@ -24,16 +24,16 @@ internal static partial class DependencyViewDialog
         var types = dialog.CreateIndentedLabel(0);
         types.Text = string.Join(", ", viewTypes);
         dialog.SheetsCheck = DialogFrame.CreateCheck("Sheets each view is placed on", defaults.IncludeSheets, dialog.OnSectionToggled);
-        dialog.ViewsCheck = DialogFrame.CreateCheck("Dependent views of each view", defaults.IncludeViews, dialog.OnSectionToggled);
+        dialog.DependentsCheck = DialogFrame.CreateCheck("Dependent views of each view", defaults.IncludeViews, dialog.OnSectionToggled);
         dialog.StatusLabel = dialog.CreateIndentedLabel(0);
-        dialog.DependencyList = new CheckedListBox
+        dialog.SheetList = new CheckedListBox
         {
             Width = dialog.ScaleValue(600), Height = dialog.ScaleValue(140), CheckOnClick = true, IntegralHeight = false,
             BackColor = ThemeColors.PrimaryBackColor, ForeColor = ThemeColors.AccentTextColor, BorderStyle = BorderStyle.FixedSingle,
         };
-        foreach (string label in sheetLabels) dialog.DependencyList.Items.Add(label, true);
-        dialog.DependencyList.ItemCheck += dialog.OnItemCheck;
-        dialog.DependencyList.SelectedIndexChanged += dialog.OnSelectionChanged;
+        foreach (string label in sheetLabels) dialog.SheetList.Items.Add(label, true);
+        dialog.SheetList.ItemCheck += dialog.OnItemCheck;
+        dialog.SheetList.SelectedIndexChanged += dialog.OnSelectionChanged;
         dialog.SelectAllLink = ButtonFactory.CreateLinkLabel(StringTable.GetSelectAllText(), dialog.SelectAllItems);
         dialog.SelectNoneLink = ButtonFactory.CreateLinkLabel(StringTable.GetString252(), dialog.ClearAllItems);
         var links = new FlowLayoutPanel { AutoSize = true, WrapContents = false, BackColor = Color.Transparent };
@@ -50,8 +50,8 @@ internal static partial class DependencyViewDialog
         var buttons = DialogFrame.CreateOkCancelRow(form, dialog.ScaleValue, dialog.OnConfirm, dialog.OnCancel);
         DialogFrame.AddStack(form, dialog.ScaleValue,
             dialog.HeaderLabel, types,
-            dialog.CreateHeadingLabel("Dependencies"), dialog.SheetsCheck, dialog.ViewsCheck, dialog.StatusLabel,
-            dialog.CreateHeadingLabel("Sheets"), dialog.DependencyList, links, dialog.SchedulesCheck, dialog.ExcludeCheck, dialog.DetailLabel,
+            dialog.CreateHeadingLabel("Dependencies"), dialog.SheetsCheck, dialog.DependentsCheck, dialog.StatusLabel,
+            dialog.CreateHeadingLabel("Sheets"), dialog.SheetList, links, dialog.SchedulesCheck, dialog.ExcludeCheck, dialog.DetailLabel,
             dialog.CreateHeadingLabel("Report"), dialog.DetailsCheck, dialog.LegendsCheck, dialog.TemplatesCheck,
             dialog.MessageLabel, buttons);
         dialog.OnDependencyToggled(null, EventArgs.Empty);

@@ -32,7 +32,7 @@ internal static partial class DependencyViewDialog
     private sealed partial class DependencyDialogForm
     {
         public double ScaleFactor;
-        public CheckedListBox DependencyList;
+        public CheckedListBox SheetList;
         public Label HeaderLabel;
         public Label StatusLabel;
         public LinkLabel SelectAllLink;
@@ -41,7 +41,7 @@ internal static partial class DependencyViewDialog
         public Label MessageLabel;
         public Form OwnerForm;
         public CheckBox SheetsCheck;
-        public CheckBox ViewsCheck;
+        public CheckBox DependentsCheck;
         public CheckBox SchedulesCheck;
         public CheckBox ExcludeCheck;
         public CheckBox LegendsCheck;
@@ -80,18 +80,18 @@ internal static partial class DependencyViewDialog
         {
             // ItemCheck fires before the checked state changes. Posting UpdateStatus lets it run
             // after the new state is in place, so the counts it reads are current.
-            DependencyList.BeginInvoke(new Action(UpdateStatus));
+            SheetList.BeginInvoke(new Action(UpdateStatus));
         }
 
         internal void SelectAllItems()
         {
-            for (int i = 0; i < DependencyList.Items.Count; i++) DependencyList.SetItemChecked(i, true);
+            for (int i = 0; i < SheetList.Items.Count; i++) SheetList.SetItemChecked(i, true);
             UpdateStatus();
         }
 
         internal void ClearAllItems()
         {
-            for (int i = 0; i < DependencyList.Items.Count; i++) DependencyList.SetItemChecked(i, false);
+            for (int i = 0; i < SheetList.Items.Count; i++) SheetList.SetItemChecked(i, false);
             UpdateStatus();
         }
 
@@ -101,11 +101,11 @@ internal static partial class DependencyViewDialog
             // checked does the status show the none text.
             StatusLabel.Text = SheetsCheck.Checked
                 ? StringTable.GetSheetsSelectedText()
-                : ViewsCheck.Checked ? StringTable.GetViewsSelectedText() : StringTable.GetNoneSelectedText();
+                : DependentsCheck.Checked ? StringTable.GetViewsSelectedText() : StringTable.GetNoneSelectedText();
             // The checklist, the select links and the schedule and exclude options are usable only
             // while sheets are included, because they only refine the sheet selection.
             bool listEnabled = SheetsCheck.Checked;
-            DependencyList.Enabled = listEnabled;
+            SheetList.Enabled = listEnabled;
             SelectAllLink.Enabled = SelectNoneLink.Enabled = listEnabled;
             SchedulesCheck.Enabled = listEnabled;
             ExcludeCheck.Enabled = listEnabled;
@@ -160,7 +160,7 @@ internal static partial class DependencyViewDialog
         internal void OnConfirm(object? sender, EventArgs e)
         {
             // The ??= fills the cached delegate on first use and keeps it for every later confirm.
-            List<string> selectedItems = DependencyList.CheckedItems.Cast<object>().Select(ItemTextSelector.ItemTextFunc ??= new Func<object, string>(ItemTextSelector.Instance.ToItemText)).ToList();
+            List<string> selectedItems = SheetList.CheckedItems.Cast<object>().Select(ItemTextSelector.ItemTextFunc ??= new Func<object, string>(ItemTextSelector.Instance.ToItemText)).ToList();
             // Confirmation is refused when sheets are included but none are checked, and the
             // dialog stays open showing the message.
             if (SheetsCheck.Checked && selectedItems.Count == 0) { ShowMessage(StringTable.GetEmptySelectionText()); return; }
@@ -169,10 +169,10 @@ internal static partial class DependencyViewDialog
             if (!LegendsCheck.Checked && !DetailsCheck.Checked) { ShowMessage(StringTable.GetNoActionText()); return; }
             ExportOptions options = new();
             options.IncludeSheets = SheetsCheck.Checked;
-            options.IncludeViews = ViewsCheck.Checked;
+            options.IncludeViews = DependentsCheck.Checked;
             // When every item is checked, an empty list is passed instead of the full one. For
             // example, 5 of 5 checked gives an empty list, while 3 of 5 gives those 3 names.
-            options.SheetNames = selectedItems.Count != DependencyList.Items.Count ? selectedItems : new List<string>();
+            options.SheetNames = selectedItems.Count != SheetList.Items.Count ? selectedItems : new List<string>();
             options.PlacedOnly = ExcludeCheck.Checked;
             options.IncludeSchedules = SchedulesCheck.Checked;
             options.IncludeLegends = LegendsCheck.Checked;
