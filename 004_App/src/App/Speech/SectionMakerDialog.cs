@@ -79,12 +79,12 @@ internal static class SectionMakerDialog
             return new Label { AutoSize = true, MaximumSize = new Size(ScaleValue(600 - indent), 0), UseMnemonic = false, ForeColor = ThemeColors.AccentBackColor, Margin = new Padding(ScaleValue(indent), ScaleValue(4), 0, ScaleValue(2)) };
         }
 
-        internal TableLayoutPanel CreateColumnPanel(int indent, params Control[] controls)
+        internal TableLayoutPanel CreateColumnPanel(int width, params Control[] controls)
         {
             TableLayoutPanel row = new() { ColumnCount = 1, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, Dock = DockStyle.Top, BackColor = Color.Transparent, Margin = new Padding(0) };
-            // The single column has a fixed width equal to the scaled indent, and every control is
+            // The single column has the given fixed width, scaled, and every control is
             // placed in its own auto-sized row.
-            row.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, ScaleValue(indent)));
+            row.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, ScaleValue(width)));
             row.RowCount = controls.Length;
             for (int i = 0; i < controls.Length; i++)
             {

@@ -131,14 +131,14 @@ internal static partial class SheetSelectionDialog
             MessageLabel.Text = StringTable.GetString113();
         }
 
-        internal TableLayoutPanel CreateColumnPanel(int indent, params Control[] controls)
+        internal TableLayoutPanel CreateColumnPanel(int width, params Control[] controls)
         {
             TableLayoutPanel row = new()
             {
                 ColumnCount = 1, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink,
                 Dock = DockStyle.Top, BackColor = Color.Transparent, Margin = new Padding(0)
             };
-            row.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, ScaleValue(indent)));
+            row.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, ScaleValue(width)));
             row.RowCount = controls.Length;
             for (int i = 0; i < controls.Length; i++)
             {
