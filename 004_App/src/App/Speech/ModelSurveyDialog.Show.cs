@@ -43,23 +43,23 @@ internal static partial class ModelSurveyDialog
         var all = ButtonFactory.CreateLinkLabel("All", () => f.SetAll(true));
         var none = ButtonFactory.CreateLinkLabel("None", () => f.SetAll(false));
 
-        f.DetailCheck = f.CreateCheck("Search at the room's height as well", true);
-        f.DetailLabel = f.CreateIndentedLabel(20);
-        f.DetailLabel.Text = "An element below a room's volume (at floor level, in the slab) is tried again one foot above the room's base.";
-        f.OptionCheck = f.CreateCheck("Take the nearest room for an element in none", false);
-        f.FirstLabel = f.CreateBodyLabel("Within");
-        f.InputBox = new TextBox { Text = 1.ToString(CultureInfo.CurrentCulture), Width = f.ScaleValue(60) };
-        f.SecondLabel = f.CreateBodyLabel("feet, measured in plan from the room's outline");
-        f.HintLabel = f.CreateIndentedLabel(20);
-        f.HintLabel.Text = "Nearest matches are marked in the report.";
-        f.ParentCheck = f.CreateCheck("Write the room's name and number into the elements", true);
-        f.DependentCheck = f.CreateCheck("Replace values already set", false);
-        f.DependentCheck.Margin = new Padding(f.ScaleValue(20), 0, 0, 0);
+        f.RoomHeightCheck = f.CreateCheck("Search at the room's height as well", true);
+        f.HeightHint = f.CreateIndentedLabel(20);
+        f.HeightHint.Text = "An element below a room's volume (at floor level, in the slab) is tried again one foot above the room's base.";
+        f.NearestRoomCheck = f.CreateCheck("Take the nearest room for an element in none", false);
+        f.WithinLabel = f.CreateBodyLabel("Within");
+        f.DistanceBox = new TextBox { Text = 1.ToString(CultureInfo.CurrentCulture), Width = f.ScaleValue(60) };
+        f.DistanceUnitLabel = f.CreateBodyLabel("feet, measured in plan from the room's outline");
+        f.NearestHint = f.CreateIndentedLabel(20);
+        f.NearestHint.Text = "Nearest matches are marked in the report.";
+        f.WriteValuesCheck = f.CreateCheck("Write the room's name and number into the elements", true);
+        f.OverwriteCheck = f.CreateCheck("Replace values already set", false);
+        f.OverwriteCheck.Margin = new Padding(f.ScaleValue(20), 0, 0, 0);
         f.MessageLabel = f.CreateIndentedLabel(0);
 
-        f.OptionCheck.CheckedChanged += f.OnOptionToggled;
-        f.DetailCheck.CheckedChanged += f.OnSectionToggled;
-        f.ParentCheck.CheckedChanged += f.OnDependencyToggled;
+        f.NearestRoomCheck.CheckedChanged += f.OnOptionToggled;
+        f.RoomHeightCheck.CheckedChanged += f.OnSectionToggled;
+        f.WriteValuesCheck.CheckedChanged += f.OnDependencyToggled;
         f.ToggleDetailVisibility();
         f.OnDependencyToggled(null, EventArgs.Empty);
 
@@ -70,9 +70,9 @@ internal static partial class ModelSurveyDialog
 
         DialogFrame.AddStack(form, f.ScaleValue,
             f.CreateHeadingLabel(ModelSurveyCaption), f.CategoryList, Row(all, none),
-            f.DetailCheck, f.DetailLabel,
-            f.OptionCheck, Row(f.FirstLabel, f.InputBox, f.SecondLabel), f.HintLabel,
-            f.ParentCheck, f.DependentCheck,
+            f.RoomHeightCheck, f.HeightHint,
+            f.NearestRoomCheck, Row(f.WithinLabel, f.DistanceBox, f.DistanceUnitLabel), f.NearestHint,
+            f.WriteValuesCheck, f.OverwriteCheck,
             f.MessageLabel, Row(ok, cancel));
         form.AcceptButton = ok;
         form.CancelButton = cancel;
@@ -112,8 +112,8 @@ internal static partial class ModelSurveyDialog
             List<Category> chosen = CategoryList.CheckedIndices.Cast<int>().Select(i => Categories[i]).ToList();
             if (chosen.Count == 0) { ShowMessage(StringTable.GetNoItemsSelectedMessage()); return; }
             double distance = 0d;
-            string text = InputBox.Text.Trim();
-            if (OptionCheck.Checked && (!(double.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out distance)
+            string text = DistanceBox.Text.Trim();
+            if (NearestRoomCheck.Checked && (!(double.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out distance)
                 || double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out distance)) || distance < 0d))
             {
                 ShowMessage("The distance must be a number of feet, 0 or more.");
@@ -122,10 +122,10 @@ internal static partial class ModelSurveyDialog
             Result = new SurveyOptions
             {
                 Categories = chosen,
-                ExpandHeight = DetailCheck.Checked,
-                MaxDistance = OptionCheck.Checked ? distance : 0d,
-                WriteValues = ParentCheck.Checked,
-                Overwrite = DependentCheck.Checked,
+                ExpandHeight = RoomHeightCheck.Checked,
+                MaxDistance = NearestRoomCheck.Checked ? distance : 0d,
+                WriteValues = WriteValuesCheck.Checked,
+                Overwrite = OverwriteCheck.Checked,
             };
             OwnerForm.DialogResult = DialogResult.OK;
             OwnerForm.Close();

@@ -12,17 +12,17 @@ internal static partial class ModelSurveyDialog
     private sealed partial class ModelSurveyForm
     {
         public double ScaleFactor;
-        public Label FirstLabel;
-        public Label SecondLabel;
-        public TextBox InputBox;
-        public Label HintLabel;
-        public Label DetailLabel;
+        public Label WithinLabel;
+        public Label DistanceUnitLabel;
+        public TextBox DistanceBox;
+        public Label NearestHint;
+        public Label HeightHint;
         public Label MessageLabel;
         public Form OwnerForm;
-        public CheckBox OptionCheck;
-        public CheckBox DetailCheck;
-        public CheckBox ParentCheck;
-        public CheckBox DependentCheck;
+        public CheckBox NearestRoomCheck;
+        public CheckBox RoomHeightCheck;
+        public CheckBox WriteValuesCheck;
+        public CheckBox OverwriteCheck;
 
         internal int ScaleValue(double value)
         {
@@ -57,10 +57,10 @@ internal static partial class ModelSurveyDialog
         internal void ToggleDetailVisibility()
         {
             // The two labels, the input box and the hint are shown or hidden together with the
-            // option box. Hiding them keeps any text already typed in the input.
-            foreach (Control section in new Control[] { FirstLabel, SecondLabel, InputBox, HintLabel }) section.Visible = OptionCheck.Checked;
-            // The detail label follows its own check box, independently of the option group above.
-            DetailLabel.Visible = DetailCheck.Checked;
+            // nearest-room box. Hiding them keeps any text already typed in the input.
+            foreach (Control section in new Control[] { WithinLabel, DistanceUnitLabel, DistanceBox, NearestHint }) section.Visible = NearestRoomCheck.Checked;
+            // The height hint follows its own check box, independently of the nearest-room group above.
+            HeightHint.Visible = RoomHeightCheck.Checked;
             MessageLabel.Text = StringTable.GetString113();
         }
 
@@ -78,8 +78,8 @@ internal static partial class ModelSurveyDialog
         {
             // The dependent option is available only while its parent is checked, and unchecking
             // the parent also clears it.
-            DependentCheck.Enabled = ParentCheck.Checked;
-            if (!ParentCheck.Checked) DependentCheck.Checked = false;
+            OverwriteCheck.Enabled = WriteValuesCheck.Checked;
+            if (!WriteValuesCheck.Checked) OverwriteCheck.Checked = false;
             MessageLabel.Text = StringTable.GetString113();
         }
 
