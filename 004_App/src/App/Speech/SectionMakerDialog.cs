@@ -28,17 +28,17 @@ internal static class SectionMakerDialog
         using var form = DialogFrame.CreateForm(SectionMakerCaption);
         using var graphics = form.CreateGraphics();
         var dialog = new SectionMakerForm { ScaleFactor = graphics.DpiX / 96.0, OwnerForm = form };
-        dialog.SectionCombo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = dialog.ScaleValue(320) };
-        dialog.SectionCombo.Items.AddRange(typeNames.Cast<object>().ToArray());
-        if (typeNames.Count > 0) dialog.SectionCombo.SelectedIndex = 0;
+        dialog.TypeCombo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = dialog.ScaleValue(320) };
+        dialog.TypeCombo.Items.AddRange(typeNames.Cast<object>().ToArray());
+        if (typeNames.Count > 0) dialog.TypeCombo.SelectedIndex = 0;
         dialog.NameBox = new TextBox { Text = StringTable.SectionLabel(), Width = dialog.ScaleValue(320) };
-        dialog.ValueBox = new TextBox { Text = "1000", Width = dialog.ScaleValue(120) };
+        dialog.DepthBox = new TextBox { Text = "1000", Width = dialog.ScaleValue(120) };
         dialog.MessageLabel = dialog.CreateBodyLabel($"{elementCount} element(s) picked: one section along each.");
         var buttons = DialogFrame.CreateOkCancelRow(form, dialog.ScaleValue, dialog.OnConfirm, dialog.OnCancel);
         DialogFrame.AddStack(form, dialog.ScaleValue,
-            dialog.CreateHeadingLabel("Section type"), dialog.SectionCombo,
+            dialog.CreateHeadingLabel("Section type"), dialog.TypeCombo,
             dialog.CreateHeadingLabel("Name"), dialog.CreateBodyLabel("Each section is named with this text and a number."), dialog.NameBox,
-            dialog.CreateHeadingLabel("Depth (mm)"), dialog.CreateBodyLabel("How far behind the cut along the element the section sees."), dialog.ValueBox,
+            dialog.CreateHeadingLabel("Depth (mm)"), dialog.CreateBodyLabel("How far behind the cut along the element the section sees."), dialog.DepthBox,
             dialog.MessageLabel, buttons);
         form.ShowDialog(owner);
         return dialog.Result;
@@ -48,10 +48,10 @@ internal static class SectionMakerDialog
     {
         public double ScaleFactor;
         public Label MessageLabel;
-        public ComboBox SectionCombo;
+        public ComboBox TypeCombo;
         public int SelectedIndex;
         public TextBox NameBox;
-        public TextBox ValueBox;
+        public TextBox DepthBox;
         public Form OwnerForm;
         public SectionSettings Result;
 
@@ -104,12 +104,12 @@ internal static class SectionMakerDialog
 
         internal void OnConfirm(object? sender, EventArgs e)
         {
-            SelectedIndex = SectionCombo.SelectedIndex;
+            SelectedIndex = TypeCombo.SelectedIndex;
             // The dialog stays open with a message until a type is chosen, a name given and the
             // depth reads as a number above zero.
             if (SelectedIndex < 0) { ShowMessage("The model has no section view type to choose."); return; }
             if (string.IsNullOrWhiteSpace(NameBox.Text)) { ShowMessage("Enter the name the sections get."); return; }
-            if (!double.TryParse(ValueBox.Text, NumberStyles.Float, CultureInfo.CurrentCulture, out double depth) || depth <= 0)
+            if (!double.TryParse(DepthBox.Text, NumberStyles.Float, CultureInfo.CurrentCulture, out double depth) || depth <= 0)
             {
                 ShowMessage("Enter the depth in millimetres, above zero.");
                 return;
