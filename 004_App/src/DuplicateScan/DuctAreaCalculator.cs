@@ -314,7 +314,7 @@ namespace DuplicateScan
         internal static List<WeightRow> Calculate(Document document, WeightSettings settings, MaterialCatalog catalog, string material)
         {
             double density = catalog.GetDensities()[material];
-            double thickness = GetGauges(catalog)[(int)settings.Gauge].Value;
+            double thickness = GetGauges(catalog)[(int)settings.GaugeIndex].Value;
             IEnumerable<Element> elements = new FilteredElementCollector(document).OfClass(typeof(Duct)).WhereElementIsNotElementType();
             if (settings.IncludeFlexDucts) elements = elements.Concat(new FilteredElementCollector(document).OfClass(typeof(FlexDuct)).WhereElementIsNotElementType());
             if (settings.IncludeFittings) elements = elements.Concat(new FilteredElementCollector(document).OfCategory(BuiltInCategory.OST_DuctFitting).WhereElementIsNotElementType());
@@ -333,7 +333,7 @@ namespace DuplicateScan
 
         /// <summary>
         /// The catalogue's sheet gauges with their thickness in millimetres, thinnest first;
-        /// WeightSettings.Gauge is a position in this list.
+        /// WeightSettings.GaugeIndex is a position in this list.
         /// </summary>
         internal static List<KeyValuePair<string, double>> GetGauges(MaterialCatalog catalog)
         {

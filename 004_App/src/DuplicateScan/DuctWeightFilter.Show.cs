@@ -27,8 +27,8 @@ namespace DuplicateScan
 
         private sealed partial class DuctWeightForm
         {
-            public CheckBox MainOptionCheckBox;
-            public CheckBox DependentOptionCheckBox;
+            public CheckBox FittingsCheckBox;
+            public CheckBox FlexDuctsCheckBox;
             public CheckBox RoundDownCheckBox;
             public CheckBox WarningsCheckBox;
             public CheckBox CsvCheckBox;
@@ -49,12 +49,12 @@ namespace DuplicateScan
                 PixelScale = OwnerForm.DeviceDpiOrDefault() / 96.0;
 
                 HeaderLabel = CreateHeadingLabel(heading);
-                PrimaryComboBox = CreateComboBox(300);
-                SecondaryComboBox = CreateComboBox(300);
-                TertiaryComboBox = CreateComboBox(300);
-                ValueTextBox = new TextBox { Width = ToPixels(100), Text = catalog.WastePercent.ToString(CultureInfo.CurrentCulture), ForeColor = SystemColors.WindowText, BackColor = SystemColors.Window };
-                MainOptionCheckBox = new CheckBox { Text = "Include duct fittings", AutoSize = true, Checked = Result.IncludeFittings };
-                DependentOptionCheckBox = new CheckBox { Text = "Include flex ducts", AutoSize = true, Checked = Result.IncludeFlexDucts, Margin = new Padding(ToPixels(20), 0, 0, 0) };
+                MaterialComboBox = CreateComboBox(300);
+                GaugeComboBox = CreateComboBox(300);
+                GroupingComboBox = CreateComboBox(300);
+                WasteTextBox = new TextBox { Width = ToPixels(100), Text = catalog.WastePercent.ToString(CultureInfo.CurrentCulture), ForeColor = SystemColors.WindowText, BackColor = SystemColors.Window };
+                FittingsCheckBox = new CheckBox { Text = "Include duct fittings", AutoSize = true, Checked = Result.IncludeFittings };
+                FlexDuctsCheckBox = new CheckBox { Text = "Include flex ducts", AutoSize = true, Checked = Result.IncludeFlexDucts, Margin = new Padding(ToPixels(20), 0, 0, 0) };
                 RoundDownCheckBox = new CheckBox { Text = "Round weights down to whole kilograms", AutoSize = true, Checked = Result.RoundDownWeights };
                 WarningsCheckBox = new CheckBox { Text = "List the elements that could not be measured", AutoSize = true, Checked = Result.ShowWarnings };
                 CsvCheckBox = new CheckBox { Text = "Also save the rows as CSV", AutoSize = true, Checked = Result.ExportCsv };
@@ -63,16 +63,16 @@ namespace DuplicateScan
                 var cancelButton = FilterDialogFrame.CreateButton("Cancel");
 
                 OwnerForm.Shown += OnShown;
-                MainOptionCheckBox.CheckedChanged += UpdateDependentControls;
+                FittingsCheckBox.CheckedChanged += UpdateDependentControls;
                 okButton.Click += ConfirmSelection;
                 cancelButton.Click += CancelDialog;
 
                 var dialogButtons = FilterDialogFrame.CreateDialogButtons(OwnerForm, okButton, cancelButton, ToPixels(10));
                 var column = CreateColumnPanel(400,
-                    HeaderLabel, CreateHeadingLabel("Material"), PrimaryComboBox, CreateNoteLabel("Sheet gauge"), SecondaryComboBox,
-                    CreateNoteLabel("Waste allowance (%)"), ValueTextBox,
-                    CreateHeadingLabel("Elements"), CreateNoteLabel("Duct runs are always taken."), MainOptionCheckBox, DependentOptionCheckBox,
-                    CreateHeadingLabel("Report"), CreateNoteLabel("Group the rows by"), TertiaryComboBox, RoundDownCheckBox, WarningsCheckBox, CsvCheckBox,
+                    HeaderLabel, CreateHeadingLabel("Material"), MaterialComboBox, CreateNoteLabel("Sheet gauge"), GaugeComboBox,
+                    CreateNoteLabel("Waste allowance (%)"), WasteTextBox,
+                    CreateHeadingLabel("Elements"), CreateNoteLabel("Duct runs are always taken."), FittingsCheckBox, FlexDuctsCheckBox,
+                    CreateHeadingLabel("Report"), CreateNoteLabel("Group the rows by"), GroupingComboBox, RoundDownCheckBox, WarningsCheckBox, CsvCheckBox,
                     StatusLabel, dialogButtons);
                 FilterDialogFrame.AddColumn(OwnerForm, column, ToPixels(14));
                 UpdateDependentControls(this, EventArgs.Empty);
@@ -84,12 +84,12 @@ namespace DuplicateScan
             /// </summary>
             internal void PopulateComboBoxes()
             {
-                PrimaryComboBox.Items.AddRange(_catalog.Presets.Select(p => (object)p.Material).ToArray());
-                PrimaryComboBox.SelectedIndex = Math.Max(0, _catalog.Presets.ToList().FindIndex(p => p.Material == _catalog.DefaultMaterial));
-                SecondaryComboBox.Items.AddRange(DuctAreaCalculator.GetGauges(_catalog).Select(g => (object)$"{g.Key} ({g.Value.ToString(CultureInfo.CurrentCulture)} mm)").ToArray());
-                SecondaryComboBox.SelectedIndex = (int)Result.Gauge;
-                TertiaryComboBox.Items.AddRange(new object[] { "Category", "Type" });
-                TertiaryComboBox.SelectedIndex = (int)Result.MaterialGrade;
+                MaterialComboBox.Items.AddRange(_catalog.Presets.Select(p => (object)p.Material).ToArray());
+                MaterialComboBox.SelectedIndex = Math.Max(0, _catalog.Presets.ToList().FindIndex(p => p.Material == _catalog.DefaultMaterial));
+                GaugeComboBox.Items.AddRange(DuctAreaCalculator.GetGauges(_catalog).Select(g => (object)$"{g.Key} ({g.Value.ToString(CultureInfo.CurrentCulture)} mm)").ToArray());
+                GaugeComboBox.SelectedIndex = (int)Result.GaugeIndex;
+                GroupingComboBox.Items.AddRange(new object[] { "Category", "Type" });
+                GroupingComboBox.SelectedIndex = (int)Result.Grouping;
             }
 
             /// <summary>
@@ -97,17 +97,17 @@ namespace DuplicateScan
             /// </summary>
             internal void ConfirmSelection(object sender, EventArgs e)
             {
-                if (!double.TryParse(ValueTextBox.Text, NumberStyles.Float, CultureInfo.CurrentCulture, out double waste))
+                if (!double.TryParse(WasteTextBox.Text, NumberStyles.Float, CultureInfo.CurrentCulture, out double waste))
                 {
                     ShowStatus("The waste allowance must be a number.");
                     return;
                 }
                 _catalog.WastePercent = waste;
-                Material = _catalog.Presets[PrimaryComboBox.SelectedIndex];
-                Result.Gauge = SecondaryComboBox.SelectedIndex;
-                Result.MaterialGrade = (GroupingMode)TertiaryComboBox.SelectedIndex;
-                Result.IncludeFittings = MainOptionCheckBox.Checked;
-                Result.IncludeFlexDucts = DependentOptionCheckBox.Checked;
+                Material = _catalog.Presets[MaterialComboBox.SelectedIndex];
+                Result.GaugeIndex = GaugeComboBox.SelectedIndex;
+                Result.Grouping = (GroupingMode)GroupingComboBox.SelectedIndex;
+                Result.IncludeFittings = FittingsCheckBox.Checked;
+                Result.IncludeFlexDucts = FlexDuctsCheckBox.Checked;
                 Result.RoundDownWeights = RoundDownCheckBox.Checked;
                 Result.ShowWarnings = WarningsCheckBox.Checked;
                 Result.ExportCsv = CsvCheckBox.Checked;

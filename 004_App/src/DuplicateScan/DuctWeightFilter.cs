@@ -13,10 +13,10 @@ namespace DuplicateScan
         private sealed partial class DuctWeightForm
         {
             public double PixelScale;
-            public ComboBox PrimaryComboBox;
-            public ComboBox SecondaryComboBox;
-            public ComboBox TertiaryComboBox;
-            public TextBox ValueTextBox;
+            public ComboBox MaterialComboBox;
+            public ComboBox GaugeComboBox;
+            public ComboBox GroupingComboBox;
+            public TextBox WasteTextBox;
             public Label HeaderLabel;
             public Label StatusLabel;
             public Form OwnerForm;
@@ -93,10 +93,10 @@ namespace DuplicateScan
             /// </summary>
             internal void UpdateDependentControls(object sender, EventArgs e)
             {
-                DependentOptionCheckBox.Enabled = MainOptionCheckBox.Checked;
-                if (!MainOptionCheckBox.Checked)
+                FlexDuctsCheckBox.Enabled = FittingsCheckBox.Checked;
+                if (!FittingsCheckBox.Checked)
                 {
-                    DependentOptionCheckBox.Checked = false;
+                    FlexDuctsCheckBox.Checked = false;
                 }
                 StatusLabel.Text = StringTable.GetString113();
             }

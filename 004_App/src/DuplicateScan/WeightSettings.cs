@@ -9,9 +9,9 @@ namespace DuplicateScan
     /// </summary>
     internal sealed class WeightSettings
     {
-        public double Gauge { get; set; } = 5d;
+        public double GaugeIndex { get; set; } = 5d;
 
-        public GroupingMode MaterialGrade { get; set; }
+        public GroupingMode Grouping { get; set; }
 
         /// <summary>
         /// Starts as an empty list rather than null, so callers can add or enumerate without a null

@@ -34,8 +34,8 @@ namespace AlriLin.Revit.DuctWeight
             }
 
             int stored = StoreWeights(document, rows, catalog.WeightParameter);
-            KeyValuePair<string, double> gauge = DuctAreaCalculator.GetGauges(catalog)[(int)settings.Gauge];
-            var lines = rows.Select(r => (settings.MaterialGrade == HostTypes.GroupingMode.ByType ? r.Name : r.Category, r.Id, r.Category, r.Name, r.Shape.ToString(),
+            KeyValuePair<string, double> gauge = DuctAreaCalculator.GetGauges(catalog)[(int)settings.GaugeIndex];
+            var lines = rows.Select(r => (settings.Grouping == HostTypes.GroupingMode.ByType ? r.Name : r.Category, r.Id, r.Category, r.Name, r.Shape.ToString(),
                 r.SizeMm, r.Length, r.Area, r.Method, r.Weight, r.Notes)).ToList();
             string path = SavePath(null, Safe(document.Title) + " - duct weight.html", "HTML report (*.html)|*.html");
             if (path != null)
