@@ -50,28 +50,28 @@ namespace DuplicateScan
                 };
                 var kinds = new FlowLayoutPanel { AutoSize = true, Margin = new Padding(0) };
                 kinds.Controls.AddRange(_kinds);
-                FirstValueBox = CreateTextBox("10");
+                DistanceTextBox = CreateTextBox("10");
                 var distance = new FlowLayoutPanel { AutoSize = true, Margin = new Padding(0) };
-                distance.Controls.AddRange(new Control[] { FirstValueBox, new Label { Text = "mm", AutoSize = true } });
+                distance.Controls.AddRange(new Control[] { DistanceTextBox, new Label { Text = "mm", AutoSize = true } });
                 var reconnect = new RadioButton { Text = "Reconnect the pairs", AutoSize = true, Checked = true };
                 var reportOnly = new RadioButton { Text = "Only report them", AutoSize = true };
                 reconnect.CheckedChanged += (s, e) => ModeIndex = reconnect.Checked ? 0 : 1;
 
-                ShowFirstCheckBox = new CheckBox { Text = "Title the report", AutoSize = true, Checked = true };
-                FirstHeading = CreateHeadingLabel("Report title");
-                FirstTextBox = CreateTextBox(options.Header);
-                FirstTextBox.Width = ToPixels(400);
-                FirstLabel = CreateNoteLabel("Shown at the top of the report page; without it, the page takes the dialog's title.");
-                SecondTextBox = CreateTextBox(options.Prefix);
-                EnableThirdCheckBox = new CheckBox { Text = "Add a suffix", AutoSize = true, Checked = !string.IsNullOrEmpty(options.Suffix) };
-                ThirdTextBox = CreateTextBox(options.Suffix);
-                EnabledStateLabel = CreateNoteLabel("Put after the model's title in the report's file name.");
+                TitleCheckBox = new CheckBox { Text = "Title the report", AutoSize = true, Checked = true };
+                TitleHeading = CreateHeadingLabel("Report title");
+                TitleTextBox = CreateTextBox(options.Header);
+                TitleTextBox.Width = ToPixels(400);
+                TitleNote = CreateNoteLabel("Shown at the top of the report page; without it, the page takes the dialog's title.");
+                PrefixTextBox = CreateTextBox(options.Prefix);
+                SuffixCheckBox = new CheckBox { Text = "Add a suffix", AutoSize = true, Checked = !string.IsNullOrEmpty(options.Suffix) };
+                SuffixTextBox = CreateTextBox(options.Suffix);
+                SuffixNote = CreateNoteLabel("Put after the model's title in the report's file name.");
                 StatusLabel = CreateIndentedLabel(0);
                 var okButton = FilterDialogFrame.CreateButton("OK");
                 var cancelButton = FilterDialogFrame.CreateButton("Cancel");
 
-                ShowFirstCheckBox.CheckedChanged += OnOptionChanged;
-                EnableThirdCheckBox.CheckedChanged += OnToggleChanged;
+                TitleCheckBox.CheckedChanged += OnOptionChanged;
+                SuffixCheckBox.CheckedChanged += OnToggleChanged;
                 okButton.Click += ConfirmOptions;
                 cancelButton.Click += CancelDialog;
 
@@ -81,9 +81,9 @@ namespace DuplicateScan
                     CreateHeadingLabel("Matching"),
                     CreateNoteLabel("Open ends of the same profile and size whose centres lie at most this far apart are a pair:"), distance,
                     reconnect, reportOnly,
-                    CreateHeadingLabel("Report"), ShowFirstCheckBox, FirstHeading, FirstTextBox, FirstLabel,
-                    CreateNoteLabel("Put before the model's title in the report's file name:"), SecondTextBox,
-                    EnableThirdCheckBox, ThirdTextBox, EnabledStateLabel,
+                    CreateHeadingLabel("Report"), TitleCheckBox, TitleHeading, TitleTextBox, TitleNote,
+                    CreateNoteLabel("Put before the model's title in the report's file name:"), PrefixTextBox,
+                    SuffixCheckBox, SuffixTextBox, SuffixNote,
                     StatusLabel, dialogButtons);
                 FilterDialogFrame.AddColumn(OwnerForm, column, ToPixels(14));
                 RefreshVisibility();
@@ -96,7 +96,7 @@ namespace DuplicateScan
             /// </summary>
             internal void ConfirmOptions(object sender, EventArgs e)
             {
-                if (!double.TryParse(FirstValueBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out Distance) || !(Distance > 0))
+                if (!double.TryParse(DistanceTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out Distance) || !(Distance > 0))
                 {
                     ShowStatus("Enter the distance in millimetres, a number above 0.");
                     return;
@@ -107,9 +107,9 @@ namespace DuplicateScan
                 _options.ReportConduits = kinds[2];
                 _options.ReportTrays = kinds[3];
                 _options.ReportFittings = kinds[4];
-                _options.Header = ShowFirstCheckBox.Checked ? FirstTextBox.Text : ConnectorRescueTitle;
-                _options.Prefix = SecondTextBox.Text;
-                _options.Suffix = EnableThirdCheckBox.Checked ? ThirdTextBox.Text : string.Empty;
+                _options.Header = TitleCheckBox.Checked ? TitleTextBox.Text : ConnectorRescueTitle;
+                _options.Prefix = PrefixTextBox.Text;
+                _options.Suffix = SuffixCheckBox.Checked ? SuffixTextBox.Text : string.Empty;
                 OwnerForm.DialogResult = DialogResult.OK;
                 OwnerForm.Close();
             }

@@ -13,17 +13,17 @@ namespace DuplicateScan
         private sealed partial class ConnectorRescueForm
         {
             public double PixelScale;
-            public TextBox FirstTextBox;
-            public Label FirstLabel;
-            public TextBox SecondTextBox;
-            public TextBox ThirdTextBox;
-            public Label EnabledStateLabel;
-            public Label FirstHeading;
-            public CheckBox ShowFirstCheckBox;
-            public CheckBox EnableThirdCheckBox;
+            public TextBox TitleTextBox;
+            public Label TitleNote;
+            public TextBox PrefixTextBox;
+            public TextBox SuffixTextBox;
+            public Label SuffixNote;
+            public Label TitleHeading;
+            public CheckBox TitleCheckBox;
+            public CheckBox SuffixCheckBox;
             public Label StatusLabel;
             public int ModeIndex;
-            public TextBox FirstValueBox;
+            public TextBox DistanceTextBox;
             public TextBox SecondValueBox;
             public TextBox ThirdValueBox;
             public Form OwnerForm;
@@ -108,19 +108,19 @@ namespace DuplicateScan
 
             /// <summary>
             /// Rebuilds the visibility and enabled state from the checkboxes alone, so calling it
-            /// any number of times gives the same result. The first group is shown and hidden as a
-            /// unit, and the second box is always enabled.
+            /// any number of times gives the same result. The title group is shown and hidden as a
+            /// unit, and the prefix box is always enabled.
             /// </summary>
             internal void RefreshVisibility()
             {
-                FirstHeading.Visible = ShowFirstCheckBox.Checked;
-                FirstTextBox.Visible = ShowFirstCheckBox.Checked;
-                FirstLabel.Visible = ShowFirstCheckBox.Checked;
-                SecondTextBox.Enabled = true;
-                ThirdTextBox.Enabled = EnableThirdCheckBox.Checked;
-                // The state label's colour follows the third box's enabled state, so that it looks
+                TitleHeading.Visible = TitleCheckBox.Checked;
+                TitleTextBox.Visible = TitleCheckBox.Checked;
+                TitleNote.Visible = TitleCheckBox.Checked;
+                PrefixTextBox.Enabled = true;
+                SuffixTextBox.Enabled = SuffixCheckBox.Checked;
+                // The suffix note's colour follows the suffix box's enabled state, so that it looks
                 // greyed out together with that box.
-                EnabledStateLabel.ForeColor = EnableThirdCheckBox.Checked ? ThemeColors.AccentBackColor : ThemeColors.BorderColor;
+                SuffixNote.ForeColor = SuffixCheckBox.Checked ? ThemeColors.AccentBackColor : ThemeColors.BorderColor;
             }
 
             internal void OnOptionChanged(object sender, EventArgs e)
