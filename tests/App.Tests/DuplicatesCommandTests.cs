@@ -114,9 +114,9 @@ public class DuplicatesCommandTests
         instance.HiddenInViews.Add(view.Id);
 
         Assert.Equal(2, DuplicateFinder.FindDuplicates(doc, new DuplicateFinder.ScanOptions()).Count);
-        Assert.Single(DuplicateFinder.FindDuplicates(doc, new DuplicateFinder.ScanOptions { ResultMode = HostTypes.GroupingMode.ByType }));
+        Assert.Single(DuplicateFinder.FindDuplicates(doc, new DuplicateFinder.ScanOptions { Grouping = HostTypes.GroupingMode.ByType }));
         Assert.Single(DuplicateFinder.FindDuplicates(doc, new DuplicateFinder.ScanOptions { UseActiveView = true }));
-        Assert.Equal(2, DuplicateFinder.FindDuplicates(doc, new DuplicateFinder.ScanOptions { UseActiveView = true, IncludeHidden = true }).Count);
+        Assert.Equal(2, DuplicateFinder.FindDuplicates(doc, new DuplicateFinder.ScanOptions { UseActiveView = true, IncludeHiddenLinks = true }).Count);
     }
 
     [Fact]

@@ -48,9 +48,9 @@ namespace DuplicateScan
                 var allButton = FilterDialogFrame.CreateButton("All");
                 var noneButton = FilterDialogFrame.CreateButton("None");
                 NoteLabel = CreateNoteLabel($"Elements of one category standing within {new DuplicateFinder.ScanOptions().Tolerance} mm of each other are duplicates; loaded links are compared too.");
-                MainOptionCheckBox = new CheckBox { Text = "Only elements in the active view", AutoSize = true };
-                DependentOptionCheckBox = new CheckBox { Text = "Include links hidden in the active view", AutoSize = true, Margin = new Padding(ToPixels(20), 0, 0, 0) };
-                SummaryModeCheckBox = new CheckBox { Text = "Delete the duplicates", AutoSize = true };
+                ActiveViewOnlyCheckBox = new CheckBox { Text = "Only elements in the active view", AutoSize = true };
+                HiddenLinksCheckBox = new CheckBox { Text = "Include links hidden in the active view", AutoSize = true, Margin = new Padding(ToPixels(20), 0, 0, 0) };
+                DeleteCheckBox = new CheckBox { Text = "Delete the duplicates", AutoSize = true };
                 SummaryLabel = CreateIndentedLabel(20);
                 StatusLabel = CreateIndentedLabel(0);
                 var okButton = FilterDialogFrame.CreateButton("OK");
@@ -62,9 +62,9 @@ namespace DuplicateScan
                 FilterTextBox.TextChanged += ApplyFilter;
                 allButton.Click += (s, e) => CheckAllItems();
                 noneButton.Click += (s, e) => UncheckAllItems();
-                MainOptionCheckBox.CheckedChanged += UpdateDependentControls;
-                DependentOptionCheckBox.CheckedChanged += OnOptionChanged;
-                SummaryModeCheckBox.CheckedChanged += OnOptionChanged;
+                ActiveViewOnlyCheckBox.CheckedChanged += UpdateDependentControls;
+                HiddenLinksCheckBox.CheckedChanged += OnOptionChanged;
+                DeleteCheckBox.CheckedChanged += OnOptionChanged;
                 okButton.Click += ConfirmSelection;
                 cancelButton.Click += CancelDialog;
 
@@ -73,7 +73,7 @@ namespace DuplicateScan
                 var dialogButtons = FilterDialogFrame.CreateDialogButtons(OwnerForm, okButton, cancelButton, ToPixels(10));
                 var column = CreateColumnPanel(600,
                     CreateHeadingLabel("Categories"), FilterTextBox, ItemList, listButtons, NoteLabel,
-                    CreateHeadingLabel("Options"), MainOptionCheckBox, DependentOptionCheckBox, SummaryModeCheckBox, SummaryLabel,
+                    CreateHeadingLabel("Options"), ActiveViewOnlyCheckBox, HiddenLinksCheckBox, DeleteCheckBox, SummaryLabel,
                     StatusLabel, dialogButtons);
                 FilterDialogFrame.AddColumn(OwnerForm, column, ToPixels(14));
                 UpdateDependentControls(this, EventArgs.Empty);
@@ -119,10 +119,10 @@ namespace DuplicateScan
                 Result = new DuplicateFinder.ScanOptions
                 {
                     CategoryNames = names.Count == _names.Count ? new List<string>() : names,
-                    UseActiveView = MainOptionCheckBox.Checked,
-                    IncludeHidden = DependentOptionCheckBox.Checked && MainOptionCheckBox.Checked,
+                    UseActiveView = ActiveViewOnlyCheckBox.Checked,
+                    IncludeHiddenLinks = HiddenLinksCheckBox.Checked && ActiveViewOnlyCheckBox.Checked,
                 };
-                DeleteDuplicates = SummaryModeCheckBox.Checked;
+                DeleteDuplicates = DeleteCheckBox.Checked;
                 OwnerForm.DialogResult = DialogResult.OK;
                 OwnerForm.Close();
             }

@@ -18,9 +18,9 @@ namespace DuplicateScan
             public Label SummaryLabel;
             public Label StatusLabel;
             public TextBox FilterTextBox;
-            public CheckBox MainOptionCheckBox;
-            public CheckBox DependentOptionCheckBox;
-            public CheckBox SummaryModeCheckBox;
+            public CheckBox ActiveViewOnlyCheckBox;
+            public CheckBox HiddenLinksCheckBox;
+            public CheckBox DeleteCheckBox;
             public Form OwnerForm;
 
             /// <summary>
@@ -99,7 +99,7 @@ namespace DuplicateScan
             /// </summary>
             internal void RefreshSummary()
             {
-                SummaryLabel.Text = SummaryModeCheckBox.Checked ? StringTable.GetSummaryEnabledText() : StringTable.GetSummaryDisabledText();
+                SummaryLabel.Text = DeleteCheckBox.Checked ? StringTable.GetSummaryEnabledText() : StringTable.GetSummaryDisabledText();
                 StatusLabel.Text = StringTable.GetString113();
             }
 
@@ -119,10 +119,10 @@ namespace DuplicateScan
             /// </summary>
             internal void UpdateDependentControls(object sender, EventArgs e)
             {
-                DependentOptionCheckBox.Enabled = MainOptionCheckBox.Checked;
-                if (!MainOptionCheckBox.Checked)
+                HiddenLinksCheckBox.Enabled = ActiveViewOnlyCheckBox.Checked;
+                if (!ActiveViewOnlyCheckBox.Checked)
                 {
-                    DependentOptionCheckBox.Checked = false;
+                    HiddenLinksCheckBox.Checked = false;
                 }
                 StatusLabel.Text = StringTable.GetString113();
             }

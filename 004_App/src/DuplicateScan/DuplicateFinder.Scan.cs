@@ -23,7 +23,7 @@ internal static partial class DuplicateFinder
 		foreach (RevitLinkInstance link in new FilteredElementCollector(document).OfClass(typeof(RevitLinkInstance)).Cast<RevitLinkInstance>())
 		{
 			Document linkDocument = link.GetLinkDocument();
-			if (linkDocument != null && (view == null || options.IncludeHidden || !link.IsHidden(view)))
+			if (linkDocument != null && (view == null || options.IncludeHiddenLinks || !link.IsHidden(view)))
 			{
 				CollectElements(linkDocument, document, options, linkDocument.Title, link.GetTotalTransform(), records);
 			}
@@ -32,7 +32,7 @@ internal static partial class DuplicateFinder
 		// Tolerance is in millimetres and points in feet; one cell is one tolerance wide, so a
 		// match lies in the same or a neighbouring cell.
 		double tolerance = options.Tolerance / MillimetersPerFoot;
-		KeyOptions keyOptions = new KeyOptions { emd = options.ResultMode };
+		KeyOptions keyOptions = new KeyOptions { Grouping = options.Grouping };
 		List<HostTypes.ExportRoot> groups = new List<HostTypes.ExportRoot>();
 		foreach (IGrouping<string, ElementRecord> bucket in records.GroupBy((ElementRecord r) => BuildKey(r, ref keyOptions)))
 		{

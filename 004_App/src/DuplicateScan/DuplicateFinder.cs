@@ -17,13 +17,13 @@ internal static partial class DuplicateFinder
 		public double Tolerance { get; set; } = 5.0;
 
 
-		public HostTypes.GroupingMode ResultMode { get; set; }
+		public HostTypes.GroupingMode Grouping { get; set; }
 
 
 		public List<string> CategoryNames { get; set; } = new List<string>();
 
 
-		public bool IncludeHidden { get; set; }
+		public bool IncludeHiddenLinks { get; set; }
 
 		public bool UseActiveView { get; set; }
 
@@ -80,7 +80,7 @@ internal static partial class DuplicateFinder
 	{
 		string text = ((options.CategoryNames.Count != 0) ? string.Join(StringTable.GetString114(), options.CategoryNames) : StringTable.ggv());
 		string str = ((options.SelectedIds != null) ? StringTable.kbs() : (options.UseActiveView ? StringTable.kbr() : StringTable.glb()));
-		return text + StringTable.hry() + str + (options.IncludeHidden ? StringTable.kbt() : StringTable.GetString113());
+		return text + StringTable.hry() + str + (options.IncludeHiddenLinks ? StringTable.kbt() : StringTable.GetString113());
 	}
 
 	/// <summary>
@@ -372,7 +372,7 @@ internal static partial class DuplicateFinder
 	{
 		// Outside ByType grouping, elements of different families and types in one category fall
 		// under a single key.
-		if (options.emd != HostTypes.GroupingMode.ByType)
+		if (options.Grouping != HostTypes.GroupingMode.ByType)
 		{
 			return record.CategoryName;
 		}
