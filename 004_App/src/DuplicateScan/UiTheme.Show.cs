@@ -24,55 +24,55 @@ internal static partial class UiTheme
             MaximizeBox = false, MinimizeBox = false, ShowInTaskbar = false, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink,
             BackColor = Color.White, ForeColor = Ink, Padding = new Padding(16)
         };
-        var d = new ReportDialog
+        var dialog = new ReportDialog
         {
             OwnerForm = form, ScaleFactor = form.DeviceDpiOrDefault() / 96.0,
             SelectedIds = new HashSet<long>(selectedIds), ElementChecks = new Dictionary<long, bool>()
         };
-        d.UnitCombo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = d.ScaleValue(130), Anchor = AnchorStyles.Left };
-        d.UnitCombo.Items.AddRange(new object[] { StringTable.GetString278(), StringTable.SecondaryUnit() });
-        d.UnitCombo.SelectedIndex = 0;
-        d.FactorTextBox = d.CreateTextBox("1", 70);
-        d.ElementTree = new TreeView { CheckBoxes = true, Width = d.ScaleValue(480), Height = d.ScaleValue(260), BorderStyle = BorderStyle.FixedSingle };
+        dialog.UnitCombo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = dialog.ScaleValue(130), Anchor = AnchorStyles.Left };
+        dialog.UnitCombo.Items.AddRange(new object[] { StringTable.GetString278(), StringTable.SecondaryUnit() });
+        dialog.UnitCombo.SelectedIndex = 0;
+        dialog.FactorTextBox = dialog.CreateTextBox("1", 70);
+        dialog.ElementTree = new TreeView { CheckBoxes = true, Width = dialog.ScaleValue(480), Height = dialog.ScaleValue(260), BorderStyle = BorderStyle.FixedSingle };
         foreach (var category in elements.GroupBy(e => e.Category))
         {
-            TreeNode branch = d.ElementTree.Nodes.Add(category.Key);
+            TreeNode branch = dialog.ElementTree.Nodes.Add(category.Key);
             foreach (var element in category)
             {
-                bool on = d.SelectedIds.Count == 0 || d.SelectedIds.Contains(element.Id);
-                d.ElementChecks[element.Id] = on;
+                bool on = dialog.SelectedIds.Count == 0 || dialog.SelectedIds.Contains(element.Id);
+                dialog.ElementChecks[element.Id] = on;
                 branch.Nodes.Add(new TreeNode($"{element.Name} [{element.Id}]") { Tag = element.Id, Checked = on });
             }
             branch.Checked = branch.Nodes.Cast<TreeNode>().All(PredicateCache.CheckedPredicate ??= PredicateCache.Instance.IsChecked);
         }
-        d.ElementTree.ExpandAll();
-        d.ElementTree.AfterCheck += d.OnNodeChecked;
-        d.IncludeCheckBox = d.CreateCheckBox("Element ids in the report", true);
-        d.OptionCheckBox = d.CreateCheckBox("List the elements without a length", true);
-        d.PathTextBox = d.CreateTextBox(string.Empty, 380);
-        Button browse = d.CreateButton("Browse...");
-        browse.Click += Click(d.ChooseSavePath);
-        d.ActionButton = d.CreateButton("Calculate", true);
-        d.ActionButton.Click += Click(d.Confirm);
-        Button cancel = d.CreateButton("Cancel");
-        cancel.Click += Click(d.CancelAndClose);
-        form.AcceptButton = d.ActionButton;
+        dialog.ElementTree.ExpandAll();
+        dialog.ElementTree.AfterCheck += dialog.OnNodeChecked;
+        dialog.ShowIdsCheckBox = dialog.CreateCheckBox("Element ids in the report", true);
+        dialog.ShowWarningsCheckBox = dialog.CreateCheckBox("List the elements without a length", true);
+        dialog.PathTextBox = dialog.CreateTextBox(string.Empty, 380);
+        Button browse = dialog.CreateButton("Browse...");
+        browse.Click += Click(dialog.ChooseSavePath);
+        dialog.ActionButton = dialog.CreateButton("Calculate", true);
+        dialog.ActionButton.Click += Click(dialog.Confirm);
+        Button cancel = dialog.CreateButton("Cancel");
+        cancel.Click += Click(dialog.CancelAndClose);
+        form.AcceptButton = dialog.ActionButton;
         form.CancelButton = cancel;
 
         var column = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink };
         column.Controls.AddRange(new Control[]
         {
-            d.CreateLabel(AppTitle, Ink, 13, true), d.CreateLabel(parameterName, Muted),
-            CreateFlowPanel(d.CreateLabel("Unit"), d.UnitCombo, d.CreateLabel("Factor"), d.FactorTextBox),
-            d.ElementTree, CreateFlowPanel(d.IncludeCheckBox, d.OptionCheckBox),
-            CreateFlowPanel(d.CreateLabel("Report"), d.PathTextBox, browse), CreateFlowPanel(d.ActionButton, cancel)
+            dialog.CreateLabel(AppTitle, Ink, 13, true), dialog.CreateLabel(parameterName, Muted),
+            CreateFlowPanel(dialog.CreateLabel("Unit"), dialog.UnitCombo, dialog.CreateLabel("Factor"), dialog.FactorTextBox),
+            dialog.ElementTree, CreateFlowPanel(dialog.ShowIdsCheckBox, dialog.ShowWarningsCheckBox),
+            CreateFlowPanel(dialog.CreateLabel("Report"), dialog.PathTextBox, browse), CreateFlowPanel(dialog.ActionButton, cancel)
         });
-        foreach (Control row in column.Controls) row.Margin = new Padding(0, 0, 0, d.ScaleValue(8));
+        foreach (Control row in column.Controls) row.Margin = new Padding(0, 0, 0, dialog.ScaleValue(8));
         form.Controls.Add(column);
         if (form.ShowDialog(owner) != DialogResult.OK) return null;
-        var ids = new HashSet<long>(d.ElementChecks.Where(c => c.Value).Select(c => c.Key));
-        return (d.SelectedUnit, d.Factor, ids, d.PathTextBox.Text.Trim(),
-            new Reporting.ReportOptions { ShowIds = d.IncludeCheckBox.Checked, ShowWarnings = d.OptionCheckBox.Checked });
+        var ids = new HashSet<long>(dialog.ElementChecks.Where(c => c.Value).Select(c => c.Key));
+        return (dialog.SelectedUnit, dialog.Factor, ids, dialog.PathTextBox.Text.Trim(),
+            new Reporting.ReportOptions { ShowIds = dialog.ShowIdsCheckBox.Checked, ShowWarnings = dialog.ShowWarningsCheckBox.Checked });
     }
 
     private sealed partial class ReportDialog
@@ -82,7 +82,7 @@ internal static partial class UiTheme
         /// <summary>Turns the inputs and the action button on or off together.</summary>
         internal void SetInputsEnabled(bool enabled)
         {
-            foreach (Control control in new Control[] { UnitCombo, FactorTextBox, ElementTree, IncludeCheckBox, OptionCheckBox, PathTextBox, ActionButton })
+            foreach (Control control in new Control[] { UnitCombo, FactorTextBox, ElementTree, ShowIdsCheckBox, ShowWarningsCheckBox, PathTextBox, ActionButton })
                 control.Enabled = enabled;
         }
 

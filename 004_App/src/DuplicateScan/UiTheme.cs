@@ -87,8 +87,8 @@ internal static partial class UiTheme
         public TextBox FirstTextBox;
         public TextBox SecondTextBox;
         public TextBox PathTextBox;
-        public CheckBox IncludeCheckBox;
-        public CheckBox OptionCheckBox;
+        public CheckBox ShowIdsCheckBox;
+        public CheckBox ShowWarningsCheckBox;
         public string SelectedUnit;
 
         /// <summary>
