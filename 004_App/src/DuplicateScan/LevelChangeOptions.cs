@@ -14,7 +14,7 @@ namespace DuplicateScan
         /// </summary>
         public bool ApplyAll { get; set; } = true;
         public bool KeepOffsets { get; set; }
-        public bool MoveLinked { get; set; } = true;
+        public bool ChangeModel { get; set; } = true;
         public bool ReplaceDuplicates { get; set; }
         public bool ConfirmFirst { get; set; } = true;
     }

@@ -55,7 +55,7 @@ namespace DuplicateScan
             options.SetSourceLevel(document.GetElement(new ElementId(choice.SourceId)) as Level);
             options.SetTargetLevel(document.GetElement(new ElementId(choice.TargetId)) as Level);
             options.SetUseLevelFilter(!choice.ApplyAll);
-            options.SetFailurePolicy(choice.MoveLinked && !choice.ConfirmFirst ? FailurePolicy.Commit : FailurePolicy.PreviewOnly);
+            options.SetFailurePolicy(choice.ChangeModel && !choice.ConfirmFirst ? FailurePolicy.Commit : FailurePolicy.PreviewOnly);
             return options;
         }
 

@@ -36,14 +36,14 @@ namespace DuplicateScan
             d.ModeHeader = d.CreateHeading("Levels");
             d.ApplyAllCheck = DialogFrame.CreateCheck("Every level, not only building stories", true, d.OnScopeChanged);
             d.OffsetHeader = d.CreateHeading("Offsets");
-            d.KeepOffsetsCheck = DialogFrame.CreateCheck("Keep offsets", false, d.OnElevationChanged);
+            d.KeepOffsetsCheck = DialogFrame.CreateCheck("Keep offsets", false, d.OnKeepOffsetsChanged);
             d.RuleHeader = d.CreateHeading("Elevation rule");
             d.MatchRuleCheck = DialogFrame.CreateCheck("Match", false, d.OnRuleChanged);
             d.OffsetRuleCheck = DialogFrame.CreateCheck("Offset", false, d.OnRuleChanged);
             d.ModeNote = d.CreateWrappedLabel(0);
             d.ScopeNote = d.CreateWrappedLabel(0);
             d.OptionLabel = d.CreateHeading(string.Empty);
-            d.MoveLinkedCheck = DialogFrame.CreateCheck("Change the model (otherwise only report what would change)", true, d.OnOffsetToggled);
+            d.ChangeModelCheck = DialogFrame.CreateCheck("Change the model (otherwise only report what would change)", true, d.OnChangeModelToggled);
             d.ConfirmCheck = DialogFrame.CreateCheck("Preview first, and ask before changing", true, d.OnOptionChanged);
             d.ConfirmCheck.Margin = new Padding(d.ScaleValue(20), 0, 0, 0);
             d.ReplaceDuplicatesCheck = DialogFrame.CreateCheck("Replace duplicates", false, d.OnOptionChanged);
@@ -65,7 +65,7 @@ namespace DuplicateScan
             TableLayoutPanel column = d.CreateColumn(600,
                 d.CreateHeading(DialogTitle), d.PairModeCheck, d.FromLabel, d.SourceCombo, d.ElevationLabel, d.ToLabel, d.TargetCombo, d.ChangeLabel,
                 d.ModeHeader, d.ApplyAllCheck, d.OffsetHeader, d.KeepOffsetsCheck, d.RuleHeader, d.MatchRuleCheck, d.OffsetRuleCheck,
-                d.ModeNote, d.ScopeNote, d.OptionLabel, d.MoveLinkedCheck, d.ConfirmCheck, d.ReplaceDuplicatesCheck, d.SummaryCheck,
+                d.ModeNote, d.ScopeNote, d.OptionLabel, d.ChangeModelCheck, d.ConfirmCheck, d.ReplaceDuplicatesCheck, d.SummaryCheck,
                 d.ResultLabel, d.StatusLabel, buttons);
             // Undocked, so the auto-sized form grows to the column's width.
             column.Dock = DockStyle.None;
@@ -85,7 +85,7 @@ namespace DuplicateScan
             public CheckBox KeepOffsetsCheck;
             public CheckBox MatchRuleCheck;
             public CheckBox OffsetRuleCheck;
-            public CheckBox MoveLinkedCheck;
+            public CheckBox ChangeModelCheck;
             public CheckBox ConfirmCheck;
             public CheckBox ReplaceDuplicatesCheck;
             public CheckBox SummaryCheck;

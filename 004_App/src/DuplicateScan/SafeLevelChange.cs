@@ -184,17 +184,17 @@ namespace DuplicateScan
                 RefreshResultText();
             }
 
-            internal void OnElevationChanged(object sender, EventArgs e)
+            internal void OnKeepOffsetsChanged(object sender, EventArgs e)
             {
                 RefreshResultText();
             }
 
-            internal void OnOffsetToggled(object sender, EventArgs e)
+            internal void OnChangeModelToggled(object sender, EventArgs e)
             {
-                // Confirmation only applies when linked elements move, so it is disabled and
+                // Confirmation only applies when the model is changed, so it is disabled and
                 // cleared without it.
-                ConfirmCheck.Enabled = MoveLinkedCheck.Checked;
-                if (!MoveLinkedCheck.Checked)
+                ConfirmCheck.Enabled = ChangeModelCheck.Checked;
+                if (!ChangeModelCheck.Checked)
                     ConfirmCheck.Checked = false;
             }
 
@@ -250,7 +250,7 @@ namespace DuplicateScan
                     return;
                 }
                 // At least one action must be selected, or the change would do nothing.
-                if (!MoveLinkedCheck.Checked && !ReplaceDuplicatesCheck.Checked)
+                if (!ChangeModelCheck.Checked && !ReplaceDuplicatesCheck.Checked)
                 {
                     ShowError(StringTable.GetString3980());
                     return;
@@ -270,10 +270,10 @@ namespace DuplicateScan
                 options.ElevationRule = MatchRuleCheck.Checked
                     ? ElevationRuleKind.Match
                     : OffsetRuleCheck.Checked ? ElevationRuleKind.Offset : ElevationRuleKind.Keep;
-                options.MoveLinked = MoveLinkedCheck.Checked;
+                options.ChangeModel = ChangeModelCheck.Checked;
                 options.ReplaceDuplicates = ReplaceDuplicatesCheck.Checked;
-                // ConfirmFirst is forced off whenever linked elements are not moved.
-                options.ConfirmFirst = ConfirmCheck.Checked && MoveLinkedCheck.Checked;
+                // ConfirmFirst is forced off whenever the model is not to be changed.
+                options.ConfirmFirst = ConfirmCheck.Checked && ChangeModelCheck.Checked;
                 Result = options;
                 OwnerForm.DialogResult = DialogResult.OK;
                 OwnerForm.Close();

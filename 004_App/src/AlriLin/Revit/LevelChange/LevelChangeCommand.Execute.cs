@@ -36,7 +36,7 @@ namespace AlriLin.Revit.LevelChange
 
             LevelCopyHelpers.CopyOptions options = LevelCopyHelpers.ToCopyOptions(document, choice);
             CopyReport report = Run(document, options);
-            if (choice.MoveLinked && choice.ConfirmFirst && report.GetResult() == CopyResult.Previewed)
+            if (choice.ChangeModel && choice.ConfirmFirst && report.GetResult() == CopyResult.Previewed)
             {
                 if (MessageBox.Show(Summary(report) + Environment.NewLine + "Apply the change?", SafeLevelChange.DialogTitle, MessageBoxButtons.YesNo) != DialogResult.Yes)
                     return Result.Cancelled;
