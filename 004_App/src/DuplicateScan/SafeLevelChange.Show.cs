@@ -23,58 +23,58 @@ namespace DuplicateScan
                 MaximizeBox = false, MinimizeBox = false, ShowInTaskbar = false, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink,
                 BackColor = ThemeColors.AccentTextColor, ForeColor = ThemeColors.LinkColor, Padding = new Padding(16)
             };
-            var d = new SafeLevelChangeDialog { OwnerForm = form, Levels = levels, Scale = form.DeviceDpiOrDefault() / 96.0 };
-            d.PairModeCheck = DialogFrame.CreateCheck("Move the elements of one level to another", true, d.OnModeChanged);
-            d.FromLabel = d.CreateCaption("From level");
-            d.SourceCombo = d.CreateLevelCombo();
-            d.ElevationLabel = d.CreateWrappedLabel(0);
-            d.ToLabel = d.CreateCaption("To level");
-            d.TargetCombo = d.CreateLevelCombo();
-            d.ChangeLabel = d.CreateWrappedLabel(0);
-            foreach (ComboBox combo in new[] { d.SourceCombo, d.TargetCombo })
+            var dialog = new SafeLevelChangeDialog { OwnerForm = form, Levels = levels, Scale = form.DeviceDpiOrDefault() / 96.0 };
+            dialog.PairModeCheck = DialogFrame.CreateCheck("Move the elements of one level to another", true, dialog.OnModeChanged);
+            dialog.FromLabel = dialog.CreateCaption("From level");
+            dialog.SourceCombo = dialog.CreateLevelCombo();
+            dialog.ElevationLabel = dialog.CreateWrappedLabel(0);
+            dialog.ToLabel = dialog.CreateCaption("To level");
+            dialog.TargetCombo = dialog.CreateLevelCombo();
+            dialog.ChangeLabel = dialog.CreateWrappedLabel(0);
+            foreach (ComboBox combo in new[] { dialog.SourceCombo, dialog.TargetCombo })
                 combo.Items.AddRange(levels.Select(Describe).ToArray());
-            d.ModeHeader = d.CreateHeading("Levels");
-            d.ApplyAllCheck = DialogFrame.CreateCheck("Every level, not only building stories", true, d.OnScopeChanged);
-            d.OffsetHeader = d.CreateHeading("Offsets");
-            d.KeepOffsetsCheck = DialogFrame.CreateCheck("Keep offsets", false, d.OnKeepOffsetsChanged);
-            d.RuleHeader = d.CreateHeading("Elevation rule");
-            d.MatchRuleCheck = DialogFrame.CreateCheck("Match", false, d.OnRuleChanged);
-            d.OffsetRuleCheck = DialogFrame.CreateCheck("Offset", false, d.OnRuleChanged);
-            d.ModeNote = d.CreateWrappedLabel(0);
-            d.ScopeNote = d.CreateWrappedLabel(0);
-            d.OptionLabel = d.CreateHeading(string.Empty);
-            d.ChangeModelCheck = DialogFrame.CreateCheck("Change the model (otherwise only report what would change)", true, d.OnChangeModelToggled);
-            d.ConfirmCheck = DialogFrame.CreateCheck("Preview first, and ask before changing", true, d.OnOptionChanged);
-            d.ConfirmCheck.Margin = new Padding(d.ScaleValue(20), 0, 0, 0);
-            d.ReplaceDuplicatesCheck = DialogFrame.CreateCheck("Replace duplicates", false, d.OnOptionChanged);
-            d.SummaryCheck = DialogFrame.CreateCheck("Summary", false, d.OnOptionChanged);
-            d.ResultLabel = d.CreateWrappedLabel(0);
-            d.StatusLabel = d.CreateWrappedLabel(0);
-            d.SourceCombo.SelectedIndexChanged += d.OnSourceChanged;
-            d.TargetCombo.SelectedIndexChanged += d.OnTargetChanged;
+            dialog.ModeHeader = dialog.CreateHeading("Levels");
+            dialog.ApplyAllCheck = DialogFrame.CreateCheck("Every level, not only building stories", true, dialog.OnScopeChanged);
+            dialog.OffsetHeader = dialog.CreateHeading("Offsets");
+            dialog.KeepOffsetsCheck = DialogFrame.CreateCheck("Keep offsets", false, dialog.OnKeepOffsetsChanged);
+            dialog.RuleHeader = dialog.CreateHeading("Elevation rule");
+            dialog.MatchRuleCheck = DialogFrame.CreateCheck("Match", false, dialog.OnRuleChanged);
+            dialog.OffsetRuleCheck = DialogFrame.CreateCheck("Offset", false, dialog.OnRuleChanged);
+            dialog.ModeNote = dialog.CreateWrappedLabel(0);
+            dialog.ScopeNote = dialog.CreateWrappedLabel(0);
+            dialog.OptionLabel = dialog.CreateHeading(string.Empty);
+            dialog.ChangeModelCheck = DialogFrame.CreateCheck("Change the model (otherwise only report what would change)", true, dialog.OnChangeModelToggled);
+            dialog.ConfirmCheck = DialogFrame.CreateCheck("Preview first, and ask before changing", true, dialog.OnOptionChanged);
+            dialog.ConfirmCheck.Margin = new Padding(dialog.ScaleValue(20), 0, 0, 0);
+            dialog.ReplaceDuplicatesCheck = DialogFrame.CreateCheck("Replace duplicates", false, dialog.OnOptionChanged);
+            dialog.SummaryCheck = DialogFrame.CreateCheck("Summary", false, dialog.OnOptionChanged);
+            dialog.ResultLabel = dialog.CreateWrappedLabel(0);
+            dialog.StatusLabel = dialog.CreateWrappedLabel(0);
+            dialog.SourceCombo.SelectedIndexChanged += dialog.OnSourceChanged;
+            dialog.TargetCombo.SelectedIndexChanged += dialog.OnTargetChanged;
 
-            Button ok = ButtonFactory.CreateButton("Change level", true, v => d.ScaleValue(v));
-            Button cancel = ButtonFactory.CreateButton("Cancel", false, v => d.ScaleValue(v));
-            ok.Click += d.OnConfirmClicked;
-            cancel.Click += d.OnCancelClicked;
+            Button ok = ButtonFactory.CreateButton("Change level", true, v => dialog.ScaleValue(v));
+            Button cancel = ButtonFactory.CreateButton("Cancel", false, v => dialog.ScaleValue(v));
+            ok.Click += dialog.OnConfirmClicked;
+            cancel.Click += dialog.OnCancelClicked;
             form.AcceptButton = ok;
             form.CancelButton = cancel;
-            var buttons = new FlowLayoutPanel { AutoSize = true, FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Top, Margin = new Padding(0, d.ScaleValue(10), 0, 0) };
+            var buttons = new FlowLayoutPanel { AutoSize = true, FlowDirection = FlowDirection.RightToLeft, Dock = DockStyle.Top, Margin = new Padding(0, dialog.ScaleValue(10), 0, 0) };
             buttons.Controls.AddRange(new Control[] { ok, cancel });
 
-            TableLayoutPanel column = d.CreateColumn(600,
-                d.CreateHeading(DialogTitle), d.PairModeCheck, d.FromLabel, d.SourceCombo, d.ElevationLabel, d.ToLabel, d.TargetCombo, d.ChangeLabel,
-                d.ModeHeader, d.ApplyAllCheck, d.OffsetHeader, d.KeepOffsetsCheck, d.RuleHeader, d.MatchRuleCheck, d.OffsetRuleCheck,
-                d.ModeNote, d.ScopeNote, d.OptionLabel, d.ChangeModelCheck, d.ConfirmCheck, d.ReplaceDuplicatesCheck, d.SummaryCheck,
-                d.ResultLabel, d.StatusLabel, buttons);
+            TableLayoutPanel column = dialog.CreateColumn(600,
+                dialog.CreateHeading(DialogTitle), dialog.PairModeCheck, dialog.FromLabel, dialog.SourceCombo, dialog.ElevationLabel, dialog.ToLabel, dialog.TargetCombo, dialog.ChangeLabel,
+                dialog.ModeHeader, dialog.ApplyAllCheck, dialog.OffsetHeader, dialog.KeepOffsetsCheck, dialog.RuleHeader, dialog.MatchRuleCheck, dialog.OffsetRuleCheck,
+                dialog.ModeNote, dialog.ScopeNote, dialog.OptionLabel, dialog.ChangeModelCheck, dialog.ConfirmCheck, dialog.ReplaceDuplicatesCheck, dialog.SummaryCheck,
+                dialog.ResultLabel, dialog.StatusLabel, buttons);
             // Undocked, so the auto-sized form grows to the column's width.
             column.Dock = DockStyle.None;
             form.Controls.Add(column);
-            d.SourceCombo.SelectedIndex = levels.Count > 0 ? 0 : -1;
-            d.TargetCombo.SelectedIndex = levels.Count > 1 ? 1 : -1;
-            d.RefreshLabels();
-            d.RefreshResultText();
-            return form.ShowDialog(owner) == DialogResult.OK ? d.Result : null;
+            dialog.SourceCombo.SelectedIndex = levels.Count > 0 ? 0 : -1;
+            dialog.TargetCombo.SelectedIndex = levels.Count > 1 ? 1 : -1;
+            dialog.RefreshLabels();
+            dialog.RefreshResultText();
+            return form.ShowDialog(owner) == DialogResult.OK ? dialog.Result : null;
         }
 
         private sealed partial class SafeLevelChangeDialog
