@@ -85,7 +85,7 @@ namespace DuplicateScan
             /// <summary>
             /// One fixed-width column with one auto-sized row per control, in argument order.
             /// </summary>
-            internal TableLayoutPanel CreateColumnPanel(int width, params Control[] cs)
+            internal TableLayoutPanel CreateColumnPanel(int width, params Control[] controls)
             {
                 var panel = new TableLayoutPanel
                 {
@@ -97,11 +97,11 @@ namespace DuplicateScan
                     Margin = new Padding(0),
                 };
                 panel.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, ToPixels(width)));
-                panel.RowCount = cs.Length;
-                for (var row = 0; row < cs.Length; row++)
+                panel.RowCount = controls.Length;
+                for (var row = 0; row < controls.Length; row++)
                 {
                     panel.RowStyles.Add(new RowStyle(SizeType.AutoSize));
-                    panel.Controls.Add(cs[row], 0, row);
+                    panel.Controls.Add(controls[row], 0, row);
                 }
                 return panel;
             }

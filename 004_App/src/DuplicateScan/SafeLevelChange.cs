@@ -198,7 +198,7 @@ namespace DuplicateScan
                     ConfirmCheck.Checked = false;
             }
 
-            internal TableLayoutPanel CreateColumn(int width, params Control[] cs)
+            internal TableLayoutPanel CreateColumn(int width, params Control[] controls)
             {
                 var t = new TableLayoutPanel
                 {
@@ -210,11 +210,11 @@ namespace DuplicateScan
                     Margin = new Padding(0)
                 };
                 t.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, ScaleValue(width)));
-                t.RowCount = cs.Length;
-                for (int i = 0; i < cs.Length; i++)
+                t.RowCount = controls.Length;
+                for (int i = 0; i < controls.Length; i++)
                 {
                     t.RowStyles.Add(new RowStyle(SizeType.AutoSize));
-                    t.Controls.Add(cs[i], 0, i);
+                    t.Controls.Add(controls[i], 0, i);
                 }
                 return t;
             }
