@@ -45,7 +45,7 @@ namespace DuplicateScan
 
         /// <summary>
         /// The copier's options from the dialog's choices: pair mode moves one level's elements to
-        /// another, all-levels mode gives each element its level. Without "move" the run is only a
+        /// another, all-levels mode gives each element its level. Without "change the model" the run is only a
         /// preview; with "confirm first" it is a preview the caller confirms before committing.
         /// </summary>
         internal static CopyOptions ToCopyOptions(Document document, LevelChangeOptions choice)
