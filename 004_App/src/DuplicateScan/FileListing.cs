@@ -84,8 +84,8 @@ namespace DuplicateScan
             using var graphics = form.CreateGraphics();
             var dialog = new ImportDialog
             {
-                Scale = graphics.DpiX / 96.0, OwnerForm = form, Paths = new List<string>(), UniquePaths = linkedPaths,
-                FolderPath = string.Empty, LevelItems = entries, LevelOptions = (LinkPositioning[])Enum.GetValues(typeof(LinkPositioning)),
+                Scale = graphics.DpiX / 96.0, OwnerForm = form, Paths = new List<string>(), LinkedPaths = linkedPaths,
+                FolderPath = string.Empty, LinkEntries = entries, PositioningOptions = (LinkPositioning[])Enum.GetValues(typeof(LinkPositioning)),
             };
             dialog.Build();
             return form.ShowDialog(owner) == DialogResult.OK ? dialog.Result : null;
@@ -96,14 +96,14 @@ namespace DuplicateScan
             public double Scale;
             public CheckedListBox FileChecklist;
             public List<string> Paths;
-            public HashSet<string> UniquePaths;
+            public HashSet<string> LinkedPaths;
             public Label ModeLabel;
             public string FolderPath;
-            public ComboBox LevelCombo;
-            public Label LevelDetailLabel;
+            public ComboBox PositioningCombo;
+            public Label PositioningNoteLabel;
             public Label HintLabel;
             public Label HeaderLabel;
-            public CheckedListBox LevelChecklist;
+            public CheckedListBox LinkChecklist;
             public Label CountLabel;
             public List<Control> LeftControls;
             public List<Control> RightControls;
@@ -111,7 +111,7 @@ namespace DuplicateScan
             public Label SubtitleLabel;
             public Label SectionLabel;
             public Label FileSectionLabel;
-            public Label LevelSectionLabel;
+            public Label LinkSectionLabel;
             public Label OptionLabel;
             public Label StatusLabel;
             public Form OwnerForm;
@@ -161,13 +161,13 @@ namespace DuplicateScan
                 };
             }
 
-            internal void RefreshLevelDetail()
+            internal void RefreshPositioningNote()
             {
-                // With no selection the index is -1; clamping to 0 falls back to the first level
+                // With no selection the index is -1; clamping to 0 falls back to the first positioning
                 // option instead of throwing.
-                var status = LevelOptions[Math.Max(0, LevelCombo.SelectedIndex)];
-                LevelDetailLabel.ForeColor = ThemeColors.AccentBackColor;
-                LevelDetailLabel.Text = LinkStatusText.Describe(status);
+                var positioning = PositioningOptions[Math.Max(0, PositioningCombo.SelectedIndex)];
+                PositioningNoteLabel.ForeColor = ThemeColors.AccentBackColor;
+                PositioningNoteLabel.Text = LinkStatusText.Describe(positioning);
             }
 
             internal void BrowseFolder(object sender, EventArgs e)
@@ -230,8 +230,8 @@ namespace DuplicateScan
 
             internal void ApplyItemFilter(Func<int, bool> filter)
             {
-                for (int i = 0; i < LevelChecklist.Items.Count; i++)
-                    LevelChecklist.SetItemChecked(i, filter(i));
+                for (int i = 0; i < LinkChecklist.Items.Count; i++)
+                    LinkChecklist.SetItemChecked(i, filter(i));
             }
 
             internal void CheckAll(object sender, EventArgs e)
@@ -254,12 +254,12 @@ namespace DuplicateScan
             {
                 // Items whose kind equals this string table entry are left unchecked by
                 // selection-based checking.
-                return LevelItems[index].Kind() != StringTable.GetString1295();
+                return LinkEntries[index].Kind() != StringTable.GetString1295();
             }
 
-            internal void OnLevelChanged(object sender, EventArgs e)
+            internal void OnPositioningChanged(object sender, EventArgs e)
             {
-                RefreshLevelDetail();
+                RefreshPositioningNote();
             }
 
             internal void ResetSelection(object sender, EventArgs e)
@@ -277,9 +277,9 @@ namespace DuplicateScan
                 StatusLabel.Text = string.Empty;
             }
 
-            internal TableLayoutPanel CreateColumn(int width, params Control[] cs)
+            internal TableLayoutPanel CreateColumn(int width, params Control[] controls)
             {
-                var t = new TableLayoutPanel
+                var panel = new TableLayoutPanel
                 {
                     ColumnCount = 1,
                     AutoSize = true,
@@ -289,19 +289,19 @@ namespace DuplicateScan
                     Margin = new Padding(0)
                 };
                 // A single fixed-width column; each control gets its own auto-sized row in order.
-                t.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, ScaleValue(width)));
-                t.RowCount = cs.Length;
-                for (int i = 0; i < cs.Length; i++)
+                panel.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, ScaleValue(width)));
+                panel.RowCount = controls.Length;
+                for (int i = 0; i < controls.Length; i++)
                 {
-                    t.RowStyles.Add(new RowStyle(SizeType.AutoSize));
-                    t.Controls.Add(cs[i], 0, i);
+                    panel.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+                    panel.Controls.Add(controls[i], 0, i);
                 }
-                return t;
+                return panel;
             }
 
-            internal FlowLayoutPanel CreateRow(params Control[] cs)
+            internal FlowLayoutPanel CreateRow(params Control[] controls)
             {
-                var p = new FlowLayoutPanel
+                var panel = new FlowLayoutPanel
                 {
                     FlowDirection = FlowDirection.LeftToRight,
                     AutoSize = true,
@@ -310,8 +310,8 @@ namespace DuplicateScan
                     BackColor = Color.Transparent,
                     Margin = new Padding(0, 0, 0, ScaleValue(6))
                 };
-                p.Controls.AddRange(cs);
-                return p;
+                panel.Controls.AddRange(controls);
+                return panel;
             }
 
             internal void ShowError(string message)
@@ -344,12 +344,12 @@ namespace DuplicateScan
                 }
                 else
                 {
-                    for (int i = 0; i < LevelChecklist.Items.Count; i++)
+                    for (int i = 0; i < LinkChecklist.Items.Count; i++)
                     {
-                        if (LevelChecklist.GetItemChecked(i))
-                            ids.Add(LevelItems[i].ElementId());
+                        if (LinkChecklist.GetItemChecked(i))
+                            ids.Add(LinkEntries[i].ElementId());
                     }
-                    // In level mode at least one level must be checked.
+                    // In links mode at least one link must be checked.
                     if (ids.Count == 0)
                     {
                         ShowError(StringTable.GetString3963());
@@ -359,7 +359,7 @@ namespace DuplicateScan
 
                 var settings = new LinkSettings();
                 settings.Scope = useFiles ? StreamVerb.Load : StreamVerb.Unload;
-                settings.Status = LevelOptions[Math.Max(0, LevelCombo.SelectedIndex)];
+                settings.Status = PositioningOptions[Math.Max(0, PositioningCombo.SelectedIndex)];
                 settings.Placement = PlacementCheck.Checked ? SiteMatchMode.Shared : SiteMatchMode.Origin;
                 settings.IsEnabled = EnabledCheck.Checked;
                 settings.Filter = FolderPath;
@@ -386,19 +386,19 @@ namespace DuplicateScan
             public CheckBox EnabledCheck;
             public CheckBox AutoOpenCheck;
             public CheckBox ShowDialogCheck;
-            public List<FileEntry> LevelItems;
-            public LinkPositioning[] LevelOptions;
+            public List<FileEntry> LinkEntries;
+            public LinkPositioning[] PositioningOptions;
             public LinkSettings Result;
 
             /// <summary>
             /// Lists Paths in the file checklist in the same order; a file already linked
-            /// (UniquePaths) starts unchecked, every other one checked.
+            /// (LinkedPaths) starts unchecked, every other one checked.
             /// </summary>
             internal void RefreshFiles()
             {
                 FileChecklist.Items.Clear();
                 foreach (var path in Paths)
-                    FileChecklist.Items.Add(path, !UniquePaths.Contains(NormalizePath(path)));
+                    FileChecklist.Items.Add(path, !LinkedPaths.Contains(NormalizePath(path)));
                 CountLabel.Text = Paths.Count.ToString();
                 StatusLabel.Text = string.Empty;
             }
@@ -407,7 +407,7 @@ namespace DuplicateScan
             internal void Reset()
             {
                 var defaults = new LinkSettings();
-                LevelCombo.SelectedIndex = Array.IndexOf(LevelOptions, defaults.Status);
+                PositioningCombo.SelectedIndex = Array.IndexOf(PositioningOptions, defaults.Status);
                 PlacementCheck.Checked = defaults.Placement == SiteMatchMode.Shared;
                 EnabledCheck.Checked = defaults.IsEnabled;
                 AutoOpenCheck.Checked = defaults.AutoOpen;
@@ -440,10 +440,10 @@ namespace DuplicateScan
             {
                 TitleLabel = CreateHeading(LinksLabel);
                 FileSectionLabel = CreateCaption(nameof(Paths));
-                LevelSectionLabel = CreateCaption(LinksLabel);
+                LinkSectionLabel = CreateCaption(LinksLabel);
                 OptionLabel = CreateCaption(nameof(LinkSettings));
                 CountLabel = CreateCaption(string.Empty);
-                LevelDetailLabel = CreateWrappedLabel(0);
+                PositioningNoteLabel = CreateWrappedLabel(0);
                 StatusLabel = CreateWrappedLabel(0);
                 FileModeCheck = CreateCheck(nameof(FileModeCheck), OnModeChanged);
                 IncludeSubfoldersCheck = CreateCheck(nameof(IncludeSubfoldersCheck), RefreshFolderFiles);
@@ -452,13 +452,13 @@ namespace DuplicateScan
                 AutoOpenCheck = CreateCheck(nameof(LinkSettings.AutoOpen), OnOptionToggled);
                 ShowDialogCheck = CreateCheck(nameof(LinkSettings.ShowDialog), OnOptionToggled);
                 FileChecklist = new CheckedListBox { CheckOnClick = true, Width = ScaleValue(380), Height = ScaleValue(120), HorizontalScrollbar = true };
-                LevelChecklist = new CheckedListBox { CheckOnClick = true, Width = ScaleValue(380), Height = ScaleValue(120), HorizontalScrollbar = true };
-                foreach (var entry in LevelItems)
-                    LevelChecklist.Items.Add(Describe(entry));
-                LevelCombo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = ScaleValue(380) };
-                foreach (var option in LevelOptions)
-                    LevelCombo.Items.Add(option);
-                LevelCombo.SelectedIndexChanged += OnLevelChanged;
+                LinkChecklist = new CheckedListBox { CheckOnClick = true, Width = ScaleValue(380), Height = ScaleValue(120), HorizontalScrollbar = true };
+                foreach (var entry in LinkEntries)
+                    LinkChecklist.Items.Add(Describe(entry));
+                PositioningCombo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = ScaleValue(380) };
+                foreach (var option in PositioningOptions)
+                    PositioningCombo.Items.Add(option);
+                PositioningCombo.SelectedIndexChanged += OnPositioningChanged;
 
                 var fileButtons = CreateRow(CreateButton(nameof(BrowseFolder), false, BrowseFolder), CreateButton(nameof(BrowseFiles), false, BrowseFiles),
                     CreateButton(nameof(ClearFolder), false, ClearFolder));
@@ -467,10 +467,10 @@ namespace DuplicateScan
                 var ok = CreateButton(DialogResult.OK.ToString(), true, OnConfirmClicked);
                 var cancel = CreateButton(DialogResult.Cancel.ToString(), false, OnCancelClicked);
                 LeftControls = new List<Control> { fileButtons, IncludeSubfoldersCheck, FileChecklist };
-                RightControls = new List<Control> { LevelChecklist, linkButtons };
+                RightControls = new List<Control> { LinkChecklist, linkButtons };
 
                 var page = CreateColumn(400, TitleLabel, FileSectionLabel, FileModeCheck, fileButtons, IncludeSubfoldersCheck, FileChecklist, CountLabel,
-                    LevelSectionLabel, LevelChecklist, linkButtons, OptionLabel, LevelCombo, LevelDetailLabel,
+                    LinkSectionLabel, LinkChecklist, linkButtons, OptionLabel, PositioningCombo, PositioningNoteLabel,
                     CreateRow(PlacementCheck, EnabledCheck, AutoOpenCheck, ShowDialogCheck), StatusLabel,
                     CreateRow(ok, cancel, CreateButton(nameof(Reset), false, ResetSelection)));
                 page.Dock = DockStyle.None;
