@@ -359,7 +359,7 @@ namespace DuplicateScan
 
                 var settings = new LinkSettings();
                 settings.Scope = useFiles ? StreamVerb.Load : StreamVerb.Unload;
-                settings.Status = PositioningOptions[Math.Max(0, PositioningCombo.SelectedIndex)];
+                settings.Positioning = PositioningOptions[Math.Max(0, PositioningCombo.SelectedIndex)];
                 settings.Placement = PlacementCheck.Checked ? SiteMatchMode.Shared : SiteMatchMode.Origin;
                 settings.IsEnabled = EnabledCheck.Checked;
                 settings.Filter = FolderPath;
@@ -407,7 +407,7 @@ namespace DuplicateScan
             internal void Reset()
             {
                 var defaults = new LinkSettings();
-                PositioningCombo.SelectedIndex = Array.IndexOf(PositioningOptions, defaults.Status);
+                PositioningCombo.SelectedIndex = Array.IndexOf(PositioningOptions, defaults.Positioning);
                 PlacementCheck.Checked = defaults.Placement == SiteMatchMode.Shared;
                 EnabledCheck.Checked = defaults.IsEnabled;
                 AutoOpenCheck.Checked = defaults.AutoOpen;

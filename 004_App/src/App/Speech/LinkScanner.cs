@@ -13,18 +13,18 @@ namespace App.Speech
         /// True only when a filter is set, the positioning is ProjectBasePoint and the path holds
         /// the link path token, matched case-insensitively.
         /// </summary>
-        private static bool LooksRooted(LinkOptions o, string path)
+        private static bool LooksRooted(LinkOptions options, string path)
         {
-            return o.HasFilter && o.Status == LinkPositioning.ProjectBasePoint && path.Contains(StringTable.GetLinkPathToken(), StringComparison.OrdinalIgnoreCase);
+            return options.HasFilter && options.Positioning == LinkPositioning.ProjectBasePoint && path.Contains(StringTable.GetLinkPathToken(), StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
         /// Only a ProjectBasePoint link whose path holds the token gets the rooted warning. Every
         /// other case gets the same StringTable.GetString113 value.
         /// </summary>
-        private static string DescribeSource(LinkPositioning t, string path)
+        private static string RootedLinkWarning(LinkPositioning positioning, string path)
         {
-            if (t != LinkPositioning.ProjectBasePoint) return StringTable.GetString113();
+            if (positioning != LinkPositioning.ProjectBasePoint) return StringTable.GetString113();
             if (!path.Contains(StringTable.GetLinkPathToken(), StringComparison.OrdinalIgnoreCase)) return StringTable.GetString113();
             return StringTable.GetRootedLinkWarning();
         }
@@ -32,9 +32,9 @@ namespace App.Speech
         /// <summary>
         /// ProjectBasePoint and any value not listed here fall through to ImportPlacement.Site.
         /// </summary>
-        private static ImportPlacement PlacementOf(LinkPositioning t)
+        private static ImportPlacement PlacementOf(LinkPositioning positioning)
         {
-            switch (t)
+            switch (positioning)
             {
                 case LinkPositioning.CenterToCenter: return ImportPlacement.Centered;
                 case LinkPositioning.SharedCoordinates: return ImportPlacement.Shared;
@@ -111,14 +111,14 @@ namespace App.Speech
         /// <summary>
         /// Carries out the dialog's choice inside the caller's transaction and returns how many
         /// links it changed. With Scope Load each file becomes a new link (a link type and one
-        /// instance placed by PlacementOf(Status)); any other scope unloads each chosen link type
+        /// instance placed by PlacementOf(Positioning)); any other scope unloads each chosen link type
         /// that is loaded. Every file or link gets one row with its state afterwards; Error holds
         /// why it failed, or the rooted-path warning.
         /// </summary>
-        public static int Apply(Document doc, LinkOptions o, IEnumerable<string> files, List<LinkInfo> rows)
+        public static int Apply(Document doc, LinkOptions options, IEnumerable<string> files, List<LinkInfo> rows)
         {
             int changed = 0;
-            if (o.Scope == StreamVerb.Load)
+            if (options.Scope == StreamVerb.Load)
             {
                 foreach (string file in files)
                 {
@@ -126,10 +126,10 @@ namespace App.Speech
                     try
                     {
                         LinkLoadResult result = RevitLinkType.Create(doc, ModelPathUtils.ConvertUserVisiblePathToModelPath(file), new RevitLinkOptions(false));
-                        RevitLinkInstance.Create(doc, result.ElementId, PlacementOf(o.Status));
+                        RevitLinkInstance.Create(doc, result.ElementId, PlacementOf(options.Positioning));
                         info.ElementId = result.ElementId.Value;
                         info.Status = Friendly(((RevitLinkType)doc.GetElement(result.ElementId)).GetExternalFileReference().GetLinkedFileStatus());
-                        if (LooksRooted(o, file)) info.Error = DescribeSource(o.Status, file);
+                        if (LooksRooted(options, file)) info.Error = RootedLinkWarning(options.Positioning, file);
                         changed++;
                     }
                     catch (Exception ex)
@@ -141,7 +141,7 @@ namespace App.Speech
                 return changed;
             }
 
-            foreach (ElementId id in o.ElementIdList)
+            foreach (ElementId id in options.ElementIdList)
             {
                 // An id that is no longer a link type is passed over.
                 if (!(doc.GetElement(id) is RevitLinkType type)) continue;
@@ -207,7 +207,7 @@ namespace App.Speech
                 set;
             }
 
-            public LinkPositioning Status
+            public LinkPositioning Positioning
             {
                 get;
                 set;
@@ -281,7 +281,7 @@ namespace App.Speech
 
             public LinkOptions()
             {
-                this.Status = LinkPositioning.ProjectBasePoint;
+                this.Positioning = LinkPositioning.ProjectBasePoint;
                 // The filter starts as StringTable.GetString113, not null.
                 this.filter = StringTable.GetString113();
                 this.excludedNames = new List<string>();

@@ -28,7 +28,7 @@ namespace App.Speech
 			set;
 		}
 
-		public LinkPositioning Status
+		public LinkPositioning Positioning
 		{
 			get;
 			set;
@@ -128,7 +128,7 @@ namespace App.Speech
 		/// </summary>
 		public LinkSettings()
 		{
-			this.Status = LinkPositioning.ProjectBasePoint;
+			this.Positioning = LinkPositioning.ProjectBasePoint;
 			this.filter = StringTable.GetString113();
 			this.names = new List<string>();
 			this.ids = new List<long>();

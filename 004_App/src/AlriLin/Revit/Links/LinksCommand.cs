@@ -34,7 +34,7 @@ namespace AlriLin.Revit.Links
             var options = new LinkScanner.LinkOptions
             {
                 Scope = settings.Scope,
-                Status = settings.Status,
+                Positioning = settings.Positioning,
                 Placement = settings.Placement,
                 IsEnabled = settings.IsEnabled,
                 Filter = settings.Filter,
@@ -55,7 +55,7 @@ namespace AlriLin.Revit.Links
             string path = SavePath(null, Safe(doc.Title) + ".html", "HTML|*.html");
             if (path != null)
             {
-                string title = options.Scope == StreamVerb.Load ? string.Concat(verb, " - ", LinkStatusText.Describe(options.Status)) : verb;
+                string title = options.Scope == StreamVerb.Load ? string.Concat(verb, " - ", LinkStatusText.Describe(options.Positioning)) : verb;
                 File.WriteAllText(path, Reporting.HtmlReportWriter.Render(FileListing.LinksLabel, doc.Title, LogoBase64(),
                     new[] { (links.Count, FileListing.LinksLabel), (changed, verb) },
                     new[]
