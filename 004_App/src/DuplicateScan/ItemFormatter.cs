@@ -57,20 +57,20 @@ internal static partial class ItemFormatter
     /// </summary>
     internal static bool ShowSyncDialog(List<(long, string)> links, SyncSettings settings, Func<long, ProcessResult> scan)
     {
-        var builder = new DialogBuilder { ChoiceItems = links, Scan = scan };
+        var builder = new DialogBuilder { Links = links, Scan = scan };
         using var form = builder.Build();
-        if (form.ShowDialog() != DialogResult.OK || builder.LevelCombo.SelectedIndex < 0)
+        if (form.ShowDialog() != DialogResult.OK || builder.LinkCombo.SelectedIndex < 0)
         {
             return false;
         }
         var mode = builder.GetSelectedMode();
         settings.Mode = mode;
-        settings.ReferenceId = links[builder.LevelCombo.SelectedIndex].Item1;
+        settings.LinkId = links[builder.LinkCombo.SelectedIndex].Item1;
         settings.IncludeGrids = mode == ExportMode.Grids || mode == ExportMode.All;
-        settings.IncludeLevels = builder.ParentOptionCheck.Checked && (mode == ExportMode.Levels || mode == ExportMode.All);
+        settings.IncludeLevels = builder.SyncLevelsCheck.Checked && (mode == ExportMode.Levels || mode == ExportMode.All);
         settings.SelectedIds = new HashSet<long>(builder.GridList.CheckedIndices.Cast<int>()
             .Select(i => builder.Shown[i])
-            .Where(r => r.Kind != RowKind.Element || builder.SubOptionCheck.Checked)
+            .Where(r => r.Kind != RowKind.Element || builder.KeepInPlaceCheck.Checked)
             .Select(r => r.Id));
         return true;
     }
@@ -94,9 +94,9 @@ internal static partial class ItemFormatter
 
         public Label CountLabel;
 
-        public ComboBox LevelCombo;
+        public ComboBox LinkCombo;
 
-        public List<(long, string)> ChoiceItems;
+        public List<(long, string)> Links;
 
         public Button SelectAllButton;
 
@@ -121,10 +121,10 @@ internal static partial class ItemFormatter
         public CheckBox LevelsModeCheck;
 
         /// <summary>Bring levels in line.</summary>
-        public CheckBox ParentOptionCheck;
+        public CheckBox SyncLevelsCheck;
 
         /// <summary>Keep the checked elements on a moved level in place.</summary>
-        public CheckBox SubOptionCheck;
+        public CheckBox KeepInPlaceCheck;
 
         /// <summary>Scans the link with the given instance id.</summary>
         public Func<long, ProcessResult> Scan;
@@ -222,16 +222,16 @@ internal static partial class ItemFormatter
             StatusLabel.ForeColor = ThemeColors.AccentBackColor;
             // The working text is set and the form repainted before the scan, so it shows while
             // the scan runs on this thread.
-            StatusLabel.Text = LevelCombo.SelectedIndex < 0 ? StringTable.GetString113() : StringTable.GetWorkingText();
+            StatusLabel.Text = LinkCombo.SelectedIndex < 0 ? StringTable.GetString113() : StringTable.GetWorkingText();
             DialogForm.Refresh();
             RunScan();
             // After the scan the status is either the warning text or cleared.
             StatusLabel.Text = LastResult != null && LastResult.HasWarnings ? StringTable.GetWarningText() : StringTable.GetString113();
         }
 
-        internal void OnCheckChanged(object sender, EventArgs e) => RunScan();
+        internal void OnModeChanged(object sender, EventArgs e) => RunScan();
 
-        internal void OnRefreshClicked(object sender, EventArgs e) => RefreshLabels();
+        internal void OnNameFilterChanged(object sender, EventArgs e) => RefreshLabels();
 
         internal void OnCheckAll(object sender, EventArgs e)
         {
@@ -254,10 +254,10 @@ internal static partial class ItemFormatter
         {
             // The sub-option is disabled and cleared with its parent, so it is never left checked
             // while disabled.
-            SubOptionCheck.Enabled = ParentOptionCheck.Checked;
-            if (!ParentOptionCheck.Checked)
+            KeepInPlaceCheck.Enabled = SyncLevelsCheck.Checked;
+            if (!SyncLevelsCheck.Checked)
             {
-                SubOptionCheck.Checked = false;
+                KeepInPlaceCheck.Checked = false;
             }
         }
 
@@ -299,7 +299,7 @@ internal static partial class ItemFormatter
         /// <summary>Scans the chosen link (nothing chosen: no result) and shows it under the current mode.</summary>
         internal void RunScan()
         {
-            LastResult = LevelCombo.SelectedIndex < 0 ? null : Scan(ChoiceItems[LevelCombo.SelectedIndex].Item1);
+            LastResult = LinkCombo.SelectedIndex < 0 ? null : Scan(Links[LinkCombo.SelectedIndex].Item1);
             RefreshLabels();
         }
 
@@ -344,12 +344,12 @@ internal static partial class ItemFormatter
             }
             TitleLabel = CreateHeading(string.Empty);
             SummaryLabel = CreateCaption(string.Empty);
-            LevelCombo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = ToPixels(400d) };
-            foreach (var (_, title) in ChoiceItems)
+            LinkCombo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = ToPixels(400d) };
+            foreach (var (_, title) in Links)
             {
-                LevelCombo.Items.Add(title);
+                LinkCombo.Items.Add(title);
             }
-            ChangeHandler = OnCheckChanged;
+            ChangeHandler = OnModeChanged;
             CheckBox ModeCheck(RecordCategory category)
             {
                 var check = new CheckBox { Text = ProcessResult.CategoryName(category), AutoSize = true, UseMnemonic = false, ForeColor = ThemeColors.AccentBackColor };
@@ -362,7 +362,7 @@ internal static partial class ItemFormatter
             var modes = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Margin = new Padding(0) };
             modes.Controls.AddRange([GridsModeCheck, PlanesModeCheck, LevelsModeCheck]);
             NameBox = new TextBox { Width = ToPixels(400d) };
-            NameBox.TextChanged += OnRefreshClicked;
+            NameBox.TextChanged += OnNameFilterChanged;
             GridList = new CheckedListBox { CheckOnClick = true, IntegralHeight = false, Width = ToPixels(660d), Height = ToPixels(260d), Font = new Font(FontFamily.GenericMonospace, 9f) };
             SelectAllButton = ButtonFactory.CreateButton(CheckState.Checked.ToString(), false, ToPixels);
             SelectAllButton.Click += OnCheckAll;
@@ -371,9 +371,9 @@ internal static partial class ItemFormatter
             CountLabel = CreateCaption(string.Empty);
             var listButtons = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Margin = new Padding(0) };
             listButtons.Controls.AddRange([SelectAllButton, ClearAllButton, CountLabel]);
-            ParentOptionCheck = new CheckBox { Text = ProcessResult.KindName(RowKind.Level, true), Checked = true, AutoSize = true, UseMnemonic = false, ForeColor = ThemeColors.AccentBackColor };
-            ParentOptionCheck.CheckedChanged += OnToggleSubOption;
-            SubOptionCheck = new CheckBox { Text = ProcessResult.KindName(RowKind.Element, true), Checked = true, AutoSize = true, UseMnemonic = false, ForeColor = ThemeColors.AccentBackColor, Margin = new Padding(ToPixels(20d), 0, 0, 0) };
+            SyncLevelsCheck = new CheckBox { Text = ProcessResult.KindName(RowKind.Level, true), Checked = true, AutoSize = true, UseMnemonic = false, ForeColor = ThemeColors.AccentBackColor };
+            SyncLevelsCheck.CheckedChanged += OnToggleSubOption;
+            KeepInPlaceCheck = new CheckBox { Text = ProcessResult.KindName(RowKind.Element, true), Checked = true, AutoSize = true, UseMnemonic = false, ForeColor = ThemeColors.AccentBackColor, Margin = new Padding(ToPixels(20d), 0, 0, 0) };
             MessageLabel = CreateIndentedLabel(0);
             StatusLabel = CreateIndentedLabel(0);
             var ok = ButtonFactory.CreateButton(DialogResult.OK.ToString(), true, ToPixels);
@@ -382,17 +382,17 @@ internal static partial class ItemFormatter
             cancel.Click += OnCancel;
             var buttons = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Margin = new Padding(0, ToPixels(10d), 0, 0) };
             buttons.Controls.AddRange([ok, cancel]);
-            var stack = CreateStack(680, TitleLabel, SummaryLabel, LevelCombo, modes, NameBox, GridList, listButtons,
-                ParentOptionCheck, SubOptionCheck, MessageLabel, StatusLabel, buttons);
+            var stack = CreateStack(680, TitleLabel, SummaryLabel, LinkCombo, modes, NameBox, GridList, listButtons,
+                SyncLevelsCheck, KeepInPlaceCheck, MessageLabel, StatusLabel, buttons);
             // The outer stack sizes the form, so it is not docked.
             stack.Dock = DockStyle.None;
             stack.Margin = new Padding(ToPixels(12d));
             DialogForm.Controls.Add(stack);
             DialogForm.AcceptButton = ok;
             DialogForm.CancelButton = cancel;
-            LevelCombo.SelectedIndexChanged += OnSelectionChanged;
+            LinkCombo.SelectedIndexChanged += OnSelectionChanged;
             // Choosing the first link runs its scan through OnSelectionChanged.
-            LevelCombo.SelectedIndex = 0;
+            LinkCombo.SelectedIndex = 0;
             return DialogForm;
         }
     }

@@ -6,7 +6,7 @@ internal sealed class SyncSettings
 {
     public ExportMode Mode { get; set; }
 
-    public long ReferenceId { get; set; }
+    public long LinkId { get; set; }
 
     /// <summary>
     /// Defaults to 1 so an unset scale leaves values unchanged.

@@ -38,7 +38,7 @@ public partial class GridLevelCommand : IExternalCommand
         {
             return Result.Cancelled;
         }
-        var result = creator.CreateElement(settings.ReferenceId, settings.Scale);
+        var result = creator.CreateElement(settings.LinkId, settings.Scale);
         if (result.GetError() != null)
         {
             message = result.GetError();
@@ -56,7 +56,7 @@ public partial class GridLevelCommand : IExternalCommand
         var path = SavePath(null, Safe(doc.Title) + ".html", "*.html|*.html");
         if (path != null)
         {
-            File.WriteAllText(path, Report(result, links.First(l => l.id == settings.ReferenceId).title));
+            File.WriteAllText(path, Report(result, links.First(l => l.id == settings.LinkId).title));
         }
         return Result.Succeeded;
     }
