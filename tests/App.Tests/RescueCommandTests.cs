@@ -113,7 +113,7 @@ public class RescueCommandTests
     public void Pairs_MatchProfileSizeAndDistance_ClosestFirst_EachConnectorOnce()
     {
         ConnectorElement End(long element, double x, ProfileShape shape = ProfileShape.Rectangular, double width = 1) =>
-            new ConnectorElement { ElementId = element, Shape = shape, First = width, Second = 1, Origin = new XYZ(x, 0, 0) };
+            new ConnectorElement { ElementId = element, Shape = shape, WidthOrRadius = width, Height = 1, Origin = new XYZ(x, 0, 0) };
         var a = End(1, 0);
         var c = End(3, 0.005);
         var b = End(2, 0.012);

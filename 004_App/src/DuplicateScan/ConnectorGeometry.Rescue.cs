@@ -29,8 +29,8 @@ namespace DuplicateScan
                         CategoryName = GetCategoryName(element.Document, element.Id.Value),
                         TypeName = GetTypeName(element.Document, element.Id.Value),
                         Shape = profile.Shape,
-                        First = profile.First,
-                        Second = profile.Second,
+                        WidthOrRadius = profile.WidthOrRadius,
+                        Height = profile.Height,
                         Origin = connector.Origin,
                     });
                 }
@@ -86,7 +86,7 @@ namespace DuplicateScan
                 {
                     ConnectorElement a = open[i], b = open[j];
                     if (a.ElementId == b.ElementId || a.Shape == ProfileShape.Unknown || a.Shape != b.Shape) continue;
-                    if (Math.Abs(a.First - b.First) > Tolerance || Math.Abs(a.Second - b.Second) > Tolerance) continue;
+                    if (Math.Abs(a.WidthOrRadius - b.WidthOrRadius) > Tolerance || Math.Abs(a.Height - b.Height) > Tolerance) continue;
                     double gap = a.Origin.DistanceTo(b.Origin);
                     if (gap <= distance) candidates.Add((a, b, gap));
                 }

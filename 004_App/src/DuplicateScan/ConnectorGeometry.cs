@@ -22,7 +22,7 @@ namespace DuplicateScan
         /// This returns the total number of connectors gathered, not the number of elements; ids
         /// that no longer resolve are skipped.
         /// </summary>
-        public static int CountElements(Document doc, IEnumerable<ElementId> ids)
+        public static int CountOpenConnectors(Document doc, IEnumerable<ElementId> ids)
         {
             var connectors = new List<HostTypes.ConnectorElement>();
             foreach (ElementId id in ids)
@@ -65,10 +65,10 @@ namespace DuplicateScan
         }
 
         /// <summary>
-        /// Round profiles carry only the radius, with Second set to 0; rectangular and oval
+        /// Round profiles carry only the radius, with Height set to 0; rectangular and oval
         /// profiles carry width and height.
         /// </summary>
-        private static (HostTypes.ProfileShape Shape, double First, double Second) GetProfile(Connector connector)
+        private static (HostTypes.ProfileShape Shape, double WidthOrRadius, double Height) GetProfile(Connector connector)
         {
             try
             {

@@ -58,8 +58,8 @@ namespace DuplicateScan
         /// <summary>Round profiles by diameter, the others as width x height.</summary>
         private static string Profile(HostTypes.ConnectorElement c) =>
             c.Shape == HostTypes.ProfileShape.Round
-                ? c.Shape + " " + Millimeters(2 * c.First)
-                : c.Shape + " " + Millimeters(c.First) + " x " + Millimeters(c.Second);
+                ? c.Shape + " " + Millimeters(2 * c.WidthOrRadius)
+                : c.Shape + " " + Millimeters(c.WidthOrRadius) + " x " + Millimeters(c.Height);
 
         private static string Position(HostTypes.ConnectorElement c) =>
             string.Join(", ", new[] { c.Origin.X, c.Origin.Y, c.Origin.Z }.Select(Millimeters));

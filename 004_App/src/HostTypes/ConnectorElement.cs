@@ -19,9 +19,9 @@ internal sealed class ConnectorElement
 
     public ProfileShape Shape { get; set; }
 
-    public double First { get; set; }
+    public double WidthOrRadius { get; set; }
 
-    public double Second { get; set; }
+    public double Height { get; set; }
 
     public XYZ Origin { get; set; }
 

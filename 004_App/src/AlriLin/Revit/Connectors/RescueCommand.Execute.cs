@@ -20,7 +20,7 @@ namespace AlriLin.Revit.Connectors
             UIDocument uidoc = commandData.Application.ActiveUIDocument;
             Document doc = uidoc.Document;
             List<ElementId> picked = Pick(uidoc);
-            if (picked.Count > 0 && ConnectorGeometry.CountElements(doc, picked) == 0)
+            if (picked.Count > 0 && ConnectorGeometry.CountOpenConnectors(doc, picked) == 0)
             {
                 TaskDialog.Show(ConnectorRescueFilter.ConnectorRescueTitle, "None of the picked elements has an open connector.");
                 return Result.Cancelled;
