@@ -16,7 +16,7 @@ internal static partial class SheetGeometry
 	/// </summary>
 	public static int PlaceSheet(Document doc, ViewSheet sheet, SheetAnnotations scanned)
 	{
-		(scanned.WidthMm, scanned.HeightMm) = GetFirstInstanceSizeMm(doc, sheet);
+		(scanned.WidthMm, scanned.HeightMm) = GetTitleBlockSizeMm(doc, sheet);
 		int placed = 0;
 		foreach (SheetAnnotations.View item in scanned.Views)
 		{
@@ -65,12 +65,12 @@ internal static partial class SheetGeometry
 				cy = (boxes.Min(b => b.Min.Y) + boxes.Max(b => b.Max.Y)) / 2.0;
 			}
 		}
-		double k = 1.0 / Math.Max(1, view.Scale);
+		double scale = 1.0 / Math.Max(1, view.Scale);
 		Transform transform = Transform.Identity;
-		transform.BasisX = XYZ.BasisX * k;
-		transform.BasisY = XYZ.BasisY * k;
-		transform.BasisZ = XYZ.BasisZ * k;
-		transform.Origin = new XYZ((bounds.GetLeft() + bounds.GetWidth() / 2.0) / MmPerFoot - cx * k, (bounds.GetBottom() + bounds.GetHeight() / 2.0) / MmPerFoot - cy * k, 0.0);
+		transform.BasisX = XYZ.BasisX * scale;
+		transform.BasisY = XYZ.BasisY * scale;
+		transform.BasisZ = XYZ.BasisZ * scale;
+		transform.Origin = new XYZ((bounds.GetLeft() + bounds.GetWidth() / 2.0) / MmPerFoot - cx * scale, (bounds.GetBottom() + bounds.GetHeight() / 2.0) / MmPerFoot - cy * scale, 0.0);
 		return transform;
 	}
 

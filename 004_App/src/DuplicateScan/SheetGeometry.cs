@@ -20,7 +20,7 @@ internal static partial class SheetGeometry
 	/// zero. Returns (0, 0) when none qualifies or the lookup throws, so callers must treat zero as
 	/// unknown.
 	/// </summary>
-	public static (double widthMm, double heightMm) GetFirstInstanceSizeMm(Document doc, ViewSheet sheet)
+	public static (double widthMm, double heightMm) GetTitleBlockSizeMm(Document doc, ViewSheet sheet)
 	{
 		try
 		{
@@ -29,13 +29,13 @@ internal static partial class SheetGeometry
 			while (enumerator.MoveNext())
 			{
 				FamilyInstance current = enumerator.Current;
-				double num = current.get_Parameter(BuiltInParameter.SHEET_WIDTH)?.AsDouble() ?? 0.0;
-				double num2 = current.get_Parameter(BuiltInParameter.SHEET_HEIGHT)?.AsDouble() ?? 0.0;
-				if (num > 0.0 && num2 > 0.0)
+				double widthFt = current.get_Parameter(BuiltInParameter.SHEET_WIDTH)?.AsDouble() ?? 0.0;
+				double heightFt = current.get_Parameter(BuiltInParameter.SHEET_HEIGHT)?.AsDouble() ?? 0.0;
+				if (widthFt > 0.0 && heightFt > 0.0)
 				{
 					// Revit stores lengths in feet; 1 ft = 304.8 mm, so a 2.75 ft width becomes
 					// 838.2 mm.
-					return (widthMm: num * MmPerFoot, heightMm: num2 * MmPerFoot);
+					return (widthMm: widthFt * MmPerFoot, heightMm: heightFt * MmPerFoot);
 				}
 			}
 		}
@@ -57,10 +57,10 @@ internal static partial class SheetGeometry
 			while (enumerator.MoveNext())
 			{
 				ElementId current = enumerator.Current;
-				Viewport val = doc.GetElement(current) as Viewport;
-				if (val != null && val.ViewId == viewId)
+				Viewport viewport = doc.GetElement(current) as Viewport;
+				if (viewport != null && viewport.ViewId == viewId)
 				{
-					Outline boxOutline = val.GetBoxOutline();
+					Outline boxOutline = viewport.GetBoxOutline();
 					outBounds.SetLeft(boxOutline.MinimumPoint.X * MmPerFoot);
 					outBounds.SetBottom(boxOutline.MinimumPoint.Y * MmPerFoot);
 					outBounds.SetWidth((boxOutline.MaximumPoint.X - boxOutline.MinimumPoint.X) * MmPerFoot);
@@ -106,20 +106,20 @@ internal static partial class SheetGeometry
 	{
 		try
 		{
-			long value = el.Id.Value;
+			long elementId = el.Id.Value;
 			if (el.Location is LocationCurve locationCurve && locationCurve.Curve is Line line)
 			{
-				XYZ xYZ = toSheet.OfPoint(line.GetEndPoint(0));
-				XYZ xYZ2 = toSheet.OfPoint(line.GetEndPoint(1));
-				RevitSchema.SheetElementPlacement item = new RevitSchema.SheetElementPlacement();
-				item.SetElementId(value);
-				item.SetKind(RevitSchema.PlacementKind.Line);
-				item.SetX1(xYZ.X * MmPerFoot);
-				item.SetY1(xYZ.Y * MmPerFoot);
-				item.SetX2(xYZ2.X * MmPerFoot);
-				item.SetY2(xYZ2.Y * MmPerFoot);
-				item.SetSize(GetElementSizeMm(el));
-				return item;
+				XYZ start = toSheet.OfPoint(line.GetEndPoint(0));
+				XYZ end = toSheet.OfPoint(line.GetEndPoint(1));
+				RevitSchema.SheetElementPlacement linePlacement = new RevitSchema.SheetElementPlacement();
+				linePlacement.SetElementId(elementId);
+				linePlacement.SetKind(RevitSchema.PlacementKind.Line);
+				linePlacement.SetX1(start.X * MmPerFoot);
+				linePlacement.SetY1(start.Y * MmPerFoot);
+				linePlacement.SetX2(end.X * MmPerFoot);
+				linePlacement.SetY2(end.Y * MmPerFoot);
+				linePlacement.SetSize(GetElementSizeMm(el));
+				return linePlacement;
 			}
 			BoundingBoxXYZ boundingBoxXYZ = el.get_BoundingBox(view);
 			if (boundingBoxXYZ == null)
@@ -128,21 +128,21 @@ internal static partial class SheetGeometry
 				{
 					return null;
 				}
-				XYZ xYZ2 = toSheet.OfPoint(locationPoint.Point);
-				RevitSchema.SheetElementPlacement item2 = new RevitSchema.SheetElementPlacement();
-				item2.SetElementId(value);
-				item2.SetKind(RevitSchema.PlacementKind.Point);
-				item2.SetX1(xYZ2.X * MmPerFoot);
-				item2.SetY1(xYZ2.Y * MmPerFoot);
-				item2.SetX2(xYZ2.X * MmPerFoot);
-				item2.SetY2(xYZ2.Y * MmPerFoot);
-				return item2;
+				XYZ point = toSheet.OfPoint(locationPoint.Point);
+				RevitSchema.SheetElementPlacement pointPlacement = new RevitSchema.SheetElementPlacement();
+				pointPlacement.SetElementId(elementId);
+				pointPlacement.SetKind(RevitSchema.PlacementKind.Point);
+				pointPlacement.SetX1(point.X * MmPerFoot);
+				pointPlacement.SetY1(point.Y * MmPerFoot);
+				pointPlacement.SetX2(point.X * MmPerFoot);
+				pointPlacement.SetY2(point.Y * MmPerFoot);
+				return pointPlacement;
 			}
 			// Seeded with opposite extremes so the first corner sets all four bounds.
-			double num = double.MaxValue;
-			double num2 = double.MaxValue;
-			double num3 = double.MinValue;
-			double num4 = double.MinValue;
+			double minX = double.MaxValue;
+			double minY = double.MaxValue;
+			double maxX = double.MinValue;
+			double maxY = double.MinValue;
 			// All eight corners are mapped because the box's own Transform and toSheet may rotate
 			// it; mapping only Min and Max could give a wrong or inverted extent.
 			using (IEnumerator<XYZ> enumerator = GetBoxCorners(boundingBoxXYZ).GetEnumerator())
@@ -150,40 +150,40 @@ internal static partial class SheetGeometry
 				while (enumerator.MoveNext())
 				{
 					XYZ current = enumerator.Current;
-					XYZ xYZ2 = toSheet.OfPoint(current);
-					num = Math.Min(num, xYZ2.X);
-					num3 = Math.Max(num3, xYZ2.X);
-					num2 = Math.Min(num2, xYZ2.Y);
-					num4 = Math.Max(num4, xYZ2.Y);
+					XYZ corner = toSheet.OfPoint(current);
+					minX = Math.Min(minX, corner.X);
+					maxX = Math.Max(maxX, corner.X);
+					minY = Math.Min(minY, corner.Y);
+					maxY = Math.Max(maxY, corner.Y);
 				}
 			}
-			double num5 = (num3 - num) * MmPerFoot;
-			double num6 = (num4 - num2) * MmPerFoot;
+			double widthMm = (maxX - minX) * MmPerFoot;
+			double heightMm = (maxY - minY) * MmPerFoot;
 			// Both sides must be under 120 mm to count as a Point; a 100 x 300 mm extent stays a
 			// Box.
-			if (num5 < SmallElementThresholdMm && num6 < SmallElementThresholdMm)
+			if (widthMm < SmallElementThresholdMm && heightMm < SmallElementThresholdMm)
 			{
-				RevitSchema.SheetElementPlacement item3 = new RevitSchema.SheetElementPlacement();
-				item3.SetElementId(value);
-				item3.SetKind(RevitSchema.PlacementKind.Point);
+				RevitSchema.SheetElementPlacement pointPlacement = new RevitSchema.SheetElementPlacement();
+				pointPlacement.SetElementId(elementId);
+				pointPlacement.SetKind(RevitSchema.PlacementKind.Point);
 				// The centre is the midpoint of the sheet extent; for X from 1 to 1.5 ft this is
 				// 1.25 ft, or 381 mm.
-				item3.SetX1((num + num3) / 2.0 * MmPerFoot);
-				item3.SetY1((num2 + num4) / 2.0 * MmPerFoot);
-				item3.SetX2((num + num3) / 2.0 * MmPerFoot);
-				item3.SetY2((num2 + num4) / 2.0 * MmPerFoot);
+				pointPlacement.SetX1((minX + maxX) / 2.0 * MmPerFoot);
+				pointPlacement.SetY1((minY + maxY) / 2.0 * MmPerFoot);
+				pointPlacement.SetX2((minX + maxX) / 2.0 * MmPerFoot);
+				pointPlacement.SetY2((minY + maxY) / 2.0 * MmPerFoot);
 				// Size keeps the larger side, so a 40 x 90 mm extent gives a Point of size 90.
-				item3.SetSize(Math.Max(num5, num6));
-				return item3;
+				pointPlacement.SetSize(Math.Max(widthMm, heightMm));
+				return pointPlacement;
 			}
-			RevitSchema.SheetElementPlacement item4 = new RevitSchema.SheetElementPlacement();
-			item4.SetElementId(value);
-			item4.SetKind(RevitSchema.PlacementKind.Box);
-			item4.SetX1(num * MmPerFoot);
-			item4.SetY1(num2 * MmPerFoot);
-			item4.SetX2(num3 * MmPerFoot);
-			item4.SetY2(num4 * MmPerFoot);
-			return item4;
+			RevitSchema.SheetElementPlacement boxPlacement = new RevitSchema.SheetElementPlacement();
+			boxPlacement.SetElementId(elementId);
+			boxPlacement.SetKind(RevitSchema.PlacementKind.Box);
+			boxPlacement.SetX1(minX * MmPerFoot);
+			boxPlacement.SetY1(minY * MmPerFoot);
+			boxPlacement.SetX2(maxX * MmPerFoot);
+			boxPlacement.SetY2(maxY * MmPerFoot);
+			return boxPlacement;
 		}
 		catch
 		{
