@@ -100,19 +100,19 @@ namespace DuplicateScan
 		private static List<HostTypes.ExportRow> CollectGridsAndLevels(Document doc, Transform transform, Dictionary<long, int> hosted)
 		{
 			List<HostTypes.ExportRow> list = new List<HostTypes.ExportRow>();
-			foreach (Grid item in new FilteredElementCollector(doc).OfClass(typeof(Grid)).WhereElementIsNotElementType()
+			foreach (Grid grid in new FilteredElementCollector(doc).OfClass(typeof(Grid)).WhereElementIsNotElementType()
 				.Cast<Grid>())
 			{
 				try
 				{
-					Curve curve = item.Curve;
+					Curve curve = grid.Curve;
 					XYZ start = transform.OfPoint(curve.GetEndPoint(0));
 					XYZ end = transform.OfPoint(curve.GetEndPoint(1));
 					HostTypes.ExportRow row = new HostTypes.ExportRow();
 					row.SetKind(HostTypes.RowKind.Grid);
-					row.SetName(item.Name);
-					row.SetId(item.Id.Value);
-					row.SetPinned(item.Pinned);
+					row.SetName(grid.Name);
+					row.SetId(grid.Id.Value);
+					row.SetPinned(grid.Pinned);
 					// Arcs are only flagged; just the two end points are recorded, not the curve's
 					// midpoint or radius.
 					row.SetIsArc(curve is Arc);
@@ -126,22 +126,22 @@ namespace DuplicateScan
 				{
 				}
 			}
-			foreach (Level item2 in new FilteredElementCollector(doc).OfClass(typeof(Level)).WhereElementIsNotElementType()
+			foreach (Level level in new FilteredElementCollector(doc).OfClass(typeof(Level)).WhereElementIsNotElementType()
 				.Cast<Level>())
 			{
 				try
 				{
 					// Only Z is needed, so a point at the origin carries the elevation through the
 					// transform. This picks up the link's vertical offset.
-					double z = transform.OfPoint(new XYZ(0.0, 0.0, item2.Elevation)).Z;
+					double z = transform.OfPoint(new XYZ(0.0, 0.0, level.Elevation)).Z;
 					HostTypes.ExportRow row = new HostTypes.ExportRow();
 					row.SetKind(HostTypes.RowKind.Level);
-					row.SetName(item2.Name);
-					row.SetId(item2.Id.Value);
-					row.SetPinned(item2.Pinned);
+					row.SetName(level.Name);
+					row.SetId(level.Id.Value);
+					row.SetPinned(level.Pinned);
 					row.SetElevation(z * MillimetresPerFoot);
 					// A null map or a level with nothing on it both give zero.
-					row.SetHostedCount((hosted != null && hosted.TryGetValue(item2.Id.Value, out var value)) ? value : 0);
+					row.SetHostedCount((hosted != null && hosted.TryGetValue(level.Id.Value, out var value)) ? value : 0);
 					list.Add(row);
 				}
 				catch
@@ -158,7 +158,7 @@ namespace DuplicateScan
 		/// </summary>
 		private static Dictionary<long, int> CountHostedByLevel(Document doc)
 		{
-			Dictionary<long, int> dict = new Dictionary<long, int>();
+			Dictionary<long, int> counts = new Dictionary<long, int>();
 			foreach (Element item in new FilteredElementCollector(doc).WhereElementIsNotElementType())
 			{
 				try
@@ -170,20 +170,20 @@ namespace DuplicateScan
 					ElementId levelId = item.LevelId;
 					if (levelId != null && !(levelId == ElementId.InvalidElementId))
 					{
-						CountLevel(levelId, dict);
+						CountLevel(levelId, counts);
 						continue;
 					}
 					Parameter param = item.get_Parameter((BuiltInParameter)(-1001352)) ?? item.get_Parameter((BuiltInParameter)(-1002062));
 					if (param != null && param.StorageType == StorageType.ElementId)
 					{
-						CountLevel(param.AsElementId(), dict);
+						CountLevel(param.AsElementId(), counts);
 					}
 				}
 				catch
 				{
 				}
 			}
-			return dict;
+			return counts;
 		}
 
 		/// <summary>
@@ -194,15 +194,15 @@ namespace DuplicateScan
 		/// </summary>
 		private static XYZ PerpendicularOffset(XYZ start, XYZ end, XYZ point)
 		{
-			double num = end.X - start.X;
-			double num2 = end.Y - start.Y;
-			double num3 = num * num + num2 * num2;
-			if (num3 < 1E-18)
+			double dx = end.X - start.X;
+			double dy = end.Y - start.Y;
+			double lengthSquared = dx * dx + dy * dy;
+			if (lengthSquared < 1E-18)
 			{
 				return new XYZ(start.X - point.X, start.Y - point.Y, 0.0);
 			}
-			double num4 = ((point.X - start.X) * num + (point.Y - start.Y) * num2) / num3;
-			return new XYZ(start.X + num4 * num - point.X, start.Y + num4 * num2 - point.Y, 0.0);
+			double t = ((point.X - start.X) * dx + (point.Y - start.Y) * dy) / lengthSquared;
+			return new XYZ(start.X + t * dx - point.X, start.Y + t * dy - point.Y, 0.0);
 		}
 
 		/// <summary>
@@ -211,21 +211,21 @@ namespace DuplicateScan
 		/// </summary>
 		private static double LineAngle(XYZ start, XYZ end)
 		{
-			double num = Math.Atan2(end.Y - start.Y, end.X - start.X) * 180.0 / Math.PI;
-			while (num < 0.0)
+			double degrees = Math.Atan2(end.Y - start.Y, end.X - start.X) * 180.0 / Math.PI;
+			while (degrees < 0.0)
 			{
-				num += 180.0;
+				degrees += 180.0;
 			}
-			while (num >= 180.0)
+			while (degrees >= 180.0)
 			{
-				num -= 180.0;
+				degrees -= 180.0;
 			}
-			return num;
+			return degrees;
 		}
 
 		/// <summary>
 		/// Uses the same level test as CountHostedByLevel. Elements whose Z can't be found are
-		/// dropped. ParameterValue is 0 when no writable offset parameter exists.
+		/// dropped. OffsetValue is 0 when no writable offset parameter exists.
 		/// </summary>
 		private static List<ElementEntry> CollectHostedElements(Document doc, ElementId levelId)
 		{
@@ -239,13 +239,13 @@ namespace DuplicateScan
 						continue;
 					}
 					ElementId itemLevelId = item.LevelId;
-					bool flag = itemLevelId != null && !(itemLevelId == ElementId.InvalidElementId) && itemLevelId == levelId;
-					if (!flag)
+					bool onLevel = itemLevelId != null && !(itemLevelId == ElementId.InvalidElementId) && itemLevelId == levelId;
+					if (!onLevel)
 					{
 						Parameter levelParam = item.get_Parameter((BuiltInParameter)(-1001352)) ?? item.get_Parameter((BuiltInParameter)(-1002062));
-						flag = levelParam != null && levelParam.StorageType == StorageType.ElementId && levelParam.AsElementId() == levelId;
+						onLevel = levelParam != null && levelParam.StorageType == StorageType.ElementId && levelParam.AsElementId() == levelId;
 					}
-					if (!flag)
+					if (!onLevel)
 					{
 						continue;
 					}
@@ -256,9 +256,9 @@ namespace DuplicateScan
 						list.Add(new ElementEntry
 						{
 							ElementId = item.Id,
-							ElevationParameter = param,
-							ParameterValue = (param?.AsDouble() ?? 0.0),
-							Offset = zValue.Value
+							OffsetParameter = param,
+							OffsetValue = (param?.AsDouble() ?? 0.0),
+							Z = zValue.Value
 						});
 					}
 				}
@@ -429,8 +429,8 @@ namespace DuplicateScan
 					row.SetKind(HostTypes.RowKind.Element);
 					row.SetId(entry.ElementId.Value);
 					row.SetName(doc.GetElement(entry.ElementId).Name);
-					row.SetElevation(entry.Offset * MillimetresPerFoot);
-					row.SetHostedCount(entry.ElevationParameter != null ? 1 : 0);
+					row.SetElevation(entry.Z * MillimetresPerFoot);
+					row.SetHostedCount(entry.OffsetParameter != null ? 1 : 0);
 					row.SetDetail(match.Name);
 					result.AddRow(row);
 				}
@@ -491,9 +491,9 @@ namespace DuplicateScan
 					foreach (ElementEntry entry in hosted)
 					{
 						HostTypes.ExportRow? element = rows.FirstOrDefault(r => r.Kind == HostTypes.RowKind.Element && r.Id == entry.ElementId.Value);
-						if (element != null && entry.ElevationParameter != null && keepInPlace(element))
+						if (element != null && entry.OffsetParameter != null && keepInPlace(element))
 						{
-							entry.ElevationParameter.Set(entry.ParameterValue - rise);
+							entry.OffsetParameter.Set(entry.OffsetValue - rise);
 							element.SetDone(true);
 							done++;
 						}
@@ -571,11 +571,11 @@ namespace DuplicateScan
 		{
 			public ElementId ElementId = ElementId.InvalidElementId;
 
-			public Parameter? ElevationParameter;
+			public Parameter? OffsetParameter;
 
-			public double ParameterValue;
+			public double OffsetValue;
 
-			public double Offset;
+			public double Z;
 		}
 	}
 }
