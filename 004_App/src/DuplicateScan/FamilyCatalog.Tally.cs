@@ -21,11 +21,11 @@ internal static partial class FamilyCatalog
         foreach (Document source in Sources(document, settings))
         {
             order.Add(source.Title);
-            TallyNestedInstances(source, source.Title, categories, (key, family, category, prefix) =>
+            TallyNestedInstances(source, source.Title, categories, (key, family, category, sourceTitle) =>
             {
                 if (!tallies.TryGetValue(key, out var entry))
                 {
-                    tallies[key] = entry = (prefix, family, category, new HostTypes.NameTally());
+                    tallies[key] = entry = (sourceTitle, family, category, new HostTypes.NameTally());
                 }
                 return entry.Tally;
             });

@@ -12,18 +12,18 @@ internal static partial class FamilyCatalog
     {
         // Categories differing only in case collapse into one, and the set keeps them sorted.
         SortedSet<string> categories = new SortedSet<string>(StringComparer.OrdinalIgnoreCase);
-        foreach (Family item in new FilteredElementCollector(document).OfClass(typeof(Family)).Cast<Family>())
+        foreach (Family family in new FilteredElementCollector(document).OfClass(typeof(Family)).Cast<Family>())
         {
-            string? text = GetFamilyCategoryName(document, item);
-            if (text != null)
+            string? category = GetFamilyCategoryName(document, family);
+            if (category != null)
             {
-                _ = categories.Add(text);
+                _ = categories.Add(category);
             }
         }
         return categories.ToList();
     }
 
-    private static void TallyNestedInstances(Document document, string prefix, HashSet<string> categoryFilter, Func<string, string, string, string, HostTypes.NameTally> getTally)
+    private static void TallyNestedInstances(Document document, string sourceTitle, HashSet<string> categoryFilter, Func<string, string, string, string, HostTypes.NameTally> getTally)
     {
         foreach (FamilyInstance item in new FilteredElementCollector(document).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>())
         {
@@ -36,36 +36,36 @@ internal static partial class FamilyCatalog
                 {
                     continue;
                 }
-                string text = TryGet(() => item.Category?.Name) ?? StringTable.GetString113();
-                if (text.Length == 0)
+                string category = TryGet(() => item.Category?.Name) ?? StringTable.GetString113();
+                if (category.Length == 0)
                 {
                     continue;
                 }
                 // An empty filter means every category is accepted.
-                if (categoryFilter.Count > 0 && !categoryFilter.Contains(text))
+                if (categoryFilter.Count > 0 && !categoryFilter.Contains(category))
                 {
                     continue;
                 }
-                string text2 = TryGet(() => item.Symbol?.FamilyName) ?? StringTable.GetString113();
-                if (text2.Length == 0)
+                string familyName = TryGet(() => item.Symbol?.FamilyName) ?? StringTable.GetString113();
+                if (familyName.Length == 0)
                 {
                     continue;
                 }
-                // The key joins prefix, separator and family name, so the same nested family under
-                // two prefixes is tallied apart; category is passed but not part of the key.
-                HostTypes.NameTally tally = getTally(prefix + StringTable.GetKeySeparator() + text2, text2, text, prefix);
+                // The key joins sourceTitle, separator and family name, so the same nested family under
+                // two source documents is tallied apart; category is passed but not part of the key.
+                HostTypes.NameTally tally = getTally(sourceTitle + StringTable.GetKeySeparator() + familyName, familyName, category, sourceTitle);
                 HostTypes.NameTally counted = tally;
-                int num = counted.GetCount();
-                counted.SetCount(num + 1);
+                int count = counted.GetCount();
+                counted.SetCount(count + 1);
                 // The host name prefers the parent's family name and falls back to the element's
                 // own name, so hosts of one family merge into a single entry whatever type they
                 // are.
-                string text3 = (superComponent as FamilyInstance)?.Symbol?.FamilyName ?? TryGet(() => superComponent.Name) ?? StringTable.GetString113();
+                string hostName = (superComponent as FamilyInstance)?.Symbol?.FamilyName ?? TryGet(() => superComponent.Name) ?? StringTable.GetString113();
                 // Host names are kept once each, compared without regard to case, so a family
                 // nested many times in one host adds that host only once.
-                if (text3.Length > 0 && !tally.GetHostNames().Contains(text3, StringComparer.OrdinalIgnoreCase))
+                if (hostName.Length > 0 && !tally.GetHostNames().Contains(hostName, StringComparer.OrdinalIgnoreCase))
                 {
-                    tally.GetHostNames().Add(text3);
+                    tally.GetHostNames().Add(hostName);
                 }
             }
             catch
@@ -102,12 +102,12 @@ internal static partial class FamilyCatalog
                 {
                     continue;
                 }
-                string text = TryGet(() => family.Name) ?? StringTable.GetString113();
+                string familyName = TryGet(() => family.Name) ?? StringTable.GetString113();
                 // The same family may be placed many times, so names are added once, ignoring
                 // case, then sorted to give a stable order.
-                if (text.Length > 0 && !list.Contains(text, StringComparer.OrdinalIgnoreCase))
+                if (familyName.Length > 0 && !list.Contains(familyName, StringComparer.OrdinalIgnoreCase))
                 {
-                    list.Add(text);
+                    list.Add(familyName);
                 }
             }
             catch
@@ -118,25 +118,25 @@ internal static partial class FamilyCatalog
         return list;
     }
 
-    private static int CountInstances(Document document, Family item)
+    private static int CountInstances(Document document, Family family)
     {
         try
         {
-            HashSet<long> hashSet = new HashSet<long>(from ElementId id in item.GetFamilySymbolIds()
+            HashSet<long> typeIds = new HashSet<long>(from ElementId id in family.GetFamilySymbolIds()
                                                       select id.Value);
             // A family with no types cannot have instances, so the document scan is skipped.
-            if (hashSet.Count == 0)
+            if (typeIds.Count == 0)
             {
                 return 0;
             }
             return new FilteredElementCollector(document).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>()
-                .Count(b =>
+                .Count(instance =>
                 {
                     // An instance whose type id cannot be read is not counted rather than aborting
                     // the whole count.
                     try
                     {
-                        return hashSet.Contains(b.GetTypeId().Value);
+                        return typeIds.Contains(instance.GetTypeId().Value);
                     }
                     catch
                     {
@@ -150,18 +150,18 @@ internal static partial class FamilyCatalog
         }
     }
 
-    private static string? GetFamilyCategoryName(Document document, Family item)
+    private static string? GetFamilyCategoryName(Document document, Family family)
     {
         try
         {
-            string? name = item.FamilyCategory?.Name;
+            string? name = family.FamilyCategory?.Name;
             if (!string.IsNullOrEmpty(name))
             {
                 return name;
             }
             // When the family has no category name, the first type that carries a category
             // supplies it; null means none was found.
-            foreach (ElementId familySymbolId in item.GetFamilySymbolIds())
+            foreach (ElementId familySymbolId in family.GetFamilySymbolIds())
             {
                 if (document.GetElement(familySymbolId) is FamilySymbol { Category: not null } familySymbol)
                 {
