@@ -54,12 +54,12 @@ internal static partial class DuplicateFinder
 					continue;
 				}
 				List<ElementRecord> members = new List<ElementRecord> { seed };
-				(long X, long Y, long Z) c = ToGridCell(seed.Point, tolerance);
+				(long X, long Y, long Z) seedCell = ToGridCell(seed.Point, tolerance);
 				for (long dx = -1; dx <= 1; dx++)
 				for (long dy = -1; dy <= 1; dy++)
 				for (long dz = -1; dz <= 1; dz++)
 				{
-					if (cells.TryGetValue((c.X + dx, c.Y + dy, c.Z + dz), out List<ElementRecord> near))
+					if (cells.TryGetValue((seedCell.X + dx, seedCell.Y + dy, seedCell.Z + dz), out List<ElementRecord> near))
 					{
 						members.AddRange(near.Where((ElementRecord r) => !grouped.Contains(r) && r.Point.DistanceTo(seed.Point) <= tolerance));
 					}

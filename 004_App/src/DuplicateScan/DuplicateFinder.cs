@@ -78,9 +78,9 @@ internal static partial class DuplicateFinder
 
 	private static string DescribeOptions(ScanOptions options)
 	{
-		string text = ((options.CategoryNames.Count != 0) ? string.Join(StringTable.GetString114(), options.CategoryNames) : StringTable.ggv());
-		string str = ((options.SelectedIds != null) ? StringTable.kbs() : (options.UseActiveView ? StringTable.kbr() : StringTable.glb()));
-		return text + StringTable.hry() + str + (options.IncludeHiddenLinks ? StringTable.kbt() : StringTable.GetString113());
+		string categories = ((options.CategoryNames.Count != 0) ? string.Join(StringTable.GetString114(), options.CategoryNames) : StringTable.ggv());
+		string scope = ((options.SelectedIds != null) ? StringTable.kbs() : (options.UseActiveView ? StringTable.kbr() : StringTable.glb()));
+		return categories + StringTable.hry() + scope + (options.IncludeHiddenLinks ? StringTable.kbt() : StringTable.GetString113());
 	}
 
 	/// <summary>
@@ -90,9 +90,9 @@ internal static partial class DuplicateFinder
 	/// </summary>
 	private static void CollectElements(Document document, Document hostDocument, ScanOptions options, string groupKey, Transform transform, List<ElementRecord> records)
 	{
-		FilteredElementCollector filteredElementCollector = ((options.SelectedIds != null && options.SelectedIds.Count > 0 && document == hostDocument) ? new FilteredElementCollector(document, options.SelectedIds.ToList()) : ((!options.UseActiveView || document != hostDocument || hostDocument.ActiveView == null) ? new FilteredElementCollector(document) : new FilteredElementCollector(document, hostDocument.ActiveView.Id)));
-		HashSet<string> hashSet = ((options.CategoryNames.Count == 0) ? null : new HashSet<string>(options.CategoryNames, StringComparer.OrdinalIgnoreCase));
-		using IEnumerator<Element> enumerator = filteredElementCollector.WhereElementIsNotElementType().GetEnumerator();
+		FilteredElementCollector collector = ((options.SelectedIds != null && options.SelectedIds.Count > 0 && document == hostDocument) ? new FilteredElementCollector(document, options.SelectedIds.ToList()) : ((!options.UseActiveView || document != hostDocument || hostDocument.ActiveView == null) ? new FilteredElementCollector(document) : new FilteredElementCollector(document, hostDocument.ActiveView.Id)));
+		HashSet<string> wantedCategories = ((options.CategoryNames.Count == 0) ? null : new HashSet<string>(options.CategoryNames, StringComparer.OrdinalIgnoreCase));
+		using IEnumerator<Element> enumerator = collector.WhereElementIsNotElementType().GetEnumerator();
 		while (enumerator.MoveNext())
 		{
 			Element current = enumerator.Current;
@@ -101,18 +101,18 @@ internal static partial class DuplicateFinder
 				continue;
 			}
 			string name = current.Category.Name;
-			if (hashSet == null || hashSet.Contains(name))
+			if (wantedCategories == null || wantedCategories.Contains(name))
 			{
-				XYZ xYZ = GetPoint(current);
-				if (xYZ != null)
+				XYZ point = GetPoint(current);
+				if (point != null)
 				{
 					// Skipping identity transforms avoids needless work for host elements. A
 					// linked point is mapped into host space so it lines up with host records.
 					if (!transform.IsIdentity)
 					{
-						xYZ = transform.OfPoint(xYZ);
+						point = transform.OfPoint(point);
 					}
-					records.Add(new ElementRecord(current, xYZ, name, GetFamilyName(document, current), GetTypeName(document, current), GetLevelName(document, current), groupKey));
+					records.Add(new ElementRecord(current, point, name, GetFamilyName(document, current), GetTypeName(document, current), GetLevelName(document, current), groupKey));
 				}
 			}
 		}
@@ -146,14 +146,14 @@ internal static partial class DuplicateFinder
 		{
 			return false;
 		}
-		long value = category.Id.Value;
-		if (value < 0)
+		long categoryId = category.Id.Value;
+		if (categoryId < 0)
 		{
-			if (ExcludedCategoryIds.Contains(value))
+			if (ExcludedCategoryIds.Contains(categoryId))
 			{
 				return false;
 			}
-			if (IncludedCategoryIds.Contains(value))
+			if (IncludedCategoryIds.Contains(categoryId))
 			{
 				return true;
 			}
@@ -343,7 +343,7 @@ internal static partial class DuplicateFinder
 
 	public static List<string> GetCategoryNames(Document document)
 	{
-		SortedSet<string> sortedSet = new SortedSet<string>(StringComparer.OrdinalIgnoreCase);
+		SortedSet<string> names = new SortedSet<string>(StringComparer.OrdinalIgnoreCase);
 		using (IEnumerator<Element> enumerator = new FilteredElementCollector(document).WhereElementIsNotElementType().GetEnumerator())
 		{
             Element current;
@@ -352,11 +352,11 @@ internal static partial class DuplicateFinder
 				current = enumerator.Current;
 				if (IsCandidate(current))
 				{
-					sortedSet.Add(current.Category.Name);
+					names.Add(current.Category.Name);
 				}
 			}
 		}
-		return sortedSet.ToList();
+		return names.ToList();
 	}
 
 	/// <summary>
