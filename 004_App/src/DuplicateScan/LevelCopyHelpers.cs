@@ -35,9 +35,9 @@ namespace DuplicateScan
         private sealed partial class ElementInfo
         {
             public string CategoryName = StringTable.GetString113();
-            public string TypeName = StringTable.GetString113();
+            public string FamilyName = StringTable.GetString113();
             public string ElementName = StringTable.GetString113();
-            public string DisplayValue = StringTable.GetString113();
+            public string Size = StringTable.GetString113();
             public string Description = StringTable.GetString113();
             public string Prefix = StringTable.GetString113();
             public string NameSuffix = StringTable.GetString113();
@@ -874,11 +874,11 @@ namespace DuplicateScan
                 }
                 info.CategoryName = element.Category?.Name ?? StringTable.GetUnknownCategory();
                 info.ElementName = GetName(element);
-                info.TypeName = StringTable.GetString205();
+                info.FamilyName = StringTable.GetString205();
                 Element elementType = document.GetElement(element.GetTypeId());
                 if ((object)elementType != null)
                 {
-                    info.TypeName = GetParameter(elementType, BuiltInParameter.SYMBOL_FAMILY_NAME_PARAM)?.AsString() ?? StringTable.GetString205();
+                    info.FamilyName = GetParameter(elementType, BuiltInParameter.SYMBOL_FAMILY_NAME_PARAM)?.AsString() ?? StringTable.GetString205();
                     string typeName = GetParameter(elementType, BuiltInParameter.SYMBOL_NAME_PARAM)?.AsString();
                     if (!string.IsNullOrEmpty(typeName))
                     {
@@ -889,7 +889,7 @@ namespace DuplicateScan
                 {
                     info.ElementName = StringTable.GetString205();
                 }
-                info.DisplayValue = GetSizeValue(element);
+                info.Size = GetSizeValue(element);
                 return info;
             }
 
@@ -911,13 +911,13 @@ namespace DuplicateScan
                 ElementResult row = new ElementResult();
                 row.SetElementId(id);
                 row.SetCategory(info.CategoryName);
-                row.SetTypeName(info.TypeName);
+                row.SetFamilyName(info.FamilyName);
                 row.SetName(name);
                 row.SetSourceLevel(info.SourceLevelName);
                 row.SetTargetLevel(info.TargetLevelName);
                 row.SetStatus(info.Status);
                 row.SetNotes(info.Notes);
-                row.SetSize(info.DisplayValue);
+                row.SetSize(info.Size);
                 row.SetDescription(info.Description);
                 return row;
             }

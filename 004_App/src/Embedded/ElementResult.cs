@@ -4,7 +4,7 @@ namespace Embedded;
 internal sealed class ElementResult
 {
     private long _elementId;
-    private string _category, _typeName, _name, _sourceLevel, _targetLevel, _status, _notes, _size, _description;
+    private string _category, _familyName, _name, _sourceLevel, _targetLevel, _status, _notes, _size, _description;
 
     public void SetElementId(long value) => _elementId = value;
 
@@ -14,7 +14,7 @@ internal sealed class ElementResult
 
     public string GetCategory() => _category;
 
-    public void SetTypeName(string value) => _typeName = value;
+    public void SetFamilyName(string value) => _familyName = value;
 
     public void SetName(string value) => _name = value;
 
