@@ -53,7 +53,7 @@ public class ModelHealthTests
         var run = Execute(Sample(), form =>
         {
             Field<TextBox>(form, "_folderPath").Text = folder;
-            Field<TextBox>(form, "_text01").Text = "S-";
+            Field<TextBox>(form, "_sheetPrefix").Text = "S-";
         }, out string status);
 
         // Sheet prefix and project information fail, the unplaced plan and the open duct ends warn,
@@ -87,12 +87,12 @@ public class ModelHealthTests
         static IButtonControl Press(Form form, string text) => CommandHarness.All(form).OfType<Button>().First(b => b.Text == text);
         string shown = null, picked = null;
         var run = new CommandRun(Sample()).Execute(new ModelHealthCommand(),
-            form => { Field<TextBox>(form, "_text01").Text = "S-"; return Press(form, "Export..."); },
-            form => { Field<TextBox>(form, "_text01").Text = "T-"; return Press(form, "Import..."); },
+            form => { Field<TextBox>(form, "_sheetPrefix").Text = "S-"; return Press(form, "Export..."); },
+            form => { Field<TextBox>(form, "_sheetPrefix").Text = "T-"; return Press(form, "Import..."); },
             form => form.AcceptButton,
             form =>
             {
-                shown = Field<TextBox>(form, "_text01").Text;
+                shown = Field<TextBox>(form, "_sheetPrefix").Text;
                 picked = (string)Field<ComboBox>(form, "_configurationPicker").SelectedItem;
                 return null;
             });

@@ -20,7 +20,7 @@ internal sealed partial class HealthCheckForm
     /// <summary>The elevation bases, each with its label: the choices of the elevation picker.</summary>
     static HealthCheckForm()
     {
-        _choices = ModelChecks.ElevationBases();
+        _elevationBases = ModelChecks.ElevationBases();
     }
 
     public HealthCheckForm(List<ModelSnapshot> models, Func<CheckSettings, List<ModelSnapshot>, string> run)
@@ -40,25 +40,25 @@ internal sealed partial class HealthCheckForm
         _modelPicker = CreateComboBox(290);
         _folderPath = CreateTextBox("", 330);
         TextBox[] texts = Enumerable.Range(0, 24).Select(_ => CreateTextBox("")).ToArray();
-        (_text01, _text02, _text03, _text04, _text05, _text06, _text07, _text08) = (texts[0], texts[1], texts[2], texts[3], texts[4], texts[5], texts[6], texts[7]);
-        (_text09, _text10, _text11, _text12, _text13, _text14, _text15, _text16) = (texts[8], texts[9], texts[10], texts[11], texts[12], texts[13], texts[14], texts[15]);
-        (_text17, _text18, _text19, _text20, _text21, _text22, _text23, _text24) = (texts[16], texts[17], texts[18], texts[19], texts[20], texts[21], texts[22], texts[23]);
+        (_sheetPrefix, _familyPrefix, _materialPrefix, _forbiddenWords, _required3dView, _requiredSchedules, _statusParameter, _statusValues) = (texts[0], texts[1], texts[2], texts[3], texts[4], texts[5], texts[6], texts[7]);
+        (_modelNamePattern, _levelNamePattern, _viewNamePattern, _roomSchedulePattern, _equipmentParameter, _requiredGrids, _equipmentCategories, _allowedTextTypes) = (texts[8], texts[9], texts[10], texts[11], texts[12], texts[13], texts[14], texts[15]);
+        (_extraProjectInfo, _tempWorksetWords, _allowedWorksets, _linkWorksetPrefix, _gridsWorkset, _scopeBoxWorkset, _skipLevelWorksets, _levelExemptFamilies) = (texts[16], texts[17], texts[18], texts[19], texts[20], texts[21], texts[22], texts[23]);
         TextBox[] numbers = Enumerable.Range(0, 6).Select(_ => CreateTextBox("", 120)).ToArray();
-        (_number01, _number02, _number03, _number04, _number05, _number06) = (numbers[0], numbers[1], numbers[2], numbers[3], numbers[4], numbers[5]);
+        (_fileSizeMb, _maxFamilyEdges, _levelToleranceMm, _coordToleranceMm, _duplicateToleranceMm, _familySizeMb) = (numbers[0], numbers[1], numbers[2], numbers[3], numbers[4], numbers[5]);
         TextBox[] point = Enumerable.Range(0, 6).Select(_ => CreateTextBox("", 130)).ToArray();
-        (_pointAX, _pointAY, _pointAZ, _pointBX, _pointBY, _pointBZ) = (point[0], point[1], point[2], point[3], point[4], point[5]);
+        (_basePointX, _basePointY, _basePointZ, _surveyPointX, _surveyPointY, _surveyPointZ) = (point[0], point[1], point[2], point[3], point[4], point[5]);
         _levelGrid = CreateLevelGrid();
         // Mono's grid paints its cells with the cell style's own font, which would otherwise be unset.
         _levelGrid.DefaultCellStyle.Font = _font;
-        _choicePicker1 = CreateComboBox(240);
-        foreach (var choice in _choices) _choicePicker1.Items.Add(choice.Item2);
-        _choicePicker1.SelectedIndex = 0;
-        _modeToggle = Toggle("Compare with the reference model's levels instead");
-        _flag01 = Toggle("Flag levels below zero");
-        _flag02 = Toggle("Skip elements in groups when looking for duplicates");
-        _flag03 = Toggle("Base points must match (else a warning)");
-        _flag04 = Toggle("Compare bounding boxes when looking for duplicates");
-        _flag05 = Toggle("Ignore annotation families");
+        _elevationBasePicker = CreateComboBox(240);
+        foreach (var choice in _elevationBases) _elevationBasePicker.Items.Add(choice.Item2);
+        _elevationBasePicker.SelectedIndex = 0;
+        _referenceLevelsToggle = Toggle("Compare with the reference model's levels instead");
+        _flagNegativeLevels = Toggle("Flag levels below zero");
+        _skipGroupedDuplicates = Toggle("Skip elements in groups when looking for duplicates");
+        _requireBasePointMatch = Toggle("Base points must match (else a warning)");
+        _compareBoundingBoxes = Toggle("Compare bounding boxes when looking for duplicates");
+        _ignoreAnnotationFamilies = Toggle("Ignore annotation families");
 
         _models.AddRange(models);
         foreach (var model in models)
@@ -78,33 +78,33 @@ internal sealed partial class HealthCheckForm
         left.Add(Row(ButtonFactory.CreateLinkLabel("All", () => ParameterCatalog.All.ForEach(CheckParameter)), ButtonFactory.CreateLinkLabel("None", () => ParameterCatalog.All.ForEach(UncheckParameter))));
         left.AddRange([CreateSectionHeading("Report"), CreateCaption("Report folder"), Row(_folderPath, ButtonFactory.CreateLinkLabel("Browse...", BrowseFolder))]);
         left.Add(CreateSectionHeading("Naming"));
-        left.AddRange(Captioned(("Sheet number prefix", _text01), ("Family name prefix", _text02), ("Material name prefix", _text03),
-            ("Forbidden words (comma-separated)", _text04), ("Required 3D view", _text05), ("Required schedules (semicolon-separated)", _text06),
-            ("Schedule status parameter", _text07), ("Allowed status values (semicolon-separated)", _text08), ("Model name pattern", _text09),
-            ("Level name pattern", _text10), ("View name pattern", _text11), ("Room schedule pattern", _text12), ("Equipment parameter", _text13)));
+        left.AddRange(Captioned(("Sheet number prefix", _sheetPrefix), ("Family name prefix", _familyPrefix), ("Material name prefix", _materialPrefix),
+            ("Forbidden words (comma-separated)", _forbiddenWords), ("Required 3D view", _required3dView), ("Required schedules (semicolon-separated)", _requiredSchedules),
+            ("Schedule status parameter", _statusParameter), ("Allowed status values (semicolon-separated)", _statusValues), ("Model name pattern", _modelNamePattern),
+            ("Level name pattern", _levelNamePattern), ("View name pattern", _viewNamePattern), ("Room schedule pattern", _roomSchedulePattern), ("Equipment parameter", _equipmentParameter)));
         left.Add(CreateSectionHeading("File and families"));
-        left.AddRange(Captioned(("Largest file size (MB)", _number01), ("Most edges per family instance", _number02), ("Largest family size (MB)", _number06)));
-        left.Add(_flag05);
+        left.AddRange(Captioned(("Largest file size (MB)", _fileSizeMb), ("Most edges per family instance", _maxFamilyEdges), ("Largest family size (MB)", _familySizeMb)));
+        left.Add(_ignoreAnnotationFamilies);
 
         var right = new List<Control>
         {
             CreateSectionHeading("Levels and grids"), CreateCaption("Reference model"), Row(_modelPicker, ButtonFactory.CreateLinkLabel("Import levels", () => OnImportLevelsClick(this, EventArgs.Empty))),
-            _modeToggle, CreateCaption("Elevations in mm from"), _choicePicker1, _levelGrid,
+            _referenceLevelsToggle, CreateCaption("Elevations in mm from"), _elevationBasePicker, _levelGrid,
             Row(ButtonFactory.CreateLinkLabel("Sort", SortLevels), ButtonFactory.CreateLinkLabel("Remove selected", RemoveSelectedLevels), ButtonFactory.CreateLinkLabel("Clear", ClearLevels)),
         };
-        right.AddRange(Captioned(("Level tolerance (mm)", _number03), ("Skip levels on worksets containing (comma-separated)", _text23),
-            ("Required grids (comma-separated)", _text14)));
-        right.Add(_flag01);
-        right.AddRange([CreateSectionHeading("Coordinates"), CreateCaption("Project base point, shared X, Y, Z (mm)"), Row(_pointAX, _pointAY, _pointAZ),
-            CreateCaption("Survey point, shared X, Y, Z (mm)"), Row(_pointBX, _pointBY, _pointBZ), CreateNote("Leave a point empty to skip it.")]);
-        right.AddRange(Captioned(("Coordinate tolerance (mm)", _number04)));
-        right.AddRange([_flag03, CreateSectionHeading("Worksets")]);
-        right.AddRange(Captioned(("Temporary workset words", _text18), ("Allowed worksets", _text19), ("Link workset prefix", _text20),
-            ("Grids workset", _text21), ("Scope box workset", _text22)));
+        right.AddRange(Captioned(("Level tolerance (mm)", _levelToleranceMm), ("Skip levels on worksets containing (comma-separated)", _skipLevelWorksets),
+            ("Required grids (comma-separated)", _requiredGrids)));
+        right.Add(_flagNegativeLevels);
+        right.AddRange([CreateSectionHeading("Coordinates"), CreateCaption("Project base point, shared X, Y, Z (mm)"), Row(_basePointX, _basePointY, _basePointZ),
+            CreateCaption("Survey point, shared X, Y, Z (mm)"), Row(_surveyPointX, _surveyPointY, _surveyPointZ), CreateNote("Leave a point empty to skip it.")]);
+        right.AddRange(Captioned(("Coordinate tolerance (mm)", _coordToleranceMm)));
+        right.AddRange([_requireBasePointMatch, CreateSectionHeading("Worksets")]);
+        right.AddRange(Captioned(("Temporary workset words", _tempWorksetWords), ("Allowed worksets", _allowedWorksets), ("Link workset prefix", _linkWorksetPrefix),
+            ("Grids workset", _gridsWorkset), ("Scope box workset", _scopeBoxWorkset)));
         right.Add(CreateSectionHeading("Other"));
-        right.AddRange(Captioned(("Equipment categories", _text15), ("Allowed text types (semicolon-separated)", _text16),
-            ("Extra project information fields", _text17), ("Families exempt from level checks", _text24), ("Duplicate tolerance (mm)", _number05)));
-        right.AddRange([_flag04, _flag02]);
+        right.AddRange(Captioned(("Equipment categories", _equipmentCategories), ("Allowed text types (semicolon-separated)", _allowedTextTypes),
+            ("Extra project information fields", _extraProjectInfo), ("Families exempt from level checks", _levelExemptFamilies), ("Duplicate tolerance (mm)", _duplicateToleranceMm)));
+        right.AddRange([_compareBoundingBoxes, _skipGroupedDuplicates]);
 
         var card = TwoColumns(Stack(left.ToArray()), Stack(right.ToArray()));
         card.Dock = DockStyle.Fill;

@@ -26,47 +26,47 @@ internal sealed partial class HealthCheckForm : Form
     private readonly Label _status;
     private readonly ComboBox _modelPicker;
     private readonly TextBox _folderPath;
-    private readonly TextBox _text01;
-    private readonly TextBox _text02;
-    private readonly TextBox _text03;
-    private readonly TextBox _text04;
-    private readonly TextBox _text05;
-    private readonly TextBox _text06;
-    private readonly TextBox _text07;
-    private readonly TextBox _text08;
-    private readonly TextBox _text09;
-    private readonly TextBox _text10;
-    private readonly TextBox _text11;
-    private readonly TextBox _text12;
-    private readonly TextBox _text13;
-    private readonly TextBox _number01;
-    private readonly TextBox _number02;
-    private readonly TextBox _number03;
-    private readonly TextBox _text14;
-    private readonly TextBox _number04;
-    private readonly TextBox _text15;
-    private readonly TextBox _text16;
-    private readonly TextBox _text17;
-    private readonly TextBox _text18;
-    private readonly TextBox _text19;
-    private readonly TextBox _text20;
-    private readonly TextBox _text21;
-    private readonly TextBox _text22;
-    private readonly TextBox _text23;
+    private readonly TextBox _sheetPrefix;
+    private readonly TextBox _familyPrefix;
+    private readonly TextBox _materialPrefix;
+    private readonly TextBox _forbiddenWords;
+    private readonly TextBox _required3dView;
+    private readonly TextBox _requiredSchedules;
+    private readonly TextBox _statusParameter;
+    private readonly TextBox _statusValues;
+    private readonly TextBox _modelNamePattern;
+    private readonly TextBox _levelNamePattern;
+    private readonly TextBox _viewNamePattern;
+    private readonly TextBox _roomSchedulePattern;
+    private readonly TextBox _equipmentParameter;
+    private readonly TextBox _fileSizeMb;
+    private readonly TextBox _maxFamilyEdges;
+    private readonly TextBox _levelToleranceMm;
+    private readonly TextBox _requiredGrids;
+    private readonly TextBox _coordToleranceMm;
+    private readonly TextBox _equipmentCategories;
+    private readonly TextBox _allowedTextTypes;
+    private readonly TextBox _extraProjectInfo;
+    private readonly TextBox _tempWorksetWords;
+    private readonly TextBox _allowedWorksets;
+    private readonly TextBox _linkWorksetPrefix;
+    private readonly TextBox _gridsWorkset;
+    private readonly TextBox _scopeBoxWorkset;
+    private readonly TextBox _skipLevelWorksets;
     private readonly DataGridView _levelGrid;
-    private readonly ComboBox _choicePicker1;
+    private readonly ComboBox _elevationBasePicker;
     private readonly ComboBox _choicePicker2;
-    private readonly TextBox _number05;
-    private readonly TextBox _text24;
-    private readonly TextBox _number06;
-    private readonly TextBox _pointAX;
-    private readonly TextBox _pointAY;
-    private readonly TextBox _pointAZ;
-    private readonly TextBox _pointBX;
-    private readonly TextBox _pointBY;
-    private readonly TextBox _pointBZ;
+    private readonly TextBox _duplicateToleranceMm;
+    private readonly TextBox _levelExemptFamilies;
+    private readonly TextBox _familySizeMb;
+    private readonly TextBox _basePointX;
+    private readonly TextBox _basePointY;
+    private readonly TextBox _basePointZ;
+    private readonly TextBox _surveyPointX;
+    private readonly TextBox _surveyPointY;
+    private readonly TextBox _surveyPointZ;
 
-    private static readonly (string, string)[] _choices;
+    private static readonly (string, string)[] _elevationBases;
 
     private int Scaled(double value)
     {
@@ -361,52 +361,52 @@ internal sealed partial class HealthCheckForm : Form
         var collector = new WarningCollector { owner = this, messages = new List<string>() };
         var settings = new CheckSettings();
         settings.FolderPath = _folderPath.Text.Trim();
-        settings.Mode = _modeToggle.Checked ? StringTable.GetString419() : StringTable.GetString422();
+        settings.Mode = _referenceLevelsToggle.Checked ? StringTable.GetString419() : StringTable.GetString422();
         // With no model selected the title falls back to a table string instead of indexing
         // _models with -1.
         settings.ModelTitle = _modelPicker.SelectedIndex >= 0 ? _models[_modelPicker.SelectedIndex].Title : StringTable.GetString113();
         settings.Parameters = ParameterCatalog.All.ToDictionary(entry => entry.Key, entry => collector.IsChecked(entry));
-        settings.Text01 = _text01.Text.Trim();
-        settings.Text02 = _text02.Text.Trim();
-        settings.Text03 = _text03.Text.Trim();
-        settings.Text04 = _text04.Text.Trim();
-        settings.Text05 = _text05.Text.Trim();
-        settings.Text06 = _text06.Text.Trim();
-        settings.Text07 = _text07.Text.Trim();
-        settings.Text08 = _text08.Text.Trim();
-        settings.Text09 = _text09.Text.Trim();
-        settings.Text10 = _text10.Text.Trim();
-        settings.Text11 = _text11.Text.Trim();
-        settings.Text12 = _text12.Text.Trim();
-        settings.Text13 = _text13.Text.Trim();
-        settings.Number01 = collector.ReadNumber(_number01, StringTable.GetString3086(), 0.001, 800d);
+        settings.Text01 = _sheetPrefix.Text.Trim();
+        settings.Text02 = _familyPrefix.Text.Trim();
+        settings.Text03 = _materialPrefix.Text.Trim();
+        settings.Text04 = _forbiddenWords.Text.Trim();
+        settings.Text05 = _required3dView.Text.Trim();
+        settings.Text06 = _requiredSchedules.Text.Trim();
+        settings.Text07 = _statusParameter.Text.Trim();
+        settings.Text08 = _statusValues.Text.Trim();
+        settings.Text09 = _modelNamePattern.Text.Trim();
+        settings.Text10 = _levelNamePattern.Text.Trim();
+        settings.Text11 = _viewNamePattern.Text.Trim();
+        settings.Text12 = _roomSchedulePattern.Text.Trim();
+        settings.Text13 = _equipmentParameter.Text.Trim();
+        settings.Number01 = collector.ReadNumber(_fileSizeMb, StringTable.GetString3086(), 0.001, 800d);
         // Read as a double inside [1, 10000], then rounded to an int, so 2.5 becomes 2 under
         // banker's rounding and 3.5 becomes 4.
-        settings.Number02 = (int)Math.Round(collector.ReadNumber(_number02, StringTable.GetString3087(), 1d, 10000d));
-        settings.Number03 = collector.ReadNumber(_number03, StringTable.GetString3088(), 0.001, 1d);
-        settings.Flag01 = _flag01.Checked;
-        settings.Flag02 = _flag02.Checked;
-        settings.Text14 = _text14.Text.Trim();
-        settings.Number04 = collector.ReadNumber(_number04, StringTable.GetString3089(), 0.001, 3d);
-        settings.Flag03 = _flag03.Checked;
-        settings.Text15 = _text15.Text.Trim();
-        settings.Text16 = _text16.Text.Trim();
-        settings.Text17 = _text17.Text.Trim();
-        settings.Text18 = _text18.Text.Trim();
-        settings.Text19 = _text19.Text.Trim();
-        settings.Text20 = _text20.Text.Trim();
-        settings.Text21 = _text21.Text.Trim();
-        settings.Text22 = _text22.Text.Trim();
-        settings.Text23 = _text23.Text.Trim();
+        settings.Number02 = (int)Math.Round(collector.ReadNumber(_maxFamilyEdges, StringTable.GetString3087(), 1d, 10000d));
+        settings.Number03 = collector.ReadNumber(_levelToleranceMm, StringTable.GetString3088(), 0.001, 1d);
+        settings.Flag01 = _flagNegativeLevels.Checked;
+        settings.Flag02 = _skipGroupedDuplicates.Checked;
+        settings.Text14 = _requiredGrids.Text.Trim();
+        settings.Number04 = collector.ReadNumber(_coordToleranceMm, StringTable.GetString3089(), 0.001, 3d);
+        settings.Flag03 = _requireBasePointMatch.Checked;
+        settings.Text15 = _equipmentCategories.Text.Trim();
+        settings.Text16 = _allowedTextTypes.Text.Trim();
+        settings.Text17 = _extraProjectInfo.Text.Trim();
+        settings.Text18 = _tempWorksetWords.Text.Trim();
+        settings.Text19 = _allowedWorksets.Text.Trim();
+        settings.Text20 = _linkWorksetPrefix.Text.Trim();
+        settings.Text21 = _gridsWorkset.Text.Trim();
+        settings.Text22 = _scopeBoxWorkset.Text.Trim();
+        settings.Text23 = _skipLevelWorksets.Text.Trim();
         settings.Levels = ReadLevels(out var levelErrors);
-        settings.Units = UnitName();
-        settings.Number05 = collector.ReadNumber(_number05, StringTable.GetString3090(), 0d, 5d);
-        settings.Flag04 = _flag04.Checked;
-        settings.Text24 = _text24.Text.Trim();
-        settings.Number06 = collector.ReadNumber(_number06, StringTable.GetString3091(), 0.001, 10d);
-        settings.Flag05 = _flag05.Checked;
-        settings.PointA = collector.ReadPoint(_pointAX, _pointAY, _pointAZ, StringTable.GetString3092());
-        settings.PointB = collector.ReadPoint(_pointBX, _pointBY, _pointBZ, StringTable.GetString3093());
+        settings.Units = ElevationBase();
+        settings.Number05 = collector.ReadNumber(_duplicateToleranceMm, StringTable.GetString3090(), 0d, 5d);
+        settings.Flag04 = _compareBoundingBoxes.Checked;
+        settings.Text24 = _levelExemptFamilies.Text.Trim();
+        settings.Number06 = collector.ReadNumber(_familySizeMb, StringTable.GetString3091(), 0.001, 10d);
+        settings.Flag05 = _ignoreAnnotationFamilies.Checked;
+        settings.PointA = collector.ReadPoint(_basePointX, _basePointY, _basePointZ, StringTable.GetString3092());
+        settings.PointB = collector.ReadPoint(_surveyPointX, _surveyPointY, _surveyPointZ, StringTable.GetString3093());
         // Level errors are appended after the field warnings, so callers that show only
         // warnings[0] report a field problem before a level problem.
         collector.messages.AddRange(levelErrors);
@@ -736,12 +736,12 @@ internal sealed partial class HealthCheckForm : Form
         SwitchConfiguration();
     }
 
-    private readonly CheckBox _modeToggle;
-    private readonly CheckBox _flag01;
-    private readonly CheckBox _flag02;
-    private readonly CheckBox _flag03;
-    private readonly CheckBox _flag04;
-    private readonly CheckBox _flag05;
+    private readonly CheckBox _referenceLevelsToggle;
+    private readonly CheckBox _flagNegativeLevels;
+    private readonly CheckBox _skipGroupedDuplicates;
+    private readonly CheckBox _requireBasePointMatch;
+    private readonly CheckBox _compareBoundingBoxes;
+    private readonly CheckBox _ignoreAnnotationFamilies;
     private readonly List<ModelSnapshot> _models = new();
     private readonly List<CheckBox> _modelToggles = new();
     private readonly Dictionary<string, CheckBox> _parameterToggles = new();
@@ -772,42 +772,42 @@ internal sealed partial class HealthCheckForm : Form
     }
 
     /// <summary>The elevation base chosen: the kind ModelChecks.ElevationIn measures levels from.</summary>
-    private string UnitName()
-        => _choicePicker1.SelectedIndex >= 0 && _choicePicker1.SelectedIndex < _choices.Length ? _choices[_choicePicker1.SelectedIndex].Item1 : StringTable.GetString113();
+    private string ElevationBase()
+        => _elevationBasePicker.SelectedIndex >= 0 && _elevationBasePicker.SelectedIndex < _elevationBases.Length ? _elevationBases[_elevationBasePicker.SelectedIndex].Item1 : StringTable.GetString113();
 
     private void ApplySettings(CheckSettings settings)
     {
         _folderPath.Text = settings.FolderPath;
-        _modeToggle.Checked = settings.Mode == StringTable.GetString419();
+        _referenceLevelsToggle.Checked = settings.Mode == StringTable.GetString419();
         // A check the configuration holds no switch for shows its default.
         var config = settings.ToCheckConfig();
         foreach (var toggle in _parameterToggles)
             toggle.Value.Checked = config.IsRuleEnabled(toggle.Key);
-        TextBox[] texts = [_text01, _text02, _text03, _text04, _text05, _text06, _text07, _text08, _text09, _text10, _text11, _text12,
-            _text13, _text14, _text15, _text16, _text17, _text18, _text19, _text20, _text21, _text22, _text23, _text24];
+        TextBox[] texts = [_sheetPrefix, _familyPrefix, _materialPrefix, _forbiddenWords, _required3dView, _requiredSchedules, _statusParameter, _statusValues, _modelNamePattern, _levelNamePattern, _viewNamePattern, _roomSchedulePattern,
+            _equipmentParameter, _requiredGrids, _equipmentCategories, _allowedTextTypes, _extraProjectInfo, _tempWorksetWords, _allowedWorksets, _linkWorksetPrefix, _gridsWorkset, _scopeBoxWorkset, _skipLevelWorksets, _levelExemptFamilies];
         string[] values = [settings.Text01, settings.Text02, settings.Text03, settings.Text04, settings.Text05, settings.Text06,
             settings.Text07, settings.Text08, settings.Text09, settings.Text10, settings.Text11, settings.Text12, settings.Text13,
             settings.Text14, settings.Text15, settings.Text16, settings.Text17, settings.Text18, settings.Text19, settings.Text20,
             settings.Text21, settings.Text22, settings.Text23, settings.Text24];
         for (int i = 0; i < texts.Length; i++) texts[i].Text = values[i] ?? StringTable.GetString113();
-        _number01.Text = FormatNumber(settings.Number01);
-        _number02.Text = FormatNumber(settings.Number02);
-        _number03.Text = FormatNumber(settings.Number03);
-        _number04.Text = FormatNumber(settings.Number04);
-        _number05.Text = FormatNumber(settings.Number05);
-        _number06.Text = FormatNumber(settings.Number06);
-        _flag01.Checked = settings.Flag01;
-        _flag02.Checked = settings.Flag02;
-        _flag03.Checked = settings.Flag03;
-        _flag04.Checked = settings.Flag04;
-        _flag05.Checked = settings.Flag05;
-        int unit = Array.FindIndex(_choices, choice => choice.Item1 == settings.Units);
-        if (unit >= 0 && unit < _choicePicker1.Items.Count) _choicePicker1.SelectedIndex = unit;
+        _fileSizeMb.Text = FormatNumber(settings.Number01);
+        _maxFamilyEdges.Text = FormatNumber(settings.Number02);
+        _levelToleranceMm.Text = FormatNumber(settings.Number03);
+        _coordToleranceMm.Text = FormatNumber(settings.Number04);
+        _duplicateToleranceMm.Text = FormatNumber(settings.Number05);
+        _familySizeMb.Text = FormatNumber(settings.Number06);
+        _flagNegativeLevels.Checked = settings.Flag01;
+        _skipGroupedDuplicates.Checked = settings.Flag02;
+        _requireBasePointMatch.Checked = settings.Flag03;
+        _compareBoundingBoxes.Checked = settings.Flag04;
+        _ignoreAnnotationFamilies.Checked = settings.Flag05;
+        int unit = Array.FindIndex(_elevationBases, choice => choice.Item1 == settings.Units);
+        if (unit >= 0 && unit < _elevationBasePicker.Items.Count) _elevationBasePicker.SelectedIndex = unit;
         int model = _models.FindIndex(m => m.Title == settings.ModelTitle);
         if (model >= 0) _modelPicker.SelectedIndex = model;
         ShowLevels(settings.Levels ?? new List<LevelEntry>());
-        ShowPoint(settings.PointA, _pointAX, _pointAY, _pointAZ);
-        ShowPoint(settings.PointB, _pointBX, _pointBY, _pointBZ);
+        ShowPoint(settings.PointA, _basePointX, _basePointY, _basePointZ);
+        ShowPoint(settings.PointB, _surveyPointX, _surveyPointY, _surveyPointZ);
     }
 
     /// <summary>
@@ -817,7 +817,7 @@ internal sealed partial class HealthCheckForm : Form
     private void ImportLevelsFromModel()
     {
         if (_modelPicker.SelectedIndex < 0) return;
-        ShowLevels(ModelChecks.LevelsOf(_models[_modelPicker.SelectedIndex].Document, UnitName()));
+        ShowLevels(ModelChecks.LevelsOf(_models[_modelPicker.SelectedIndex].Document, ElevationBase()));
     }
 
     private sealed partial class ComboHolder
