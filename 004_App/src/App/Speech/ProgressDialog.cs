@@ -14,11 +14,11 @@ internal sealed partial class ProgressDialog : IDisposable
 
     private readonly Form _window;
     private readonly Label _subtitle;
-    private readonly Label _element;
-    private readonly Label _counts;
+    private readonly Label _step;
+    private readonly Label _status;
     private readonly Label _percent;
-    private double _completedElements;
-    private double _totalElements;
+    private double _stepStart;
+    private double _stepSpan;
     private readonly Panel _track;
     private readonly Panel _fill;
     private DateTime _lastRefresh;
@@ -34,11 +34,11 @@ internal sealed partial class ProgressDialog : IDisposable
             ShowInTaskbar = false, StartPosition = FormStartPosition.CenterScreen, ClientSize = new Size(420, 120), BackColor = Color.White
         };
         _subtitle = new Label { Location = new Point(16, 12), AutoSize = true, ForeColor = Navy, Font = new Font(_window.Font, FontStyle.Bold) };
-        _element = new Label { Location = new Point(16, 34), AutoSize = true, ForeColor = Muted };
+        _step = new Label { Location = new Point(16, 34), AutoSize = true, ForeColor = Muted };
         _track = new Panel { Location = new Point(16, 60), Size = new Size(340, 14), BackColor = Color.White };
         _fill = new Panel { Location = Point.Empty, Size = new Size(0, 14) };
         _percent = new Label { Location = new Point(364, 59), AutoSize = true, ForeColor = Navy };
-        _counts = new Label { Location = new Point(16, 86), AutoSize = true, ForeColor = Muted };
+        _status = new Label { Location = new Point(16, 86), AutoSize = true, ForeColor = Muted };
         _track.Paint += (_, e) =>
         {
             using var pen = new Pen(Border);
@@ -51,7 +51,7 @@ internal sealed partial class ProgressDialog : IDisposable
             e.Graphics.FillRectangle(brush, _fill.ClientRectangle);
         };
         _track.Controls.Add(_fill);
-        _window.Controls.AddRange(new Control[] { _subtitle, _element, _track, _percent, _counts });
+        _window.Controls.AddRange(new Control[] { _subtitle, _step, _track, _percent, _status });
         _window.FormClosing += OnClosing;
         _window.Show();
         Refresh(force: true);
@@ -87,32 +87,32 @@ internal sealed partial class ProgressDialog : IDisposable
     }
 
     /// <summary>
-    /// Starts a step that spans totalElements units beginning at completedElements; the bar jumps
+    /// Starts a step that spans stepSpan units beginning at stepStart; the bar jumps
     /// there and repaints at once.
     /// </summary>
-    public void Begin(string currentCategory, string percentLabel, double completedElements, double totalElements)
+    public void Begin(string subtitle, string step, double stepStart, double stepSpan)
     {
-        _subtitle.Text = currentCategory;
-        _element.Text = percentLabel;
-        _counts.Text = string.Empty;
-        _completedElements = completedElements;
-        _totalElements = totalElements;
-        ApplyPercent(completedElements);
+        _subtitle.Text = subtitle;
+        _step.Text = step;
+        _status.Text = string.Empty;
+        _stepStart = stepStart;
+        _stepSpan = stepSpan;
+        ApplyPercent(stepStart);
         Refresh(force: true);
     }
 
     public void SetStatus(string status)
     {
-        _counts.Text = status;
+        _status.Text = status;
         Refresh(force: false);
     }
 
     public void Report(string status, double fraction)
     {
-        _counts.Text = status;
-        // Maps the step's fraction into overall progress: with completed 40, total 20 and fraction
+        _status.Text = status;
+        // Maps the step's fraction into overall progress: with start 40, span 20 and fraction
         // 0.5, the bar shows 50. Out-of-range fractions are clamped to 0..1.
-        ApplyPercent(_completedElements + _totalElements * Math.Clamp(fraction, 0, 1));
+        ApplyPercent(_stepStart + _stepSpan * Math.Clamp(fraction, 0, 1));
         Refresh(force: false);
     }
 
