@@ -8,7 +8,7 @@ namespace AlriLin.Revit.VoiceAssistant;
 public partial class AssistantCommand
 {
     /// <summary>The open assistant window; null while it is closed.</summary>
-    private static Form _badge;
+    private static Form _window;
 
     /// <summary>
     /// The button toggles the assistant: it opens the window (modeless, so the host stays usable)
@@ -16,7 +16,7 @@ public partial class AssistantCommand
     /// </summary>
     public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
     {
-        if (_badge != null)
+        if (_window != null)
         {
             CloseBadge();
             return Result.Succeeded;
@@ -25,10 +25,10 @@ public partial class AssistantCommand
         var form = new AssistantForm(commandData.Application) { Text = AppName };
         form.FormClosed += (_, _) =>
         {
-            if (_badge == form) _badge = null;
+            if (_window == form) _window = null;
             SetButton(false);
         };
-        _badge = form;
+        _window = form;
         form.Show();
         SetButton(true);
         return Result.Succeeded;

@@ -24,10 +24,10 @@ public partial class AssistantCommand : IExternalCommand
 
     internal static void CloseBadge()
     {
-        // Close and Dispose may throw if the badge is already gone; the field is cleared either
+        // Close and Dispose may throw if the window is already gone; the field is cleared either
         // way.
-        try { _badge?.Close(); _badge?.Dispose(); } catch { }
-        _badge = null;
+        try { _window?.Close(); _window?.Dispose(); } catch { }
+        _window = null;
     }
 
     private static void SetButton(bool on)
