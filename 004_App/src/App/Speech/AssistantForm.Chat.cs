@@ -54,7 +54,7 @@ internal sealed partial class AssistantForm
         SetStatus(StringTable.ThinkingStatus());
         string key = _keyStore.Get();
         CancellationToken token = _cts.Token;
-        string voice = spoken ? ((VoiceInfo)_modelCombo.SelectedItem).Id : null;
+        string voice = spoken ? ((VoiceInfo)_voiceCombo.SelectedItem).Id : null;
         Task.Run(() => Converse(key, token, voice));
     }
 
@@ -91,7 +91,7 @@ internal sealed partial class AssistantForm
                 foreach (JsonNode call in calls)
                 {
                     string name = (string)call["function"]["name"];
-                    PostChatLine(StringTable.ToolRunningPrefix() + name);
+                    PostToolStatus(StringTable.ToolRunningPrefix() + name);
                     string result;
                     try
                     {

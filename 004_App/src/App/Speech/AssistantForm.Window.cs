@@ -46,14 +46,14 @@ internal sealed partial class AssistantForm
         newButton.Click += OnClearClick;
         var settingsButton = ButtonFactory.CreateButton(StringTable.SettingsText(), false, dp);
         settingsButton.Click += OnSettingsClick;
-        _modelCombo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = dp(140), DisplayMember = nameof(VoiceInfo.Name) };
-        _modelCombo.Items.AddRange(Voices.All.ToArray());
-        _modelCombo.SelectedItem = Voices.All.First(v => v.Id == Voices.Default);
-        _modelCombo.SelectedIndexChanged += OnVoiceChanged;
+        _voiceCombo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = dp(140), DisplayMember = nameof(VoiceInfo.Name) };
+        _voiceCombo.Items.AddRange(Voices.All.ToArray());
+        _voiceCombo.SelectedItem = Voices.All.First(v => v.Id == Voices.Default);
+        _voiceCombo.SelectedIndexChanged += OnVoiceChanged;
         _handsFreeBox = new ThemedCheckBox { Text = StringTable.HandsFreeText(), AutoSize = true, ForeColor = ThemeColors.AccentTextColor };
         _handsFreeBox.CheckedChanged += OnHandsFreeChanged;
         var top = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true, Padding = new Padding(dp(6)) };
-        top.Controls.AddRange(new Control[] { newButton, settingsButton, _modelCombo, _handsFreeBox });
+        top.Controls.AddRange(new Control[] { newButton, settingsButton, _voiceCombo, _handsFreeBox });
 
         // Enter sends, Shift+Enter starts a new line.
         _inputBox = new TextBox { Dock = DockStyle.Fill, Multiline = true, ScrollBars = ScrollBars.Vertical };

@@ -17,7 +17,7 @@ internal sealed partial class AssistantForm : Form
     private readonly Label _statusLabel;
     private readonly Button _sendButton;
     private readonly Button _micButton;
-    private readonly ComboBox _modelCombo;
+    private readonly ComboBox _voiceCombo;
     private bool _voiceReady;
     private bool _isBusy;
     private int _dpi;
@@ -175,7 +175,7 @@ internal sealed partial class AssistantForm : Form
         _voiceReady = false;
     }
 
-    private void PostChatLine(string message)
+    private void PostToolStatus(string message)
     {
         BeginInvoke((Action)delegate
         {
