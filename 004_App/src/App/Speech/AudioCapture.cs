@@ -66,10 +66,10 @@ internal sealed partial class AudioCapture : IDisposable
     [DllImport("winmm.dll")] private static extern int waveInGetNumDevs();
 
     /// <summary>
-    /// BytesPerSecond = SR × 2 bytes per 16-bit mono sample = 32000; all millisecond maths divides
+    /// BytesPerSecond = SampleRate × 2 bytes per 16-bit mono sample = 32000; all millisecond maths divides
     /// by it.
     /// </summary>
-    private const int SR = 16_000, BytesPerSecond = 32_000;
+    private const int SampleRate = 16_000, BytesPerSecond = 32_000;
     /// <summary>
     /// 3200 / 32000 = 0.1 s, so each completed buffer is one 100 ms frame in OnFrame.
     /// </summary>
@@ -85,7 +85,7 @@ internal sealed partial class AudioCapture : IDisposable
     /// <summary>
     /// Starting level 300 gives an initial on-threshold of max(300 × 3.5, 450) = 1050.
     /// </summary>
-    private double _ema = 300.0;                        // adaptive ambient RMS
+    private double _ambientRms = 300.0;                 // adaptive ambient RMS
     private bool _speaking;
     private int _silenceMs;
     /// <summary>
@@ -100,8 +100,8 @@ internal sealed partial class AudioCapture : IDisposable
     private Thread? _thread;
 
     // Raw hWaveIn buffers and their shadow headers — must stay pinned while capturing
-    private readonly IntPtr[] _armBuf = new IntPtr[RingFrames];
-    private readonly IntPtr[] _armHdr = new IntPtr[RingFrames];
+    private readonly IntPtr[] _buffers = new IntPtr[RingFrames];
+    private readonly IntPtr[] _headers = new IntPtr[RingFrames];
     private readonly List<byte> _samples = new();
     private readonly int _hdrSize = Marshal.SizeOf<WaveHeader>();
     public event Action<string>? Message;
@@ -125,7 +125,7 @@ internal sealed partial class AudioCapture : IDisposable
     public void Mute() => _paused = true;
 
     /// <summary>
-    /// Clears gate state and unmutes but keeps the ambient estimate _ema.
+    /// Clears gate state and unmutes but keeps the ambient estimate _ambientRms.
     /// </summary>
     public void ResetState()
     {
@@ -145,7 +145,7 @@ internal sealed partial class AudioCapture : IDisposable
         var fmt = new WaveFormat
         {
             FormatTag = 1, Channels = 1,
-            SamplesPerSec = SR, AvgBytesPerSec = BytesPerSecond,
+            SamplesPerSec = SampleRate, AvgBytesPerSec = BytesPerSecond,
             BlockAlign = 2, BitsPerSample = 16, ExtraSize = 0
         };
         // Handle comes back through _hwi; on failure nothing was allocated, so no cleanup is
@@ -163,17 +163,17 @@ internal sealed partial class AudioCapture : IDisposable
         {
             for (int i = 0; i < RingFrames; i++)
             {
-                _armBuf[i] = Marshal.AllocHGlobal(BufferBytes);
-                _armHdr[i] = Marshal.AllocHGlobal(_hdrSize);
+                _buffers[i] = Marshal.AllocHGlobal(BufferBytes);
+                _headers[i] = Marshal.AllocHGlobal(_hdrSize);
                 var h = new WaveHeader
                 {
-                    DataPointer  = _armBuf[i],
+                    DataPointer  = _buffers[i],
                     BufferLength = BufferBytes
                 };
-                Marshal.StructureToPtr(h, _armHdr[i], false);
+                Marshal.StructureToPtr(h, _headers[i], false);
 
-                waveInPrepareHeader(_hwi, _armHdr[i], _hdrSize);
-                waveInAddBuffer(_hwi, _armHdr[i], _hdrSize);
+                waveInPrepareHeader(_hwi, _headers[i], _hdrSize);
+                waveInAddBuffer(_hwi, _headers[i], _hdrSize);
             }
         }
         catch (Exception ex)
@@ -215,8 +215,8 @@ internal sealed partial class AudioCapture : IDisposable
     {
         for (int i = 0; i < RingFrames; i++)
         {
-            if (_armHdr[i] != IntPtr.Zero) { try { waveInUnprepareHeader(_hwi, _armHdr[i], _hdrSize); } catch { } Marshal.FreeHGlobal(_armHdr[i]); _armHdr[i] = IntPtr.Zero; }
-            if (_armBuf[i] != IntPtr.Zero) { Marshal.FreeHGlobal(_armBuf[i]); _armBuf[i] = IntPtr.Zero; }
+            if (_headers[i] != IntPtr.Zero) { try { waveInUnprepareHeader(_hwi, _headers[i], _hdrSize); } catch { } Marshal.FreeHGlobal(_headers[i]); _headers[i] = IntPtr.Zero; }
+            if (_buffers[i] != IntPtr.Zero) { Marshal.FreeHGlobal(_buffers[i]); _buffers[i] = IntPtr.Zero; }
         }
         if (_hwi != IntPtr.Zero) { try { waveInClose(_hwi); } catch { } _hwi = IntPtr.Zero; }
     }
@@ -228,15 +228,15 @@ internal sealed partial class AudioCapture : IDisposable
     private void Loop()
     {
         // One reusable frame buffer; OnFrame copies what it keeps, so reuse is fine.
-        var tmp = new byte[BufferBytes];
+        var frame = new byte[BufferBytes];
         while (_running)
         {
             bool gotSomething = false;
             for (int i = 0; i < RingFrames && _running; i++)
             {
-                if (_armHdr[i] == IntPtr.Zero) continue;
+                if (_headers[i] == IntPtr.Zero) continue;
                 WaveHeader hdr;
-                try { hdr = Marshal.PtrToStructure<WaveHeader>(_armHdr[i]); }
+                try { hdr = Marshal.PtrToStructure<WaveHeader>(_headers[i]); }
                 catch { continue; }
                 // Not yet filled by the driver; it is still queued.
                 if ((hdr.Flags & 1) == 0) continue; // bit 0 = WHDR_DONE
@@ -247,14 +247,14 @@ internal sealed partial class AudioCapture : IDisposable
                 // A muted or empty frame is still re-queued below so the ring never runs dry.
                 if (n > 0 && !_paused)
                 {
-                    try { Marshal.Copy(hdr.DataPointer, tmp, 0, n); OnFrame(tmp, n); } catch { }
+                    try { Marshal.Copy(hdr.DataPointer, frame, 0, n); OnFrame(frame, n); } catch { }
                 }
                 try
                 {
                     hdr.Flags &= ~1;        // clear WHDR_DONE — required before re-queuing
                     hdr.BytesRecorded = 0;
-                    Marshal.StructureToPtr(hdr, _armHdr[i], false);
-                    waveInAddBuffer(_hwi, _armHdr[i], _hdrSize);
+                    Marshal.StructureToPtr(hdr, _headers[i], false);
+                    waveInAddBuffer(_hwi, _headers[i], _hdrSize);
                 }
                 catch { }
             }
@@ -285,9 +285,9 @@ internal sealed partial class AudioCapture : IDisposable
     {
         double rms = Rms(bytes, n);
         // Frozen while speaking so the voice itself does not raise the ambient level.
-        if (!_speaking) _ema = _ema * 0.95 + rms * 0.05; // adapt only in silence
+        if (!_speaking) _ambientRms = _ambientRms * 0.95 + rms * 0.05; // adapt only in silence
         // 450 is a floor so near-silent rooms do not trigger on faint noise.
-        double onThreshold = Math.Max(_ema * 3.5, 450);
+        double onThreshold = Math.Max(_ambientRms * 3.5, 450);
 
         // A full 3200-byte frame gives 100 ms.
         int frameMs = n * 1000 / BytesPerSecond;
@@ -358,7 +358,7 @@ internal sealed partial class AudioCapture : IDisposable
         BitConverter.GetBytes(16).CopyTo(wav, 16);                  // format chunk size
         BitConverter.GetBytes((short)1).CopyTo(wav, 20);            // WAVE_FORMAT_PCM
         BitConverter.GetBytes((short)1).CopyTo(wav, 22);            // mono
-        BitConverter.GetBytes(SR).CopyTo(wav, 24);
+        BitConverter.GetBytes(SampleRate).CopyTo(wav, 24);
         BitConverter.GetBytes(BytesPerSecond).CopyTo(wav, 28);
         BitConverter.GetBytes((short)2).CopyTo(wav, 32);            // block align
         BitConverter.GetBytes((short)16).CopyTo(wav, 34);           // bits per sample
