@@ -15,9 +15,9 @@ public partial class SectionCommand : IExternalCommand
     public const string ToolId = "section-maker";
 
     /// <summary>
-    /// Returns distinct element ids; the app argument is not read here.
+    /// Returns distinct element ids; the toolId argument is not read here.
     /// </summary>
-    private static List<ElementId> Pick(UIDocument uidoc, string app)
+    private static List<ElementId> Pick(UIDocument uidoc, string toolId)
     {
         var refs = uidoc.Selection.PickObjects(ObjectType.Element,
             new SectionSelectionFilter(), StringTable.GetString2284());
