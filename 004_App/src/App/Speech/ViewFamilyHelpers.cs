@@ -15,7 +15,7 @@ internal static class ViewFamilyHelpers
     /// <summary>
     /// Only section view family types, ordered by name ignoring case.
     /// </summary>
-    public static List<ViewFamilyType> GetViewFamilyTypes(Document doc)
+    public static List<ViewFamilyType> GetSectionViewTypes(Document doc)
     {
         return new FilteredElementCollector(doc)
             .OfClass(typeof(ViewFamilyType))

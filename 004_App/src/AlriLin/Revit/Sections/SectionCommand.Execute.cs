@@ -21,7 +21,7 @@ public partial class SectionCommand
             return Result.Cancelled;
         }
 
-        List<ViewFamilyType> types = ViewFamilyHelpers.GetViewFamilyTypes(doc);
+        List<ViewFamilyType> types = ViewFamilyHelpers.GetSectionViewTypes(doc);
         SectionMakerDialog.SectionSettings settings = SectionMakerDialog.Show(null, types.Select(ViewFamilyHelpers.GetElementName).ToList(), ids.Count);
         if (settings == null) return Result.Cancelled;
 
