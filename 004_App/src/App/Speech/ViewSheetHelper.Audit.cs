@@ -26,7 +26,7 @@ internal static partial class ViewSheetHelper
             var entry = new ViewEntry { ViewId = view.Id.Value, RevitView = view, displayName = type + ": " + view.Name, exportName = view.Name };
             return new ViewAuditRow(entry, type, sheets.TryGetValue(view.Id.Value, out var on) ? on : new List<string>(),
                 ViewTemplateName(doc, view), views.Where(d => d.GetPrimaryViewId() == view.Id).Select(d => d.Name).ToList(),
-                CountDependentInstances(doc, view.Id.Value));
+                CountOwnedElements(doc, view.Id.Value));
         }).ToList();
     }
 

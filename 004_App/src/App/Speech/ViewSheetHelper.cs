@@ -115,7 +115,7 @@ internal static partial class ViewSheetHelper
     /// <summary>
     /// Number of non-type elements owned by the given view.
     /// </summary>
-    private static int CountDependentInstances(Document doc, long viewId)
+    private static int CountOwnedElements(Document doc, long viewId)
     {
         try
         {
