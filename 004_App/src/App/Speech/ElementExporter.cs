@@ -38,11 +38,11 @@ internal static class ElementExporter
     /// </summary>
     public static ExportSink Export(Document doc, string user, string userDetail)
     {
-        var session = new ExportSink();
-        AddProjectInfoChecks(doc, session, user, userDetail);
-        AddOpenConnectors(doc, session);
-        AddWorksets(doc, session);
-        return session;
+        var sink = new ExportSink();
+        AddProjectInfoChecks(doc, sink, user, userDetail);
+        AddOpenConnectors(doc, sink);
+        AddWorksets(doc, sink);
+        return sink;
     }
 
     // ------------------------------------------------------------------
@@ -50,13 +50,13 @@ internal static class ElementExporter
     // file size and worksharing state.
     // ------------------------------------------------------------------
 
-    private static void AddProjectInfoChecks(Document doc, ExportSink session, string user, string userDetail)
+    private static void AddProjectInfoChecks(Document doc, ExportSink sink, string user, string userDetail)
     {
         ProjectInfo info = doc.ProjectInformation;
 
         void AddRow(string name, string value)
         {
-            List<ProjectInfoRecord> rows = session.GetProjectInfo();
+            List<ProjectInfoRecord> rows = sink.GetProjectInfo();
             ProjectInfoRecord row = new ProjectInfoRecord();
             row.SetLabel(name);
             // Blank or whitespace values are shown as "not set"; all other values are trimmed.
@@ -182,7 +182,7 @@ internal static class ElementExporter
     }
 
     /// <summary>Open end connectors that are not connected, with position in millimetres.</summary>
-    private static void AddOpenConnectors(Document doc, ExportSink session)
+    private static void AddOpenConnectors(Document doc, ExportSink sink)
     {
         foreach (BuiltInCategory bic in connectorCategories)
         {
@@ -222,7 +222,7 @@ internal static class ElementExporter
                             continue;
 
                         XYZ origin = connector.Origin;
-                        List<ConnectorRecord> records = session.GetConnectors();
+                        List<ConnectorRecord> records = sink.GetConnectors();
                         ConnectorRecord record = new ConnectorRecord();
                         record.SetCategoryName(categoryName);
                         record.SetElementId(element.Id.Value);
@@ -256,7 +256,7 @@ internal static class ElementExporter
     }
 
     /// <summary>User worksets by name, with open state, owner and element count.</summary>
-    private static void AddWorksets(Document doc, ExportSink session)
+    private static void AddWorksets(Document doc, ExportSink sink)
     {
         // Non-workshared documents have no user worksets, so no workset rows are written at all.
         if (!doc.IsWorkshared)
@@ -280,7 +280,7 @@ internal static class ElementExporter
             foreach (Workset workset in new FilteredWorksetCollector(doc).OfKind(WorksetKind.UserWorkset).ToWorksets()
                          .OrderBy(w => w.Name, StringComparer.OrdinalIgnoreCase))
             {
-                List<WorksetRecord> records = session.GetWorksets();
+                List<WorksetRecord> records = sink.GetWorksets();
                 WorksetRecord record = new WorksetRecord();
                 record.SetName(workset.Name);
                 record.SetIsOpen(workset.IsOpen);
