@@ -51,17 +51,17 @@ internal sealed class ChatHistory
             stringBuilder.Append(Path.GetInvalidFileNameChars().Contains(c) ? '_' : c);
         }
 
-        string text2 = stringBuilder.ToString().Trim();
+        string stem = stringBuilder.ToString().Trim();
         // The name is cut to 80 characters before the extension is added, so the suffix is never
         // lost.
-        if (text2.Length > 80)
+        if (stem.Length > 80)
         {
-            text2 = text2.Substring(0, 80);
+            stem = stem.Substring(0, 80);
         }
 
         // A name that is empty after trimming falls back to a default name, so the result always
         // has a usable stem.
-        return ((text2.Length == 0) ? StringTable.fsg() : text2) + StringTable.fxp();
+        return ((stem.Length == 0) ? StringTable.fsg() : stem) + StringTable.fxp();
     }
 
     public void Clear()
