@@ -649,7 +649,7 @@ namespace App.Speech
         /// </summary>
         public static List<Family> GetUsedFamilies(Document document, bool includeNonLoadable)
         {
-            HashSet<long> hashSet = new HashSet<long>();
+            HashSet<long> usedTypeIds = new HashSet<long>();
             // First pass: collect the type ids of instance elements only. Type elements are
             // skipped so that a type is not counted as used just because it exists.
             global::System.Collections.Generic.IEnumerator<Element> enumerator = new FilteredElementCollector(document).WhereElementIsNotElementType().GetEnumerator();
@@ -665,7 +665,7 @@ namespace App.Speech
                         ElementId typeId = current.GetTypeId();
                         if (typeId != null && typeId != ElementId.InvalidElementId)
                         {
-                            hashSet.Add(typeId.Value);
+                            usedTypeIds.Add(typeId.Value);
                         }
                     }
                     catch
@@ -678,7 +678,7 @@ namespace App.Speech
                 enumerator?.Dispose();
             }
 
-            Dictionary<long, Family> dictionary = new Dictionary<long, Family>();
+            Dictionary<long, Family> familiesById = new Dictionary<long, Family>();
             // Second pass: keep only the symbols whose ids were seen in the first pass.
             enumerator = new FilteredElementCollector(document).OfClass(typeof(FamilySymbol)).GetEnumerator();
             try
@@ -688,7 +688,7 @@ namespace App.Speech
                     // OfClass(FamilySymbol) yields only FamilySymbol elements, so this cast does
                     // not produce null here.
                     FamilySymbol familySymbol = enumerator.Current as FamilySymbol;
-                    if (!hashSet.Contains(familySymbol.Id.Value))
+                    if (!usedTypeIds.Contains(familySymbol.Id.Value))
                     {
                         continue;
                     }
@@ -699,7 +699,7 @@ namespace App.Speech
                     {
                         // A family with several used types is added once, because TryAdd keeps the
                         // first entry for each family id.
-                        dictionary.TryAdd(family.Id.Value, family);
+                        familiesById.TryAdd(family.Id.Value, family);
                     }
                 }
             }
@@ -710,7 +710,7 @@ namespace App.Speech
 
             // Ordinal, case-insensitive sort, so "door" and "Door" sort together whatever the
             // culture.
-            return dictionary.Values
+            return familiesById.Values
                 .OrderBy(family => family.Name, StringComparer.OrdinalIgnoreCase)
                 .ToList();
         }
