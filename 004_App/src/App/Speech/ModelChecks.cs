@@ -65,7 +65,7 @@ internal static partial class ModelChecks
         // compared with plain Contains.
         var skipWorksets = config.WorksetSkipSubstrings.Select(s => s.ToLowerInvariant()).ToList();
         var all = Typed<Level>(doc).ToList();
-        var flagged = new List<Level>();
+        var kept = new List<Level>();
         skipped = 0;
 
         WorksetTable table = doc.IsWorkshared ? doc.GetWorksetTable() : null;
@@ -86,9 +86,9 @@ internal static partial class ModelChecks
                     continue;
                 }
             }
-            flagged.Add(lvl);
+            kept.Add(lvl);
         }
-        return flagged;
+        return kept;
     }
 
     private static IEnumerable<View> UsableViews(Document d)
@@ -166,21 +166,21 @@ internal static partial class ModelChecks
         return type.Name;
     }
 
-    private static (bool HasSuffix, bool IsImported) DescribeImage(ImageType it)
+    private static (bool HasSuffix, bool IsImported) DescribeImage(ImageType image)
     {
-        if (it == null)
+        if (image == null)
         {
             return (false, false);
         }
         string path = "";
         // Reading the path or source can throw for some images. The default is then an empty path
         // or not imported.
-        try { path = it.Path ?? ""; } catch { }
+        try { path = image.Path ?? ""; } catch { }
         string suffix = StringTable.GetString2908();
         bool hasSuffix = path.EndsWith(suffix, StringComparison.OrdinalIgnoreCase)
-            || (it.Name ?? "").EndsWith(suffix, StringComparison.OrdinalIgnoreCase);
+            || (image.Name ?? "").EndsWith(suffix, StringComparison.OrdinalIgnoreCase);
         bool isImported = false;
-        try { isImported = it.Source == ImageTypeSource.Import; } catch { }
+        try { isImported = image.Source == ImageTypeSource.Import; } catch { }
         return (hasSuffix, isImported);
     }
 
