@@ -209,7 +209,7 @@ internal static partial class WorksetDialogBuilder
                 BackColor = System.Drawing.Color.Transparent,
                 Margin = new System.Windows.Forms.Padding(0)
             };
-            tableLayoutPanel.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, (float)ToPixels(width)));
+            tableLayoutPanel.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, ToPixels(width)));
             tableLayoutPanel.RowCount = controls.Length;
             for (int i = 0; i < controls.Length; i++)
             {
