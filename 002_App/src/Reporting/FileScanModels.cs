@@ -104,7 +104,7 @@ public sealed partial class FileRecord
     public int Days { get => days; set => days = value; }
     [JsonPropertyName("modified_by")]
     public string ModifiedBy { get => modifiedBy; set => modifiedBy = value; }
-    public System.Nullable<int> GetPriority() => priority; public void SetDeadlineDate(System.Nullable<int> value) => priority = value;
+    public System.Nullable<int> GetPriority() => priority; public void SetPriority(System.Nullable<int> value) => priority = value;
     [JsonPropertyName("coordinator")]
     public string Coordinator { get => coordinator; set => coordinator = value; }
     [JsonPropertyName("coordinator_email")]

@@ -109,7 +109,7 @@ public sealed class ItemAssignment
         return ordinal;
     }
 
-    public void SetDueDate(int? a)
+    public void SetOrdinal(int? a)
     {
         ordinal = a;
     }
@@ -179,7 +179,7 @@ public sealed class ReviewRecord
         return reviewNumber;
     }
 
-    public void SetReviewDate(int? a)
+    public void SetReviewNumber(int? a)
     {
         reviewNumber = a;
     }

@@ -124,11 +124,10 @@ public sealed class ModelTotals
     public Dictionary<string, double?> GetElementWeights() => elementWeights;
 
     /// <summary>
-    /// The three SetElementCounts overloads are chosen by argument type. A Dictionary&lt;string,
-    /// double?&gt; fills the weights, a Dictionary&lt;string, int&gt; fills the counts, and a
-    /// Dictionary&lt;string, List&lt;long&gt;&gt; fills the linear groups.
+    /// Each dictionary has its own setter: SetElementWeights fills the weights, SetElementCounts
+    /// fills the counts, and SetLinearGroups fills the linear groups.
     /// </summary>
-    public void SetElementCounts(Dictionary<string, double?> value)
+    public void SetElementWeights(Dictionary<string, double?> value)
     {
         elementWeights = value;
     }
@@ -157,7 +156,7 @@ public sealed class ModelTotals
 
     public Dictionary<string, List<long>> GetLinearGroups() => linearGroups;
 
-    public void SetElementCounts(Dictionary<string, List<long>> value)
+    public void SetLinearGroups(Dictionary<string, List<long>> value)
     {
         linearGroups = value;
     }

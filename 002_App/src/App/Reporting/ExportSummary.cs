@@ -33,7 +33,7 @@ public sealed class ExportSummary
         return labels;
     }
 
-    public void SetGroups(List<string> value)
+    public void SetLabels(List<string> value)
     {
         labels = value;
     }
