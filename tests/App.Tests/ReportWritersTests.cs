@@ -33,8 +33,8 @@ public class ReportWritersTests
     {
         CategoryLabels.Rules.Add(new CheckRule("test-on", "On", "Runs unless switched off", true));
         var settings = new ModelCheckSettings();
-        settings.GetNameFlags()["test-off"] = false;
-        settings.GetNameFlags()["test-on-flagged"] = true;
+        settings.GetRuleFlags()["test-off"] = false;
+        settings.GetRuleFlags()["test-on-flagged"] = true;
 
         Assert.True(settings.IsRuleEnabled("test-on"));
         Assert.True(settings.IsRuleEnabled("test-on-flagged"));

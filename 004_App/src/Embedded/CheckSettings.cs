@@ -72,7 +72,7 @@ internal sealed class CheckSettings
             IgnoreLevelWorksets = Text23,
             DupTolMm = Number05, DupUseBoundingBox = Flag04, FamilyLevelExcluded = Text24, FamilySizeMb = Number06, IgnoreAnnotationFamilies = Flag05,
         };
-        config.SetNameFlags(new Dictionary<string, bool>(Parameters ?? new Dictionary<string, bool>()));
+        config.SetRuleFlags(new Dictionary<string, bool>(Parameters ?? new Dictionary<string, bool>()));
         return config;
     }
 }

@@ -7,7 +7,7 @@ namespace App.Reporting;
 
 /// <summary>
 /// Slim BIM Checker config. Per-rule enable flags are held in the
-/// dictionary exposed by <see cref="GetNameFlags"/>; missing keys fall back
+/// dictionary exposed by <see cref="GetRuleFlags"/>; missing keys fall back
 /// to the rule's default.
 /// </summary>
 public sealed partial class ModelCheckSettings
@@ -20,18 +20,18 @@ public sealed partial class ModelCheckSettings
     [JsonPropertyName("referenceModel")] public string ReferenceModel { get; set; } = "";
 
     /// <summary>
-    /// This dictionary is not a JSON property. SetNameFlags swaps in the caller's dictionary by
+    /// This dictionary is not a JSON property. SetRuleFlags swaps in the caller's dictionary by
     /// reference, so later edits to that dictionary change which rules are enabled.
     /// </summary>
-    private Dictionary<string, bool> _nameFlags = new();
+    private Dictionary<string, bool> _ruleFlags = new();
 
     /// <summary>
     /// Per-rule switches, keyed by rule id. Absent keys fall back to the
     /// rule's default.
     /// </summary>
-    public Dictionary<string, bool> GetNameFlags() => _nameFlags;
+    public Dictionary<string, bool> GetRuleFlags() => _ruleFlags;
 
-    public void SetNameFlags(Dictionary<string, bool> flags) => _nameFlags = flags;
+    public void SetRuleFlags(Dictionary<string, bool> flags) => _ruleFlags = flags;
 
     // ── Group 1: Naming ──
     [JsonPropertyName("sheetPrefix")] public string SheetPrefix { get; set; } = "A01";
@@ -116,7 +116,7 @@ public sealed partial class ModelCheckSettings
     /// from CategoryLabels applies. An id unknown there counts as disabled.
     /// </summary>
     public bool IsRuleEnabled(string ruleId) =>
-        GetNameFlags().TryGetValue(ruleId, out var v) ? v : CategoryLabels.Find(ruleId)?.IsDefaultOn() ?? false;
+        GetRuleFlags().TryGetValue(ruleId, out var v) ? v : CategoryLabels.Find(ruleId)?.IsDefaultOn() ?? false;
 
     /// <summary>
     /// Only all-ASCII-digit codes are padded to two places, so "3" becomes "03" and "123" stays
@@ -137,12 +137,12 @@ public sealed partial class ModelCheckSettings
     /// </summary>
     public static bool MatchesPattern(string name, string spec)
     {
-        foreach (var code in UserPatterns(spec))
+        foreach (var entry in UserPatterns(spec))
         {
             // Each spec entry is escaped, then two escapes are undone. "|" becomes alternation
             // again, and "*" becomes a run of characters that never crosses a "|" alternative.
             // With the default "设备房间表|*EQP*", that gives the alternatives 设备房间表 and [^|]*EQP[^|]*.
-            var literal = Regex.Escape(code)
+            var literal = Regex.Escape(entry)
                 .Replace(@"\|", @"|")
                 .Replace(@"\*", @"[^|]*");
             // The whole name must match, ignoring leading and trailing whitespace, dots,
