@@ -8,16 +8,16 @@ public static class LevelResolver
 {
     public const string NoLevelLabel = "(No Level)";
     public static readonly string[] LookupKeys = { "Level", "Ref Level", "Reference Level", "Base Level", "Host Level", "Schedule Level", "固定高程" };
-    public static readonly string[] AlternateKeys = { "族名称及规格", "尺寸标注", "直径", "尺寸", "喉管直径", "窗嵌板尺寸" };
+    public static readonly string[] SizeKeys = { "族名称及规格", "尺寸标注", "直径", "尺寸", "喉管直径", "窗嵌板尺寸" };
     /// <summary>
     /// Compared ordinally, so case variants are listed separately.
     /// </summary>
-    public static readonly HashSet<string> ExcludedLevels = new(new[] { "ø", "Ø", "⌀", "φ", "Φ", "dia", "Dia", "DIA" }, StringComparer.Ordinal);
+    public static readonly HashSet<string> DiameterMarkers = new(new[] { "ø", "Ø", "⌀", "φ", "Φ", "dia", "Dia", "DIA" }, StringComparer.Ordinal);
     /// <summary>
     /// Order matters where terms overlap: "canopy skylight" also contains "canopy", so it matches
     /// Steel first when rules are tried in order.
     /// </summary>
-    public static readonly (string Name, Regex Pattern)[] PatternRules = {
+    public static readonly (string Name, Regex Pattern)[] MaterialRules = {
         ("Steel", CreatePattern(@"steel|钢|chs|rhs|bolt|bolted|闭锚|锚栓|雪龙盘|液压冲孔片|canopy|支吊架")),
         ("Aluminium", CreatePattern(@"aluminium|铝合金|铝|skydome|window|stegmann|百叶|狼牙板|canopy skylight")),
         ("Timber", CreatePattern(@"wood|timber|木材")), ("Plastic", CreatePattern(@"plastic|塑料|塑钢|水管")),

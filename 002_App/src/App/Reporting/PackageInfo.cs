@@ -37,7 +37,7 @@ public sealed class FileRecord
     [JsonPropertyName("file_stem")]
     public string FileStem { get; set; } = StringDecoder.GetString18();
     [JsonPropertyName("dimensions_mm")]
-    public Dictionary<string, double?> Measurements { get; set; } = new();
+    public Dictionary<string, double?> DimensionsMm { get; set; } = new();
     [JsonPropertyName("file_paths")]
-    public Dictionary<string, string> Labels { get; set; } = new();
+    public Dictionary<string, string> FilePaths { get; set; } = new();
 }
