@@ -14,29 +14,29 @@ public static class NameMatcher
     /// <summary>
     /// Null or empty names never match.
     /// </summary>
-    public static bool HasCategoryMatch(string? name) => !string.IsNullOrEmpty(name) && _fam.IsMatch(name);
+    public static bool HasFamilyNameMatch(string? name) => !string.IsNullOrEmpty(name) && _familyName.IsMatch(name);
     public static string CleanName(string? nodeName)
     {
         if (string.IsNullOrEmpty(nodeName)) return StringDecoder.GetString18();
         // The matched part is removed and the remainder trimmed; null or empty input returns the
         // same result as no name.
-        return _fam.Replace(nodeName, StringDecoder.GetString18()).Trim();
+        return _familyName.Replace(nodeName, StringDecoder.GetString18()).Trim();
     }
     public static string ExtractName(string? nodeName)
     {
         if (string.IsNullOrEmpty(nodeName)) return StringDecoder.GetString18();
-        var m = _fam.Match(nodeName);
+        var m = _familyName.Match(nodeName);
         // Returns the first capture group, so the pattern must define at least one group.
         return m.Success ? m.Groups[1].Value : StringDecoder.GetString18();
     }
 
-    private static readonly System.Text.RegularExpressions.Regex _fam = new(StringDecoder.PatFamName(), RegexOptions.Compiled);
+    private static readonly System.Text.RegularExpressions.Regex _familyName = new(StringDecoder.PatFamName(), RegexOptions.Compiled);
     private static readonly System.Text.RegularExpressions.Regex _arcRoom = new(StringDecoder.PatArcRoom(), RegexOptions.IgnoreCase | RegexOptions.Compiled);
     private static readonly System.Text.RegularExpressions.Regex _volume = new(StringDecoder.PatVolume(), RegexOptions.IgnoreCase | RegexOptions.Compiled);
     private static readonly System.Text.RegularExpressions.Regex _mechanical = new(StringDecoder.PatMechanical(), RegexOptions.IgnoreCase | RegexOptions.Compiled);
     private static readonly System.Text.RegularExpressions.Regex _electrical = new(StringDecoder.PatElec(), RegexOptions.IgnoreCase | RegexOptions.Compiled);
     /// <summary>
-    /// Unlike the other patterns this one and _fam are case-sensitive.
+    /// Unlike the other patterns this one and _familyName are case-sensitive.
     /// </summary>
     private static readonly System.Text.RegularExpressions.Regex _shared = new(StringDecoder.PatSharedProj(), RegexOptions.Compiled);
     private static readonly System.Text.RegularExpressions.Regex _auxiliary = new(StringDecoder.PatAuxiliary(), RegexOptions.IgnoreCase | RegexOptions.Compiled);
