@@ -18,9 +18,9 @@ public sealed class ProximityGrid
     /// Casting to uint first keeps negative cell coordinates from sign-extending. Each product fits
     /// in a long, so nothing overflows. Different cells can still share a hash.
     /// </summary>
-    private static long Hash(int gx, int gy, int cap)
+    private static long Hash(int gx, int gy, int gz)
     {
-        return (uint)gx * 73856093L ^ (uint)gy * 19349663L ^ (uint)cap * 83492791L;
+        return (uint)gx * 73856093L ^ (uint)gy * 19349663L ^ (uint)gz * 83492791L;
     }
 
     /// <summary>
