@@ -178,8 +178,8 @@ public sealed class ManifestIndex
     /// A row counts as a header when any of its first three cells, once normalised, matches a known
     /// heading.
     /// </summary>
-    private static bool LooksLikeHeader(string[] cost) =>
-        cost.Take(3).Any(cell =>
+    private static bool LooksLikeHeader(string[] cells) =>
+        cells.Take(3).Any(cell =>
         {
             string name = NormalizeFileName(cell);
             return name == StringDecoder.GetString1165() || name == StringDecoder.GetString4423() ||
@@ -203,6 +203,6 @@ public sealed class ManifestIndex
     /// <summary>
     /// An index that is out of range or negative gives an empty value instead of throwing.
     /// </summary>
-    private static string Field(string[] f, int i) =>
-        i < 0 || i >= f.Length ? StringDecoder.GetString18() : (f[i] ?? StringDecoder.GetString18()).Trim();
+    private static string Field(string[] cells, int index) =>
+        index < 0 || index >= cells.Length ? StringDecoder.GetString18() : (cells[index] ?? StringDecoder.GetString18()).Trim();
 }
