@@ -139,17 +139,17 @@ namespace Reporting
         }
 
         /// <summary>
-        /// Writes a section header into the shared builder. name, blurb and ids are appended
-        /// verbatim, so callers must pass text already encoded with Clean. The ids also end up
+        /// Writes a section header into the shared builder. name, blurb and sectionId are appended
+        /// verbatim, so callers must pass text already encoded with Clean. The sectionId also ends up
         /// inside markup driven by the script.
         /// </summary>
-        static void Section(string name, string blurb, string ids,
-                            ref RowBuffer c)
+        static void Section(string name, string blurb, string sectionId,
+                            ref RowBuffer buffer)
         {
-            // The ids string is used to build the element ids that toggle() looks up. Each section
+            // The sectionId string is used to build the element ids that toggle() looks up. Each section
             // needs a distinct value, or toggling one section acts on another.
-            c.Builder.Append(StringDecoder.GetString199()).Append(ids).Append(StringDecoder.GetString106()).Append(name).Append(StringDecoder.GetString93());
-            c.Builder.Append(StringDecoder.GetString200()).Append(blurb).Append(StringDecoder.GetString184());
+            buffer.Builder.Append(StringDecoder.GetString199()).Append(sectionId).Append(StringDecoder.GetString106()).Append(name).Append(StringDecoder.GetString93());
+            buffer.Builder.Append(StringDecoder.GetString200()).Append(blurb).Append(StringDecoder.GetString184());
         }
 
         /// <summary>
