@@ -30,7 +30,7 @@ public sealed class GzipBinaryReader
 
     public int OffsetCount => _offsets.Count;
 
-    public IReadOnlyList<(string, string, long)> Entries2 => _entries;
+    public IReadOnlyList<(string, string, long)> Entries => _entries;
 
     /// <summary>Decompress gzip data; other data is returned unchanged.</summary>
     public static byte[] Decompress(byte[] data)
