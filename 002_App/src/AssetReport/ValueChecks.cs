@@ -37,7 +37,7 @@ namespace AssetReport
             Resources.StringDecoder.lkq()
         };
 
-        private static readonly string[] GroupSeven = new[]
+        private static readonly string[] ZeroingKeywords = new[]
         {
             Resources.StringDecoder.pyx(),
             Resources.StringDecoder.pyy(),
@@ -166,7 +166,7 @@ namespace AssetReport
             {
                 var oldAmount = oldNumber.GetValueOrDefault();
                 // Flags a drop from a positive old value to zero when the parameter name holds one
-                // of the GroupSeven keywords. The 1e-9 tolerance treats tiny float remnants as
+                // of the ZeroingKeywords. The 1e-9 tolerance treats tiny float remnants as
                 // zero; a negative old value never triggers this.
                 if (
                     oldAmount > 0 && Math.Abs(newNumber.Value) < 1e-9 && ContainsKeyword(parameter)
@@ -181,12 +181,12 @@ namespace AssetReport
         }
 
         /// <summary>
-        /// Case-insensitive substring match against every GroupSeven keyword; a keyword that
+        /// Case-insensitive substring match against every ZeroingKeywords entry; a keyword that
         /// appears inside a longer word still matches.
         /// </summary>
         private static bool ContainsKeyword(string text)
         {
-            return GroupSeven.Any(keyword => text.Contains(keyword, StringComparison.OrdinalIgnoreCase));
+            return ZeroingKeywords.Any(keyword => text.Contains(keyword, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>
