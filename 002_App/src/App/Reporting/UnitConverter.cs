@@ -112,13 +112,13 @@ public static partial class UnitConverter
         }
         else
         {
-            var cleanLength = (raw.ToString() ?? StringDecoder.GetString18()).Trim().Replace(StringDecoder.GetString1192(), StringDecoder.GetString1193());
-            if (cleanLength.Length == 0)
+            var cleaned = (raw.ToString() ?? StringDecoder.GetString18()).Trim().Replace(StringDecoder.GetString1192(), StringDecoder.GetString1193());
+            if (cleaned.Length == 0)
             {
                 return null;
             }
 
-            var match = LengthMeasureRegex.Match(cleanLength);
+            var match = LengthMeasureRegex.Match(cleaned);
             if (!match.Success || !TryResolveScalar(match.Groups[1].Value, out parsed))
             {
                 return null;
