@@ -19,7 +19,7 @@ namespace Reporting
         /// Returns the fraction still remaining, not the fraction done. With Total 10 and Completed
         /// 4, it returns 0.6. When Total is 0 it returns 0, which avoids dividing by zero.
         /// </summary>
-        public double Ratio
+        public double RemainingRatio
         {
             get
             {
