@@ -41,12 +41,12 @@ public static class ReportWriter
     /// Integers and doubles are always formatted with the invariant culture, so report numbers do
     /// not change with the machine's regional settings, such as the decimal separator.
     /// </summary>
-    private static string Format(int a) {
-        return a.ToString(StringDecoder.GetString64(), CultureInfo.InvariantCulture);
+    private static string Format(int value) {
+        return value.ToString(StringDecoder.GetString64(), CultureInfo.InvariantCulture);
     }
 
-    private static string Format(double a) {
-        return a.ToString(StringDecoder.GetString535(), CultureInfo.InvariantCulture);
+    private static string Format(double value) {
+        return value.ToString(StringDecoder.GetString535(), CultureInfo.InvariantCulture);
     }
 
     /// <summary>
@@ -54,41 +54,41 @@ public static class ReportWriter
     /// are replaced before the field is wrapped. A field holding only a carriage return is left
     /// unquoted. A null argument throws on the first Contains call.
     /// </summary>
-    private static string EscapeCsv(string a) {
+    private static string EscapeCsv(string field) {
         // CSV field escaping per RFC 4180.
-        bool b = a.Contains(',') || a.Contains('"') || a.Contains('\n');
-        if (!b) {
-            return a;
+        bool needsQuotes = field.Contains(',') || field.Contains('"') || field.Contains('\n');
+        if (!needsQuotes) {
+            return field;
         }
-        return StringDecoder.GetString197() + a.Replace(StringDecoder.GetString197(), StringDecoder.GetString198()) + StringDecoder.GetString197();
+        return StringDecoder.GetString197() + field.Replace(StringDecoder.GetString197(), StringDecoder.GetString198()) + StringDecoder.GetString197();
     }
 
     /// <summary>
-    /// Appends a section's opening markup to the shared builder; e, a and b are inserted unescaped,
-    /// so callers must pass text that is already HTML-encoded.
+    /// Appends a section's opening markup to the shared builder; sectionId, name and blurb are
+    /// inserted unescaped, so callers must pass text that is already HTML-encoded.
     /// </summary>
-    private static void AppendSection(string a, string b, string e, ref SectionWriter f) {
-        f.Output.Append($"{StringDecoder.GetString199()}{e}{StringDecoder.GetString106()}{a}{StringDecoder.GetString93()}").Append($"{StringDecoder.GetString200()}{b}{StringDecoder.GetString184()}");
+    private static void AppendSection(string name, string blurb, string sectionId, ref SectionWriter writer) {
+        writer.Output.Append($"{StringDecoder.GetString199()}{sectionId}{StringDecoder.GetString106()}{name}{StringDecoder.GetString93()}").Append($"{StringDecoder.GetString200()}{blurb}{StringDecoder.GetString184()}");
     }
 
     /// <summary>
     /// Empty tags are skipped so they never form a count bucket. The dictionary in the counter must
     /// already exist; a repeated tag increments its entry, for example "wall" twice gives 2.
     /// </summary>
-    private static void AddTag(string a, ref TagCounter b) {
-        if (a.Length == 0) {
+    private static void AddTag(string tag, ref TagCounter counter) {
+        if (tag.Length == 0) {
             return;
         }
-        b.Counts[a] = b.Counts.TryGetValue(a, out var c) ? c + 1 : 1;
+        counter.Counts[tag] = counter.Counts.TryGetValue(tag, out var count) ? count + 1 : 1;
     }
 
     /// <summary>
     /// Both cell values go straight into the markup without encoding; callers are responsible for
     /// escaping them first.
     /// </summary>
-    private static void AppendRow(string a, string b, ref RowWriter e) {
-        e.Builder
-            .Append($"{StringDecoder.GetString315()}{a}{StringDecoder.GetString129()}{b}{StringDecoder.GetString316()}");
+    private static void AppendRow(string name, string value, ref RowWriter writer) {
+        writer.Builder
+            .Append($"{StringDecoder.GetString315()}{name}{StringDecoder.GetString129()}{value}{StringDecoder.GetString316()}");
     }
 
     /// <summary>
