@@ -25,9 +25,9 @@ namespace HtmlReport
             folderPath = userDataRoot ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), StringDecoder.GetString472(), StringDecoder.GetString2942(), StringDecoder.GetString1690());
         }
 
-        private string GetFilePath(string a)
+        private string GetFilePath(string name)
         {
-            return Path.Combine(GetFolderPath(), SanitizeName(a) + StringDecoder.GetString1691());
+            return Path.Combine(GetFolderPath(), SanitizeName(name) + StringDecoder.GetString1691());
         }
 
         private string GetIndexPath()
@@ -39,30 +39,30 @@ namespace HtmlReport
         /// Invalid file name characters become '_' after trimming, and an empty or null name
         /// becomes "_". Distinct names can therefore map to one file, such as "a/b" and "a_b".
         /// </summary>
-        public static string SanitizeName(string a)
+        public static string SanitizeName(string name)
         {
-            string b = new string((a ?? "").Trim().Select(ch => Path.GetInvalidFileNameChars().Contains(ch) ? '_' : ch).ToArray());
-            return b.Length == 0 ? "_" : b;
+            string safe = new string((name ?? "").Trim().Select(ch => Path.GetInvalidFileNameChars().Contains(ch) ? '_' : ch).ToArray());
+            return safe.Length == 0 ? "_" : safe;
         }
 
         /// <summary>
         /// Errors such as a locked file or denied access are swallowed, so a failed delete leaves
         /// the file in place without any signal.
         /// </summary>
-        public void Delete(string a)
+        public void Delete(string name)
         {
             try
             {
-                File.Delete(GetFilePath(a));
+                File.Delete(GetFilePath(name));
             }
             catch
             {
             }
         }
 
-        public bool Exists(string a)
+        public bool Exists(string name)
         {
-            return File.Exists(GetFilePath(a));
+            return File.Exists(GetFilePath(name));
         }
 
         private static readonly JsonSerializerOptions Options = new JsonSerializerOptions { WriteIndented = true };
@@ -87,12 +87,12 @@ namespace HtmlReport
         /// The folder is created first so that the first write on a new machine succeeds. Null
         /// writes an empty file, and any failure is ignored.
         /// </summary>
-        public void WriteIndex(string a)
+        public void WriteIndex(string text)
         {
             try
             {
                 Directory.CreateDirectory(GetFolderPath());
-                File.WriteAllText(GetIndexPath(), a ?? "");
+                File.WriteAllText(GetIndexPath(), text ?? "");
             }
             catch
             {
