@@ -54,12 +54,12 @@ public static class FileNameBuilder {
 		string text = (sourceName ?? Resources.StringDecoder.GetString18()).Trim();
 		// Text before a marker is kept only when the marker is not at position 0, so a name
 		// starting with the marker stays whole.
-		int num = text.IndexOf(Resources.StringDecoder.GetString59(), StringComparison.Ordinal);
-		if (num > 0) {
-			text = text.Substring(0, num);
+		int markerIndex = text.IndexOf(Resources.StringDecoder.GetString59(), StringComparison.Ordinal);
+		if (markerIndex > 0) {
+			text = text.Substring(0, markerIndex);
 		}
 
-		string[] array = new string[4]
+		string[] knownEndings = new string[4]
 		{
 			Resources.StringDecoder.GetString60(),
 			Resources.StringDecoder.GetString61(),
@@ -68,7 +68,7 @@ public static class FileNameBuilder {
 		};
 		// At most one known ending is stripped, the first match in list order, so a longer ending
 		// must come before any shorter one it ends with.
-		foreach (string value in array) {
+		foreach (string value in knownEndings) {
 			if (text.EndsWith(value, StringComparison.OrdinalIgnoreCase)) {
 				text = text.Substring(0, text.Length - value.Length);
 				break;
