@@ -194,10 +194,9 @@ public static partial class WorkbookReader {
     {
         bool inQuotes = false;
         bool inBrackets = false;
-        string text = format;
-        for (int i = 0; i < text.Length; i++)
+        for (int i = 0; i < format.Length; i++)
         {
-            switch (text[i])
+            switch (format[i])
             {
                 case '"':
                     inQuotes = !inQuotes;
@@ -215,7 +214,7 @@ public static partial class WorkbookReader {
                             break;
                         }
 
-                        switch (text[i])
+                        switch (format[i])
                         {
                             case 'y':
                             case 'Y':
@@ -228,7 +227,7 @@ public static partial class WorkbookReader {
                                 return true;
                         }
 
-                        if (text[i] == 'm' || text[i] == 'M')
+                        if (format[i] == 'm' || format[i] == 'M')
                         {
                             return true;
                         }
@@ -255,10 +254,9 @@ public static partial class WorkbookReader {
 
         int index = 0;
         int letters = 0;
-        string text = reference;
-        for (int i = 0; i < text.Length; i++)
+        for (int i = 0; i < reference.Length; i++)
         {
-            char c = text[i];
+            char c = reference[i];
             if (c >= 'A' && c <= 'Z')
             {
                 index = index * 26 + (c - 65 + 1);
