@@ -205,8 +205,7 @@ fill('apprSel',APPROVERS.map(function(d){return d.name;}).sort(),showApprover);"
         /// </summary>
         private static void KpiCard(string value, string label, string colour, [Optional] string sub, ref RenderBuffer buffer)
         {
-            StringBuilder sb = buffer.Builder;
-            sb.Append(StringDecoder.GetString199() + colour + StringDecoder.GetString106() + value + "</div>")
+            buffer.Builder.Append(StringDecoder.GetString199() + colour + StringDecoder.GetString106() + value + "</div>")
                 .Append("<div class=\"kpi-label\">" + label + "</div>")
                 .Append(sub != null ? "<div class=\"kpi-sub\">" + Html(sub) + "</div>" : "")
                 .Append("</div>");
