@@ -630,8 +630,8 @@ render();";
         // Quoted string literal with quotes, backslashes, control characters and <, >, & escaped.
         private static string QuoteString(string s)
         {
-            // The builder starts with the opening delimiter. Line 650 appends the closing '"', so
-            // the two ends always match whatever the loop does in between.
+            // The builder starts with the opening delimiter. The return below appends the closing
+            // '"', so the two ends always match whatever the loop does in between.
             var sb = new StringBuilder(StringDecoder.GetString197());
             // A null input is swapped for a fixed fallback string before the loop, so null never
             // throws here and still yields a delimited literal.
@@ -659,7 +659,7 @@ render();";
                         break;
                 }
             }
-            // This closes the literal opened on line 632.
+            // This closes the literal opened above, when the builder was created.
             return sb.Append('"').ToString();
         }
         /// <summary>
