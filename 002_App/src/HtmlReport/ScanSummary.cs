@@ -301,13 +301,13 @@ namespace HtmlReport
         }
         
         /// <summary>
-        /// True when either HasErrors or IsValid is set; computed on each read and never stored.
+        /// True when HasErrors is set or IsValid is not; computed on each read and never stored.
         /// </summary>
         public bool NeedsAttention
         {
             get
             {
-                return this.HasErrors || this.IsValid;
+                return this.HasErrors || !this.IsValid;
             }
         }
     }

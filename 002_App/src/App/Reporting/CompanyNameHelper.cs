@@ -4,11 +4,11 @@ public static class CompanyNameHelper
 {
     private static readonly string[] ExportSuffixes =
     [
-        " - Publicado",
         "_ESTRUCTURA - Publicado",
         "_ARQ - Publicado",
         "_MEPF - Publicado",
         "Estructura_EST - Publicado",
+        " - Publicado",
         " Modelo Metrico $visible=true",
         " Modelo Metrico",
         ".rvt",
